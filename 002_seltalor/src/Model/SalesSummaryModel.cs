@@ -1,0 +1,17 @@
+namespace seltalor.Model
+{
+    public class SalesSummaryModel
+    {
+        public int CurrencyID { get; set; }
+        public string CurrencyCode { get; set; }
+        public string CurrencySymbol { get; set; }
+        public string ExchangeRate { get; set; }
+        public string TotalSalesAmount { get; set; }
+        public string TotalReturnAmount { get; set; }
+        public string TotalAmount { get; set; }
+        public string TotalDeposit { get; set; }
+        public string TotalTax { get; set; }
+        public string TotalTaxedAmount { get; set; }
+        public bool IsVisibleTax { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using seltalor.Functions;
+using seltalor.Purchases;
+using seltalor.Classes;
+using System.Printing;
+using System.Windows.Xps.Packaging;
+using System.Windows.Documents.Serialization;
+using System.Windows.Threading;
+using seltalor.Stock;
+using seltalor.Customers;
+
+namespace seltalor.Sale
+{
+    public partial class Invoice : UserControl
+    {
+        /// <summary>
+        /// Named parameterless delegate type, so a lambda can be passed where System.Delegate is
+        /// required.
+        /// </summary>
+        delegate void ThreadDelegate();
+    }
+}
