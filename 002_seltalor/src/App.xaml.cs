@@ -32,6 +32,7 @@ namespace seltalor
                 else
                     WarnMsg = "The application is already running and cannot be opened again.";
                 MessageBox.Show(WarnMsg, "");
+                this.StartupUri = null;
                 this.Shutdown();
             }
         }

@@ -1062,7 +1062,7 @@ namespace seltalor
         private void chkRememberPSW_Unchecked(object sender, RoutedEventArgs e)
         {
             string strUsername = cboUsername.Text.Trim();
-            Util.gVar.giniLocal.WriteInt("remember_psw", strUsername, 0);
+            Util.gVar.giniLocal.WriteInt(GetFiledNameCompanyID(mstrCompanyID), GetIniFiledNameWithUsername("remember_psw", strUsername), 0);
         }
 
         private void pswPassword_KeyDown(object sender, KeyEventArgs e)

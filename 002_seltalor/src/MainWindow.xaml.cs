@@ -318,9 +318,8 @@ namespace seltalor
 					// Year plus two-digit month plus two-digit day; for example month 3 gives
 					// "03". Files whose names contain today's stamp are kept.
 					string strCurDate = strYear + strMonth + strDay;
-					for (int imgIdx = 0; imgIdx < Directory.GetFiles(strDir).ToList().Count; imgIdx++)
+					foreach (string strFilePath in Directory.GetFiles(strDir))
 					{
-						string strFilePath = Directory.GetFiles(strDir)[imgIdx];
 						string strFileName = Path.GetFileName(strFilePath);
 						if (!strFileName.Contains(strCurDate))
 						{
@@ -330,7 +329,7 @@ namespace seltalor
 					string strBarcodeDir = strDir + "barcode";
 					if (Directory.Exists(strBarcodeDir))
 					{
-						Directory.Delete(strBarcodeDir);
+						Directory.Delete(strBarcodeDir, true);
 					}
 				}
 			}
@@ -2170,7 +2169,7 @@ namespace seltalor
 								oTabItem.Style = style;
 								oTabItem.Tag = MainWindow.mintHandlerMsgID;
 							}
-							else if (InventoryAdjustment.mintOpType == MainWindow.gintOPType && (MainWindow.gintOPType == 1 || (MainWindow.gintOPType != 1 && MainWindow.gstrPara1.Equals(InventoryTransfer.mstrID))))
+							else if (InventoryAdjustment.mintOpType == MainWindow.gintOPType && (MainWindow.gintOPType == 1 || (MainWindow.gintOPType != 1 && MainWindow.gstrPara1.Equals(InventoryAdjustment.mstrID))))
 							{
 								this.tabControl.SelectedItem = oTabItem;
 								e.Handled = true;

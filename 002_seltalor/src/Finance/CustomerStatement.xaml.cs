@@ -71,7 +71,7 @@ namespace seltalor.Finance
                 Permission();
                 if (strCustomerID != null)
                 {
-                    SetcboCustomerItemsSource();
+                    await SetcboCustomerItemsSource();
                     this.cboCustomer.SelectedValue = strCustomerID;
                     // Called directly so moCSCurreny and the currency text follow the preset
                     // customer even when setting SelectedValue raised no SelectionChanged.
@@ -834,7 +834,7 @@ namespace seltalor.Finance
 
                 strSQL = "select distinct money_io.* , date(voucher_date) as voucher_date_new ";
 
-                if (gVar.SysPara.EnableMCurrencyPurchase)
+                if (gVar.SysPara.EnableMCurrencySales)
                 {
                     strSQL += ", currency.currency_symbol as currency_symbol_new,currency.currency_code as currency_code_new,"
                         + " if(STRCMP(currency.currency_code,currency.currency_symbol), Concat(currency.currency_code, ' ',currency.currency_symbol),Concat(currency.currency_code, ' ')) as currency_code_and_symbol ";
@@ -850,7 +850,7 @@ namespace seltalor.Finance
                 }
 
                 strSQL += " from  money_io ";
-                if (gVar.SysPara.EnableMCurrencyPurchase)
+                if (gVar.SysPara.EnableMCurrencySales)
                 {
                     strSQL += " left join currency on money_io.currency_id=currency.row_id ";
                 }
@@ -1428,11 +1428,7 @@ namespace seltalor.Finance
             }
         }
 
-        /// <summary>
-        /// This is async void, so callers cannot await it and continue before the customer load
-        /// ends.
-        /// </summary>
-        private async void SetcboCustomerItemsSource()
+        private async Task SetcboCustomerItemsSource()
         {
             try
             {

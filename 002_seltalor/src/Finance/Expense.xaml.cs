@@ -101,8 +101,8 @@ namespace seltalor.Finance
                 }
                 else if (mintOpType == (int)SysPara.OperationType.Modify || mintOpType == (int)SysPara.OperationType.Read)
                 {
-                    await IncomeExpenseClass.LoadDocInfo(mstrVoucherID, txtVoucherNo, dateVoucher);
-                    await IncomeExpenseClass.LoadDetail(mcol, mstrVoucherID, mintOpType);
+                    await IncomeExpenseClass.LoadDocInfo(mstrVoucherID, txtVoucherNo, dateVoucher, false);
+                    await IncomeExpenseClass.LoadDetail(mcol, mstrVoucherID, mintOpType, false);
 
                     IncomeExpenseClass.UpdateTotalAmount(mcol, txtTotalAmount);
                 }

@@ -10,7 +10,6 @@ using MySqlConnector;
 using System.Data.SqlClient;
 using seltalor.Util;
 using System.Collections.ObjectModel;
-using seltalor.ProductionTrack;
 
 namespace seltalor.Finance
 {
@@ -302,7 +301,7 @@ namespace seltalor.Finance
                 // less than @date_from. Amounts are converted to the primary currency with
                 // ex_rate. With no start date, every valid entry is summed.
                 strSqlPublic = "select sum(paid*ex_rate) as beginning_balance from money_io ";
-                strSqlPublic = strSqlPublic + " where owner_id=@owner_id and is_valid=1";
+                strSqlPublic = strSqlPublic + " where owner_id=@owner_id and is_valid=1 and voucher_type_id not in (12,13,3,4)";
                 if (dateFrom.SelectedDate.HasValue)
                 {
                     strSqlPublic = strSqlPublic + " and voucher_date<@date_from";
@@ -463,7 +462,7 @@ namespace seltalor.Finance
                                 mRunningAccount.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;//
                                 mRunningAccount.CurrencySymbolBalance = gVar.PrimaryCurrency.CurrencySymbol;//
                                 //
-                                if (intVoucherType == 20 || intVoucherType == 25)//"以下都是income:减去("
+                                if (intVoucherType == 20 || intVoucherType == 25 || intVoucherType == 23)//"以下都是income:减去("
                                 {
                                     decIncome = gFun.MyRound(decPaid, gVar.SysPara.AmountDP);
                                     decTotalIncome = decTotalIncome + decIncome;

@@ -121,10 +121,10 @@ namespace seltalor.Finance
                 // something clears it.
                 if (!gVar.NeedReloadCustomerComboBox)
                 {
-                    gVar.NeedReloadCustomerComboBox = await sysFun.NeedReloadCS();
+                    gVar.NeedReloadCustomerComboBox = await sysFun.NeedReloadCS(true);
                 }
                 await PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, -1, null, true);
-                await EmployeeClass.cboLoadEmployee(cboPayee, -1, null, blnHasSelect:true, blnShowLastName:true, blnShowFirstName: true);
+                await EmployeeClass.cboLoadEmployee(cboPayee, -1, null, true, true);
                 // This sets the default start date back six months to that month's day 1, keeping
                 // the time of day. Example: on 15 Mar, AddMonths(-6) gives 15 Sep, and subtracting
                 // 14 days gives 1 Sep.
@@ -188,7 +188,7 @@ namespace seltalor.Finance
                 // each page it shows, and the XAML icon triggers hide an icon whose value is 0.
                 sql += ",1 as has_right_view,0 as has_right_edit,0 as has_right_delete, 0 as is_updated_right ";
                 sql += ",payee.fullname as payee_name,prepare_person.fullname as prepared_by_name,modify_person.fullname as modified_by_name,receipt.currency_id ";
-                if (gVar.SysPara.EnableMCurrencyPurchase == true)
+                if (gVar.SysPara.EnableMCurrencySales == true)
                 {
                     sql += ",currency.currency_symbol as currency_symbol_new,currency.currency_code as currency_code_new ";
                     // ex_rate_new is empty for the primary currency. Otherwise it reads like "1
@@ -215,7 +215,7 @@ namespace seltalor.Finance
                 sql += " left join receive_payement_vs_invoice on receive_payement_vs_invoice.rpid=receipt.receipt_id ";
                 sql += " left join sb on sb.sbid=receive_payement_vs_invoice.sbid ";
                 sql += " left join settlement_account on settlement_account.account_id=receipt.payment_mode_id ";
-                if (gVar.SysPara.EnableMCurrencyPurchase == true)
+                if (gVar.SysPara.EnableMCurrencySales == true)
                 {
                     sql += " left join currency on receipt.currency_id=currency.row_id ";
                 }
@@ -275,7 +275,7 @@ namespace seltalor.Finance
                 // ShowSummary must run before SummaryByCurrency, because it sets
                 // mblnHasMultiCurrencyInDS, which SummaryByCurrency reads.
                 mDataTable = await MySqlUtil.GetDataTableAsync(sql, null, null, lstParams.ToArray());
-                ShowSummary();
+                await ShowSummary();
                 SummaryByCurrency();
             }
             catch (Exception ex)
@@ -319,7 +319,7 @@ namespace seltalor.Finance
                 MessageBox.Show(ex.Message);
             }
         }
-        private void ShowSummary()
+        private async Task ShowSummary()
         {
             int i;
             decimal dclExRate = Decimal.Zero;
@@ -375,7 +375,7 @@ namespace seltalor.Finance
                 if (cboCustomer.SelectedValue != null)
                 {
                     // If GetTotalDue yields null, only the symbol is shown.
-                    txtBalanceDue.Text = strCurrencySymbol + CSClass.GetTotalDue(cboCustomer.SelectedValue.ToString())?.ToString();
+                    txtBalanceDue.Text = strCurrencySymbol + (await CSClass.GetTotalDue(cboCustomer.SelectedValue.ToString()))?.ToString();
                 }
             }
             catch (Exception ex)
@@ -723,7 +723,7 @@ namespace seltalor.Finance
                 }
                 // The local list is copied and the refresh flag cleared only when the global
                 // customer list loaded.
-                if (await sysFun.LoadCSToCollectionFromDB(blnLoadRounCustomer: true, blnReloadData))
+                if (await sysFun.LoadCSToCollectionFromDB(true, blnReloadData))
                 {
                     sysFun.CopyCSFromGlobal(cboCustomer, ref mcolCustomers, true,true,false,true);
                     gVar.NeedRefreshCustomer_ReceivePaymentQuery = false;

@@ -1151,7 +1151,7 @@ namespace seltalor.Finance
                     btnQuery.Visibility = Visibility.Collapsed;
                 }
 
-                if (Util.gVar.gUser.IsAdmin == 1 || Util.gVar.gUser.ReceivePaymentView == 1)
+                if (Util.gVar.gUser.IsAdmin == 1 || Util.gVar.gUser.ReceivePaymentAdd == 1)
                 {
                     btnNew.Visibility = Visibility.Visible;
                 }
@@ -1827,7 +1827,7 @@ namespace seltalor.Finance
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnPrint.IsEnabled = false;
-                btnPreview.IsEnabled = true;
+                btnPreview.IsEnabled = false;
 
                 if (intPrintType == 1)
                 {
@@ -2499,6 +2499,10 @@ namespace seltalor.Finance
                     {
                         if (mcolChose[intI].Payment != null && mcolChose[intI].Payment.Length > 0 && decimal.Parse(mcolChose[intI].Payment) == 0)
                         {
+                            if (mintOpType == 2 && mcolChose[intI].RowIDOfVSDoc != null && mcolChose[intI].RowIDOfVSDoc.Length > 0 && !ExistInvoiceInRemoveList(mcolChose[intI].RowIDOfVSDoc))
+                            {
+                                mcolRemoved.Add(mcolChose[intI]);
+                            }
                             mcolChose.RemoveAt(intI);
 
                             if (!blnConfirm)
@@ -2516,6 +2520,7 @@ namespace seltalor.Finance
                 if (blnConfirm)
                 {
                     UpdateSN();
+                    UpdateTotal();
                 }
 
             }
@@ -2558,6 +2563,13 @@ namespace seltalor.Finance
                     return;
                 }
 
+                for (int intI = 0; intI < mcolChose.Count; intI++)
+                {
+                    if (mintOpType == 2 && mcolChose[intI].RowIDOfVSDoc != null && mcolChose[intI].RowIDOfVSDoc.Length > 0 && !ExistInvoiceInRemoveList(mcolChose[intI].RowIDOfVSDoc))
+                    {
+                        mcolRemoved.Add(mcolChose[intI]);
+                    }
+                }
                 mcolChose.Clear();
                 UpdateTotal();
 

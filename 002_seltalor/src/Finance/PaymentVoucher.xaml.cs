@@ -256,7 +256,7 @@ namespace seltalor.Finance
 
                 // The pay-in-full box starts checked when the setting is missing, because the
                 // default is "1".
-                if (int.Parse(Util.sysFun.ReadIniByMsgIDAndUser(252, "DEF_PAY_FULL_PAYMENT", "1")) == 1)
+                if (int.Parse(Util.sysFun.ReadIniByMsgIDAndUser(252, "DEF_RECEIVE_FULL_PAYMENT", "1")) == 1)
                 {
                     chkPayInFull.IsChecked = true;
                 }
@@ -1746,7 +1746,7 @@ namespace seltalor.Finance
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnPrint.IsEnabled = false;
-                btnPreview.IsEnabled = true;
+                btnPreview.IsEnabled = false;
 
                 // Printing needs a stored printer that still exists. Otherwise the finally block
                 // opens printer settings after the cursor is reset.
@@ -2051,7 +2051,7 @@ namespace seltalor.Finance
                 {
                     if (mcolSuppliers.Count == 0)
                     {
-                        await LoadCS(true, Util.gVar.NeedReloadCustomerComboBox);
+                        await LoadCS(true, Util.gVar.NeedReloadSupplier);
                     }
                     if (mcolSuppliers.Count > 0)
                         Util.sysFun.SearchCustomerSupplierOnComboBox(sender, e, mcolSuppliers);
@@ -2072,9 +2072,9 @@ namespace seltalor.Finance
         {
             try
             {
-                if (Util.gVar.gcolSuppliers.Count == 0 || mcolSuppliers.Count == 0 || Util.gVar.NeedRefreshSupplier_MakePayment || Util.gVar.NeedReloadCustomerComboBox)
+                if (Util.gVar.gcolSuppliers.Count == 0 || mcolSuppliers.Count == 0 || Util.gVar.NeedRefreshSupplier_MakePayment || Util.gVar.NeedReloadSupplier)
                 {
-                    await LoadCS(true, Util.gVar.NeedReloadCustomerComboBox);
+                    await LoadCS(true, Util.gVar.NeedReloadSupplier);
                 }
                 if (cboSupplier.ItemsSource == null || (cboSupplier.Items.Count == 0 && cboSupplier.Text.Trim().Length <= 0))
                 {
@@ -2334,6 +2334,10 @@ namespace seltalor.Finance
                 {
                     if (mcolChose[intI].Payment != null && mcolChose[intI].Payment.Length > 0 && decimal.Parse(mcolChose[intI].Payment) == 0)
                     {
+                        if (mintOpType == 2 && mcolChose[intI].RowIDOfVSDoc != null && mcolChose[intI].RowIDOfVSDoc.Length > 0 && !ExistDocInRemoveList(mcolChose[intI].RowIDOfVSDoc))
+                        {
+                            mcolRemoved.Add(mcolChose[intI]);
+                        }
                         mcolChose.RemoveAt(intI);
                         if (blnChanged == false)
                             blnChanged = true;
@@ -2346,6 +2350,7 @@ namespace seltalor.Finance
                 if (blnChanged)
                 {
                     UpdateSN();
+                    UpdateTotal();
                 }
             }
             catch (Exception ex)
@@ -2383,6 +2388,13 @@ namespace seltalor.Finance
                 if (MessageBox.Show(Util.gFun.ReadTextFromLanguage("11244"), Util.gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 {
                     return;
+                }
+                for (int intI = 0; intI < mcolChose.Count; intI++)
+                {
+                    if (mintOpType == 2 && mcolChose[intI].RowIDOfVSDoc != null && mcolChose[intI].RowIDOfVSDoc.Length > 0 && !ExistDocInRemoveList(mcolChose[intI].RowIDOfVSDoc))
+                    {
+                        mcolRemoved.Add(mcolChose[intI]);
+                    }
                 }
                 mcolChose.Clear();
                 UpdateTotal();
@@ -2536,7 +2548,7 @@ namespace seltalor.Finance
                         Owner = (MainWindow)Window.GetWindow(this)
                     };
 
-                    window.InitAsync(252, moCSCurreny, moCS);
+                    window.InitAsync(252, moCSCurreny, moCS, null);
                     window.ShowDialog();
                     if (moCSCurreny.ExRate == 0)
                     {

@@ -1,5 +1,4 @@
 using seltalor.Model;
-using seltalor.Print;
 using seltalor.Util;
 using Microsoft.VisualBasic;
 using MySqlConnector;
@@ -126,14 +125,12 @@ namespace seltalor.Finance
                 }
 
                 // Re-load suppliers if needed
-                if (await sysFun.LoadCSToCollectionFromDB(blnReloadIgnoreExistingData: false, blnReloadData: blnReloadData))
+                if (await sysFun.LoadCSToCollectionFromDB(false, blnReloadData: blnReloadData))
                 {
                     // Copy global suppliers to local suppliers
-                    sysFun.CopyCSFromGlobal(cboSupplier, ref mcolSuppliers, blnAsCustomer: false,
-                        blnIncludeActiveOnly: false, blnIncludeBlackListedCustomer: false,
-                        blnIncludeSupplier: true);
+                    sysFun.CopyCSFromGlobal(cboSupplier, ref mcolSuppliers, false, false, false, true);
 
-                    gVar.NeedRefreshSupplier_SupplierStatement = false;
+                    gVar.NeedRefreshSupplier_MakePaymentQuery = false;
                 }
             }
             catch (Exception ex)
@@ -225,7 +222,7 @@ namespace seltalor.Finance
                     // On the flight is big different on the below IF
                     if (mcolSuppliers.Count == 0)
                     {
-                        await LoadSuppliers(blnShowWaitCursors: true, blnReloadData: gVar.NeedReloadCustomerComboBox);
+                        await LoadSuppliers(blnShowWaitCursors: true, blnReloadData: gVar.NeedReloadSupplier);
                     }
 
                     // Must check, otherwise SelectionChanged event may get problem
@@ -317,16 +314,13 @@ namespace seltalor.Finance
                 {
                     // The check runs only when no reload is already pending, so a pending reload
                     // is not overwritten with false.
-                    gVar.NeedReloadSupplier = await sysFun.NeedReloadCS();
+                    gVar.NeedReloadSupplier = await sysFun.NeedReloadCS(false);
                 }
 
                 // 253 is the same id used below for the page-size setting.
-                await EmployeeClass.cboLoadEmployee(cboPayer, 253, whereString: null,
-                    blnEnableEmptyRow:true, blnEnableAllRow:true, blnRefreshCboData: true,
-                    blnBindWithPermission: false, blnFilterSalesman: false, blnWriteIni:true, blnIncludeResignedStaff:false);
+                await EmployeeClass.cboLoadEmployee(cboPayer, 253, null, true, true);
 
-                await PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, -1,
-                    blnEnableEmptyRow:true, blnRefreshCboData: false);
+                await PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, -1, null, true, false);
 
                 // Worked example: on 15 August, AddMonths(-6) gives 15 February, and AddDays(1 -
                 // 15) moves that back to 1 February.
@@ -512,7 +506,7 @@ namespace seltalor.Finance
                 mDataTable = await MySqlUtil.GetDataTableAsync(strSQL, null, null, lstParams.ToArray());
 
                 // show summary before add new row since we will split this to currency group
-                ShowSummary();
+                await ShowSummary();
 
                 // Show group by currency
                 SummaryByCurrency();
@@ -571,7 +565,7 @@ namespace seltalor.Finance
 
         }
 
-        private void ShowSummary()
+        private async Task ShowSummary()
         {
             int i;
             decimal decExRate, decCurrentAmount, decTotalAmount = 0;
@@ -580,7 +574,7 @@ namespace seltalor.Finance
             try
             {
                 bool blnHasMultiCurrencyInDS;
-                if (gVar.SysPara.EnableMCurrencySales)
+                if (gVar.SysPara.EnableMCurrencyPurchase)
                 {
                     CurrencyClass.GetUnifiedCurrencyFromDataSet(ref moCurrency, mDataTable);
                     blnHasMultiCurrencyInDS = moCurrency.HasMultiCurrenciesInQuery;
@@ -632,7 +626,7 @@ namespace seltalor.Finance
                 if(cboSupplier.SelectedValue != null)
                 {
                     // If GetTotalDue returns null, only the currency symbol is shown.
-                    txtBalanceDue.Text = strCurrencySymbol + CSClass.GetTotalDue(cboSupplier.SelectedValue.ToString())?.ToString();
+                    txtBalanceDue.Text = strCurrencySymbol + (await CSClass.GetTotalDue(cboSupplier.SelectedValue.ToString()))?.ToString();
                 }
             }
             catch (Exception ex)

@@ -263,7 +263,7 @@ namespace seltalor.Finance
             finally
             {
                 // Cleared even when the search fails.
-                gVar.NeedRefreshSupplier_SupplierDue = false;
+                gVar.NeedRefreshData_SupplierDue = false;
                 btnSearch.IsEnabled = true;
                 Mouse.OverrideCursor = null;
             }
@@ -413,7 +413,7 @@ namespace seltalor.Finance
                     // is shown instead of repeating it. "EUR" with "€" gives "EUR €".
                     strCmd += ",if(STRCMP(currency.currency_code,currency.currency_symbol), Concat(currency.currency_code, ' ',currency.currency_symbol),Concat(currency.currency_code, ' ')) as currency_code_and_symbol ";
                     strCmd += ",FORMAT((select customer_supplier.initial_due*customer_supplier.initial_ex_rate + ifnull(sum(money_io.due_added*money_io.ex_rate), 0) from money_io where money_io.is_valid = 1 and money_io.customer_supplier_id = customer_supplier.row_id and  DATE_FORMAT(money_io.voucher_date, '%Y-%m-%d') < " + gFun.SngQuote(strDateFrom) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as beginning_pri";
-                    strCmd += ",FORMAT((select ifnull(sum(money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  money_io.voucher_type_id in (" + ((int)VoucherTypeEnum.PURCHASES).ToString() + ", " + ((int)VoucherTypeEnum.CASH_PURCHASES).ToString() + ") and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as  debit_pri";
+                    strCmd += ",FORMAT((select ifnull(sum(money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  money_io.voucher_type_id in (" + ((int)VoucherTypeEnum.PURCHASES).ToString() + ", " + ((int)VoucherTypeEnum.CASH_PURCHASES).ToString() + "," + ((int)VoucherTypeEnum.JOURNAL_CN).ToString() + ") and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as  debit_pri";
                     strCmd += ",FORMAT((select ifnull(sum(-money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  money_io.voucher_type_id=" + ((int)VoucherTypeEnum.SUPPLIER_DEBIT).ToString() + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ")  as credit_pri,'' balance_pri ";
                 }
                 else
@@ -668,7 +668,7 @@ namespace seltalor.Finance
                 {
                     if (mcolSuppliers.Count == 0)
                     {
-                        await LoadSuppliers(true, gVar.NeedReloadCustomerComboBox);
+                        await LoadSuppliers(true, gVar.NeedReloadSupplier);
                     }
 
                     if (mcolSuppliers.Count > 0)

@@ -62,7 +62,7 @@ namespace seltalor.Finance
                 {
                     // The items must be in place before SelectedValue is set, so the id can match
                     // an item.
-                    SetcboSupplierItemsSource();
+                    await SetcboSupplierItemsSource();
                     cboSupplier.SelectedValue = strSupplierID;
                     HandlecboSupplierSelectionChange();
                     // INDEX_UDF1 keeps the passed dates from being replaced by the saved range
@@ -1381,7 +1381,7 @@ namespace seltalor.Finance
 
             return true;
         }
-        private async void SetcboSupplierItemsSource()
+        private async Task SetcboSupplierItemsSource()
         {
             try
             {
@@ -1505,7 +1505,7 @@ namespace seltalor.Finance
 
                     if (this.mcolSuppliers.Count == 0)
                     {
-                        await LoadSuppliers(true, gVar.NeedReloadCustomerComboBox);
+                        await LoadSuppliers(true, gVar.NeedReloadSupplier);
                     }
                     //如果为空，说明和没从服务器重新下载，直接搜索其他combox下载下来的。
                     if (this.mcolSuppliers.Count > 0)

@@ -1,5 +1,3 @@
-using seltalor.BaseFolder;
-using seltalor.Properties;
 using seltalor.Util;
 using MaterialDesignThemes.Wpf;
 using MySqlConnector;

@@ -9,9 +9,7 @@ using System.Windows.Input;
 using MySqlConnector;
 using seltalor.Util;
 using static seltalor.Util.gVar;
-using seltalor.GoodsCustomPropertyFolder;
 using System.Windows.Controls.Primitives;
-using seltalor.ZPLPrintFolder;
 
 
 namespace seltalor.GoodsFolder

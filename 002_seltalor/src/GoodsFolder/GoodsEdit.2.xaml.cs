@@ -1,7 +1,4 @@
 using AutoUpdaterDotNET;
-using seltalor.CommonFunction;
-using seltalor.GoodsFolder.Popup;
-using seltalor.Photo;
 using seltalor.Util;
 using MaterialDesignThemes.Wpf;
 using MySqlConnector;
@@ -10,11 +7,9 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
-using seltalor.CommonFunction.Global;
 
 using TreeView = System.Windows.Controls.TreeView;
 using System.Data.Common;
-using seltalor.ToolsFolder;
 using System.Linq;
 
 namespace seltalor.GoodsFolder

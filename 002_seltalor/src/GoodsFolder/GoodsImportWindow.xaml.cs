@@ -638,7 +638,7 @@ namespace seltalor.GoodsFolder
                 ShowProgressBar(0);
                 SetVisibleProgrossBar(true);
 
-                colGoods = await ExcelHelper.ImportGoodsFromExcel(strFullFileName);
+                colGoods = await ExcelHelper.ReadGoodsDataFromExcelAsync(strFullFileName);
                 if (colGoods == null)
                 {
                     ShowProgressBar(0); 

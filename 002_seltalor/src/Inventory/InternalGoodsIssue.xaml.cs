@@ -1,9 +1,4 @@
-using seltalor.Database;
 using seltalor.GoodsFolder;
-using seltalor.ImportExport;
-using seltalor.Popup;
-using seltalor.Query;
-using seltalor.Reports;
 using seltalor.Settings;
 using seltalor.Util;
 using MaterialDesignThemes.Wpf;
@@ -669,7 +664,7 @@ namespace seltalor.Inventory
                         }
                         else
                         {
-                            mcolGoodsChose[i].BatchNoInventory = await InventoryClass.ReadInventory(mcolGoodsChose[i].GoodsID, mcolGoodsChose[i].WarehouseID, mcolGoodsChose[i].UsingSmallUnit, batchId: mcolGoodsChose[i].BatchID);
+                            mcolGoodsChose[i].BatchNoInventory = await InventoryClass.ReadInventory(mcolGoodsChose[i].GoodsID, mcolGoodsChose[i].WarehouseID, mcolGoodsChose[i].UsingSmallUnit, strBatchID: mcolGoodsChose[i].BatchID);
                         }
                         return;
                     }
@@ -1094,7 +1089,7 @@ namespace seltalor.Inventory
                         }
                         if ((bool)chkShowInventory.IsChecked)
                         {
-                            mcolGoodsChose[i].Inventory = await InventoryClass.ReadInventory(strGoodsID, mcolGoodsChose[i].WarehouseID, mcolGoodsChose[i].UsingSmallUnit, batchId: mcolGoodsChose[i].BatchID);
+                            mcolGoodsChose[i].Inventory = await InventoryClass.ReadInventory(strGoodsID, mcolGoodsChose[i].WarehouseID, mcolGoodsChose[i].UsingSmallUnit, strBatchID: mcolGoodsChose[i].BatchID);
                         }
                         break;
                     }
@@ -1993,7 +1988,7 @@ namespace seltalor.Inventory
             {
                 ThreadDelegateReadInventory threadDelegateReadInventory = new ThreadDelegateReadInventory(async () =>
                 {
-                    await InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose);
+                    await InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose, false);
                     mblnIsThreadRunningReadInventory = false;
                 });
                 // The awaited operation ends when the async lambda reaches its first await, not

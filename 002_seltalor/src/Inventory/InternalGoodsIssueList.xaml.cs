@@ -196,9 +196,9 @@ namespace seltalor.Inventory
                 mDelegateProgressBar = new UpdateProgressBarDelegate(this.progressBar.SetValue);
 
                 await EmployeeClass.cboLoadEmployee(cboHandledBy, -1, null, true, true, false, false, false, false, false);
-                // First day of the month three months back, for example 17 May gives 17 Feb and
+                // First day of the month three months back, for example 17 May gives 1 May and
                 // then 1 Feb.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                 // The page size is restored per screen and per user, defaulting to "20".
                 sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(InternalGoodsIssueListMsgID, "PAGE_SIZE", "20"), 500);
                 await sysFun.cboLoadDept(this.cboDept);

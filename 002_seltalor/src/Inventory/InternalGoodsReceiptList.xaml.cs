@@ -111,8 +111,8 @@ namespace seltalor.Inventory
                 await EmployeeClass.cboLoadEmployee(cboHandledBy);
 
                 // Starts the range on the first day of the month three months back: on the 15th of
-                // May, 15 Feb plus (1 - 15) days gives 1 Feb.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                // May, (1 - 15) days gives 1 May and three months back gives 1 Feb.
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                 sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(355, "PAGE_SIZE", "20"), 500);
 
                 //部门

@@ -164,9 +164,9 @@ namespace seltalor.Inventory
 
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
 
-                // Go back three months, then step back to day 1. On the 17th, AddMonths(-3) keeps
-                // day 17 and AddDays(-16) lands on the 1st.
-                dateFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(-DateTime.Now.Day + 1);
+                // Step back to day 1, then go back three months. On the 17th, AddDays(-16) lands on
+                // the 1st and AddMonths(-3) keeps it.
+                dateFrom.SelectedDate = DateTime.Now.AddDays(-DateTime.Now.Day + 1).AddMonths(-3);
 
                 sysFun.LoadInternalDocType(cboDocType);
                 WarehouseUtil.cboLoadWarehouse(cboWarehouse, true, false, 0);

@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using MaterialDesignThemes.Wpf;
 using seltalor.GoodsFolder;
-using seltalor.Report;
 using seltalor.Settings;
 using seltalor.Util;
 

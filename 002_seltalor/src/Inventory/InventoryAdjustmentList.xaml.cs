@@ -179,7 +179,7 @@ namespace seltalor.Inventory
                 mDelegateProgressBar = progressBar.SetValue;
                 // First day of the month twelve months back, e.g. on 15 March it gives 1 March of
                 // the previous year.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-12).AddDays(1 - DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-12);
         
                 sysFun.cboLoadPaging(cboPageSize,sysFun.ReadIniByMsgIDAndUser(353, "PAGE_SIZE", 10.ToString()));
                 WarehouseUtil.cboLoadWarehouse(cboWarehouse);

@@ -343,7 +343,7 @@ namespace seltalor.Inventory
                 }
                 else
                 {
-                    dateFrom.SelectedDate = DateTime.Now.AddMonths(-1).AddDays(1 - DateTime.Now.Day);
+                    dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
                 }
                 // The to date is used only if it was enabled last time. When it is off, the date
                 // is still set to today for when the box gets checked.

@@ -888,7 +888,7 @@ namespace seltalor.Inventory
                                 strQty = null;
                                 decimal r = gFun.MyRound(decimal.Parse(mDataTable.Rows[intRow]["unit_conversion_rate"].ToString()), gVar.SysPara.ConversationRateDP);
                                
-                                // A zero rate leaves inventory_qty_lu null.
+                                // A zero rate leaves the big-unit texts empty.
                                 if (r != 0)
                                 {
                                     //inventory_qty_lu 
@@ -907,7 +907,6 @@ namespace seltalor.Inventory
                                     {
                                         strQty = strDecQtyBigUnit + " " + mDataTable.Rows[intRow]["big_unit_name"].ToString();
                                     }
-                                }
                                 mDataTable.Rows[intRow]["inventory_qty_lu"] = strQty;
 
                                 //in_transit_qty_lu 
@@ -937,6 +936,7 @@ namespace seltalor.Inventory
                                     strQty = strDecQtyBigUnit + " " + mDataTable.Rows[intRow]["big_unit_name"].ToString();
                                 }
                                 mDataTable.Rows[intRow]["total_qty_lu"] = strQty;
+                                }
 
                                 mDataTable.Rows[intRow]["updated_inventory_qty_lu"] = 1;
                             }

@@ -138,7 +138,7 @@ namespace seltalor.Inventory
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     EmployeeClass.SelectEmployeeByUser(cboHandleBy);
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, txtTotalRows: txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows: txtTotalRows);
                 }
                 else if (mintOpType == 2 || mintOpType == 3)
                 {
@@ -913,7 +913,7 @@ namespace seltalor.Inventory
                 mcolGoodsChose.Clear();
                 if (blnAddEmptyRow)
                 {
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, txtTotalRows: txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows: txtTotalRows);
                 }
                 txtTotalQty.Text = "0";
                 txtDesc.Text = "";
@@ -1223,7 +1223,7 @@ namespace seltalor.Inventory
                     {
                         dtblInventory = await InventoryClass.GetInventoryQtyInBaseUnit(
                             strWarehouseID: strWarehouseID,
-                            strAllGoodsID: strAllGoodsIDs);
+                            strGoodsIDsWithBrackets: strAllGoodsIDs);
 
                         if (dtblInventory.Rows.Count > 0)
                         {
@@ -1262,8 +1262,8 @@ namespace seltalor.Inventory
                         {
                             dtblInventory = await InventoryClass.GetInventoryQtyInBaseUnit(
                             strWarehouseID: strWarehouseID,
-                            strAllGoodsID: strAllGoodsIDs,
-                            strBatchID: strAllBatchID);
+                            strGoodsIDsWithBrackets: strAllGoodsIDs,
+                            strAllBatchID: strAllBatchID);
 
                             if (dtblInventory.Rows.Count > 0)
                             {
@@ -1424,7 +1424,7 @@ namespace seltalor.Inventory
                         // The grid always keeps at least one line to type into.
                         if (mcolGoodsChose.Count == 0)
                         {
-                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, txtTotalRows: txtTotalRows);
+                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows: txtTotalRows);
                         }
 
                         sysFun.UpdateAllRowNo(mcolGoodsChose);
@@ -2270,11 +2270,11 @@ namespace seltalor.Inventory
 
                 if (blnUseOldDataWhenPrint)
                 {
-                    await ExcelHelper.PrintDoc(350, mcolGoodsOriginal, mstrID, intPrintType, strDocNo: strDocNo);
+                    await ExcelHelper.PrintDoc(350, mcolGoodsOriginal, mstrID, intPrintType, null, strDocNo: strDocNo);
                 }
                 else
                 {
-                    await ExcelHelper.PrintDoc(350, mcolGoodsChose, mstrID, intPrintType, strDocNo: strDocNo);
+                    await ExcelHelper.PrintDoc(350, mcolGoodsChose, mstrID, intPrintType, null, strDocNo: strDocNo);
                 }
 
             }
@@ -2775,7 +2775,7 @@ namespace seltalor.Inventory
         /// </summary>
         private void imgAdd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, txtTotalRows: txtTotalRows, strSelectedColumn: "txtQty", strQty: "1");
+            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, 3, txtTotalRows: txtTotalRows, strTextBoxName: "txtQty", strQty: "1");
         }
 
         /// <summary>
@@ -2903,7 +2903,7 @@ namespace seltalor.Inventory
                         if (!blnReplaceOldData && mcolGoodsChose[mcolGoodsChose.Count - 1].GoodsID != null)
                         {
                             intIndexGoodsSearch = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSN.ToString());
-                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, txtTotalRows: txtTotalRows);
+                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows: txtTotalRows);
                             sysFun.FocusTextBoxOnGrid(grd,intIndexGoodsSearch, "txtQty");
                         }
                         else

@@ -77,7 +77,7 @@ namespace seltalor.Inventory {
             try {
                 // Sets the start to the 1st of the month three months back. On the 17th, AddDays(1
                 // - 17) moves back 16 days to the 1st. Time of day is kept from Now.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
 
                 // Page size is stored per user under message id 351, and defaults to 10 when
                 // nothing is stored.

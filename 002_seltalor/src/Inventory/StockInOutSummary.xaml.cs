@@ -384,7 +384,7 @@ namespace seltalor.Inventory
                 // Exports the whole result set, not only the current page, together with the
                 // totals exactly as they appear in the text boxes. The progress bar is hidden only
                 // when the export reports success.
-                if (await ExcelHelper.ExportStockInOutSummaryReport(this, mDataTable, strDateFrom, strDateTo, strWarehouseName, txtTotalBeginingQTY.Text, txtTotalPIQTY.Text, txtTotalPRQTY.Text, txtTotalSBQTY.Text, txtTotalSRQTY.Text, txtTotalISIQTY.Text, txtTotalISOQTY.Text, txtTotalTransInQTY.Text, txtTotalTransOutQTY.Text, txtTotalCountQTY.Text, txtTotalBalanceQTY.Text, txtTotalBeginingCost.Text, txtTotalPICost.Text, txtTotalPRCost.Text, txtTotalSBCost.Text, txtTotalSRCost.Text, txtTotalISICost.Text, txtTotalISOCost.Text, txtTotalTransInCost.Text, txtTotalTransOutCost.Text, txtTotalCountCost.Text, txtTotalBalanceCost.Text))
+                if (await ExcelHelper.ExportStockInOutSummaryExcel(strDateFrom, strDateTo, this, mDataTable, strWarehouseName, txtTotalBeginingQTY.Text, txtTotalPIQTY.Text, txtTotalPRQTY.Text, txtTotalSBQTY.Text, txtTotalSRQTY.Text, txtTotalISIQTY.Text, txtTotalISOQTY.Text, txtTotalTransInQTY.Text, txtTotalTransOutQTY.Text, txtTotalCountQTY.Text, txtTotalBalanceQTY.Text, txtTotalBeginingCost.Text, txtTotalPICost.Text, txtTotalPRCost.Text, txtTotalSBCost.Text, txtTotalSRCost.Text, txtTotalISICost.Text, txtTotalISOCost.Text, txtTotalTransInCost.Text, txtTotalTransOutCost.Text, txtTotalCountCost.Text, txtTotalBalanceCost.Text))
                 {
                     SetProgressBarVisible(false);
                 }
@@ -834,12 +834,12 @@ namespace seltalor.Inventory
                     switch (i)
                     {
                         case 7:
-                            // Rows below zero count as transfer in and rows above zero as transfer
+                            // Rows above zero count as transfer in and rows below zero as transfer
                             // out. Rows with zero quantity fall into neither.
-                            sql += " and stock_io.qty_small_unit<0 ";
+                            sql += " and stock_io.qty_small_unit>0 ";
                             break;
                         case 8:
-                            sql += " and stock_io.qty_small_unit>0 ";
+                            sql += " and stock_io.qty_small_unit<0 ";
                             break;
                     }
                     sql += " group by goods_id ";

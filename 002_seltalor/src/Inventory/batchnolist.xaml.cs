@@ -637,10 +637,8 @@ namespace seltalor.Inventory
 
 
 
-                    // Big-unit text is computed only for rows on the page being shown.
-                    // updated_big_unit marks a row as done, so revisiting a page skips it. Rows on
-                    // pages never shown keep the empty placeholder in mDataTable, and that table
-                    // is what gets exported.
+                    // Big-unit text is computed for every row, since export writes the whole
+                    // mDataTable. updated_big_unit marks a row as done, so later calls skip it.
                     if (gVar.SysPara.EnabledDoubleUnits)
                     {
                         string strGoodsID;
@@ -650,7 +648,7 @@ namespace seltalor.Inventory
                         int intInventoryOfBigUnit;
                         string strUnit;
 
-                        for (int i = intFirstRow; i <= intLastRow; i++)
+                        for (int i = 0; i < mDataTable.Rows.Count; i++)
                         {
                             strGoodsID = mDataTable.Rows[i]["goods_id"].ToString();
                             if (int.Parse(mDataTable.Rows[i]["enabled_double_units"].ToString()) == 1 && int.Parse(mDataTable.Rows[i]["updated_big_unit"].ToString()) == 0)

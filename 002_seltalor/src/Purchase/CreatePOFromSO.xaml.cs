@@ -295,9 +295,9 @@ namespace seltalor.Purchase
                     await sysFun.cboLoadBrand(this.cboBrand);
                 }
 
-                // Start of the default range. On the 15th, AddMonths(-1) keeps day 15 and
-                // AddDays(1 - 15) steps back 14 days to the 1st of the previous month.
-                this.dateShipFrom.SelectedDate = DateTime.Now.AddMonths(-1).AddDays(1 - DateTime.Now.Day);
+                // Start of the default range. On the 15th, AddDays(1 - 15) steps back 14 days to the
+                // 1st and AddMonths(-1) goes to the 1st of the previous month.
+                this.dateShipFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
                 // The range reaches six months ahead, so lines with future ship dates are listed
                 // by default.
                 this.dateShipTo.SelectedDate = DateTime.Now.AddMonths(6);

@@ -274,8 +274,8 @@ namespace seltalor.Purchase {
 
         /// <summary>
         /// Sets the default filters. Voucher date starts on the first day of the month six months
-        /// back: AddMonths(-6) keeps today's day, then AddDays(1 - Day) moves to day 1, e.g. from
-        /// day 17 it subtracts 16 days. Page size is read per user, with "20" when nothing was
+        /// back: AddDays(1 - Day) moves to day 1, e.g. from day 17 it subtracts 16 days, then
+        /// AddMonths(-6) goes back. Page size is read per user, with "20" when nothing was
         /// saved.
         /// </summary>
         private async Task InitCtrls() {
@@ -290,7 +290,7 @@ namespace seltalor.Purchase {
                 await EmployeeClass.cboLoadEmployee(cboPurchaser, -1, null, true, true, true, false, true, false, false);
 
                 // dp
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(- 6).AddDays(1 - DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(- 6);
 
                 //status
                 cboOrderStatus.ItemsSource = gVar.lstPOStatus;

@@ -389,9 +389,9 @@ namespace seltalor.Purchase
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
 
 
-                // For example, on 15 March this goes back six months to 15 September, then 14 days
-                // to 1 September.
-                dateFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - (double)DateTime.Now.Day);
+                // For example, on 15 March this goes back 14 days to 1 March, then six months to
+                // 1 September.
+                dateFrom.SelectedDate = DateTime.Now.AddDays(1 - (double)DateTime.Now.Day).AddMonths(-6);
 
                 sysFun.LoadPurchaseVoucherType(cboDocType);
                 WarehouseUtil.cboLoadWarehouse(cboWarehouse);

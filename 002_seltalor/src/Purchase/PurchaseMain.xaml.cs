@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using seltalor.Util;
-using seltalor.Master;
 using System.Windows;
 using System.Windows.Input;
 

@@ -15,18 +15,7 @@ namespace seltalor.Purchase
     /// </summary>
     public partial class PurchaseReceipt : UserControl
     {
-        private const int INDEX_TAX_RATE = 12;
-        private const int INDEX_TAX = 13;
-        private const int INDEX_EXPIRATION_DATE = 22;
 
-        private bool mblnIsReturn;        
-        private string mstrPIID=null;        
-        private string mstrPOID = null;
-        private bool mblnExistPayment;        
-        private decimal mdecOrderDeposit;
-        private decimal mdecDepositBalance;
-        private decimal mdecTotalPaid;
-        private int mintIsTaxInclusive;
 
         private async System.Threading.Tasks.Task LoadTotalPaidFromDB(string strPIID)
         {
@@ -243,9 +232,7 @@ namespace seltalor.Purchase
                 MessageBox.Show(ex.Message);
             }
         }
-        private ObservableCollection<GoodsChoseClass> mcolGoodsChose = new ObservableCollection<GoodsChoseClass>();
 
-        private int mintOpType;
         
         private async System.Threading.Tasks.Task<int> SavePI(MySqlTransaction tran, string strCSID, string strBuyerID, string strVoucherDate, string strDesc,
             string strVoucherNo, string strTotalQty, string strTotalAmount, string strTotalDisAmount, string strPayment,

@@ -8,6 +8,7 @@ namespace seltalor.Purchase
 {
     public partial class PurchaseReceipt : UserControl
     {
+#if false // stand-in for the view; PurchaseReceipt.xaml builds it
         #region 界面元素
 
         /// <summary>
@@ -365,6 +366,7 @@ namespace seltalor.Purchase
         }
 
         #endregion
+#endif
 
         #region 业务逻辑方法
 

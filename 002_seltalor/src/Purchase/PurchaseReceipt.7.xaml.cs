@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MySql.Data.MySqlClient;
 using System.Windows.Threading;
 using System.Drawing.Imaging;
 using System.Windows.Media.Animation;

@@ -1,8 +1,6 @@
 using seltalor.Inventory;
-using seltalor.Quotation;
 using seltalor.Settings;
 using seltalor.Util;
-using seltalor.Util.ExtendClass;
 using MySqlConnector;
 using System;
 using System.Collections.ObjectModel;

@@ -323,8 +323,8 @@ namespace seltalor.Purchase
                     gVar.NeedReloadSupplier = await sysFun.NeedReloadCS(false);
                 }
 
-                // For example, 15 Aug moves back 6 months to 15 Feb, then back 14 days to 1 Feb.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
+                // For example, 15 Aug moves back 14 days to 1 Aug, then back 6 months to 1 Feb.
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-6);
 
                 // Page size is read here and written back at 1497 under the ePO id and the
                 // PAGE_SIZE key, with 20 as the default.

@@ -456,7 +456,7 @@ namespace seltalor.Purchase
 
                 if (gVar.SysPara.EnableMCurrencyPurchase)
                 {
-                    await sysFun.cboLoadCurrency(cboCurrency, blnCanEmptySelect: true, null);
+                    await sysFun.cboLoadCurrency(cboCurrency, blnAddVoidItem: true, null);
                 }
 
                 mcolAddr.Clear();

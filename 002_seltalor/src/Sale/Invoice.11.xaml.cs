@@ -1,10 +1,6 @@
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
-using Reporting.Common.Message;
-using Reporting.Common.Util;
-using Reporting.Common.Values;
-using seltalor.Tool;
 using MaterialDesignThemes.Wpf;
 using MySqlConnector;
 using System.Net.Http;

@@ -1,14 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using seltalor.Functions;
-using seltalor.Purchases;
-using seltalor.Classes;
 using System.Printing;
 using System.Windows.Xps.Packaging;
 using System.Windows.Documents.Serialization;
 using System.Windows.Threading;
-using seltalor.Stock;
-using seltalor.Customers;
 
 namespace seltalor.Sale
 {

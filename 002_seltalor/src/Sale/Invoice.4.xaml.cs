@@ -8,8 +8,6 @@ using MySqlConnector;  // MySQL .NET Connector
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
 using static seltalor.Util.BillingValuesClass;
-using jalletia.Util.Exportation.Sale;
-using seltalor.Report;
 using System.Threading.Tasks;
 
 namespace seltalor.Sale

@@ -630,7 +630,7 @@ namespace seltalor.Sale
                     }
                 }
 
-                w.TabIsOpened(msgId).Header = strFormName;
+                w.TabIsOpened(mintMsgID).Header = strFormName;
                 await InitAsync(2, mstrSbid, mblnIsReturn);
             }
             catch (Exception ex)

@@ -6,10 +6,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using seltalor.People;
 using seltalor.Sales;
 using seltalor.Util;
-using seltalor.Warehouse;
 using MySqlConnector;
 
 namespace seltalor.Sale
@@ -195,7 +193,7 @@ namespace seltalor.Sale
                 gVar.gstrCustomerIDLastAdded = null;
                 CustomerSetupWindow oWindow = new CustomerSetupWindow();
                 oWindow.Owner = Window.GetWindow(this);
-                await oWindow.InitAsync();
+                await oWindow.InitAsync(1);
                 oWindow.ShowDialog();
                 if (gVar.NeedReloadCustomerComboBox)
                 {

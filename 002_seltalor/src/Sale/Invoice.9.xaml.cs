@@ -239,7 +239,7 @@ namespace seltalor.Sale {
         }
 
         private async void btnSave_Click(object sender, RoutedEventArgs e) {
-            await Save(sender, true, true);
+            await Save(sender, true, true, false, true);
         }
         #endregion
 
@@ -267,7 +267,7 @@ namespace seltalor.Sale {
         private void DoBackgroudWork() {
             try {
                 var threadDelegate = new ThreadDelegate(async () => {
-                    await InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose);
+                    await InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose, true);
                     mblnIsThreadRunning = false;
                 });
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, threadDelegate);

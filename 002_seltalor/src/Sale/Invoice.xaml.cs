@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MySqlConnector;
-using seltalor.DataSetTmpTableAdapters;
-using seltalor.Front;
 using seltalor.Util;
 
 

@@ -387,12 +387,12 @@ namespace seltalor.Sale
                 // delegate.
                 mDelegateProgressBar = progressBar.SetValue;
                 progressBar.Visibility = Visibility.Collapsed;
-                await EmployeeClass.cboLoadEmployee(cboPayee, 13, "EMPLOYEE", blnAllowNull: true, blnWithIDFirst: true, blnWithAdmin: true, blnWithCustomer: false, blnWithSupplier: false, blnIsValid: false, blnWithEmployee: true);
+                await EmployeeClass.cboLoadEmployee(cboPayee, 13, "EMPLOYEE", blnOnlyLoadOnJob: false, blnAddVoidItem: true);
                 string strSQL2 = "select row_id  from employee where owner_id=" + gVar.gstrOwnerID + " and fullname=@fullname";
                 // The payee defaults to the employee of this owner whose full name equals the
                 // logged-in user's full name.
                 cboPayee.SelectedValue = await MySqlUtil.GetSingleValueAsync(strSQL2, null, null, new MySqlParameter("@fullname", gVar.gUser.Fullname));
-                await PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, 13, "PAYMENT_MODE", blnAllowNull: false);
+                await PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, 13, "PAYMENT_MODE", blnAddEmptyItem: false);
             }
             catch (Exception e)
             {
@@ -634,7 +634,7 @@ namespace seltalor.Sale
                     }
                     if (gVar.NeedRefreshDeliveryMethods_Picking)
                     {
-                        await sysFun.LoadDeliveryWay(13, cboDeliveryWay, blnNeedAll: true, blnWithRefresh: true);
+                        await sysFun.LoadDeliveryWay(13, cboDeliveryWay, blnAddVoidItem: true, blnRefershData: true);
                         gVar.NeedRefreshDeliveryMethods_Picking = false;
                     }
                 }
@@ -766,7 +766,7 @@ namespace seltalor.Sale
                 }
                 // The whole mDataTable is passed along with the totals. The ticked/unticked state
                 // travels in its is_checked column.
-                bool blnSuccess = await ExcelHelper.PrintPicking(this, intPrintType, mDataTable, strStartDate, strEndDate, strRoute, strLicensePlateNo, txtTotalChecked.Text, txtTotalQty.Text, txtTotalAmount.Text, strDocFullPath);
+                bool blnSuccess = await ExcelHelper.PrintPicking(intPrintType, strDocFullPath, this, strStartDate, strEndDate, strLicensePlateNo, strRoute, txtTotalChecked.Text, mDataTable, txtTotalQty.Text, txtTotalAmount.Text);
                 // A successful print with the last search filtered to status 0 marks the ticked
                 // bills picked. This happens without a confirmation dialog or a success message.
                 if (blnSuccess && intPrintType == 1 && mintStatusID == 0)
@@ -1029,7 +1029,7 @@ namespace seltalor.Sale
                                         intTotalCount++;
                                         // Each receipt gets its own document number, fetched
                                         // inside the same transaction.
-                                        string voucherNO = await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, dateReceivePayment.SelectedDate.Value, 20, blnUseAlertingMsg: false);
+                                        string voucherNO = await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, dateReceivePayment.SelectedDate.Value, 20);
                                         string strCustomerID = mDataTable.Rows[intI]["customer_id"].ToString();
                                         decimal decTotalAmountAfterDiscount = decimal.Parse(mDataTable.Rows[intI]["total_amount_after_discount_new"].ToString());
                                         decimal decAmountReceived = decimal.Parse(mDataTable.Rows[intI]["amount_received"].ToString());

@@ -229,9 +229,9 @@ namespace seltalor.Sale
 				}
 
 				//blnReloadData refers to if user clicks refresh menu item.
-				if (await sysFun.LoadCSToCollectionFromDB(blnResetSelectedValue: true, blnReloadData: blnReloadData) == true)
+				if (await sysFun.LoadCSToCollectionFromDB(blnIsCustomer: true, blnReloadData: blnReloadData) == true)
 				{
-					sysFun.CopyCSFromGlobal(cboCustomer, ref mcolCustomers,isCustomer:true,isSupplier:false,isShowBlankItem:false,isClearTextWhenFoundOnlyOneMatch:true);
+					sysFun.CopyCSFromGlobal(cboCustomer, ref mcolCustomers,blnIsCustomer:true,blnShowReserved:false,blnOnlyForExclusivePrice:false,blnAddEmptyItem:false);
 					gVar.NeedRefreshCustomer_QtnList = false;
 				}
 			}

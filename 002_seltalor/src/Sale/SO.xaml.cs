@@ -622,7 +622,7 @@ namespace seltalor.Sale
                 }
                 GoodsFolder.SelectGoodsWindow oWindow = new GoodsFolder.SelectGoodsWindow();
                 oWindow.Owner = Window.GetWindow(this) as MainWindow;
-                await oWindow.InitAsync(this, intOpType: 3, intCurrentRowQty, strKeywords);
+                await oWindow.InitAsync(this, msgId: 3, intCurrentRowQty, strKeywords);
                 oWindow.ShowDialog();
                 if (mblnNeedToRefreshTotalQTY)
                 {
@@ -870,7 +870,7 @@ namespace seltalor.Sale
                         if (mcolGoodsChose.Count == 0)
                         {
                             // The grid always keeps at least the blank entry row.
-                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, intIsTaxInclusive: 1);
+                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, intTotoalToAdd: 1);
                         }
                         //===============================================
                         sysFun.UpdateAllRowNo(mcolGoodsChose);
@@ -957,7 +957,7 @@ namespace seltalor.Sale
 
         private void imgAdd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            sysFun.InsertRow(grd, mcolGoodsChose, ((Image)sender).Tag.ToString(),ref mintSN,intIsTaxInclusive: 1, "txtQty", txtTotalRows, "1");            
+            sysFun.InsertRow(grd, mcolGoodsChose, ((Image)sender).Tag.ToString(),ref mintSN,intDocCategory: 1, "txtQty", txtTotalRows, "1");            
         }
         private void imgViewPriceHistory_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
@@ -1598,7 +1598,7 @@ namespace seltalor.Sale
                                     txtCustomField5.Text = dr["custom_field5"].ToString();
                                 }
                                 //=========================================================
-                                CurrencyClass.SetCurrencyOfDocByDr(intOpType:3, dr, moCSCurreny);
+                                CurrencyClass.SetCurrencyOfDocByDr(msgId:3, dr, moCSCurreny);
                             }
                         }
                     }
@@ -2902,7 +2902,7 @@ namespace seltalor.Sale
                                 if (blnContinue && await SaveOrderDetail(tran, strCustomerID, soid, strVoucherNo,intCurrencyID,strExRate))
                                 {
                                     //DepPayment
-                                    if (await sysFun.SaveSalesPayment(intDocType:3, mintOpType, tran , soid, strCustomerID,
+                                    if (await sysFun.SaveSalesPayment(msgId:3, mintOpType, tran , soid, strCustomerID,
                                         dateVoucher.SelectedDate.Value, strVoucherDate, strVoucherNo, decDeposit, strPaymentModeID,
                                         strPayeeID, 23, soid, soid, intCurrencyID, strExRate, decDeposit, decimal.Zero, false) >= 0)
                                     {
@@ -3832,7 +3832,7 @@ namespace seltalor.Sale
                 SetOldCustomerID();
                 if (mcolGoodsChose.Count == 0)
                 {
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, intIsTaxInclusive: 1);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, intTotoalToAdd: 1);
                 }
             }
             catch (Exception ex)
@@ -3855,7 +3855,7 @@ namespace seltalor.Sale
                 {
                     if (blnLoadDefaultCSCurrency)
                     {
-                        CurrencyClass.GetCSCurrencyFromComboBox(intOpType: 1, cboCustomer, ref moCSCurreny);
+                        CurrencyClass.GetCSCurrencyFromComboBox(intDocCategory: 1, cboCustomer, ref moCSCurreny);
                     }
                     // No currency came from the combo, or none was requested, so the customer's
                     // currency is read from the database. A null result means that currency was
@@ -4071,7 +4071,7 @@ namespace seltalor.Sale
                 ClearData();
                 dateVoucher.SelectedDate = DateTime.Now;
                 int intOpType = 3; //销售订单
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, intOpType, intWindowType: 1);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, intOpType, intOpType: 1);
             }
             catch (Exception ex)
             { MessageBox.Show(ex.Message); }

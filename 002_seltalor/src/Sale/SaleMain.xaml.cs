@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using seltalor.Base;
 using seltalor.Util;
 namespace seltalor.Sale
 {
@@ -313,7 +312,7 @@ namespace seltalor.Sale
             try
             {
                 MainWindow win = (MainWindow)Window.GetWindow(this);
-                win.OpenTab(sender, e, 250, 250);
+                win.OpenTab(sender, e, 250, 1);
             }
             catch (Exception ex)
             {

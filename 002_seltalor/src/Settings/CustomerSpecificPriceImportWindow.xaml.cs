@@ -98,7 +98,7 @@ namespace seltalor.Settings
                 // invokes it.
                 mDelegateProgressBar = new UpdateProgressBarDelegate(progressBar.SetValue);
                 ShowProgressBar(1);
-                if (await ExcelHelper.ImportCustomerSpecificPrice(strFilePath))
+                if (await ExcelHelper.ImportCustomerSpecificPriceFromExcelAsync(strFilePath))
                 {
                     ShowProgressBar(100);                    
                     // The exclusive price data is flagged for refresh only after a successful

@@ -286,7 +286,7 @@ namespace seltalor.Settings
                 // The folder path is the local directory joined directly to the template folder
                 // name. Process.Start opens it in the shell, and any failure is shown as a
                 // message.
-                System.Diagnostics.Process.Start(Util.sysFun.GetLocalDir() + Util.ExcelHelper.GetPrintTemplateFolderName());
+                System.Diagnostics.Process.Start(Util.sysFun.GetLocalDir() + Util.ExcelHelper.GetPrintTemplateFolderName(true));
             }
             catch (Exception ex)
             {

@@ -1,7 +1,5 @@
-using seltalor.MyClass;
 using seltalor.Purchase;
 using seltalor.Sales;
-using seltalor.Src;
 using MaterialDesignThemes.Wpf;
 using Microsoft.VisualBasic;
 using System.Data;

@@ -6,7 +6,6 @@ using System.Management;
 using System.Windows;
 using System.Windows.Controls;
 using AutoUpdaterDotNET;
-using seltalor.Win.Sale;
 using MySqlConnector;
 using System.Threading.Tasks;
 

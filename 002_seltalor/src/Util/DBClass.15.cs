@@ -6,11 +6,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using seltalor.Model;
 using System.Drawing.Printing;
-using seltalor.Wizard;
-using seltalor.Listing;
-using seltalor.ViewModel;
-using seltalor.Export;
-using seltalor.GridDataExport;
 using System.Net.Mail;
 
 namespace seltalor.Util

@@ -5,7 +5,6 @@ using MySqlConnector;
 using System.Windows;
 using System.Windows.Controls;
 using System.Runtime.CompilerServices;
-using seltalor.Controls;
 using MaterialDesignThemes.Wpf;
 using System.Windows.Threading;
 using System.Security.Cryptography;

@@ -6,9 +6,6 @@ using System.Printing;
 using System.Windows.Controls;
 using System.Resources;
 using System.Threading.Tasks;
-using seltalor.BLL;
-using seltalor.Classes;
-using seltalor.UC;
 using MySqlConnector;
 using System.Management;
 

@@ -6,7 +6,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
-using seltalor.Util.Excel;
+using seltalor.Util.ExcelPerf;
 using ZXing;
 
 namespace seltalor.Util
@@ -582,6 +582,8 @@ namespace seltalor.Util
         /// </summary>
         public static async Task<bool> PrintDoc(int msgId, ObservableCollection<GoodsChoseClass> colGoodsChose, string strDocID, int intPrintType, CurrencyClass moCSCurreny, string strDocNo = null, string strCodeToFind = "[goods_name]", ObservableCollection<StatementItemClass> colStatementItems = null, StatementClass oStatementInfo = null, CurrencyClass moCurrencyFreight = null)
         {
+            return await ExcelPreOrPrintAsync(msgId, intPrintType, strDocNo, strCodeToFind, colStatementItems, oStatementInfo, colGoodsChose, moCSCurreny, strDocID, moCurrencyFreight);
+#if OUT_OF_BUILD // fills the fields through handleDocFields, which exists nowhere; ExcelPreOrPrintAsync (ExcelHelper.39.cs) does the whole job
             // Fills the first sheet of a template copy with the document fields and prints one
             // copy. Excel is always closed in the finally block whatever the print type, and any
             // exception is shown and returns false.
@@ -659,6 +661,7 @@ namespace seltalor.Util
                     KillProcess(oXL);
                 }
             }
+#endif
         }
     }
 }

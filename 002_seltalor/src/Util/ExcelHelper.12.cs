@@ -34,7 +34,7 @@ namespace seltalor.Util
                 //Get printer name from setting
                 strPrinterName = gFun.GetPrinterNameFromSetting(msgId);
                 //打开Excel进行打印
-                result = await ExcelHelper.RenderPaymentDataToExcelFromTemplateToPrinter(msgId, intPrintType, oPayment, strPrinterName, moCSCurreny);
+                result = await ExcelHelper.HandlePrint(msgId, intPrintType, oPayment, moCSCurreny);
             }
             catch (Exception ex) { MessageBox.Show(ex.Message); }
             //Function finished
@@ -91,14 +91,14 @@ namespace seltalor.Util
         /// <param name="intPrintType">The print type,1=Autmatic Print,2=Print preview,3=leave Excel open only</param>
         /// <param name="intCopies">number of copies for printing </param>
         /// <returns>Handle result</returns>
-        private static bool HandlePrint(Microsoft.Office.Interop.Excel.Application oExcel, Microsoft.Office.Interop.Excel.Worksheet oSheet, Microsoft.Office.Interop.Excel.Workbook oWorkbook, int msgId, int intPrintType, int intCopies = 1, seltalor.Util.Excel.ExcelState state = null)
+        private static bool HandlePrint(Microsoft.Office.Interop.Excel.Application oExcel, Microsoft.Office.Interop.Excel.Worksheet oSheet, Microsoft.Office.Interop.Excel.Workbook oWorkbook, int msgId, int intPrintType, int intCopies = 1, seltalor.Util.ExcelPerf.ExcelState state = null)
         {
             //Initial variable
             bool blnHandleResult = false;
             try
             {
                 // Fast mode is ended before Excel is shown or printed, for every print type.
-                seltalor.Util.Excel.ExcelPerformanceHelper.EndFastMode(oExcel, state);
+                seltalor.Util.ExcelPerf.ExcelPerformanceHelper.EndFastMode(oExcel, state);
                 //Print Excel accordingly
                 switch (intPrintType)
                 {

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.TextFormatting;
-using seltalor.Views;
 using Microsoft.Office.Interop.Excel;
 using MySqlConnector;
 using Microsoft.Win32;
@@ -169,6 +168,7 @@ namespace seltalor.Util
             return strResult;
         }
 
+#if OUT_OF_BUILD // bodies written for another schema (tables grp/category/supplier, gVar.ConstStr); the templates use PrepareValidationForSales/Purchase in ExcelHelper.40.cs
         //handle customer template
         private static async void HandleCustomerTemplate(Worksheet oSheet, bool blnIsExport = false)
         {
@@ -334,6 +334,7 @@ namespace seltalor.Util
             }
             
         }
+#endif
 
         //get data source of price type for validation
         private static string GetDataSourceOfPriceTypeForValidation()
@@ -511,14 +512,14 @@ namespace seltalor.Util
                     //customer template
                     case gVar.INDEX_CUSTOMER:
                         ExcelTranslateClass.TranslateImportCustomer(xlWorkSheet, true, 0);
-                        HandleCustomerTemplate(xlWorkSheet);
+                        PrepareValidationForSales(xlWorkSheet, false);
                         intColNoToDeleteAfter = 9;
                         break;
 
                     //supplier template
                     case gVar.INDEX_SUPPLIER:
                         ExcelTranslateClass.TranslateImportSupplier(xlWorkSheet, true, 0);
-                        HandleSupplierTemplate(xlWorkSheet);
+                        PrepareValidationForPurchase(xlWorkSheet, false);
                         intColNoToDeleteAfter = 9;
                         break;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Office.Interop.Excel;
-using seltalor.Gui;
 
 namespace seltalor.Util
 {

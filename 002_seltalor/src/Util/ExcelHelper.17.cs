@@ -38,7 +38,7 @@ namespace seltalor.Util
 
                 // Overwrites any existing file at the chosen path with a fresh copy of the
                 // template.
-                File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false, PrintType.DataNormal) + "\\purchase_details.xlsx", strSaveFileName, true);
+                File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false) + "\\purchase_details.xlsx", strSaveFileName, true);
                 excelApp = new Microsoft.Office.Interop.Excel.Application();
                 workBook = excelApp.Workbooks.Open(strSaveFileName);
                 workSheet = workBook.Sheets[1];

@@ -5,9 +5,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using Excel = Microsoft.Office.Interop.Excel;
-using Office = Microsoft.Office.Core;
 using MySqlConnector;
-using seltalor.DAO;
 using seltalor.Model;
 using System.Linq.Expressions;
 using static seltalor.Util.gFun;
@@ -49,7 +47,7 @@ namespace seltalor.Util
 
                 // The template is copied over the chosen path with overwrite on, so an existing
                 // file of that name is replaced. The template folder depends on the report type.
-                System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + gFun.GetPrintTemplateFolderName(false, ReportTypeMgtDAO.Value.ReportType.SalesDetails) + "\\sales_details.xlsx", strPath, true);
+                System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false) + "\\sales_details.xlsx", strPath, true);
 
                 oXL = new Excel.Application();
                 oWB = oXL.Workbooks.Open(strPath);

@@ -101,6 +101,8 @@ namespace seltalor.Util
         }
 
 
+        private static bool bln1AllRows;
+
         /// <summary>
         /// Reads stock count adjustments from the first sheet of a "V2.5" template. The goods code
         /// comes from column 2 and the actual quantity from column 9, starting at sheet row 5. Rows
@@ -233,6 +235,7 @@ namespace seltalor.Util
             }
             return lstInventoryAdjustment;
         }
+#if OUT_OF_BUILD // body written for another schema (Global.*, GoodsImageBLL, marker "V2.1"); the goods import is ReadGoodsDataFromExcelAsync in ExcelHelper.36.cs
         /// <summary>
         /// Reads goods rows from the first sheet of a "V2.1" template into GoodsExcel objects,
         /// checking each row, optionally importing pictures, and reporting progress. Returns null
@@ -912,6 +915,7 @@ namespace seltalor.Util
             }
             return lstGoods;
         }
+#endif
         /// <summary>
         /// The listed document types return false, and GetPrintTemplateFolderName then picks
         /// "CustomTemplate" for them. Every other id, including InventoryCount and the default -1,

@@ -9,7 +9,6 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using MySqlConnector;
 using System.Windows.Input;
-using seltalor.Common;
 using seltalor.Finance;
 
 namespace seltalor.Util

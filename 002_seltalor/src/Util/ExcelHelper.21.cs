@@ -8,7 +8,6 @@ using Microsoft.Office.Interop.Excel;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
-using seltalor.Data;
 using seltalor.Class;
 using _Excel = Microsoft.Office.Interop.Excel;
 

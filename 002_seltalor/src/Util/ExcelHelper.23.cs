@@ -11,11 +11,8 @@ using NPOI.HSSF.UserModel;
 using NPOI.XSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.Util;
-using seltalor.Base;
-using jalletia_shop;
 using seltalor.Sales;
 using System.Windows.Controls;
-using seltalor.Stock;
 using MySqlConnector;
 using Excel2 = Microsoft.Office.Interop.Excel;
 
@@ -314,7 +311,7 @@ namespace seltalor.Util
 
                 sheet.Cells[myRowStart - 1, 5].value = gFun.ReadTextFromLanguage("10782");
 
-                HandleCustomerTemplate(sheet, true);
+                PrepareValidationForSales(sheet, true);
                 oUC.ShowProgressBar(15);
 
                 num = 0;

@@ -1,6 +1,3 @@
-using seltalor.Bll;
-using seltalor.Dal;
-using seltalor.View;
 using seltalor.Purchase;
 using MySqlConnector;
 using System;
@@ -52,7 +49,7 @@ namespace seltalor.Util
 
                 // The overwrite flag replaces any existing file at the chosen path with a fresh
                 // copy of the template, so earlier content there is lost.
-                File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\" + strTemplateFileName, strSavePath, true);
+                File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false) + "\\" + strTemplateFileName, strSavePath, true);
 
 
                 oExcel = new Excel.Application();
@@ -87,7 +84,7 @@ namespace seltalor.Util
                 #region handle for the template
 
                 // Template handling is counted as the first 15 percent of the progress bar.
-                HandleSupplierTemplate(oSheet, true);
+                PrepareValidationForPurchase(oSheet, true);
                 oUC.ShowProgressBar(15);
 
                 #endregion
@@ -608,7 +605,7 @@ namespace seltalor.Util
                     return false;
                 }
 
-                File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\" + strTemplateFileName, strSavePath, true);
+                File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false) + "\\" + strTemplateFileName, strSavePath, true);
 
 
                 // Warehouses must be loaded before any column position is computed, because every
@@ -903,7 +900,7 @@ namespace seltalor.Util
 
                     intEnabledInventoryAlertOfCurGoods = Convert.ToInt32(dataTable.Rows[i]["enabled_inventory_alert"]);
                     intTrackInventory = Convert.ToInt32(dataTable.Rows[i]["track_inventory"]);
-                    GetInitialDataForGoodsExport(objData, intIndex, colWarehouse, dataTable.Rows[i]["initial_combanation"].ToString(),
+                    GetInitialDataForGoodsExport(objData, intIndex, colWarehouse, dataTable.Rows[i]["initial_combination"].ToString(),
                         dataTable.Rows[i]["goods_id"].ToString(), intEnabledInventoryAlertOfCurGoods, intTrackInventory);
 
                     // Supplier and cost fields start after the 41 fixed columns and the warehouse

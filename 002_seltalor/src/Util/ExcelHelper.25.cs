@@ -334,7 +334,7 @@ namespace seltalor.Util
 
                 // The total row sits right under the last data row. With 10 rows the data fills 7
                 // to 16 and the total goes on row 17.
-                SetRowBold(myWorkSheet, intRowNetProfit);
+                SetRowBold(myWorkSheet, intRowNetProfit, true);
                 myWorkSheet.Cells[intRowNetProfit, 2].Value2 = gFun.ReadTextFromLanguage("10609");
                 // The total is written as the caller's preformatted text, not recalculated from
                 // the rows.

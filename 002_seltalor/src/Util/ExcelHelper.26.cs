@@ -5,7 +5,6 @@ using System.Windows;
 using MySqlConnector;
 
 using Excel = Microsoft.Office.Interop.Excel;
-using seltalor.localResource;
 
 namespace seltalor.Util
 {
@@ -565,7 +564,7 @@ namespace seltalor.Util
 
                 // The template overwrites any existing file at the chosen path.
                 File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\Template\"
-                   + GetPrintTemplateFolderName(false, (int)printTemplate.AccountsReceivablePayable) + @"\"
+                   + GetPrintTemplateFolderName(false) + @"\"
                    + strTemplateFileName, strFilePath, true);
 
                 xlApp = new Excel.Application();

@@ -43,7 +43,7 @@ namespace seltalor.Util
 
                 // Passing true overwrites any existing file at the chosen path with a fresh copy
                 // of the template.
-                File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName() +  "\\qtn_list.xlsx", strFileName, true);
+                File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false) +  "\\qtn_list.xlsx", strFileName, true);
 
                 xlApp = new Excel.Application();
                 xlWorkBook = xlApp.Workbooks.Open(strFileName, missValue, missValue, missValue, missValue, missValue,

@@ -16,35 +16,6 @@ namespace seltalor.Util
     partial class ExcelHelper
     {
         /// <summary>
-        /// These positions double as columns of the sales-order export below: used directly as
-        /// 0-based indexes into its data array, and one higher as 1-based sheet columns, because
-        /// the array is written from sheet column 1. Renumbering them moves both the data and the
-        /// visibility toggles.
-        /// </summary>
-        public const int INDEX_WHOLESALE_PRICE_GOODS_IMPORT = 19;
-        public const int INDEX_CUSTOM_PRICE1_GOODS_IMPORT = 20;
-        public const int INDEX_CUSTOM_PRICE2_GOODS_IMPORT = 21;
-        public const int INDEX_CUSTOM_PRICE3_GOODS_IMPORT = 22;
-        public const int INDEX_CUSTOM_PRICE4_GOODS_IMPORT = 23;
-        public const int INDEX_CUSTOM_PRICE5_GOODS_IMPORT = 24;
-        public const int INDEX_LIMIT_PRICE_GOODS_IMPORT = 25;
-        public const int INDEX_RETAIL_PRICE_LU_GOODS_IMPORT = 26;
-        public const int INDEX_WHOLESALE_PRICE_LU_GOODS_IMPORT = 27;
-        public const int INDEX_CUSTOM_PRICE1_LU_GOODS_IMPORT = 28;
-        public const int INDEX_CUSTOM_PRICE2_LU_GOODS_IMPORT = 29;
-        public const int INDEX_CUSTOM_PRICE3_LU_GOODS_IMPORT = 30;
-        public const int INDEX_CUSTOM_PRICE4_LU_GOODS_IMPORT = 31;
-        public const int INDEX_CUSTOM_PRICE5_LU_GOODS_IMPORT = 32;
-        public const int INDEX_LIMIT_PRICE_LU_GOODS_IMPORT = 33;
-        public const int INDEX_REMARK_GOODS_IMPORT = 34;
-
-        /// <summary>
-        /// The export uses this as its column count: 35 columns, array indexes 0..34, so
-        /// INDEX_REMARK_GOODS_IMPORT (34) is the last one written.
-        /// </summary>
-        public const int INDEX_ENABLE_BATCH_NO = 35;
-
-        /// <summary>
         /// Returns true only after the workbook is saved and Excel is made visible. It returns
         /// false if the user cancels the file dialog or any step throws; a thrown error is shown in
         /// a message box.
@@ -74,7 +45,7 @@ namespace seltalor.Util
 
                 // Overwrites the chosen path with a fresh copy of the template, so any file
                 // already there is replaced.
-                System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\so_list.xlsx", strExcelFileName, true);
+                System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false) + "\\so_list.xlsx", strExcelFileName, true);
 
                 //Create COM Objects
                 exlApp = new Excel.Application();

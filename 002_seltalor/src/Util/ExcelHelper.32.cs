@@ -1,5 +1,4 @@
 using seltalor.Model;
-using seltalor.Printing;
 using NPOI.HSSF.Util;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -45,7 +44,7 @@ namespace seltalor.Util
 
                 //Copy File
                 string filename1 = System.AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\"
-                    + GetPrintTemplateFolderName() + "\\po_list.xlsx";
+                    + GetPrintTemplateFolderName(false) + "\\po_list.xlsx";
 
                 // The template is copied rather than opened, so it is never modified. An existing
                 // file at the chosen path is overwritten.

@@ -4,21 +4,13 @@ using System.Data;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
-using seltalor.Customization.FastReportEx;
-using seltalor.Finishing;
 using seltalor.Model;
 using seltalor.Purchase;
-using seltalor.Purchase.PurchaseReceipt;
-using seltalor.Report.SubWindow;
-using seltalor.Report.UserControls;
-using seltalor.SubWindow;
-using seltalor.UC;
 using seltalor.Util;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Path = System.IO.Path;
-using Row = Microsoft.Office.Interop.Excel.Row;
 using Workbook = Microsoft.Office.Interop.Excel.Workbook;
 
 namespace seltalor.Util
@@ -160,7 +152,7 @@ namespace seltalor.Util
                 i = startRow + enumRowCount;
                 // The totals row sits directly below the last data row. For example, 3 receipts
                 // fill rows 7–9, so totals go on row 10.
-                SetRowBold(excelAppWorkSheet, i);
+                SetRowBold(excelAppWorkSheet, i, true);
                 excelAppWorkSheet.Cells[i, 8].Value2 = gFun.ReadTextFromLanguage("10131");
                 HorizontalAlignment(excelAppWorkSheet, i, 8, 3);
 

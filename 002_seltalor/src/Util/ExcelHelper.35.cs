@@ -6,7 +6,6 @@ using System.Linq;
 using System.Management;
 using System.Reflection;
 using System.Windows;
-using static seltalor.Util.DebugHelper;
 
 namespace seltalor.Util
 {

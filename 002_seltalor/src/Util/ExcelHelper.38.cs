@@ -1,5 +1,3 @@
-using seltalor.Main;
-using seltalor.Setting;
 using seltalor.Util;
 using MySqlConnector;
 using NPOI.HSSF.Util;

@@ -1,12 +1,11 @@
 using seltalor;
-using seltalor.Util.Excel;
+using seltalor.Util.ExcelPerf;
 using Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Reflection;
 using System.Threading.Tasks;
-using static DBA.CRUD;
 
 namespace seltalor.Util
 {
@@ -79,7 +78,7 @@ namespace seltalor.Util
                 if (strFilePath == null) return false;
                 oXL = new Microsoft.Office.Interop.Excel.Application();
                 // Correct way to set Excel into batch mode for writing
-                excelState =  seltalor.Util.Excel.ExcelPerformanceHelper.BeginFastMode(oXL);
+                excelState =  seltalor.Util.ExcelPerf.ExcelPerformanceHelper.BeginFastMode(oXL);
                 oWB = oXL.Workbooks.Open(strFilePath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                     Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
@@ -296,7 +295,7 @@ namespace seltalor.Util
             }
             finally
             {
-                 seltalor.Util.Excel.ExcelPerformanceHelper.EndFastMode(oXL, excelState);
+                 seltalor.Util.ExcelPerf.ExcelPerformanceHelper.EndFastMode(oXL, excelState);
                 // Excel is closed after printing or on any failure. After a successful export it
                 // is left running.
                 if (intPrintType == (int)MgcPrt.PRT_PRINTER || !blReturn)

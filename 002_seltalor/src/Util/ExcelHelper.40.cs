@@ -1,4 +1,4 @@
-using seltalor.Util.Excel;
+using seltalor.Util.ExcelPerf;
 using seltalor.Util;
 using Microsoft.Office.Interop.Excel;
 using System;

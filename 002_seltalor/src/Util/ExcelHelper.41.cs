@@ -1,13 +1,5 @@
-using seltalor.Accounting;
-using seltalor.ApplicationCore;
-using seltalor.Controls;
-using seltalor.Helpers;
 using seltalor.Model;
-using seltalor.net.mailclient;
-using seltalor.Project;
-using seltalor.Warehouse;
 using MaterialDesignThemes.Wpf;
-using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using MySqlConnector;
 using System;

@@ -16,12 +16,7 @@ using Window = System.Windows.Window;
 using NPOI.SS.Formula.Functions;
 using seltalor.GoodsFolder;
 using System.Linq;
-using MaterialDesignColors;
-using seltalor.WarehouseFolder;
 using System.Collections.ObjectModel;
-using seltalor.ExportTemplate;
-using seltalor.PrintTemplate.Scripts;
-using static seltalor.Util.Constans;
 
 namespace seltalor.Util
 {

@@ -1,7 +1,4 @@
-using seltalor.Model.Models;
 using seltalor.Sale;
-using seltalor.Util.Reader;
-using seltalor.Util.Sale;
 using MaterialDesignThemes.Wpf;
 using MySqlConnector;
 using NPOI.HSSF.Util;
@@ -127,6 +124,7 @@ namespace seltalor.Util
             return (tempCheckResult, blnIsSmallUnit);
         }
 
+#if OUT_OF_BUILD // body written for another schema (ExcelReader, tables customer/goods_unit/cs_specific_price); the import is ImportCustomerSpecificPriceFromExcelAsync in ExcelHelper.37.cs
         /// <summary>
         /// Imports sheet 0 in a single transaction. Returns false on a template error, a bad row or
         /// an exception, and true on success or when there was nothing to apply.
@@ -488,6 +486,7 @@ namespace seltalor.Util
             }
             return blnResult;
         }
+#endif
 
         #endregion
 
@@ -977,6 +976,7 @@ namespace seltalor.Util
             }
         }
 
+#if OUT_OF_BUILD // body written for another library (PRPH_NPOI, bllMsg, FileOpr); the picking list is PrintPicking in ExcelHelper.38.cs
         public async static Task<bool> PrintPicking(Picking oUC, int intPrintType, DataTable dataTable, string strDateFrom, string strDateTo,
             string strRoute, string strLicensePlateNo,string strTotalChecked, string strTotalQty, string strTotalAmount, string strSaveFilePath = null)
         {
@@ -1063,6 +1063,7 @@ namespace seltalor.Util
 
             return blnResult;
         }
+#endif
 
         private static bool IsCode(string strCode)
         {

@@ -6,7 +6,6 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.Util;
-using MySql.Data.MySqlClient;
 using System.Windows;
 
 namespace seltalor.Util

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.IO;
 using Excel = Microsoft.Office.Interop.Excel;
-using MySql.Data.MySqlClient;
 using System.Data;
 using Microsoft.Win32;
 using System.Windows;

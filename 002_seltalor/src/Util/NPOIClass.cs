@@ -19,7 +19,6 @@ using System.Drawing;
 using Microsoft.Win32;
 using System.Linq;
 using System.Windows.Controls;
-using seltalor.CustomerOrder;
 using System.Windows.Media;
 using seltalor.Util;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using MySqlConnector;
-using WpfApp1;
 
 namespace seltalor.Util
 {

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 namespace seltalor.Util
 {
-    class gVar
+    partial class gVar
     {
         //database version, compare with version querying from DB when login ok.
         public static int DBVersion;

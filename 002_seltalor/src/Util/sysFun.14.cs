@@ -1,3 +1,4 @@
+using AnimatedWindow.Utils;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -470,7 +471,7 @@ namespace seltalor.Util
 
                 sql = @"
                     INSERT INTO voucher_no_counter (voucher_type_id, owner_id, year_of_voucher, current_no)
-                    VALUES (@voucher_type_id, @owner_id, @year_of_voucher, 1)
+                    VALUES (@voucher_type_id, @owner_id, @year_of_voucher, LAST_INSERT_ID(1))
                     ON DUPLICATE KEY UPDATE
                     current_no = LAST_INSERT_ID(current_no + 1);
                     ";
@@ -500,8 +501,7 @@ namespace seltalor.Util
 
                 // A non-numeric value throws here and ends in the catch with null.
                 int intMaxNo = int.Parse(strMaxNo);
-                // A 0 is taken as the 1 just inserted for a brand-new counter row, because that
-                // insert branch does not go through LAST_INSERT_ID(expr).
+                // Both branches set LAST_INSERT_ID(expr), so a 0 is not expected here.
                 if (intMaxNo == 0)
                 {
                     intMaxNo += 1;

@@ -1,3 +1,4 @@
+using AnimatedWindow.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.Net.Http;
@@ -22,7 +23,6 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using NPOI.HSSF.Util;
 using AutoUpdaterDotNET;
-using seltalor.Printing;
 using System.Drawing.Printing;
 using MySqlConnector;
 using ZXing;

@@ -299,7 +299,7 @@ namespace seltalor.Util
                                 intSN = intSN + 1;
                                 objGoodsChose.DetailID = dr["row_id"].ToString();
                                 SetGoodsBaseInfoFromDR
-                                (intDocCategory, msgId, objGoodsChose, dr, intOpType, intSN, intMaxLengthQty, intMaxLengthPrice, intMaxLengthAmount);
+                                (intDocCategory, msgId, objGoodsChose, dr, intOpType, intSN, intMaxLengthQty, intMaxLengthPrice, intMaxLengthAmount, false);
 
                                 string strQTY;
                                 decimal decSignQty;

@@ -1,4 +1,3 @@
-using seltalor.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,5 +1,3 @@
-using seltalor.manager;
-using seltalor.Propertys;
 using MySqlConnector;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using System.Windows.Controls;
 using MySqlConnector;
 using System.Threading.Tasks;
-using StdUtils;
 
 namespace seltalor.Util
 {

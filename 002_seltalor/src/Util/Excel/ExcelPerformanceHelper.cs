@@ -1,7 +1,7 @@
 using Microsoft.Office.Interop.Excel;
 using System.Runtime.InteropServices;
 
-namespace seltalor.Util.Excel
+namespace seltalor.Util.ExcelPerf
 {
     /// <summary>
     /// Excel 性能优化助手类（仅处理 Excel 运行状态）
