@@ -1,5 +1,8 @@
 using System;
 
+// The tests share the program's static state and one database: one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace seltalor.Tests
 {
     /// <summary>The test database: MariaDB on this machine, loaded from the shipped schema by .ci/run.</summary>

@@ -185,7 +185,7 @@ namespace seltalor.Finance
                 }
 
                 sysFun.cboLoadPaging(cboPageSize,
-                    sysFun.ReadIniByMsgIDAndUser((int)FormID.CUSTOMER_AR, "PAGE_SIZE", "10"), 500);
+                    sysFun.ReadIniByMsgIDAndUser((int)MsgId.CustomerAR, "PAGE_SIZE", "10"), 500);
                 // Throws if the combo has no selection; the catch below reports it and the default
                 // of 10 stays in place.
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
@@ -195,7 +195,7 @@ namespace seltalor.Finance
                 dateTo.SelectedDate = DateTime.Now;
 
                 //隐藏无欠款数据
-                if (int.Parse(sysFun.ReadIniByMsgIDAndUser((int)FormID.CUSTOMER_AR, "HIDE_NO_ARREARS", "1")) == 1)
+                if (int.Parse(sysFun.ReadIniByMsgIDAndUser((int)MsgId.CustomerAR, "HIDE_NO_ARREARS", "1")) == 1)
                 {
                     chkHideNoArrears.IsChecked = true;
                 }
@@ -354,7 +354,7 @@ namespace seltalor.Finance
                 //借
                 strSQL += ", FORMAT((select ifnull(sum(money_io.due_added),0) from money_io "
                         + "where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id "
-                        + "and  money_io.voucher_type_id in (" + (int)VoucherType.INV + "," + (int)VoucherType.DD + ") "
+                        + "and  money_io.voucher_type_id in (" + (int)gVar.VoucherType.Invoice + "," + (int)gVar.VoucherType.Return + ") "
                         + "and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strStartDate)
                         + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strEndDate) + "),"
                         + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") as  debit ";
@@ -362,7 +362,7 @@ namespace seltalor.Finance
                 //贷
                 strSQL += ", FORMAT((select ifnull(sum(-money_io.due_added),0) from money_io "
                         + "where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id "
-                        + "and money_io.voucher_type_id=" + (int)VoucherType.SP
+                        + "and money_io.voucher_type_id=" + (int)gVar.VoucherType.Receipt
                         + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strStartDate)
                         + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strEndDate) + "),"
                         + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") as  credit ";
@@ -391,7 +391,7 @@ namespace seltalor.Finance
                     strSQL += ",FORMAT((select ifnull(sum(money_io.due_added*money_io.ex_rate),0) "
                         + "from money_io "
                         + "where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id "
-                        + "and  money_io.voucher_type_id in (" + (int)VoucherType.INV + "," + (int)VoucherType.DD + ") "
+                        + "and  money_io.voucher_type_id in (" + (int)gVar.VoucherType.Invoice + "," + (int)gVar.VoucherType.Return + ") "
                         + "and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strStartDate)
                         + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strEndDate) + "),"
                         + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") as  debit_pri ";
@@ -400,7 +400,7 @@ namespace seltalor.Finance
                     strSQL += ",FORMAT((select ifnull(sum(-money_io.due_added*money_io.ex_rate),0) "
                         + "from money_io "
                         + "where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id "
-                        + "and money_io.voucher_type_id=" + (int)VoucherType.SP + " "
+                        + "and money_io.voucher_type_id=" + (int)gVar.VoucherType.Receipt + " "
                         + "and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strStartDate)
                         + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strEndDate) + "),"
                         + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") "
@@ -434,7 +434,7 @@ namespace seltalor.Finance
                 // Only the current owner's unreserved records of type customer or
                 // customer-supplier.
                 strWhere = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and customer_supplier.is_reserved=0 "
-                    + "  and (type=" + (int)CSType.CUSTOMER + " or type=" + (int)CSType.CUSTOMER_SUPPLIER + ")";
+                    + "  and (type=" + (int)gVar.CustomerSupplierType.CCUSTOMER + " or type=" + (int)gVar.CustomerSupplierType.CCUSTOMER + ")";
                 // The customer filter applies only while the box has text, so clearing the text
                 // drops the filter even if a selection lingers.
                 if (cboCustomer.SelectedValue != null && cboCustomer.Text.Trim().Length > 0)
@@ -502,7 +502,7 @@ namespace seltalor.Finance
                     MainWindow objMainWin = (MainWindow)Window.GetWindow(this);
                     // The statement opens with the dates currently in the pickers, which may
                     // differ from those of the last search.
-                    objMainWin.OpenTab(sender, e, (int)FormID.STATEMENT_VIEW, -1, strCustomerSupplierID, strDateFrom, strDateTo);
+                    objMainWin.OpenTab(sender, e, (int)MsgId.CustomerStatement, -1, strCustomerSupplierID, strDateFrom, strDateTo);
                 }
             }
             catch (Exception ex)
@@ -737,7 +737,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            sysFun.WriteIniByMsgIDAndUser((int)FormID.CUSTOMER_AR, "HIDE_NO_ARREARS", "1");
+            sysFun.WriteIniByMsgIDAndUser((int)MsgId.CustomerAR, "HIDE_NO_ARREARS", "1");
         }
 
         private void chkHideNoArrears_Unchecked(object sender, RoutedEventArgs e)
@@ -746,7 +746,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            sysFun.WriteIniByMsgIDAndUser((int)FormID.CUSTOMER_AR, "HIDE_NO_ARREARS", "0");
+            sysFun.WriteIniByMsgIDAndUser((int)MsgId.CustomerAR, "HIDE_NO_ARREARS", "0");
         }
 
         private void txtKeywords_KeyDown(object sender, KeyEventArgs e)
@@ -783,7 +783,7 @@ namespace seltalor.Finance
                     else
                     {
                         mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-                        sysFun.WriteIniByMsgIDAndUser((int)FormID.CUSTOMER_AR, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                        sysFun.WriteIniByMsgIDAndUser((int)MsgId.CustomerAR, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                     }
 
                     ShowCurPage(mintCurPage);

@@ -94,12 +94,12 @@ namespace seltalor.Finance
 
                 // A new voucher starts today with one empty row. Modify and Read load the stored
                 // header and rows. Any other type shows only the cleared grid.
-                if (mintOpType == (int)SysPara.OperationType.Append)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     IncomeExpenseClass.AddNewRow(mcol);
                 }
-                else if (mintOpType == (int)SysPara.OperationType.Modify || mintOpType == (int)SysPara.OperationType.Read)
+                else if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT || mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                 {
                     await IncomeExpenseClass.LoadDocInfo(mstrVoucherID, txtVoucherNo, dateVoucher, false);
                     await IncomeExpenseClass.LoadDetail(mcol, mstrVoucherID, mintOpType, false);
@@ -230,7 +230,7 @@ namespace seltalor.Finance
 
         private void SetVisible(int intOpType)
         {
-            if ((int)SysPara.OperationType.Append == intOpType)
+            if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == intOpType)
             {
                 this.txtVoucherNo.Visibility = Visibility.Collapsed;
                 this.txtVoucherNoTitle.Visibility = Visibility.Collapsed;
@@ -249,7 +249,7 @@ namespace seltalor.Finance
         {
             try
             {
-                if ((int)SysPara.OperationType.Read == mintOpType)
+                if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY == mintOpType)
                 {
                     // Hidden rather than Collapsed, so the bottom bar keeps its layout.
                     this.btnSave.Visibility = Visibility.Hidden;
@@ -287,7 +287,7 @@ namespace seltalor.Finance
                 string strVoucherDate = gFun.FormatDate(this.dateVoucher.SelectedDate.Value);
 
 
-                if ((int)SysPara.OperationType.Append == mintOpType)
+                if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintOpType)
                 {
                     // The voucher-count limit is checked only for new vouchers; true stops the
                     // save.
@@ -352,12 +352,12 @@ namespace seltalor.Finance
                         IncomeExpenseClass.UpdateTotalAmount(mcol, txtTotalAmount);
 
                         bool blnDocNoOk = true;
-                        if ((int)SysPara.OperationType.Append == mintOpType)
+                        if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintOpType)
                         {
                             // Only a new voucher gets a number, and it is taken inside the
                             // transaction so a rollback also discards it. An empty result skips
                             // SaveDoc through the short-circuit below.
-                            strDocNo = await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, (DateTime)dateVoucher.SelectedDate, (int)SysPara.DocumentType.Expense);
+                            strDocNo = await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, (DateTime)dateVoucher.SelectedDate, (int)gVar.VoucherType.Expense);
                             if (null == strDocNo || strDocNo.Length <= 0)
                             {
                                 blnDocNoOk = false;
@@ -372,7 +372,7 @@ namespace seltalor.Finance
                             #region
                             string strInputMoneyIOIDExpense = null;
                             bool blnIDOk = true;
-                            if ((int)SysPara.OperationType.Append == mintOpType)
+                            if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintOpType)
                             {
                                 // For a new voucher the movements are keyed on the id of the row
                                 // just inserted, so this read must come straight after SaveDoc
@@ -427,11 +427,11 @@ namespace seltalor.Finance
 
                     // The screen stays in Append mode, so clearing it to one empty row gets it
                     // ready for the next new voucher.
-                    if ((int)SysPara.OperationType.Append == mintOpType)
+                    if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintOpType)
                     {
                         ClearData();
                     }
-                    else if ((int)SysPara.OperationType.Modify == mintOpType)
+                    else if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT == mintOpType)
                     {
                         // The removed rows are now stored, so they must not be processed again on
                         // the next save.
@@ -484,7 +484,7 @@ namespace seltalor.Finance
 
             // This assumes the control is hosted in MainWindow.
             MainWindow mainWin = (MainWindow)Window.GetWindow(this);
-            mainWin.OpenTab(sender, e, (int)SysPara.FormID.ExpenseQry, -1);
+            mainWin.OpenTab(sender, e, (int)MsgId.ExpenseList, -1);
         }
 
         private void txtAmount_KeyDown(object sender, KeyEventArgs e)

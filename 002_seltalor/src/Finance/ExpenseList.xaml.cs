@@ -170,7 +170,7 @@ namespace seltalor.Finance
                             " left join user as modify_person on modify_person.user_id=expense.modified_by " +
                             " left join money_io on money_io.voucher_id=expense.expense_id " +
                             " where expense.owner_id=" + gVar.gstrOwnerID +
-                            " and money_io.voucher_type_id=" + ((int)enumVoucherType.expense).ToString(); 
+                            " and money_io.voucher_type_id=" + ((int)gVar.VoucherType.Expense).ToString(); 
 
                 if (strKeywords.Length > 0)
                 {
@@ -246,7 +246,7 @@ namespace seltalor.Finance
                 // Window.GetWindow must return a MainWindow, otherwise the cast throws and the
                 // catch reports it.
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, (int)enumMenuIndex.menuExpenseList, (int)enumFormAction.actView, strId);
+                parentWindow.OpenTab(sender, e, (int)MsgId.Expense, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strId);
             }
             catch (Exception ex)
             {
@@ -260,7 +260,7 @@ namespace seltalor.Finance
                 string strId = (sender as Image).Tag.ToString();
 
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, (int)enumMenuIndex.menuExpenseList, (int)enumFormAction.actModify, strId);
+                parentWindow.OpenTab(sender, e, (int)MsgId.Expense, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strId);
             }
             catch (Exception ex)
             {
@@ -353,7 +353,7 @@ namespace seltalor.Finance
             try
             {
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, (int)enumMenuIndex.menuExpenseList, (int)enumFormAction.actAdd);
+                parentWindow.OpenTab(sender, e, (int)MsgId.Expense, (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -430,11 +430,11 @@ namespace seltalor.Finance
                 // message.
                 if (await HasRightModifyVoucher(mstrRowID, false))
                 {
-                    parentWindow.OpenTab(sender, e, (int)enumMenuIndex.menuExpenseList, (int)enumFormAction.actModify, mstrRowID);
+                    parentWindow.OpenTab(sender, e, (int)MsgId.Expense, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrRowID);
                 }
                 else
                 {
-                    parentWindow.OpenTab(sender, e, (int)enumMenuIndex.menuExpenseList, (int)enumFormAction.actView, mstrRowID);
+                    parentWindow.OpenTab(sender, e, (int)MsgId.Expense, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, mstrRowID);
                 }
 
             }

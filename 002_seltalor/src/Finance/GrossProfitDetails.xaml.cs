@@ -173,7 +173,7 @@ namespace seltalor.Finance
                 }
                 string strWHERE = " where stock_io.owner_id=@owner_id " +
                                   " and stock_io.voucher_id=@sbid "  +
-                                  " and  (stock_io.voucher_type_id=" + (int)enTable.SB + " or stock_io.voucher_type_id=" + (int)enTable.SR +")";
+                                  " and  (stock_io.voucher_type_id=" + (int)gVar.VoucherType.Invoice + " or stock_io.voucher_type_id=" + (int)gVar.VoucherType.Return +")";
                 strSQL = strSQL + strWHERE;
 
                 strSQL = strSQL + " order by stock_io.row_id ";

@@ -228,7 +228,7 @@ namespace seltalor.Finance
             {
                 string strId = (sender as Image).Tag.ToString();
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, 260, (int)seltalor.Util.ControlAction.VIEW, strId);
+                parentWindow.OpenTab(sender, e, 260, (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strId);
             }
             catch (Exception ex)
             {
@@ -242,7 +242,7 @@ namespace seltalor.Finance
             {
                 string strId = (sender as Image).Tag.ToString();
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, 260, (int)seltalor.Util.ControlAction.MODIFY, strId);
+                parentWindow.OpenTab(sender, e, 260, (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strId);
             }
             catch (Exception ex)
             {
@@ -347,7 +347,7 @@ namespace seltalor.Finance
             try
             {
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, 260, (int)seltalor.Util.ControlAction.ADD);
+                parentWindow.OpenTab(sender, e, 260, (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -430,13 +430,13 @@ namespace seltalor.Finance
                     {
                         parentWindow.OpenTab(sender, e,
                                  260,
-                                 (int)seltalor.Util.ControlAction.MODIFY, mstrRowID);
+                                 (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrRowID);
                     }
                     else
                     {
                         parentWindow.OpenTab(sender, e,
                                 260,
-                                (int)seltalor.Util.ControlAction.VIEW, mstrRowID);
+                                (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, mstrRowID);
                     }
                 }
             }

@@ -353,7 +353,7 @@ namespace seltalor.Finance
                 //成本从库存移动表 stock_io 里统计出来（这样可以反映出预付与实际之间的差异，而不只是用那一笔销售发票的成本）
                 strSQL = "select sum( round(avg_unit_cost_su*(-qty_small_unit)," + gVar.SysPara.AmountDP.ToString() + ")) as total_cost from stock_io "
                     + " where owner_id=@owner_id and voucher_date>=@date_from and voucher_date<=@date_to"
-                    + " and voucher_type_id in (" + ((int)gEnum.VoucherType.SalesInvoice).ToString() + "," + ((int)gEnum.VoucherType.SalesDelivery).ToString() + ")";
+                    + " and voucher_type_id in (" + ((int)gVar.VoucherType.Invoice).ToString() + "," + ((int)gVar.VoucherType.Return).ToString() + ")";
 
                 strResult = await MySqlUtil.GetSingleValueAsync(strSQL, null, conn, CreateParams(strDateFrom, strDateTo));
                 if (strResult != null)
@@ -413,7 +413,7 @@ namespace seltalor.Finance
                     // row. A surplus raises net profit and a shortage lowers it.
                     strSQL = "select sum(qty_small_unit*avg_unit_cost_su) as total_pl  from stock_io "
                         + " where owner_id=@owner_id and voucher_date>=@date_from and voucher_date<=@date_to"
-                        + " and voucher_type_id=" + ((int)gEnum.VoucherType.InventoryCount).ToString();
+                        + " and voucher_type_id=" + ((int)gVar.VoucherType.StockCount).ToString();
 
                     strResult = await MySqlUtil.GetSingleValueAsync(strSQL, null, conn, CreateParams(strDateFrom, strDateTo));
                     if (strResult != null && strResult.Length > 0)
@@ -461,7 +461,7 @@ namespace seltalor.Finance
                 // income_category. Those rows are neither listed nor counted in the income total.
                 strSQL = "select distinct income_category.category_id,income_category.category_name,sum(paid) as total_paid  from money_io "
                     + " inner join income_category on income_category.category_id =money_io.income_expense_category_id "
-                    + " where money_io.voucher_type_id=" + ((int)gEnum.VoucherType.MoneyReceive).ToString() + " and money_io.owner_id=@owner_id"
+                    + " where money_io.voucher_type_id=" + ((int)gVar.VoucherType.Income).ToString() + " and money_io.owner_id=@owner_id"
                     + " and money_io.voucher_date>=@date_from and money_io.voucher_date<=@date_to"
                     + " group by money_io.income_expense_category_id "
                     + " order by income_category.category_id";
@@ -505,7 +505,7 @@ namespace seltalor.Finance
                 // listed and counted.
                 strSQL = "select distinct expense_category.category_id,expense_category.category_name,sum(paid) as total_paid  from money_io "
                     + " inner join expense_category on expense_category.category_id =money_io.income_expense_category_id "
-                    + " where money_io.voucher_type_id=" + ((int)gEnum.VoucherType.MoneyPaid).ToString() + " and money_io.owner_id=@owner_id"
+                    + " where money_io.voucher_type_id=" + ((int)gVar.VoucherType.Expense).ToString() + " and money_io.owner_id=@owner_id"
                     + " and money_io.voucher_date>=@date_from and money_io.voucher_date<=@date_to"
                     + " group by money_io.income_expense_category_id "
                     + " order by expense_category.category_id";

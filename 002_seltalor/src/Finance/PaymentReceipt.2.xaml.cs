@@ -129,7 +129,7 @@ namespace seltalor.Finance
                 // the time of day. Example: on 15 Mar, AddMonths(-6) gives 15 Sep, and subtracting
                 // 14 days gives 1 Sep.
                 dateVoucherFrom.SelectedDate = (DateTime.Now.AddMonths(-6)).AddDays(-(DateTime.Now.Day - 1));
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser((int)MsgID.PaymentReceiptList, "PAGE_SIZE", Convert.ToString(10)), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser((int)MsgId.ReceiptList, "PAGE_SIZE", Convert.ToString(10)), 500);
             }
             catch (Exception ex)
             {
@@ -173,7 +173,7 @@ namespace seltalor.Finance
                 // one row per linked record, and no sb column is selected. Without it a receipt
                 // would be listed, counted and totalled once per linked record.
                 sql = "select distinct receipt.*,receipt.description as desc_new,concat_ws('-', receipt_id,from_doc_type) as receipt_id_and_from_doc_type ";
-                sql += ",(case when receipt.from_doc_type=" + ((int)DocTypeENUM.Invoice).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("20412")) + " when receipt.from_doc_type=" + ((int)DocTypeENUM.DebtorAdvance).ToString() + " then " + gFun.SngQuote(sysFun.GetSBName()) + " when receipt.from_doc_type=" + ((int)DocTypeENUM.CreditorAdvance).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("20416")) + " else " + gFun.SngQuote("") + " end ) as source_from ";
+                sql += ",(case when receipt.from_doc_type=" + ((int)gVar.VoucherType.SODeposit).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("20412")) + " when receipt.from_doc_type=" + ((int)gVar.VoucherType.Invoice).ToString() + " then " + gFun.SngQuote(sysFun.GetSBName()) + " when receipt.from_doc_type=" + ((int)gVar.VoucherType.Return).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("20416")) + " else " + gFun.SngQuote("") + " end ) as source_from ";
                 sql += ",DATE_FORMAT(receipt.voucher_date, '%Y-%m-%d')  as voucher_date_new ";
                 sql += ",DATE_FORMAT(receipt.account_period, '%Y-%m') as account_period_new ";
                 // payment_new is a display string formatted with AmountDP and the MySQL locale.
@@ -182,7 +182,7 @@ namespace seltalor.Finance
                 sql += ",FORMAT(receipt.total_amount," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as payment_new";
                 sql += ",settlement_account.account_name as payment_mode ";
                 sql += ",customer_supplier.is_reserved ";
-                sql += ",(case when customer_supplier.is_reserved=" + ((int)ReservedCustomerENUM.Unknown).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + ((int)ReservedCustomerENUM.Rounding).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name ";
+                sql += ",(case when customer_supplier.is_reserved=" + ((int)gVar.CS_Reserved_Type.CASH).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + ((int)gVar.CS_Reserved_Type.MEMBER).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name ";
                 sql += ",customer_supplier.cs_code ";
                 // These are placeholders only. ShowCurPage fills the real rights for the rows of
                 // each page it shows, and the XAML icon triggers hide an icon whose value is 0.
@@ -412,7 +412,7 @@ namespace seltalor.Finance
                 grd.IsEnabled = false;
                 string strRPID = (sender as Image).Tag.ToString();
                 MainWindow window = (MainWindow)Window.GetWindow(this);
-                window.OpenTab(sender, e, (int)TabIndexENUM.PaymentReceipt, (int)FormStateENUM.View, strRPID);
+                window.OpenTab(sender, e, (int)MsgId.ReceivePayment, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strRPID);
             }
             catch (Exception ex)
             {
@@ -431,7 +431,7 @@ namespace seltalor.Finance
                 grd.IsEnabled = false;
                 string strRPID = (sender as Image).Tag.ToString();
                 MainWindow window = (MainWindow)Window.GetWindow(this);
-                window.OpenTab(sender, e, (int)TabIndexENUM.PaymentReceipt, (int)FormStateENUM.Edit, strRPID);
+                window.OpenTab(sender, e, (int)MsgId.ReceivePayment, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strRPID);
             }
             catch (Exception ex)
             {
@@ -570,7 +570,7 @@ namespace seltalor.Finance
             try
             {
                 MainWindow window = (MainWindow)Window.GetWindow(this);
-                window.OpenTab(sender, e, (int)TabIndexENUM.PaymentReceipt, (int)FormStateENUM.Add);
+                window.OpenTab(sender, e, (int)MsgId.ReceivePayment, (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -635,11 +635,11 @@ namespace seltalor.Finance
                 // mode.
                 if (CanEdit(mstrRPID, false))
                 {
-                    window.OpenTab(sender, e, (int)TabIndexENUM.PaymentReceipt, (int)FormStateENUM.Edit, mstrRPID);
+                    window.OpenTab(sender, e, (int)MsgId.ReceivePayment, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrRPID);
                 }
                 else
                 {
-                    window.OpenTab(sender, e, (int)TabIndexENUM.PaymentReceipt, (int)FormStateENUM.View, mstrRPID);
+                    window.OpenTab(sender, e, (int)MsgId.ReceivePayment, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, mstrRPID);
                 }
             }
             catch (Exception ex)
@@ -879,7 +879,7 @@ namespace seltalor.Finance
             {
                 // This saves the page size for this user and screen. InitCtrls reads it back with
                 // a default of 10.
-                sysFun.WriteIniByMsgIDAndUser((int)MsgID.PaymentReceiptList, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser((int)MsgId.ReceiptList, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
             ShowCurPage(mintCurPage);
         }

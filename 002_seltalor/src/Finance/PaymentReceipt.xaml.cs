@@ -260,22 +260,22 @@ namespace seltalor.Finance
                 grd.ItemsSource = mcolChose;
 
                 //Load date range
-                Util.sysFun.cboLoadDateRangeForStatement(cboDateRangeType, Util.Enum.DateType.DOC);
+                Util.sysFun.cboLoadDateRangeForStatement(cboDateRangeType, Util.gVar.DateRangeCompareType.TODAY);
 
 
                 //Read from memory
-                int intDateRangeType = int.Parse(Util.sysFun.ReadIniByMsgIDAndUser(250, "DATE_RANGE_TYPE", ((int)Util.Enum.DateRangeCompareType.CURRENT_WEEK).ToString()));
+                int intDateRangeType = int.Parse(Util.sysFun.ReadIniByMsgIDAndUser(250, "DATE_RANGE_TYPE", ((int)Util.gVar.DateRangeCompareType.CURRENT_WEEK).ToString()));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {
-                    cboDateRangeType.SelectedValue = (int)Util.Enum.DateRangeCompareType.CURRENT_WEEK;
-                    intDateRangeType = (int)Util.Enum.DateRangeCompareType.CURRENT_WEEK;
+                    cboDateRangeType.SelectedValue = (int)Util.gVar.DateRangeCompareType.CURRENT_WEEK;
+                    intDateRangeType = (int)Util.gVar.DateRangeCompareType.CURRENT_WEEK;
                 }
 
                 //Handle Custom type
-                if (intDateRangeType == (int)Util.Enum.DateRangeCompareType.CUSTOM)
+                if (intDateRangeType == (int)Util.gVar.DateRangeCompareType.CUSTOM)
                 {
-                    intDateRangeType = (int)Util.Enum.DateRangeCompareType.THIS_MONTH;
+                    intDateRangeType = (int)Util.gVar.DateRangeCompareType.THIS_MONTH;
                 }
 
                 Util.sysFun.GetDateRangeByTypeForStatement(250, intDateRangeType, dateFrom, dateTo);
@@ -319,7 +319,7 @@ namespace seltalor.Finance
 
                 txtPrimary.Text = Util.gVar.PrimaryCurrency.CurrencyCode;
 
-                Util.CurrencyClass.SetVisibleCurrency(mintOpType, (int)Util.Enum.Doc.CUSTOMER_INVOICE, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
+                Util.CurrencyClass.SetVisibleCurrency(mintOpType, (int)Util.gVar.enumDocCategory.SALES, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
 
                 
             }
@@ -428,7 +428,7 @@ namespace seltalor.Finance
                     }
                     else
                     {
-                        sql += ((int)Util.Enum.Doc.RECEIVE_PAYMENT).ToString();
+                        sql += ((int)Util.gVar.VoucherType.Receipt).ToString();
                     }
                 }
 
@@ -607,7 +607,7 @@ namespace seltalor.Finance
                         sql += ",currency.*,DATE_FORMAT(updated_date_ex_rate, '%Y-%m-%d %H:%i:%s') as date_new ";
                     }
                     sql += " from receipt " +
-                    " inner join money_io on money_io.voucher_id=receipt.receipt_id and money_io.voucher_type_id=" + ((int)(Util.Enum.Doc.RECEIVE_PAYMENT)).ToString();
+                    " inner join money_io on money_io.voucher_id=receipt.receipt_id and money_io.voucher_type_id=" + ((int)(Util.gVar.VoucherType.Receipt)).ToString();
 
                     if (Util.gVar.SysPara.EnableMCurrencySales)
                     {
@@ -660,7 +660,7 @@ namespace seltalor.Finance
                             mstrRowIDMoneyIO = null;
                             sql = "select row_id,remark,voucher_date  from money_io " +
                             " where owner_id = " + Util.gVar.gstrOwnerID +
-                            " and voucher_type_id=" + ((int)(Util.Enum.Doc.RECEIVE_PAYMENT)).ToString() +
+                            " and voucher_type_id=" + ((int)(Util.gVar.VoucherType.Receipt)).ToString() +
                             " and voucher_id=" + strRpid;
 
                             cmd.Connection = conn;
@@ -723,7 +723,7 @@ namespace seltalor.Finance
                 {
                     if (blnLoadDefaultCSCurrency)
                     {
-                        Util.CurrencyClass.GetCSCurrencyFromComboBox((int)Util.Enum.Doc.CUSTOMER_INVOICE, cboCustomer, ref moCSCurreny);
+                        Util.CurrencyClass.GetCSCurrencyFromComboBox((int)Util.gVar.enumDocCategory.SALES, cboCustomer, ref moCSCurreny);
                     }
 
                     if (moCSCurreny.CurrencyID == -1)
@@ -768,7 +768,7 @@ namespace seltalor.Finance
                 txtCSCurrencyCode2.Text = txtCSCurrencyCode1.Text;
 
 
-                Util.CurrencyClass.SetVisibleCurrency(mintOpType, (int)Util.Enum.Doc.CUSTOMER_INVOICE, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
+                Util.CurrencyClass.SetVisibleCurrency(mintOpType, (int)Util.gVar.enumDocCategory.SALES, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
 
                 txtSymbolTotalPayment.Text = moCSCurreny.CurrencySymbol;
 
@@ -949,7 +949,7 @@ namespace seltalor.Finance
                 txtAmountReceived.IsEnabled = blnEnabled;
                 cboPaymentMode.IsEnabled = blnEnabled;
 
-                if (intFromDocType == (int)Util.Enum.Doc.SALES_ORDER)
+                if (intFromDocType == (int)Util.gVar.VoucherType.SODeposit)
                 {
                     cboPayee.IsEnabled = false;
                 }
@@ -986,11 +986,11 @@ namespace seltalor.Finance
                     chkDefaultReceiveFullPayment.Visibility = Visibility.Collapsed;
                 }
 
-                if (intFromDocType == (int)Util.Enum.Doc.DELIVERY_INVOICE || intFromDocType == (int)Util.Enum.Doc.SMART_INVOICE)
+                if (intFromDocType == (int)Util.gVar.VoucherType.Return || intFromDocType == (int)Util.gVar.VoucherType.Return)
                 {
                     spEditButtons.Visibility = Visibility.Collapsed;
                 }
-                else if (intFromDocType == (int)Util.Enum.Doc.SALES_ORDER)
+                else if (intFromDocType == (int)Util.gVar.VoucherType.SODeposit)
                 {
                     spOperationBar.Visibility = Visibility.Collapsed;
                     grd.Visibility = Visibility.Hidden;
@@ -1049,7 +1049,7 @@ namespace seltalor.Finance
                 string strOverhead;
                 switch (intFromDocTypeID)
                 {
-                    case (int)Util.Enum.Doc.DELIVERY_INVOICE:
+                    case (int)Util.gVar.VoucherType.Return:
                         {
                             spSONo.Visibility = Visibility.Collapsed;
                             spSBNo.Visibility = Visibility.Visible;
@@ -1075,7 +1075,7 @@ namespace seltalor.Finance
 
                             break;
                         }
-                    case (int)Util.Enum.Doc.SALES_ORDER:
+                    case (int)Util.gVar.VoucherType.SODeposit:
                         {
                             spSONo.Visibility = Visibility.Visible;
                             spSBNo.Visibility = Visibility.Collapsed;
@@ -1206,7 +1206,7 @@ namespace seltalor.Finance
                         "values(" +
                         Util.gVar.gstrOwnerID + "," +
                         strCustomerID + "," +
-                        ((int)(Util.Enum.Doc.RECEIVE_PAYMENT)).ToString() + "," +
+                        ((int)(Util.gVar.VoucherType.Receipt)).ToString() + "," +
                         strRpid + "," +
                         Util.gFun.SngQuote(strVoucherDate) +
                         ",0," + strAmountReceived + "," +
@@ -1286,7 +1286,7 @@ namespace seltalor.Finance
                 intResult = await Util.MySqlUtil.ExecuteNonQueryAsync("update receive_payement_vs_invoice set" +
                     " payment=" + strAmountReceived +
                     " where owner_id=" + Util.gVar.gstrOwnerID +
-                    " and from_doc_type_id=" + ((int)(Util.Enum.Doc.SALES_ORDER)).ToString() +
+                    " and from_doc_type_id=" + ((int)(Util.gVar.VoucherType.SODeposit)).ToString() +
                     " and soid=" + intSOID.ToString(), tran);
 
 
@@ -1393,7 +1393,7 @@ namespace seltalor.Finance
 
                         strSqlInsert += "(" + Util.gVar.gstrOwnerID +
                             "," + strRpid +
-                            "," + ((int)(Util.Enum.Doc.RECEIVE_PAYMENT)).ToString() +
+                            "," + ((int)(Util.gVar.VoucherType.Receipt)).ToString() +
                             "," + mcolChose[intI].SBID +
                             "," + strPayment +
                             "," + Util.gVar.gUser.UserID +
@@ -1614,7 +1614,7 @@ namespace seltalor.Finance
                             //Generate doc no for add only
                             if (mintOpType == 1)
                             {
-                                strVoucherNo = await Util.sysFun.GetNewDocNo(tran, Util.gVar.gstrOwnerID, Util.gVar.gUser.UserID, dateVoucher.SelectedDate.Value, (int)Util.Enum.Doc.RECEIVE_PAYMENT);
+                                strVoucherNo = await Util.sysFun.GetNewDocNo(tran, Util.gVar.gstrOwnerID, Util.gVar.gUser.UserID, dateVoucher.SelectedDate.Value, (int)Util.gVar.VoucherType.Receipt);
                                 if (strVoucherNo == null || strVoucherNo.Length <= 0)
                                 {
                                     blnHasDocNo = false;
@@ -1641,11 +1641,11 @@ namespace seltalor.Finance
 
                                     //Save invoices for sales
                                     if ((mintOpType != 1 || strRpid != null) &&
-                                        (mintFromDocType == (int)Util.Enum.Doc.SALES_ORDER ||
+                                        (mintFromDocType == (int)Util.gVar.VoucherType.SODeposit ||
                                         await SaveInvoicePayment(tran, strRpid, intCurrencyID, strExRate) >= 0))
                                     {
                                         //Update amount received for sales
-                                        if (mintFromDocType != (int)Util.Enum.Doc.SALES_ORDER ||
+                                        if (mintFromDocType != (int)Util.gVar.VoucherType.SODeposit ||
                                             await UpdateSO(tran, mintFromDocID, strAmountReceived, strPaymentModeID) >= 0)
                                         {
                                             var sbIDs = await GetAllSBID(mintFromDocType, mintFromDocID);
@@ -1778,7 +1778,7 @@ namespace seltalor.Finance
             string strAllSbid = "";
             try
             {
-                if (intFromDocTypeID == (int)Util.Enum.Doc.SALES_ORDER)
+                if (intFromDocTypeID == (int)Util.gVar.VoucherType.SODeposit)
                 {
                     strAllSbid = await GetAllSBIDOfSO(intFromDocID);
                 }
@@ -1944,7 +1944,7 @@ namespace seltalor.Finance
                     ",settlement_account.account_name as payment_mode " +
                     ",employee.fullname as payee " +
                     " from receipt " +
-                    " inner join money_io on money_io.voucher_id=receipt.receipt_id and money_io.voucher_type_id=" + ((int)(Util.Enum.Doc.RECEIVE_PAYMENT)).ToString() +
+                    " inner join money_io on money_io.voucher_id=receipt.receipt_id and money_io.voucher_type_id=" + ((int)(Util.gVar.VoucherType.Receipt)).ToString() +
                     " inner join customer_supplier on customer_supplier.row_id=receipt.customer_id " +
                     " left join settlement_account on settlement_account.account_id=receipt.payment_mode_id " +
                     " left join employee on employee.row_id=receipt.payee_id " +
@@ -2394,7 +2394,7 @@ namespace seltalor.Finance
                 string strValue = (sender as TextBox).Text.Trim();
 
                 bool blnAllowMinus;
-                if (int.Parse(strTag) == (int)Util.Enum.Number.ONE)
+                if (int.Parse(strTag) == (int)Util.gVar.YesNo.Yes)
                 {
                     blnAllowMinus = true;
                 }
@@ -2466,7 +2466,7 @@ namespace seltalor.Finance
                 }
 
                 int intDateRangeType = int.Parse(cboDateRangeType.SelectedValue.ToString());
-                if (intDateRangeType != (int)Util.Enum.DateRangeCompareType.CUSTOM)
+                if (intDateRangeType != (int)Util.gVar.DateRangeCompareType.CUSTOM)
                 {
                     Util.sysFun.GetDateRangeByTypeForStatement(250, intDateRangeType, dateFrom, dateTo);
                 }
@@ -2699,7 +2699,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            cboDateRangeType.SelectedValue = (int)Util.Enum.DateRangeCompareType.CUSTOM;
+            cboDateRangeType.SelectedValue = (int)Util.gVar.DateRangeCompareType.CUSTOM;
         }
 
         private void dateFrom_GotFocus(object sender, RoutedEventArgs e)
@@ -2734,7 +2734,7 @@ namespace seltalor.Finance
                 ClearData();
                 dateVoucher.SelectedDate = DateTime.Now;
                 int intMsgID = 250;
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, intMsgID, (int)Util.Enum.MsgIDAction.NEW);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, intMsgID, (int)Util.gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -2770,7 +2770,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            cboDateRangeType.SelectedValue = (int)Util.Enum.DateRangeCompareType.CUSTOM;
+            cboDateRangeType.SelectedValue = (int)Util.gVar.DateRangeCompareType.CUSTOM;
         }
 
         private void txtAmountReceived_TextChanged(object sender, TextChangedEventArgs e)

@@ -400,8 +400,8 @@ namespace seltalor.Finance
                 // text, so these columns are strings, not numbers.
                 strCmd = "select distinct customer_supplier.row_id,customer_supplier.cs_code,customer_supplier.cs_name,customer_supplier.currency_id "
                         + " ,FORMAT((select customer_supplier.initial_due+ ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<" + gFun.SngQuote(strDateFrom) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as  beginning "
-                        + " ,FORMAT((select ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and money_io.voucher_type_id in (" + ((int)VoucherTypeEnum.PURCHASES).ToString() + "," + ((int)VoucherTypeEnum.CASH_PURCHASES).ToString() + "," + ((int)VoucherTypeEnum.JOURNAL_CN).ToString() + ") and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as  debit "
-                        + " ,FORMAT((select ifnull(sum(-money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  money_io.voucher_type_id=" + ((int)VoucherTypeEnum.SUPPLIER_DEBIT).ToString() + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as  credit "
+                        + " ,FORMAT((select ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and money_io.voucher_type_id in (" + ((int)gVar.VoucherType.Purchase).ToString() + "," + ((int)gVar.VoucherType.PurchaseReturn).ToString() + "," + ((int)gVar.VoucherType.Freight).ToString() + ") and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as  debit "
+                        + " ,FORMAT((select ifnull(sum(-money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  money_io.voucher_type_id=" + ((int)gVar.VoucherType.Payment).ToString() + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as  credit "
                         + " ,'' balance ";
                 // In primary currency, each voucher is converted at its own ex_rate, and the
                 // opening due at initial_ex_rate. For example, due_added 200 at ex_rate 1.5 adds
@@ -413,8 +413,8 @@ namespace seltalor.Finance
                     // is shown instead of repeating it. "EUR" with "€" gives "EUR €".
                     strCmd += ",if(STRCMP(currency.currency_code,currency.currency_symbol), Concat(currency.currency_code, ' ',currency.currency_symbol),Concat(currency.currency_code, ' ')) as currency_code_and_symbol ";
                     strCmd += ",FORMAT((select customer_supplier.initial_due*customer_supplier.initial_ex_rate + ifnull(sum(money_io.due_added*money_io.ex_rate), 0) from money_io where money_io.is_valid = 1 and money_io.customer_supplier_id = customer_supplier.row_id and  DATE_FORMAT(money_io.voucher_date, '%Y-%m-%d') < " + gFun.SngQuote(strDateFrom) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as beginning_pri";
-                    strCmd += ",FORMAT((select ifnull(sum(money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  money_io.voucher_type_id in (" + ((int)VoucherTypeEnum.PURCHASES).ToString() + ", " + ((int)VoucherTypeEnum.CASH_PURCHASES).ToString() + "," + ((int)VoucherTypeEnum.JOURNAL_CN).ToString() + ") and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as  debit_pri";
-                    strCmd += ",FORMAT((select ifnull(sum(-money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  money_io.voucher_type_id=" + ((int)VoucherTypeEnum.SUPPLIER_DEBIT).ToString() + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ")  as credit_pri,'' balance_pri ";
+                    strCmd += ",FORMAT((select ifnull(sum(money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  money_io.voucher_type_id in (" + ((int)gVar.VoucherType.Purchase).ToString() + ", " + ((int)gVar.VoucherType.PurchaseReturn).ToString() + "," + ((int)gVar.VoucherType.Freight).ToString() + ") and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as  debit_pri";
+                    strCmd += ",FORMAT((select ifnull(sum(-money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and  money_io.voucher_type_id=" + ((int)gVar.VoucherType.Payment).ToString() + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ")  as credit_pri,'' balance_pri ";
                 }
                 else
                 {
@@ -437,7 +437,7 @@ namespace seltalor.Finance
 
                 // Limited to the current owner and to the two supplier types. Customers are
                 // excluded.
-                strCondition = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and (type=" + ((int)CustomerOrSupplierClass.CustomerSupplierType.supplier).ToString() + " or type=" + ((int)CustomerOrSupplierClass.CustomerSupplierType.supplier_waive_credit_limit).ToString() + ")";
+                strCondition = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and (type=" + ((int)gVar.CustomerSupplierType.CSUPPLIER).ToString() + " or type=" + ((int)gVar.CustomerSupplierType.CSUPPLIER).ToString() + ")";
 
                 // A selected supplier takes precedence over typed text. Text without a selection
                 // matches on name only.
@@ -517,7 +517,7 @@ namespace seltalor.Finance
                     MainWindow mainWindow = Window.GetWindow(this) as MainWindow;
                     // The statement tab receives the supplier and the same date range as this
                     // screen, as formatted strings.
-                    mainWindow.OpenTab(sender, e, (int)TabPageIndex.PRINT_CUSTOMER_STATEMENT_SUPPLIER_STATEMENT, -1, strSupplierID, strDateFrom, strDateTo, null, null, null);
+                    mainWindow.OpenTab(sender, e, (int)MsgId.SupplierStatement, -1, strSupplierID, strDateFrom, strDateTo, null, null, null);
                 }
             }
             catch (Exception ex)

@@ -182,7 +182,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                sysFun.WriteIniByMsgIDAndUser(EnumPrintType.EN_supplier, "SHOW_ITEM_DETAIL", "1");
+                sysFun.WriteIniByMsgIDAndUser(MsgId.SupplierStatement, "SHOW_ITEM_DETAIL", "1");
             }
             catch (Exception ex)
             {
@@ -250,7 +250,7 @@ namespace seltalor.Finance
                 }
                 
                 //Show goods details or not
-                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(EnumPrintType.EN_supplier, "SHOW_ITEM_DETAIL", "-1")) == 1)
+                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(MsgId.SupplierStatement, "SHOW_ITEM_DETAIL", "-1")) == 1)
                 {
                     chkShowGoodsDetail.IsChecked = true;
                 }
@@ -262,7 +262,7 @@ namespace seltalor.Finance
                 //load date range from local
                 sysFun.cboLoadDateRangeForStatement(cboDateRangeType, 1);
 
-                int intDateRangeType = int.Parse(sysFun.ReadIniByMsgIDAndUser(EnumPrintType.EN_supplier, "DATE_RANGE_TYPE", "9"));
+                int intDateRangeType = int.Parse(sysFun.ReadIniByMsgIDAndUser(MsgId.SupplierStatement, "DATE_RANGE_TYPE", "9"));
 
                 // If the saved type is not among the loaded items, SelectedValue stays null and
                 // type 8 is used instead.
@@ -273,7 +273,7 @@ namespace seltalor.Finance
                     intDateRangeType = 8;
                 }
 
-                sysFun.GetDateRangeByTypeForStatement(EnumPrintType.EN_supplier, intDateRangeType, dateFrom, dateTo);
+                sysFun.GetDateRangeByTypeForStatement(MsgId.SupplierStatement, intDateRangeType, dateFrom, dateTo);
                 mcolStatementItems.Clear();
                 // The source is reset to null before being assigned again, so the grid rebinds to
                 // the cleared collection.
@@ -309,7 +309,7 @@ namespace seltalor.Finance
 
         private async void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            await HandlePrint(sender, e, (int)EnumPrintHelper.EN_EXPORT);
+            await HandlePrint(sender, e, (int)gVar.ENUM_PRINT_TYPES.PRINT_TYPE_EXPORT);
         }
 
         private void OpenTab(object sender, RoutedEventArgs e, int msgId)
@@ -410,7 +410,7 @@ namespace seltalor.Finance
                 {
                     // Freight lines are taken from both invoice and return rows of the voucher.
                     // The type ids are written into the SQL text, not passed as parameters.
-                    strSQL = strSQL + " and stock_io.voucher_type_id in (" + EnumVoucherType.EN_PI.ToString() + "," + EnumVoucherType.EN_PI_RETURN.ToString() + ")";
+                    strSQL = strSQL + " and stock_io.voucher_type_id in (" + gVar.VoucherType.Purchase.ToString() + "," + gVar.VoucherType.PurchaseReturn.ToString() + ")";
                 }
                 //记录为0的也打印出來
                 strSQL = strSQL + " and stock_io.is_valid=1 " +
@@ -476,7 +476,7 @@ namespace seltalor.Finance
                                 // "-" only for returns. For example, a stored -3 shows as "-3" on
                                 // a return, and a stored 3 shows as "3" on an invoice.
                                 oItem.Qty = gFun.Thousands(decimal.Parse(dr["qty_abs"].ToString()), gVar.SysPara.QtyDP);
-                                if (int.Parse(strVoucherTypeID) == EnumVoucherType.EN_PI_RETURN)
+                                if (int.Parse(strVoucherTypeID) == gVar.VoucherType.PurchaseReturn)
                                 {
                                     oItem.Qty = "-" + oItem.Qty;
                                 }
@@ -858,7 +858,7 @@ namespace seltalor.Finance
 
                 // The chosen range is saved before the query runs, so it is kept even if the load
                 // fails. A null range type throws here and is reported by the catch below.
-                sysFun.WriteIniDateRange(EnumPrintType.EN_supplier, cboDateRangeType.SelectedValue.ToString(), strDateFrom, strDateTo);
+                sysFun.WriteIniDateRange(MsgId.SupplierStatement, cboDateRangeType.SelectedValue.ToString(), strDateFrom, strDateTo);
 
                 ChangeGridPriceAmountTitle();
                 ShowGoodsDetail();
@@ -878,7 +878,7 @@ namespace seltalor.Finance
                     mintSN++;
                     oVoucher.SN = mintSN.ToString();
                     oVoucher.VoucherDate = gFun.ReadTextFromLanguage("10545");
-                    oVoucher.VoucherTypeID = EnumVoucherType.EN_OPENNING_BALANCE.ToString();
+                    oVoucher.VoucherTypeID = gVar.VoucherType.OpeningBalance.ToString();
                     oVoucher.VoucherTypeName = "";
                     oVoucher.Balance = strBalance;
 
@@ -967,9 +967,9 @@ namespace seltalor.Finance
                     oVoucher.CurrencyCodeAndSymbol = oDatatable.Rows[i]["currency_code_and_symbol"].ToString();
                     switch (intVoucherType)
                     {
-                        case EnumVoucherType.EN_PI:
-                        case EnumVoucherType.EN_PI_RETURN:
-                            if (intVoucherType == EnumVoucherType.EN_PI)
+                        case gVar.VoucherType.Purchase:
+                        case gVar.VoucherType.PurchaseReturn:
+                            if (intVoucherType == gVar.VoucherType.Purchase)
                             {
                                 strVoucherTypeName = gFun.ReadTextFromLanguage("20506");
                             }
@@ -1002,7 +1002,7 @@ namespace seltalor.Finance
                             break;
                         // Freight charges take their description from the money_io remark. Only
                         // the voucher number is read from pi, using the same voucher id.
-                        case EnumVoucherType.EN_PI_COST:
+                        case gVar.VoucherType.Freight:
                             strVoucherTypeName = gFun.ReadTextFromLanguage("10776");
                             oVoucher.VoucherTypeName = strVoucherTypeName;
                             oVoucher.Debit = gFun.Thousands(decimal.Parse(oDatatable.Rows[i]["due_added"].ToString()), gVar.SysPara.AmountDP);
@@ -1017,7 +1017,7 @@ namespace seltalor.Finance
                                 // Freight goods rows are read with the invoice type. With
                                 // blnIsFreight set, the type parameter is not used to filter, and
                                 // it also keeps the quantity from being negated.
-                                if (!await LoadPIDetail(oVoucher, EnumVoucherType.EN_PI.ToString(), strVoucherID, true))
+                                if (!await LoadPIDetail(oVoucher, gVar.VoucherType.Purchase.ToString(), strVoucherID, true))
                                 {
                                     return;
                                 }
@@ -1028,7 +1028,7 @@ namespace seltalor.Finance
 
                             break;
                         //供应商付款单 
-                        case EnumVoucherType.EN_SUPPLIER_PAYMENT:
+                        case gVar.VoucherType.Payment:
                             strVoucherTypeName = gFun.ReadTextFromLanguage("20702");
                             oVoucher.VoucherTypeName = strVoucherTypeName;
                             decimal decPaid = decimal.Parse(oDatatable.Rows[i]["paid"].ToString());
@@ -1041,7 +1041,7 @@ namespace seltalor.Finance
                             // previous row, and the loop goes on.
                             await LoadPaymentBill(oVoucher, strVoucherID);
                             break;
-                        case EnumVoucherType.EN_PO:
+                        case gVar.VoucherType.PODeposit:
 
 
                             // Only order rows with a nonzero paid amount appear. A zero row adds
@@ -1135,7 +1135,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                sysFun.WriteIniByMsgIDAndUser(EnumPrintType.EN_supplier, "SHOW_ITEM_DETAIL", "0");
+                sysFun.WriteIniByMsgIDAndUser(MsgId.SupplierStatement, "SHOW_ITEM_DETAIL", "0");
             }
             catch (Exception ex)
             {
@@ -1240,8 +1240,8 @@ namespace seltalor.Finance
                 switch (intPrintType)
                 {
                     //print
-                    case EnumPrintHelper.EN_PRINT:
-                        string strActulePrinterName = gVar.giniLocal.ReadString("active_printer", EnumPrintType.EN_supplier.ToString(), "");
+                    case gVar.ENUM_PRINT_TYPES.PRINT_TYPE_PRINTER:
+                        string strActulePrinterName = gVar.giniLocal.ReadString("active_printer", MsgId.SupplierStatement.ToString(), "");
                         // A missing or unknown printer sets a flag, and the finally block then
                         // opens the printer settings.
                         if (strActulePrinterName.Length <= 0)
@@ -1259,7 +1259,7 @@ namespace seltalor.Finance
                         }
                         break;
                     //export
-                    case EnumPrintHelper.EN_EXPORT:
+                    case gVar.ENUM_PRINT_TYPES.PRINT_TYPE_EXPORT:
                         // Slashes in the supplier name and the dates are replaced because "/"
                         // cannot appear in a file name. The result looks like "<name> <from> To
                         // <to>" inside parentheses after the title text.
@@ -1285,7 +1285,7 @@ namespace seltalor.Finance
                 oStatement.TotalCredit = txtTotalCredit.Text;
                 oStatement.ClosingBalance = txtClosingBalance.Text;
 
-                await ExcelHelper.PrintDoc(EnumPrintType.EN_supplier,null, null, intPrintType, moCSCurreny, strBlockSaveAddress, "[debit]", this.mcolStatementItems, oStatement,null);
+                await ExcelHelper.PrintDoc(MsgId.SupplierStatement,null, null, intPrintType, moCSCurreny, strBlockSaveAddress, "[debit]", this.mcolStatementItems, oStatement,null);
 
             }
             catch (Exception ex)
@@ -1299,7 +1299,7 @@ namespace seltalor.Finance
                 btnPreview.IsEnabled = true;
                 btnExport.IsEnabled = true;
                 Mouse.OverrideCursor = null;
-                if (intPrintType == EnumPrintHelper.EN_PRINT)
+                if (intPrintType == gVar.ENUM_PRINT_TYPES.PRINT_TYPE_PRINTER)
                 {
                     if (blnNotYetSetPrinter)
                     {
@@ -1314,19 +1314,19 @@ namespace seltalor.Finance
 
         private async void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            await HandlePrint(sender, e, EnumPrintHelper.EN_PRINT);
+            await HandlePrint(sender, e, gVar.ENUM_PRINT_TYPES.PRINT_TYPE_PRINTER);
         }
 
         private async void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-           await  HandlePrint(sender, e, EnumPrintHelper.EN_PRINT_PREVIEW);
+           await  HandlePrint(sender, e, gVar.ENUM_PRINT_TYPES.PRINT_TYPE_PREVIEW);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
         {
             Settings.PrinterSetupWindow oSetup = new Settings.PrinterSetupWindow();
             oSetup.Owner = (MainWindow)Window.GetWindow(this);
-            oSetup.ReceiverData(EnumPrintType.EN_supplier);
+            oSetup.ReceiverData(MsgId.SupplierStatement);
             oSetup.ShowDialog();
         }
 
@@ -1449,7 +1449,7 @@ namespace seltalor.Finance
                 // dates with the computed range.
                 if (intDateRangeType != INDEX_UDF1)
                 {
-                    sysFun.GetDateRangeByTypeForStatement(EnumPrintType.EN_supplier, intDateRangeType, dateFrom, dateTo);
+                    sysFun.GetDateRangeByTypeForStatement(MsgId.SupplierStatement, intDateRangeType, dateFrom, dateTo);
                 }
 
             }

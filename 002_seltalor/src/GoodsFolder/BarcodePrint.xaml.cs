@@ -80,8 +80,8 @@ namespace seltalor.GoodsFolder
                     Title = gFun.ReadTextFromLanguage("11660");
                 }
                 txtTotalGoods.Text = dt.Rows.Count.ToString();
-                // The printer choice is stored under the ExcelTable.barcode key and restored here.
-                string selectedPrinter = gVar.giniLocal.ReadString("active_printer", ((int)ExcelTable.barcode).ToString(), "");
+                // The printer choice is stored under the MsgId.Barcode key and restored here.
+                string selectedPrinter = gVar.giniLocal.ReadString("active_printer", ((int)MsgId.Barcode).ToString(), "");
                 cboPrinter.Text = selectedPrinter;
             }
             catch (Exception ex)
@@ -123,7 +123,7 @@ namespace seltalor.GoodsFolder
                 }
                 // Saved before the copy count is checked, so the choice persists even when
                 // validation stops the print.
-                gVar.giniLocal.WriteString("active_printer", ((int)ExcelTable.barcode).ToString(), selectedPrinter);
+                gVar.giniLocal.WriteString("active_printer", ((int)MsgId.Barcode).ToString(), selectedPrinter);
 
                 strCopies = txtCopies.Text;
                 if (strCopies.Length <= 0)
@@ -148,8 +148,8 @@ namespace seltalor.GoodsFolder
                 SetVisibleProgrossBar(true);
                 // The cancel flag is passed by reference, so a change made by Window_Closing lands
                 // in the same variable.
-                if (ExcelHelper.PrintBarcode((int)ExcelTable.barcode,
-                    (int)frmExportExcel.enmExcelImageFormat.DisableImage,
+                if (ExcelHelper.PrintBarcode((int)MsgId.Barcode,
+                    1, // 1 prints, 2 previews
                     mdt, ref mblnIsCancelledPrinting,
                     intCopies) == true)
                 {

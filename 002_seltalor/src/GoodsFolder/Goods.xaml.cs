@@ -126,7 +126,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-                mainWindow.OpenTab(sender, e, (int)EnumTabMsgID.BatchNoList, -1, strGoodsCode, strWarehouseID, null, null, null, null);
+                mainWindow.OpenTab(sender, e, (int)MsgId.BatchNoList, -1, strGoodsCode, strWarehouseID, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -144,7 +144,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 WarehouseUtil.cboLoadWarehousesWithTextAll(cboWarehouse, 0);
-                cboWarehouse.SelectedValue = sysFun.ReadIniByMsgIDAndUser((int)EnumTabMsgID.Goods, "DEF_WAREHOUSE_ID_CBO", "-1");
+                cboWarehouse.SelectedValue = sysFun.ReadIniByMsgIDAndUser((int)MsgId.Goods, "DEF_WAREHOUSE_ID_CBO", "-1");
 
                 if (cboWarehouse.SelectedValue == null) // 20150528 something wrong with DEF_WAREHOUSE_ID_CBO in ini
                 {
@@ -152,7 +152,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 sysFun.cboLoadGoodsStatus(this.cboStatus, 1);
-                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser((int)EnumTabMsgID.Goods, "PAGE_SIZE", ((int)EnumColumn.PageSize).ToString()), (int)EnumColumn.MaxPageSize);
+                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser((int)MsgId.Goods, "PAGE_SIZE", ((int)EnumColumn.PageSize).ToString()), (int)EnumColumn.MaxPageSize);
                 mintPageSize = int.Parse(this.cboPageSize.SelectedValue.ToString());
                 mDelegateProgressBar = new UpdateProgressBarDelegate(progressBar.SetValue);
                 progressBar.Visibility = Visibility.Hidden;
@@ -810,7 +810,7 @@ namespace seltalor.GoodsFolder
 
                 if (cboWarehouse.SelectedValue != null)
                 {
-                    sysFun.WriteIniByMsgIDAndUser((int)EnumTabMsgID.Goods, "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser((int)MsgId.Goods, "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
                 }
             }
             catch (Exception ex)
@@ -1025,7 +1025,7 @@ namespace seltalor.GoodsFolder
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-                mainWindow.OpenTab(sender, e, (int)EnumTabMsgID.EditItem, -1, ((Image)sender).Tag.ToString(), null, null, null, null, null);
+                mainWindow.OpenTab(sender, e, (int)MsgId.EditGoods, -1, ((Image)sender).Tag.ToString(), null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -1073,7 +1073,7 @@ namespace seltalor.GoodsFolder
                 else
                 {
                     mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-                    sysFun.WriteIniByMsgIDAndUser((int)EnumTabMsgID.Goods, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser((int)MsgId.Goods, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                 }
                 await BuildDataForPaging(mintCurPage);
             }
@@ -1173,7 +1173,7 @@ namespace seltalor.GoodsFolder
             }
             MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
             // Tag = Categories
-            mainWindow.OpenTab(sender, e, (int)EnumTabMsgID.AddItem, 1, mstrCurCategoryID, mstrSelectedCategoryName,
+            mainWindow.OpenTab(sender, e, (int)MsgId.AddGoods, 1, mstrCurCategoryID, mstrSelectedCategoryName,
                                 mintCurLevelID.ToString(), null, null, null);
         }
 
@@ -1225,7 +1225,7 @@ namespace seltalor.GoodsFolder
             gVar.NeedRefreshCategory_Goods = false;
             GoodsCategoryWindow oWindow = new GoodsCategoryWindow();
             oWindow.Owner = (MainWindow)Window.GetWindow(this);
-            await oWindow.InitAsync((int)EnumTabMsgID.GoodsCategory);
+            await oWindow.InitAsync((int)MsgId.Goods);
             oWindow.ShowDialog();
             if (gVar.NeedRefreshCategory_Goods)
             {
@@ -1238,7 +1238,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-                mainWindow.OpenTab(sender, e, (int)EnumTabMsgID.ItemBrowse, -1, ((Image)sender).Tag.ToString(), null, null, null, null, null);
+                mainWindow.OpenTab(sender, e, (int)MsgId.ViewGoods, -1, ((Image)sender).Tag.ToString(), null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -1379,11 +1379,11 @@ namespace seltalor.GoodsFolder
 
                 if (HasRightModify(mstrGoodsID, false)) // Edit
                 {
-                    mainWindow.OpenTab(sender, e, (int)EnumTabMsgID.EditItem, 2, mstrGoodsID, null, null, null, null, null);
+                    mainWindow.OpenTab(sender, e, (int)MsgId.EditGoods, 2, mstrGoodsID, null, null, null, null, null);
                 }
                 else // View Details Without Modify
                 {
-                    mainWindow.OpenTab(sender, e, (int)EnumTabMsgID.ItemBrowse, 3, mstrGoodsID, null, null, null, null, null);
+                    mainWindow.OpenTab(sender, e, (int)MsgId.ViewGoods, 3, mstrGoodsID, null, null, null, null, null);
                 }
             }
             catch (Exception ex)
@@ -1559,7 +1559,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 CategoryEditWindow oWindow = new CategoryEditWindow();
-                oWindow.InitAsync((int)EnumEditState.AddNew, strId, mstrSelectedCategoryName, strLevel, null, null);
+                oWindow.InitAsync((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD, strId, mstrSelectedCategoryName, strLevel, null, null);
                 oWindow.Owner = (MainWindow)Window.GetWindow(this);
                 oWindow.ShowDialog();
 
@@ -1604,7 +1604,7 @@ namespace seltalor.GoodsFolder
                 string strParentID = gFun.SeparateStr(mstrParentIDLevelSysFlag, 0, '-');
                 string strParentLevelID = gFun.SeparateStr(mstrParentIDLevelSysFlag, 1, '-');
                 CategoryEditWindow oWindow = new CategoryEditWindow();
-                oWindow.InitAsync((int)EnumEditState.Edit, strParentID, null, strParentLevelID, strSelectedID, mstrSelectedCategoryName);
+                oWindow.InitAsync((int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strParentID, null, strParentLevelID, strSelectedID, mstrSelectedCategoryName);
                 oWindow.Owner = (MainWindow)Window.GetWindow(this);
                 oWindow.ShowDialog();
 
@@ -1799,7 +1799,7 @@ namespace seltalor.GoodsFolder
                         if (mDataTableCurPageGoods.Rows[i]["barcode"].ToString().Length <= 0)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11654") + // Barcode error!
-                                            "\n" + gFun.ReadTextFromLanguage("30212" + mDataTableCurPageGoods.Rows[i]["goods_code"].ToString()));
+                                            "\n" + gFun.ReadTextFromLanguage("30212") + mDataTableCurPageGoods.Rows[i]["goods_code"].ToString());
                             return false;
                         }
                     }
@@ -1978,7 +1978,7 @@ namespace seltalor.GoodsFolder
                         if (mDataTableCurPageGoods.Rows[i]["barcode"].ToString().Length <= 0)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11657") + // The barcode is empty, can't print barcode!  
-                                            "\n" + gFun.ReadTextFromLanguage("30212" + mDataTableCurPageGoods.Rows[i]["goods_code"].ToString()));
+                                            "\n" + gFun.ReadTextFromLanguage("30212") + mDataTableCurPageGoods.Rows[i]["goods_code"].ToString());
                             return null;
                         }
 
@@ -2126,7 +2126,7 @@ namespace seltalor.GoodsFolder
             int intBarcodeLayoutType = 212;
             int intBarcodePaperType = 2;
             string strCurGoodsID;
-            bool blnIsBarcodeTemplete = true;
+            bool blnIsCancelledPrinting = false;
             try
             {
                 ((Button)sender).IsEnabled = false;
@@ -2136,7 +2136,7 @@ namespace seltalor.GoodsFolder
                 if (dt == null)
                     return;
 
-                ExcelHelper.PrintBarcode(intBarcodeLayoutType, intBarcodePaperType, dt, ref blnIsBarcodeTemplete, 1);
+                ExcelHelper.PrintBarcode(intBarcodeLayoutType, intBarcodePaperType, dt, ref blnIsCancelledPrinting, 1);
             }
             catch (Exception ex)
             {
@@ -2164,7 +2164,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-                mainWindow.OpenTab(sender, e, (int)EnumTabMsgID.InventoryDetails, -1, strGoodsID, null, null, strWarehouseID, null, null);
+                mainWindow.OpenTab(sender, e, (int)MsgId.InventoryDetails, -1, strGoodsID, null, null, strWarehouseID, null, null);
             }
             catch (Exception ex)
             {
@@ -2282,24 +2282,24 @@ namespace seltalor.GoodsFolder
                 {
                     if (sysFun.IsDefaultExportGoodsByNPOI())
                     {
-                        intExportGoodsByNpoi = (int)EnumTrueOrFalseNull.True;
-                        gVar.giniLocal.WriteInt("settings", "EXPORT_GOODS_BY_NPOI", (int)EnumTrueOrFalseNull.True);
+                        intExportGoodsByNpoi = (int)gVar.YesNo.Yes;
+                        gVar.giniLocal.WriteInt("settings", "EXPORT_GOODS_BY_NPOI", (int)gVar.YesNo.Yes);
                     }
                     else
                     {
-                        intExportGoodsByNpoi = (int)EnumTrueOrFalseNull.False;
-                        gVar.giniLocal.WriteInt("settings", "EXPORT_GOODS_BY_NPOI", (int)EnumTrueOrFalseNull.False);
+                        intExportGoodsByNpoi = (int)gVar.YesNo.No;
+                        gVar.giniLocal.WriteInt("settings", "EXPORT_GOODS_BY_NPOI", (int)gVar.YesNo.No);
                     }
                 }
 
-                if (intExportGoodsByNpoi == (int)EnumTrueOrFalseNull.True)
+                if (intExportGoodsByNpoi == (int)gVar.YesNo.Yes)
                 {
                     if (await NPOIClass.ExportGoods(this, mDataTableAllGoods))
                         progressBar.Visibility = Visibility.Hidden;
                 }
                 else
                 {
-                    if (await ExcelHelper.ExportGoods(this, mDataTableAllGoods))
+                    if (await new ExcelHelper().ExportGoodsImportFileByCollumn(this, mDataTableAllGoods))
                         progressBar.Visibility = Visibility.Hidden;
                 }
             }

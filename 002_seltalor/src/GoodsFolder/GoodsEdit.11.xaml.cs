@@ -47,7 +47,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 //查询不可编辑
-                if (mintOpType == (int)OpType.OP_VIEW)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                 {
                     intCanEdit = 0;
                 }
@@ -131,7 +131,7 @@ namespace seltalor.GoodsFolder
                     if (!(dr["small_pic_new"] is System.DBNull)) {	// image
                         x.bytesPicSmall = (byte[])dr["small_pic_new"];
            
-                        if (mintOpType != (int)OpType.OP_VIEW)
+                        if (mintOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                         {
                             //如果原来有图片，就设置上
                             x.ExistedPic = 1;
@@ -139,7 +139,7 @@ namespace seltalor.GoodsFolder
                     } else {
                         // Outside view mode, a variant without a picture gets the empty picture
                         // state through SetEmptyPic.
-                        if (mintOpType != (int)OpType.OP_VIEW)
+                        if (mintOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                         {
                             //如果不是查看商品，那么就设置为空
                             SetEmptyPic(x);
@@ -300,7 +300,7 @@ namespace seltalor.GoodsFolder
                     }
        
                     //可否编辑
-                    if (mintOpType == (int)OpType.OP_MOD)
+                    if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                     {
                         //编辑操作下
                         x.IsEnabledSalesPrices = gVar.gUser.EditSalesPrices == 1 || gVar.gUser.IsAdmin == 1;
@@ -308,7 +308,7 @@ namespace seltalor.GoodsFolder
                     else
                     {
                         //新增或查看操作下
-                        x.IsEnabledSalesPrices = mintOpType != (int)OpType.OP_VIEW;
+                        x.IsEnabledSalesPrices = mintOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY;
                     }
 
                     // The small-unit limit price is loaded only when sales prices are editable and
@@ -328,7 +328,7 @@ namespace seltalor.GoodsFolder
                             x.LimitPrice = R;
 
                             //是否允许销售价格低于批发价
-                            if (gVar.gUser.IsAdmin == 0 && gVar.gUser.AllowBelowLimitPriceSales == 0 && mintOpType == (int)OpType.OP_MOD)
+                            if (gVar.gUser.IsAdmin == 0 && gVar.gUser.AllowBelowLimitPriceSales == 0 && mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                             {
                                 x.IsEnabledLimitPrice = false;
                             }
@@ -460,7 +460,7 @@ namespace seltalor.GoodsFolder
                     x.NeedToSavePic = false;
 
                     // Cost is visible only to users with cost rights, and never in add mode.
-                    x.CanViewCost = gVar.gUser.CanViewCost() && mintOpType != (int)OpType.OP_ADD;
+                    x.CanViewCost = gVar.gUser.CanViewCost() && mintOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD;
                     // When stock alerts are usable, MinStock defaults to "0" and keeps it if the
                     // stored value is NULL or empty. A stored value is rounded to QtyDP. When
                     // alerts are not usable, MinStock is left unset.
@@ -673,7 +673,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 //修改操作下
-                if (mintOpType == (int)OpType.OP_ADD)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     return;
                 }
@@ -883,7 +883,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 //修改操作下
-                if (mintOpType != (int)OpType.OP_MOD)
+                if (mintOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     return true;
                 }
@@ -923,7 +923,7 @@ namespace seltalor.GoodsFolder
                         //如果没有找到
                         strGoodsID = mlstSpecSourceOldData[intI].GoodsID;
                         //检查此商品是否未使用过，如果未使用过，那么可以删除掉此商品
-                        if (!await sysFun.GoodsIsUsed(strGoodsID))
+                        if (!await sysFun.GoodsIsUsed(strGoodsID, false))
                         {
                             //未使用过那么可以删除掉此商品
                             await DeleteClass.DeleteGoods(strGoodsID);

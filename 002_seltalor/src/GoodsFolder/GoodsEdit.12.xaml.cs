@@ -521,7 +521,7 @@ namespace seltalor.GoodsFolder
 
                 mstrCurrencyCodeAndSymbolPurchae = CurrencyClass.CombineCurrencyCodeAndSymbol(mstrCurrencyCodePurchase, mstrCurrencySymbolPurchase);
 
-                this.SetCurrencyForPurchasePrice(mstrCurrencySymbolPurchase, mstrCurrencyCodePurchase, false);
+                this.SetCurrencyForPurchasePrice(mstrCurrencyCodeAndSymbolPurchae, mstrCurrencyCodePurchase, false);
 
                 SetVisibleForPurchaseMCurrency();
             }

@@ -591,7 +591,7 @@ namespace seltalor.GoodsFolder
                             // whether or not multi-currency purchase is enabled. A NULL exchange
                             // rate makes decimal.Parse throw.
                             cboCurrency.SelectedValue = dr["currency_id_purchase"].ToString();
-                            txtExRate.Text = gFun.MyRound(decimal.Parse(dr["ex_rate_purchase"].ToString()), gVar.SysPara.TaxRateDP).ToString();
+                            txtExRate.Text = gFun.MyRound(decimal.Parse(dr["ex_rate_purchase"].ToString()), gVar.SysPara.ExchangeRateDP).ToString();
                             if (gVar.SysPara.EnableMCurrencyPurchase)
                             {
                                 // Each currency field is overwritten only when the joined row has

@@ -476,7 +476,7 @@ namespace seltalor.GoodsFolder
                 // an empty string.
                 j = mlstSpecSource.Count + 1;
                 
-                strNewGoodsCode = prefixGoodsCode + "-" + j.ToString(sysFun.GetFormatStrOfSubGoodsCode(mlstSpecSource.Count));
+                strNewGoodsCode = prefixGoodsCode + "-" + j.ToString(sysFun.GetFormatStrOfSubGoodsCode(intTotalSpec));
 
                 //检查存储起来的"规格"尚未使用的序号开始，否则会因为删除规格中的子规格后，该规格后面的序号会发生变化，再加的情况下，可能会与其他"规格"的序号发生冲突！
                 while (ExistGoodsCodeForEdit(strNewGoodsCode))

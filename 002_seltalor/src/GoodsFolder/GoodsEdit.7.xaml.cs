@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 namespace seltalor.GoodsFolder {
-    public partial class GoodsEdit : UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class GoodsEdit : UserControl {
 
         private async System.Threading.Tasks.Task<bool> SaveMultiSpec(MySqlConnector.MySqlTransaction tran, string strGoodsName, string strModel, string strBrandID, string strSmallUnitID, int intEnableDualUnits, string strLargeUnitID, string strConversionRate, int intCurrrencyIDPurchase, decimal decExRatePurchase, int intNeedTrackInventory) {
             bool blnRet = false;
@@ -243,7 +243,7 @@ namespace seltalor.GoodsFolder {
                             strSqlInsert += ",";
                         }
                         strSqlInsert += "(" + seltalor.Util.gFun.SngQuote(strGoodsName) + "," + seltalor.Util.gFun.SngQuote(strGoodsCodeCur) + "," + seltalor.Util.gFun.SngQuote(strBarcodeCur)
-                             + "," + seltalor.Util.gFun.SngQuote(strModel) + "," + mstrCurCategoryID + "," + intCurrrencyIDPurchase.ToString() + "," + decExRatePurchase.ToString() + ","
+                             + "," + seltalor.Util.gFun.SngQuote(strModel) + "," + mstrCurCategoryID + "," + intCurrrencyIDPurchase.ToString() + "," + seltalor.Util.gFun.StandardSQLNumber(decExRatePurchase.ToString()) + ","
                             + seltalor.Util.gFun.StandardSQLNumber(strPurchasePrice) + "," + seltalor.Util.gFun.StandardSQLNumber(strRetailPrice) + "," + seltalor.Util.gFun.StandardSQLNumber(strWholeSalePrice) + "," + strSmallUnitID + "," + strLargeUnitID + ","
                             + seltalor.Util.gFun.StandardSQLNumber(strConversionRate) + "," + seltalor.Util.gFun.SngQuote(strRemark) + "," + seltalor.Util.gFun.SngQuote(strCustomPropery1) + "," + seltalor.Util.gFun.SngQuote(strCustomPropery2)
                             + "," + seltalor.Util.gFun.SngQuote(strCustomPropery3) + "," + seltalor.Util.gFun.SngQuote(strCustomPropery4) + "," + seltalor.Util.gFun.SngQuote(strCustomPropery5) + ",1,"
@@ -293,7 +293,7 @@ namespace seltalor.GoodsFolder {
                         }
                         if (seltalor.Util.gVar.gUser.CanViewCost()) {
                             strSqlUpdate += ",currency_id_purchase=" + intCurrrencyIDPurchase.ToString() + ",ex_rate_purchase=" +
-                                decExRatePurchase.ToString() +
+                                seltalor.Util.gFun.StandardSQLNumber(decExRatePurchase.ToString()) +
                                 ",purchase_price =" + seltalor.Util.gFun.StandardSQLNumber(strPurchasePrice) + ",purchase_price_big_unit=" + seltalor.Util.gFun.StandardSQLNumber(strPurchasePriceLU);
                         }
                         strSqlUpdate += " where goods_id=" + strGoodsID + " and owner_id=" + seltalor.Util.gVar.gstrOwnerID;

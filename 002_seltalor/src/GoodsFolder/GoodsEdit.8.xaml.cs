@@ -268,8 +268,8 @@ namespace seltalor.GoodsFolder
 
                             // Totals are built from the entered text, not from the rounded strings
                             // above.
-                            decTotalQTY += decimal.Parse(mlstSpecSource[intG].colInitial[intI].InitialQty);
-                            decTotalAmount += decimal.Parse(mlstSpecSource[intG].colInitial[intI].Amount);
+                            decTotalQTY += decimal.Parse(mlstSpecSource[intG].colInitial[intI].InitialQty ?? "0");
+                            decTotalAmount += decimal.Parse(mlstSpecSource[intG].colInitial[intI].Amount ?? "0");
                         }
                         else
                         {
@@ -627,7 +627,8 @@ namespace seltalor.GoodsFolder
                                 int intRet = await MySqlUtil.ExecuteNonQueryAsync(sqlST, tran, null, new MySqlParameter("@detail", strGoodsDetail));
                                 if (intRet < 0)
                                 {
-                                    await tran.CommitAsync();
+                                    success = false;
+                                    await tran.RollbackAsync();
                                     return;
                                 }
 
@@ -801,7 +802,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 string strSql;
-                strSql = "select row_id from stock_io where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + (int)enumVoucherType.enumPurchaseStock
+                strSql = "select row_id from stock_io where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + (int)gVar.VoucherType.Purchase
                     + " and goods_id=" + strGoodsID + " limit 0,1";
                 blnExist = await MySqlUtil.ExistsAsync(strSql);
             }
@@ -842,7 +843,7 @@ namespace seltalor.GoodsFolder
                             {
                                 // The id is passed as a one-item parenthesised list, e.g. "(42)".
                                 strGoodsIDs = "(" + mstrCurGoodsID + ")";
-                                success = await CostClass.UpdateFlagWhenChangeInitialData(tran, strGoodsIDs);
+                                if (!await CostClass.UpdateFlagWhenChangeInitialData(tran, strGoodsIDs)) return false;
                             }
                         }
                     }

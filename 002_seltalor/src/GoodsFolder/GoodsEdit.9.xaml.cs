@@ -17,7 +17,7 @@ namespace seltalor.GoodsFolder
     /// <summary>
     /// GoodsEdit.xaml 的交互逻辑
     /// </summary>
-    public partial class GoodsEdit : System.Windows.Controls.UserControl, IComponentConnector, IStyleConnector
+    public partial class GoodsEdit : System.Windows.Controls.UserControl
     {
         /// <summary>
         /// Converts every price between small and large unit with the conversion rate. True fills

@@ -22,12 +22,17 @@ namespace seltalor.GoodsFolder {
     /// </summary>
     public partial class GoodsEdit : UserControl {
         private readonly ObservableCollection<SpecSourceClass> mlstSpecSource = new ObservableCollection<SpecSourceClass>();
-        private readonly ObservableCollection<SpecSourceClass> mlstSpecSourceOldData = new ObservableCollection<SpecSourceClass>();
-        private readonly ObservableCollection<SpecSourceClass> mlstSpecSourceForInitialData = new ObservableCollection<SpecSourceClass>();
+        private ObservableCollection<SpecSourceClass> mlstSpecSourceOldData = new ObservableCollection<SpecSourceClass>();
+        private ObservableCollection<SpecSourceClass> mlstSpecSourceForInitialData = new ObservableCollection<SpecSourceClass>();
         private readonly ObservableCollection<SpecTypeClass> mlstSpecType = new ObservableCollection<SpecTypeClass>();
         private readonly ObservableCollection<SpecTypeClass> mlstSpecTypeTmp = new ObservableCollection<SpecTypeClass>();
         private readonly List<SpecClass> mlstSpec = new List<SpecClass>();
         private readonly List<SpecClass> mlstSpecChecked = new List<SpecClass>();
+        private ObservableCollection<InitialClass> mlstInitial = new ObservableCollection<InitialClass>();
+        private ObservableCollection<InitialClass> mlstInitialOriginal = new ObservableCollection<InitialClass>();
+        private static string mstrCurCategoryID;
+        private static string mstrCurCategoryName;
+        private static int mintCurCategoryLevel;
         private const int INDEX_BATCH_NO_SINGLE_SPEC = 3;
         private const int INDEX_EXPIRATION_DATE_SINGLE_SPEC = 4;
         private const int INDEX_UNIT_COST_SINGLE_SPEC = 7;
@@ -87,7 +92,7 @@ namespace seltalor.GoodsFolder {
         }
 
         /// <summary>
-        /// intOpType is compared with OpType.Add, and any other value loads the goods given by
+        /// intOpType is compared with gVar.ENUM_OP_TYPE.OP_TYPE_ADD, and any other value loads the goods given by
         /// strGoodsID.
         /// </summary>
         public async Task InitAsync(int intOpType, string strGoodsID = null, string strCategoryID = null, string strCategoryName = null, string strCategoryLevelID = null) {
@@ -121,7 +126,7 @@ namespace seltalor.GoodsFolder {
                 await this.InitCtrls();
                 this.SetCurrencyForSalesPrice();
                 await this.LoadSpecTypeFromDB(false);
-                if (this.mintOpType == (int)OpType.Add) {
+                if (this.mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD) {
                     this.txtGoodsCode.Text = await sysFun.GetNewGoodsCode();
                     this.SetVisibleForBatchNoSingleSpec();
                     // Add mode passes no goods ID; LoadInitDataSSpec skips the query for Add.
@@ -309,7 +314,7 @@ namespace seltalor.GoodsFolder {
                 mlstInitial.Clear();
                 mlstInitialOriginal.Clear();
 
-                if (intOpType != (int)OpType.Add) {
+                if (intOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD) {
                     // The optional columns and the join to goods_batch_no are added only under the
                     // same flags that guard the reads below. Reading batch_no or expiration_date
                     // when a flag is off would ask the reader for a column the query never

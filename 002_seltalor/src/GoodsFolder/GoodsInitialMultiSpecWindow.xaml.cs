@@ -107,7 +107,7 @@ namespace seltalor.GoodsFolder
                 }
                 txtSpec.Text = strSpec;
                 LoadInitialData(intOpType, intIndex, strSmallUnitName);
-                if (intOpType == (int)gEmObjectOperateMode.eAdd)
+                if (intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     chkSameCost.IsChecked = true;
                 }

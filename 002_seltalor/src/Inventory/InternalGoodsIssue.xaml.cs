@@ -55,7 +55,7 @@ namespace seltalor.Inventory
         bool mblnNeedToRefreshTotalQTY = false;
 
         /// <summary>
-        /// Stays -1 until InitAsync sets ProjectClass.OP_TYPE_ADD, OP_TYPE_EDIT or OP_TYPE_QUERY.
+        /// Stays -1 until InitAsync sets gVar.ENUM_OP_TYPE.OP_TYPE_ADD, OP_TYPE_EDIT or OP_TYPE_QUERY.
         /// </summary>
         int mintOpType = -1;
         bool mblnFocusQty = false;
@@ -166,8 +166,8 @@ namespace seltalor.Inventory
                 // are loaded.
                 SetVisibleBatchNo();
                 sysFun.SetSaveButtonContent(btnSaveAndNew, mintOpType);
-                await EmployeeClass.cboLoadEmployee(cboHandledBy, ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, "EMPLOYEE", mintOpType == ProjectClass.OP_TYPE_ADD, true, false, false, false, false, false);
-                if (mintOpType == ProjectClass.OP_TYPE_ADD)
+                await EmployeeClass.cboLoadEmployee(cboHandledBy, MsgId.GoodsRequisition, "EMPLOYEE", mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD, true, false, false, false, false, false);
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     // Checking this box during loading starts no inventory read, because the
@@ -176,18 +176,18 @@ namespace seltalor.Inventory
                     sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows, 1);
 
                 }
-                else if (mintOpType == ProjectClass.OP_TYPE_EDIT || mintOpType == ProjectClass.OP_TYPE_QUERY)
+                else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT || mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                 {
                     chkShowInventory.IsChecked = false;
                     await LoadBaseInfo(mstrID);
-                    await sysFun.LoadDocDetailsFromDB(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, mintOpType, mstrID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, false);
+                    await sysFun.LoadDocDetailsFromDB(MsgId.GoodsRequisition, mintOpType, mstrID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, false);
                     // This copy is printed when the user declines to save, and it is passed to the
                     // cost flag update.
                     mcolGoodsOriginal = sysFun.CopymcolGoodsChose(mcolGoodsChose);
                     // New rows continue the SN counter from the number of loaded rows.
                     mintSN = mcolGoodsChose.Count;
                     UpdateTotalQty();
-                    if (mintOpType == ProjectClass.OP_TYPE_EDIT)
+                    if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                     {
                         // Baseline for NeedSave; only edit mode needs it.
                         mstrOldFlagSave = GetFlagForNeedSave();
@@ -274,7 +274,7 @@ namespace seltalor.Inventory
                 {
                     SelectBatchNoWindow oWindow = new SelectBatchNoWindow();
                     oWindow.Owner = System.Windows.Window.GetWindow(this) as MainWindow;
-                    await oWindow.InitAsync(this, ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, intRowIndex, mcolGoodsChose[intRowIndex]);
+                    await oWindow.InitAsync(this, MsgId.GoodsRequisition, intRowIndex, mcolGoodsChose[intRowIndex]);
                     oWindow.ShowDialog();
                 }
             }
@@ -291,9 +291,9 @@ namespace seltalor.Inventory
         private bool CanAddEdit(int intOpType)
         {
             //是否可以新增或修改
-            if (gVar.gUser.InternalStockOutAdd == ProjectClass.CODE_YES || gVar.gUser.InternalStockOutEdit == ProjectClass.CODE_YES || gVar.gUser.IsAdmin == ProjectClass.CODE_YES)
+            if (gVar.gUser.InternalStockOutAdd == gVar.YesNo.Yes || gVar.gUser.InternalStockOutEdit == gVar.YesNo.Yes || gVar.gUser.IsAdmin == gVar.YesNo.Yes)
             {
-                if (intOpType != ProjectClass.OP_TYPE_QUERY)
+                if (intOpType != gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                 {
                     return true;
                 }
@@ -317,7 +317,7 @@ namespace seltalor.Inventory
                 if (blnCanAddEdit)
                 {
                     btnSave.Visibility = System.Windows.Visibility.Visible;
-                    if (intOpType == ProjectClass.OP_TYPE_ADD)
+                    if (intOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                     {
                         btnSaveAndNew.Visibility = System.Windows.Visibility.Visible;
                     }
@@ -343,7 +343,7 @@ namespace seltalor.Inventory
                     chkSynQTY.Visibility = Visibility.Hidden;
                 }
                 // Print, preview, export and printer settings share one print right.
-                if (gVar.gUser.InternalStockOutPrint == ProjectClass.CODE_YES || gVar.gUser.IsAdmin == ProjectClass.CODE_YES)
+                if (gVar.gUser.InternalStockOutPrint == gVar.YesNo.Yes || gVar.gUser.IsAdmin == gVar.YesNo.Yes)
                 {
                     btnPreview.Visibility = System.Windows.Visibility.Visible;
                     btnPrint.Visibility = System.Windows.Visibility.Visible;
@@ -359,9 +359,9 @@ namespace seltalor.Inventory
                 }
                 SetVisibleInventory();
                 // New needs the add right and is hidden in query mode.
-                if (gVar.gUser.InternalStockOutAdd == ProjectClass.CODE_YES || gVar.gUser.IsAdmin == ProjectClass.CODE_YES)
+                if (gVar.gUser.InternalStockOutAdd == gVar.YesNo.Yes || gVar.gUser.IsAdmin == gVar.YesNo.Yes)
                 {
-                    if (intOpType != ProjectClass.OP_TYPE_QUERY)
+                    if (intOpType != gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                     {
                         btnNew.Visibility = System.Windows.Visibility.Visible;
                     }
@@ -413,7 +413,7 @@ namespace seltalor.Inventory
                 // per-user SHOW_COST preference.
                 if (gVar.gUser.CanViewCost())
                 {
-                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, "SHOW_COST", "0")) == ProjectClass.CODE_YES)
+                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(MsgId.GoodsRequisition, "SHOW_COST", "0")) == gVar.YesNo.Yes)
                     {
                         chkShowCost.IsChecked = true;
                     }
@@ -438,7 +438,7 @@ namespace seltalor.Inventory
             grd.Columns[INDEX_UNIT_COST].Visibility = System.Windows.Visibility.Collapsed;
             grd.Columns[INDEX_AMOUNT].Visibility = System.Windows.Visibility.Collapsed;
             spTotalAmount.Visibility = System.Windows.Visibility.Collapsed;
-            if (gVar.gUser.ViewCost == ProjectClass.CODE_YES || gVar.gUser.IsAdmin == ProjectClass.CODE_YES)
+            if (gVar.gUser.ViewCost == gVar.YesNo.Yes || gVar.gUser.IsAdmin == gVar.YesNo.Yes)
             {
                 if ((bool)chkShowCost.IsChecked)
                 {
@@ -509,7 +509,7 @@ namespace seltalor.Inventory
         /// called from the search popup, the row whose name box last had focus (mintSNPopup) is
         /// replaced instead of a row being appended.
         /// </summary>
-        public async Task<bool> AddToCart(String strGoodsID, bool blnCheckIfAlreadyAdded = true, decimal decQtyToAdd = 1, bool blnSpecifyUnit = false, int intIsUsingSU = ProjectClass.CODE_YES, bool blnIsFromPopup = false, int intSNPopup = -1, bool blnShowMsgIfExist = true, GS1Class oGS1 = null)
+        public async Task<bool> AddToCart(String strGoodsID, bool blnCheckIfAlreadyAdded = true, decimal decQtyToAdd = 1, bool blnSpecifyUnit = false, int intIsUsingSU = gVar.YesNo.Yes, bool blnIsFromPopup = false, int intSNPopup = -1, bool blnShowMsgIfExist = true, GS1Class oGS1 = null)
         {
             bool success = false;
             int i;
@@ -569,7 +569,7 @@ namespace seltalor.Inventory
                 {
                     intIndexOfGoodsToBeReplace = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
                 }
-                (success, mintSN) = await sysFun.AddItemToListFromDB(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, mcolGoodsChose, strGoodsID, mintSN, null,
+                (success, mintSN) = await sysFun.AddItemToListFromDB(MsgId.GoodsRequisition, mcolGoodsChose, strGoodsID, mintSN, null,
                     gVar.PrimaryCurrency, grd, null, (bool)chkShowInventory.IsChecked, false, blnIsFromPopup, intIndexOfGoodsToBeReplace, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
                 txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
                 sysFun.UpdateAllRowNo(mcolGoodsChose);
@@ -605,7 +605,7 @@ namespace seltalor.Inventory
             {
                 DateTime oVoucherDate = dateVoucher.SelectedDate.Value;
                 string strVoucherDate;
-                if (mintOpType == ProjectClass.OP_TYPE_ADD)
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     strVoucherDate = gFun.FormatDateTime(oVoucherDate);
                 }
@@ -847,10 +847,10 @@ namespace seltalor.Inventory
                 strWarehouseID = (((sender as ComboBox).SelectedItem) as WarehouseModel).WarehouseID;
                 // A warehouse that differs from the current default is remembered per user as
                 // DEF_WAREHOUSE_ID.
-                int WarehouseIDBeforeChange = WarehouseUtil.GetDefaultWarehouseID(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, mcolGoodsChose);
+                int WarehouseIDBeforeChange = WarehouseUtil.GetDefaultWarehouseID(MsgId.GoodsRequisition, mcolGoodsChose);
                 if (int.Parse(strWarehouseID) != WarehouseIDBeforeChange)
                 {
-                    sysFun.WriteIniByMsgIDAndUser(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, "DEF_WAREHOUSE_ID", strWarehouseID);
+                    sysFun.WriteIniByMsgIDAndUser(MsgId.GoodsRequisition, "DEF_WAREHOUSE_ID", strWarehouseID);
                 }
 
                 if ((sender as ComboBox).Tag != null)
@@ -928,7 +928,7 @@ namespace seltalor.Inventory
 
                 SelectGoodsWindow oWindow = new SelectGoodsWindow();
                 oWindow.Owner = System.Windows.Window.GetWindow(this) as MainWindow;
-                await oWindow.InitAsync(this, ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, intTotalRows, strKeywords, strWarehouseID);
+                await oWindow.InitAsync(this, MsgId.GoodsRequisition, intTotalRows, strKeywords, strWarehouseID);
                 oWindow.ShowDialog();
                 if (mblnNeedToRefreshTotalQTY)
                 {
@@ -1130,7 +1130,7 @@ namespace seltalor.Inventory
                         // In edit mode, removed goods rows are queued so that SaveStockDetail
                         // deletes their stock_io rows. Nothing is deleted until the voucher is
                         // saved.
-                        if (mintOpType == ProjectClass.OP_TYPE_EDIT)
+                        if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                         {
                             if (mcolGoodsChose[i].GoodsID != null)
                             {
@@ -1185,15 +1185,15 @@ namespace seltalor.Inventory
             {
                 switch (intOpType)
                 {
-                    case ProjectClass.OP_TYPE_ADD:
+                    case gVar.ENUM_OP_TYPE.OP_TYPE_ADD:
                         spVoucherNo.Visibility = System.Windows.Visibility.Collapsed;
                         break;
-                    case ProjectClass.OP_TYPE_EDIT:
-                    case ProjectClass.OP_TYPE_QUERY:
+                    case gVar.ENUM_OP_TYPE.OP_TYPE_EDIT:
+                    case gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY:
                         spVoucherNo.Visibility = System.Windows.Visibility.Visible;
                         break;
                 }
-                if (intOpType == ProjectClass.OP_TYPE_ADD)
+                if (intOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     spTime.Visibility = System.Windows.Visibility.Collapsed;
                 }
@@ -1240,7 +1240,7 @@ namespace seltalor.Inventory
                         strDeptID = "-1";
                     }
                 }
-                if (mintOpType == ProjectClass.OP_TYPE_ADD)
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     // MySQL accepts VALUE as a synonym of VALUES.
                     strSql = "insert into internal_stockout(owner_id,voucher_no,voucher_date,description,total_qty,total_amount,handled_by,created_by,dept_id)value(" + gVar.gstrOwnerID + "," +
@@ -1301,11 +1301,11 @@ namespace seltalor.Inventory
             int intVoucherType = INDEX_UDF1;
             try
             {
-                if (mintOpType == ProjectClass.OP_TYPE_ADD)
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     //什么都不做
                 }
-                else if (mintOpType == ProjectClass.OP_TYPE_EDIT)
+                else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     //删除明细数据
                     strSql = "";
@@ -1340,11 +1340,11 @@ namespace seltalor.Inventory
                 {
                     if (mcolGoodsChose[i].GoodsID != null)
                     {
-                        if (mintOpType == ProjectClass.OP_TYPE_ADD)
+                        if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                         {
                             blnAddNew = true;
                         }
-                        else if (mintOpType == ProjectClass.OP_TYPE_EDIT)
+                        else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                         {
                             if (mcolGoodsChose[i].IsNewAdded)
                             {
@@ -1590,7 +1590,7 @@ namespace seltalor.Inventory
                     strGoodsID = await sysFun.GetGoodsIDFromCode(strInBarcodeFormat);
                     if (strGoodsID != null)
                     {
-                        await AddToCart(strGoodsID, true, 1, false, ProjectClass.CODE_YES, false, -1, false, oGS1);
+                        await AddToCart(strGoodsID, true, 1, false, gVar.YesNo.Yes, false, -1, false, oGS1);
                         gFun.ScrollToEnd(scrMain);
                         UpdateTotalQty();
                         txtKeywords.Text = "";
@@ -1705,9 +1705,9 @@ namespace seltalor.Inventory
                 String strPrinter=null;
                 // Only real printing needs a configured printer that exists. On failure, the
                 // finally block opens printer settings.
-                if (intPrintType == ProjectClass.INT_PRINT_PRINT)
+                if (intPrintType == gVar.ENUM_PRINT_TYPES.PRINT_TYPE_PRINTER)
                 {
-                    strPrinter = gVar.giniLocal.ReadString("active_printer", ProjectClass.MODULE_ID_INTERNAL_STOCKOUT.ToString(), "");
+                    strPrinter = gVar.giniLocal.ReadString("active_printer", MsgId.GoodsRequisition.ToString(), "");
                     if (strPrinter.Length <= 0)
                     {
                         blnNotYetSetPrinter = true;
@@ -1730,8 +1730,8 @@ namespace seltalor.Inventory
                 sysFun.RemoveEmptyRows(mcolGoodsChose);
                 switch (mintOpType)
                 {
-                    case ProjectClass.OP_TYPE_ADD:
-                        if (gVar.gUser.InternalStockOutAdd == ProjectClass.CODE_YES || gVar.gUser.IsAdmin == ProjectClass.CODE_YES)
+                    case gVar.ENUM_OP_TYPE.OP_TYPE_ADD:
+                        if (gVar.gUser.InternalStockOutAdd == gVar.YesNo.Yes || gVar.gUser.IsAdmin == gVar.YesNo.Yes)
                         {
                             if (!await Save(sender, e, false, false, false))
                             {
@@ -1762,8 +1762,8 @@ namespace seltalor.Inventory
                             return;
                         }
                         break;
-                    case ProjectClass.OP_TYPE_EDIT:
-                        if (gVar.gUser.InternalStockOutEdit == ProjectClass.CODE_YES || gVar.gUser.IsAdmin == ProjectClass.CODE_YES)
+                    case gVar.ENUM_OP_TYPE.OP_TYPE_EDIT:
+                        if (gVar.gUser.InternalStockOutEdit == gVar.YesNo.Yes || gVar.gUser.IsAdmin == gVar.YesNo.Yes)
                         {
                             // With unsaved edits the user chooses. Yes saves and prints the
                             // current rows; No prints the rows as loaded (mcolGoodsOriginal).
@@ -1791,11 +1791,11 @@ namespace seltalor.Inventory
                 }
                 if (blnUseOldDataWhenPrint)
                 {
-                    await ExcelHelper.PrintDoc(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, mcolGoodsOriginal, mstrID, intPrintType, null, strDocNo, "[goods_name]");
+                    await ExcelHelper.PrintDoc(MsgId.GoodsRequisition, mcolGoodsOriginal, mstrID, intPrintType, null, strDocNo, "[goods_name]");
                 }
                 else
                 {
-                    await ExcelHelper.PrintDoc(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, mcolGoodsChose, mstrID, intPrintType, null, strDocNo, "[goods_name]");
+                    await ExcelHelper.PrintDoc(MsgId.GoodsRequisition, mcolGoodsChose, mstrID, intPrintType, null, strDocNo, "[goods_name]");
                 }
             }
             catch (Exception ex)
@@ -1825,7 +1825,7 @@ namespace seltalor.Inventory
 
         private async void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            await HandlePrint(sender, e, ProjectClass.INT_PRINT_PRINTVIEW);
+            await HandlePrint(sender, e, gVar.ENUM_PRINT_TYPES.PRINT_TYPE_PREVIEW);
         }
 
 
@@ -1879,9 +1879,9 @@ namespace seltalor.Inventory
             {
                 MainWindow oMainWindow= (MainWindow)Window.GetWindow(this);
                 string strFunName = gFun.ReadTextFromLanguage("10507");
-                TabItem oTab= oMainWindow.TabIsOpened(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT);
+                TabItem oTab= oMainWindow.TabIsOpened(MsgId.GoodsRequisition);
                 oTab.Header = strFunName;
-                await InitAsync(ProjectClass.OP_TYPE_EDIT, mstrID);
+                await InitAsync(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrID);
             }
             catch (Exception ex)
             {
@@ -1892,7 +1892,7 @@ namespace seltalor.Inventory
         {
             try
             {
-                await HandlePrint(sender, e, ProjectClass.INT_PRINT_PRINT);
+                await HandlePrint(sender, e, gVar.ENUM_PRINT_TYPES.PRINT_TYPE_PRINTER);
             }
             catch (Exception ex)
             {
@@ -1918,7 +1918,7 @@ namespace seltalor.Inventory
         {
             PrinterSetupWindow oWindow = new PrinterSetupWindow();
             oWindow.Owner = System.Windows.Window.GetWindow(this) as MainWindow;
-            oWindow.ReceiverData(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT);
+            oWindow.ReceiverData(MsgId.GoodsRequisition);
             oWindow.ShowDialog();
         }
 
@@ -1932,7 +1932,7 @@ namespace seltalor.Inventory
 
         private void btnSelectBatchNo_Click(object sender, RoutedEventArgs e)
         {
-            sysFun.HandelOnSelectBatchNo(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, this, sender, mcolGoodsChose);
+            sysFun.HandelOnSelectBatchNo(MsgId.GoodsRequisition, this, sender, mcolGoodsChose);
         }
 
         private void cboWarehouseGrd_GotFocus(object sender, RoutedEventArgs e)
@@ -2109,7 +2109,7 @@ namespace seltalor.Inventory
                 {
                     grd.Columns[INDEX_INVENTORY].Visibility = System.Windows.Visibility.Collapsed;
                 }
-                if (mintOpType == ProjectClass.OP_TYPE_EDIT)
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     chkShowInventory.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -2130,11 +2130,11 @@ namespace seltalor.Inventory
             bool blnVisible = false;
             try
             {
-                if (mintOpType == ProjectClass.OP_TYPE_QUERY)
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                 {
                     blnVisible = false;
                 }
-                else if (mintOpType == ProjectClass.OP_TYPE_EDIT)
+                else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     if ((bool)chkShowInventory.IsChecked)
                     {
@@ -2164,8 +2164,8 @@ namespace seltalor.Inventory
                 ClearData(false);
                 dateVoucher.SelectedDate = DateTime.Now;
                 MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);
-                int intMODULE_ID = ProjectClass.MODULE_ID_INTERNAL_STOCKOUT;
-                oMainWindow.OpenTab(sender, e, intMODULE_ID, ProjectClass.OP_TYPE_ADD);
+                int intMODULE_ID = MsgId.GoodsRequisition;
+                oMainWindow.OpenTab(sender, e, intMODULE_ID, gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -2237,7 +2237,7 @@ namespace seltalor.Inventory
                     return;
                 }
                 BeginThreadDelegateReadCost(true);
-                sysFun.WriteIniByMsgIDAndUser(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, "SHOW_COST", ProjectClass.CODE_YES.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MsgId.GoodsRequisition, "SHOW_COST", gVar.YesNo.Yes.ToString());
             }
             catch (Exception ex)
             {
@@ -2255,7 +2255,7 @@ namespace seltalor.Inventory
         /// </summary>
         private void dateVoucher_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            if ((bool)chkShowCost.IsChecked && mintOpType == ProjectClass.OP_TYPE_ADD)
+            if ((bool)chkShowCost.IsChecked && mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
             {
                 if (mcolGoodsChose.Count > 0)
                 {
@@ -2266,7 +2266,7 @@ namespace seltalor.Inventory
 
         private async void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            await HandlePrint(sender, e, ProjectClass.INT_PRINT_EXPORT);
+            await HandlePrint(sender, e, gVar.ENUM_PRINT_TYPES.PRINT_TYPE_EXPORT);
         }
 
         /// <summary>
@@ -2289,7 +2289,7 @@ namespace seltalor.Inventory
         {
             EndThreadReadCost();
             SetVisibleForCost();
-            sysFun.WriteIniByMsgIDAndUser(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, "SHOW_COST", ProjectClass.CODE_NO.ToString());
+            sysFun.WriteIniByMsgIDAndUser(MsgId.GoodsRequisition, "SHOW_COST", gVar.YesNo.No.ToString());
         }
 
         /// <summary>
@@ -2335,7 +2335,7 @@ namespace seltalor.Inventory
                 // added below.
                 string strDateShortOfUI = dateVoucher.SelectedDate.Value.ToShortDateString();
                 DateTime dateShort = gFun.StrToDate(strDateShortOfUI);
-                if (mintOpType == ProjectClass.OP_TYPE_ADD)
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     // In add mode the time of day comes from the system clock. In edit mode it
                     // comes from the hour, minute and second combos, which are shown only then.
@@ -2360,7 +2360,7 @@ namespace seltalor.Inventory
                     {
                         try
                         {
-                            if (mintOpType == ProjectClass.OP_TYPE_ADD)
+                            if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                             {//取單號
                                 // The voucher number is taken within the transaction. A null or
                                 // empty number leaves success false, and the transaction is rolled
@@ -2389,7 +2389,7 @@ namespace seltalor.Inventory
                                     }
                                 }
                             }
-                            else if (mintOpType == ProjectClass.OP_TYPE_EDIT)
+                            else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                             {
                                 if (await SaveVoucher(tran, strHandledBy, strVoucherDate, strDesc, strVoucherNo) >= 0)
                                 {
@@ -2445,9 +2445,9 @@ namespace seltalor.Inventory
                     gVar.NeedRefresh_InventoryDetail = true;
                     gVar.NeedRefresh_BatchNoList = true;
                     // The first row's warehouse becomes this user's default warehouse.
-                    sysFun.WriteIniByMsgIDAndUser(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
+                    sysFun.WriteIniByMsgIDAndUser(MsgId.GoodsRequisition, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
                     blnFinalSuccess = true;
-                    if (mintOpType == ProjectClass.OP_TYPE_ADD)
+                    if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                     {
                         // After an add, save-and-new clears the screen and the save button reloads
                         // the voucher in edit mode. A call from HandlePrint leaves the next step
@@ -2462,7 +2462,7 @@ namespace seltalor.Inventory
                             await ChangeFromAddToEdit();
                         }
                     }
-                    else if (mintOpType == ProjectClass.OP_TYPE_EDIT)
+                    else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                     {
                         // The removed rows were deleted in this save, so the queue is emptied and
                         // they are not deleted again.
@@ -2471,7 +2471,7 @@ namespace seltalor.Inventory
                         // row, the original copy and mintSN match what was stored.
                         if (SalesClass.ExistNullRowIDOfDocDetail(mcolGoodsChose))
                         {
-                            await sysFun.LoadDocDetailsFromDB(ProjectClass.MODULE_ID_INTERNAL_STOCKOUT, mintOpType, mstrID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, false);
+                            await sysFun.LoadDocDetailsFromDB(MsgId.GoodsRequisition, mintOpType, mstrID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, false);
                             mcolGoodsOriginal = sysFun.CopymcolGoodsChose(mcolGoodsChose);
                             mintSN = mcolGoodsChose.Count;
                         }
@@ -2620,7 +2620,7 @@ namespace seltalor.Inventory
                             return;
                         }
                     }
-                    if (await AddToCart(mstrGoodsIDOnListView, true, 1, false, ProjectClass.CODE_YES, true, mintSNPopup, true))
+                    if (await AddToCart(mstrGoodsIDOnListView, true, 1, false, gVar.YesNo.Yes, true, mintSNPopup, true))
                     {
                         // When a blank row was filled and the last row now holds goods, a blank
                         // row is appended and focus moves to a quantity box. Otherwise focus

@@ -493,7 +493,7 @@ namespace seltalor.Inventory
                 string strID;
                 strID = ((Image)sender).Tag.ToString();
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)TabType.Query, strID, null, null, null, null, null);
+                parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strID, null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -513,7 +513,7 @@ namespace seltalor.Inventory
                 string strID;
                 strID = ((Image)sender).Tag.ToString();
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)TabType.Modify, strID, null, null, null, null, null);
+                parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strID, null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -687,7 +687,7 @@ namespace seltalor.Inventory
             try
             {
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)TabType.Add, null, null, null, null, null, null);
+                parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD, null, null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -766,11 +766,11 @@ namespace seltalor.Inventory
                 // read-only instead.
                 if (await HasRightModifyVoucher(mstrRowID, false))
                 {
-                    parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)TabType.Modify, mstrRowID, null, null, null, null, null);
+                    parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrRowID, null, null, null, null, null);
                 }
                 else
                 {
-                    parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)TabType.Query, mstrRowID, null, null, null, null, null);
+                    parentWindow.OpenTab(sender, e, InternalGoodsIssueMsgID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, mstrRowID, null, null, null, null, null);
                 }
             }
             catch (Exception ex)

@@ -156,12 +156,12 @@ namespace seltalor.Inventory
                 SetVisibleBatchNo();
                 sysFun.InitGridUdf(this.grd, INDEX_UDF1);
 
-                await EmployeeClass.cboLoadEmployee(cboReceivedFrom,(int)MenuIDEnum.InternalGoodsReceipt, "EMPLOYEE", intOpType == Convert.ToInt32(EnumClass.OperationType.Add), true);
+                await EmployeeClass.cboLoadEmployee(cboReceivedFrom,(int)MsgId.EmployeeReturnsGoods, "EMPLOYEE", intOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD), true);
 
                 // In Add mode, checking chkShowInventory raises its Checked handler, but the
                 // background read does not start while mblnIsFirstTimeLoading is still true. The
                 // list starts with one blank row for typing or scanning.
-                if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
 
@@ -171,8 +171,8 @@ namespace seltalor.Inventory
                     /// 新出来一条空记录
                     sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows, 1);
                 }
-                else if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Edit) ||
-                    mintOpType == Convert.ToInt32(EnumClass.OperationType.ForbiddenEdit))
+                else if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT) ||
+                    mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY))
                 {
                     mstrID = strId;
 
@@ -181,7 +181,7 @@ namespace seltalor.Inventory
 
                     await LoadBaseInfo(mstrID);
 
-                    await sysFun.LoadDocDetailsFromDB((int)MenuIDEnum.InternalGoodsReceipt, mintOpType, strId,gVar.PrimaryCurrency,
+                    await sysFun.LoadDocDetailsFromDB((int)MsgId.EmployeeReturnsGoods, mintOpType, strId,gVar.PrimaryCurrency,
                         mcolGoodsChose, mcolGoodsRemove);
 
                     //深度拷贝，目的是，打印的时候，能用上次存储的值
@@ -190,7 +190,7 @@ namespace seltalor.Inventory
                     // New rows get SN values counting on from the number of loaded rows.
                     mintSN = mcolGoodsChose.Count;
 
-                    if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Edit))
+                    if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                     {
                         // Baseline taken after the header and lines are loaded, so NeedSave
                         // compares against what came from the database. ForbiddenEdit never saves,
@@ -296,7 +296,7 @@ namespace seltalor.Inventory
             // returns false whatever the rights.
             if (gVar.gUser.InternalStockInAdd == 1 || gVar.gUser.InternalStockInEdit == 1 || gVar.gUser.IsAdmin == 1)
             {
-                if (intOpType != Convert.ToInt32(EnumClass.OperationType.ForbiddenEdit))
+                if (intOpType != Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY))
                 {
                     return true;
                 }
@@ -322,7 +322,7 @@ namespace seltalor.Inventory
                 if (blnCanAddEdit == true)
                 {
                     btnSave.Visibility = Visibility.Visible;
-                    if (intOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                    if (intOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                     {
                         btnSaveAndNew.Visibility = Visibility.Visible;
                     }
@@ -377,7 +377,7 @@ namespace seltalor.Inventory
                 // early return skips the collapse below.
                 if (gVar.gUser.InternalStockInAdd == 1 || gVar.gUser.IsAdmin == 1)
                 {
-                    if (intOpType != Convert.ToInt32(EnumClass.OperationType.ForbiddenEdit))
+                    if (intOpType != Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY))
                     {
                         btnNew.Visibility = Visibility.Visible;
                         return;
@@ -502,7 +502,7 @@ namespace seltalor.Inventory
 
         public async Task<bool> AddToCart(string strGoodsID, bool blnCheckIfAlreadyAdded = true, 
             decimal decQtyToAdd = 1, bool blnSpecifyUnit = false, 
-            int intIsUsingSU = (int)EnumClass.IsUsingUnit.IsBigUnit,
+            int intIsUsingSU = (int)gVar.YesNo.Yes,
             bool blnIsFromPopup = false, int intSNPopup = -1,bool blnShowMsgIfExist = true,GS1Class oGS1 = null)
         {
 
@@ -577,7 +577,7 @@ namespace seltalor.Inventory
                     }
                 }
 
-                (bool goodsDataExisting, int intSNTemp) = await sysFun.AddItemToListFromDB((int)MenuIDEnum.InternalGoodsReceipt,
+                (bool goodsDataExisting, int intSNTemp) = await sysFun.AddItemToListFromDB((int)MsgId.EmployeeReturnsGoods,
                     mcolGoodsChose, strGoodsID,
                     mintSN, null, gVar.PrimaryCurrency, grd, null, chkShowInventory.IsChecked == true,
                     false, blnIsFromPopup, intIndex, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
@@ -728,10 +728,10 @@ namespace seltalor.Inventory
 
                 // The chosen warehouse becomes the stored default for this screen and user when it
                 // differs from the current default. int.Parse throws on a non-numeric WarehouseID.
-                int intDefWarehouseID = WarehouseUtil.GetDefaultWarehouseID((int)MenuIDEnum.InternalGoodsReceipt, mcolGoodsChose);
+                int intDefWarehouseID = WarehouseUtil.GetDefaultWarehouseID((int)MsgId.EmployeeReturnsGoods, mcolGoodsChose);
                 if (int.Parse(strWarehouseID) != intDefWarehouseID)
                 {
-                    sysFun.WriteIniByMsgIDAndUser((int)MenuIDEnum.InternalGoodsReceipt, "DEF_WAREHOUSE_ID", strWarehouseID);
+                    sysFun.WriteIniByMsgIDAndUser((int)MsgId.EmployeeReturnsGoods, "DEF_WAREHOUSE_ID", strWarehouseID);
                 }
 
                 if ((sender as ComboBox).Tag != null)
@@ -811,7 +811,7 @@ namespace seltalor.Inventory
                 seltalor.GoodsFolder.SelectGoodsWindow oWindow = new seltalor.GoodsFolder.SelectGoodsWindow();
                 oWindow.Owner = Window.GetWindow(this) as MainWindow;
 
-                await oWindow.InitAsync(this, (int)MenuIDEnum.InternalGoodsReceipt, intTotalRows,
+                await oWindow.InitAsync(this, (int)MsgId.EmployeeReturnsGoods, intTotalRows,
                     strKeywords, strDefWarehouseID);
                 // Modal. The window may call AddToCart while it is open, and totals are refreshed
                 // once after it closes.
@@ -863,7 +863,7 @@ namespace seltalor.Inventory
                 {
                     seltalor.GoodsFolder.SelectBatchNoWindow oWindow = new seltalor.GoodsFolder.SelectBatchNoWindow();
                     oWindow.Owner = Window.GetWindow(this) as MainWindow;
-                    await oWindow.InitAsync(this, (int)MenuIDEnum.InternalGoodsReceipt, intIndex, mcolGoodsChose[intIndex]);
+                    await oWindow.InitAsync(this, (int)MsgId.EmployeeReturnsGoods, intIndex, mcolGoodsChose[intIndex]);
                     oWindow.ShowDialog();
                 }
             }
@@ -1119,7 +1119,7 @@ namespace seltalor.Inventory
                     {
                         // In Edit, real rows are remembered so their saved lines get deleted on
                         // save. Blank rows and Add mode need nothing.
-                        if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Edit))
+                        if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                         {
                             if (mcolGoodsChose[intI].GoodsID != null)
                             {
@@ -1172,13 +1172,13 @@ namespace seltalor.Inventory
         {
             try
             {
-                if (intOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                if (intOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                 {
                     spVoucherNo.Visibility = Visibility.Collapsed;
                     spTime.Visibility = Visibility.Collapsed;
                 }
-                else if (intOpType == Convert.ToInt32(EnumClass.OperationType.Edit) ||
-                    intOpType == Convert.ToInt32(EnumClass.OperationType.ForbiddenEdit))
+                else if (intOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT) ||
+                    intOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY))
                 {
                     spVoucherNo.Visibility = Visibility.Visible;
                     spTime.Visibility = Visibility.Visible;
@@ -1222,7 +1222,7 @@ namespace seltalor.Inventory
                     }
                 }
 
-                if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                 {
                     sql = "insert into internal_stockin(owner_id,voucher_no,voucher_date,description,total_qty,handled_by,created_by,dept_id)value(" +
                         gVar.gstrOwnerID + "," + gFun.SngQuote(strVoucherNo) + "," + gFun.SngQuote(strVoucherDate) + "," +
@@ -1276,12 +1276,12 @@ namespace seltalor.Inventory
 
             try
             {
-                int intVoucherType =Convert.ToInt32(VoucherTypeClass.VoucherTypeEnum.InternalStockIn);
-                if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                int intVoucherType =Convert.ToInt32(gVar.VoucherType.StockInInternal);
+                if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                 {
                     strId = docId;
                 }
-                else if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Edit))
+                else if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                 {
 
                     strId = mstrID;
@@ -1326,11 +1326,11 @@ namespace seltalor.Inventory
                 {
                     if (mcolGoodsChose[intI].GoodsID != null)
                     {
-                        if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                        if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                         {
                             blnAddNew = true;
                         }
-                        else if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Edit))
+                        else if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                         {
                             // In Edit, only rows flagged IsNewAdded are inserted. The rest are
                             // updated by their DetailID.
@@ -1561,7 +1561,7 @@ namespace seltalor.Inventory
                         // Scans get no duplicate prompt. With duplicates allowed a new row is
                         // added; otherwise the existing row's quantity goes up by 1.
                         await AddToCart(strGoodsID, true, 1, false,
-                                (int)EnumClass.IsUsingUnit.IsBigUnit, false, -1,false,oGS1);
+                                (int)gVar.YesNo.Yes, false, -1,false,oGS1);
 
                         gFun.ScrollToEnd(scrMain);
                         UpdateTotalQty();
@@ -1676,10 +1676,10 @@ namespace seltalor.Inventory
             {
                 MainWindow mainWindow = Window.GetWindow(this) as MainWindow;
                 string strHeader = gFun.ReadTextFromLanguage("10504");
-                mainWindow.TabIsOpened((int)MenuIDEnum.InternalGoodsReceipt).Header = strHeader;
+                mainWindow.TabIsOpened((int)MsgId.EmployeeReturnsGoods).Header = strHeader;
                 // Reloads the screen as Edit for the saved ID. This fills txtVoucherNo, sets the
                 // change baseline and shows the time boxes. The tab is renamed first.
-                await InitAsync(Convert.ToInt32(EnumClass.OperationType.Edit), mstrID);
+                await InitAsync(Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT), mstrID);
 
             }
             catch (Exception ex)
@@ -1708,7 +1708,7 @@ namespace seltalor.Inventory
                 if (intPrintType == 1)
                 {
                     string strDefPrinterName = gVar.giniLocal.ReadString("active_printer",
-                    ((int)MenuIDEnum.InternalGoodsReceipt).ToString(), "");
+                    ((int)MsgId.EmployeeReturnsGoods).ToString(), "");
                     if (strDefPrinterName.Length <= 0)
                     {
                         blnNotYetSetPrinter = true;
@@ -1733,7 +1733,7 @@ namespace seltalor.Inventory
 
                 switch (mintOpType)
                 {
-                    case (int)EnumClass.OperationType.Add:
+                    case (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD:
                         if (gVar.gUser.InternalStockInAdd == 1 || gVar.gUser.IsAdmin == 1)
                         {
                             // Add saves without a success message and keeps the wait cursor.
@@ -1771,7 +1771,7 @@ namespace seltalor.Inventory
                         }
                         break;
 
-                    case (int)EnumClass.OperationType.Edit:
+                    case (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT:
                         // Users without edit rights print the list as it is on screen.
                         if (gVar.gUser.InternalStockInEdit == 1 || gVar.gUser.IsAdmin == 1)
                         {
@@ -1804,7 +1804,7 @@ namespace seltalor.Inventory
                 if (blnUseOldDataWhenPrint == true)
                 {
                     await ExcelHelper.PrintDoc(
-                        (int)MenuIDEnum.InternalGoodsReceipt,
+                        (int)MsgId.EmployeeReturnsGoods,
                         mcolGoodsOriginal, mstrID, intPrintType,
                         null,strDocNo, "[goods_name]"
                         );
@@ -1812,7 +1812,7 @@ namespace seltalor.Inventory
                 else
                 {
                     await ExcelHelper.PrintDoc(
-                        (int)MenuIDEnum.InternalGoodsReceipt,
+                        (int)MsgId.EmployeeReturnsGoods,
                         mcolGoodsChose, mstrID, intPrintType,
                         null, strDocNo, "[goods_name]"
                         );
@@ -1908,14 +1908,14 @@ namespace seltalor.Inventory
         {
 
             ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e,
-                (int)MenuIDEnum.QueryStockDoc, -1, null, null, null, null, null, null);
+                (int)MsgId.InternalStockInList, -1, null, null, null, null, null, null);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
         {
             Settings.PrinterSetupWindow printerSetupWindow = new Settings.PrinterSetupWindow();
             printerSetupWindow.Owner = Window.GetWindow(this) as MainWindow;
-            printerSetupWindow.ReceiverData((int)MenuIDEnum.InternalGoodsReceipt);
+            printerSetupWindow.ReceiverData((int)MsgId.EmployeeReturnsGoods);
             printerSetupWindow.ShowDialog();
         }
 
@@ -2006,7 +2006,7 @@ namespace seltalor.Inventory
 
         private void btnSelectBatchNo_Click(object sender, RoutedEventArgs e)
         {
-            sysFun.HandelOnSelectBatchNo((int)MenuIDEnum.InternalGoodsReceipt, this, sender, mcolGoodsChose,null);
+            sysFun.HandelOnSelectBatchNo((int)MsgId.EmployeeReturnsGoods, this, sender, mcolGoodsChose,null);
         }
 
         private void cboWarehouseGrd_GotFocus(object sender, RoutedEventArgs e)
@@ -2066,7 +2066,7 @@ namespace seltalor.Inventory
 
                 // The check box is offered only in Edit. Add always shows stock and ForbiddenEdit
                 // never does.
-                if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Edit))
+                if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                 {
                     chkShowInventory.Visibility = Visibility.Visible;
                 }
@@ -2087,11 +2087,11 @@ namespace seltalor.Inventory
             try
             {
 
-                if (mintOpType == Convert.ToInt32(EnumClass.OperationType.ForbiddenEdit))
+                if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY))
                 {
                     blnIsVisible = false;
                 }
-                else if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Edit))
+                else if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                 {
                     if (chkShowInventory.IsChecked == true)
                     {
@@ -2181,9 +2181,9 @@ namespace seltalor.Inventory
                 //显示当前系统日期
                 dateVoucher.SelectedDate = DateTime.Now;
 
-                int intMenuID = (int)MenuIDEnum.InternalGoodsReceipt;
+                int intMenuID = (int)MsgId.EmployeeReturnsGoods;
                 ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e,
-                intMenuID, (int)EnumClass.OperationType.Add, null, null, null, null, null, null);
+                intMenuID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD, null, null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -2251,7 +2251,7 @@ namespace seltalor.Inventory
                 // Add saves the picked date through FormatDateTime and first checks the voucher
                 // count limit for that date. Edit combines the date with the hour, minute and
                 // second boxes.
-                if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                 {
                     strVoucherDate = gFun.FormatDateTime(oDate, false);
 
@@ -2280,21 +2280,21 @@ namespace seltalor.Inventory
                     {
                         try
                         {
-                            if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                            if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                             {
                                 // The number is generated inside the transaction. An empty number
                                 // skips every write and leads to a rollback.
                                 strVoucherNo =
-                                    await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, Convert.ToInt32(VoucherTypeClass.VoucherTypeEnum.InternalStockIn), false);
+                                    await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, Convert.ToInt32(gVar.VoucherType.StockInInternal), false);
                             }
 
-                            if (mintOpType != Convert.ToInt32(EnumClass.OperationType.Add) ||
+                            if (mintOpType != Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD) ||
                                 (strVoucherNo != null && strVoucherNo.Length > 0))
                             {
                                 int intResult = await SaveVoucher(tran, strReceivedFrom, strVoucherDate, strDesc, strVoucherNo);
                                 if (intResult >= 0)
                                 {
-                                    if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                                    if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                                     {
                                         // Read right after the header insert, on the same
                                         // transaction, so it returns this header's row_id.
@@ -2312,7 +2312,7 @@ namespace seltalor.Inventory
                                         // succeed before the commit. Any -1 or false rolls
                                         // everything back.
                                         if (await CostClass.UpdateFlagWhenSave(tran,
-                                            Convert.ToInt32(VoucherTypeClass.VoucherTypeEnum.InternalStockIn), strId, strVoucherDate,
+                                            Convert.ToInt32(gVar.VoucherType.StockInInternal), strId, strVoucherDate,
                                             mstrOldDateTime,
                                             mintOpType, mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal) == true)
                                         {
@@ -2367,12 +2367,12 @@ namespace seltalor.Inventory
                     // Done before ClearData, which empties the list. The first row is a real one
                     // here because blank rows were removed and the check above needs at least one
                     // goods row.
-                    sysFun.WriteIniByMsgIDAndUser((int)MenuIDEnum.InternalGoodsReceipt,
+                    sysFun.WriteIniByMsgIDAndUser((int)MsgId.EmployeeReturnsGoods,
                         "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
 
                     blnFinalSuccess = true;
 
-                    if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Add))
+                    if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                     {
                         // Save-and-new clears the screen for another document, and Save reloads it
                         // as Edit. Calls from HandlePrint pass neither flag, so the screen stays
@@ -2387,7 +2387,7 @@ namespace seltalor.Inventory
                             await ChangeFromAddToEdit();
                         }
                     }
-                    else if (mintOpType == Convert.ToInt32(EnumClass.OperationType.Edit))
+                    else if (mintOpType == Convert.ToInt32(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                     {
                         // The removed lines were already deleted in this save.
                         mcolGoodsRemove.Clear();
@@ -2398,7 +2398,7 @@ namespace seltalor.Inventory
                         if (SalesClass.ExistNullRowIDOfDocDetail(mcolGoodsChose)==true)
                         {
                             //保存成功后，重载资料
-                            await sysFun.LoadDocDetailsFromDB((int)MenuIDEnum.InternalGoodsReceipt,
+                            await sysFun.LoadDocDetailsFromDB((int)MsgId.EmployeeReturnsGoods,
                                 mintOpType, mstrID,gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove);
 
                             //重新深度拷贝
@@ -2572,7 +2572,7 @@ namespace seltalor.Inventory
 
 
                     if ((await AddToCart(mstrGoodsIDOnListView, true, 1, false,
-                                    (int)EnumClass.IsUsingUnit.IsBigUnit, true, mintSNPopup)) == true)
+                                    (int)gVar.YesNo.Yes, true, mintSNPopup)) == true)
                     {
                         // A goods placed into the blank last row gets a new blank row after it,
                         // and focus moves to its quantity. The lookup by mintSN happens before

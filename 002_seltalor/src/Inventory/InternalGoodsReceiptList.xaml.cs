@@ -170,7 +170,7 @@ namespace seltalor.Inventory
                     + " left join brand on brand.brand_id=goods.brand_id"
                     + " left join goods_batch_no on goods_batch_no.batch_id=stock_io.batch_id"
                     + " where internal_stockin.owner_id=@owner_id " 
-                    + " and stock_io.voucher_type_id=" + (int)VOUCHER_TYPE.INTERNAL_STOCKIN;
+                    + " and stock_io.voucher_type_id=" + (int)gVar.VoucherType.StockInInternal;
                 lstParams.Add(new MySqlParameter("@owner_id", gVar.gstrOwnerID));
                 string strKeywords = txtKeywords.Text.Trim().ToLower();
                 if (strKeywords.Length > 0)
@@ -268,7 +268,7 @@ namespace seltalor.Inventory
                 grd.IsEnabled = false;
                 string id = (sender as Image).Tag.ToString();
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, Convert.ToInt32(FUNCTION_ID.FUNCTION_INVENTORY_INTERNAL_GOODS_RECEIPT), (int)FORM_ACTION_TYPE.VIEW_TYPE, id);
+                parentWindow.OpenTab(sender, e, Convert.ToInt32(MsgId.EmployeeReturnsGoods), (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, id);
             }
             catch (Exception ex)
             {
@@ -287,7 +287,7 @@ namespace seltalor.Inventory
                 grd.IsEnabled = false;
                 string id = (sender as Image).Tag.ToString();
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, Convert.ToInt32(FUNCTION_ID.FUNCTION_INVENTORY_INTERNAL_GOODS_RECEIPT), (int)FORM_ACTION_TYPE.EDIT_TYPE, id);
+                parentWindow.OpenTab(sender, e, Convert.ToInt32(MsgId.EmployeeReturnsGoods), (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, id);
             }
             catch (Exception ex)
             {
@@ -463,7 +463,7 @@ namespace seltalor.Inventory
             try
             {
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, Convert.ToInt32(FUNCTION_ID.FUNCTION_INVENTORY_INTERNAL_GOODS_RECEIPT), (int)FORM_ACTION_TYPE.NEW_TYPE, null);
+                parentWindow.OpenTab(sender, e, Convert.ToInt32(MsgId.EmployeeReturnsGoods), (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD, null);
             }
             catch (Exception ex)
             {
@@ -546,11 +546,11 @@ namespace seltalor.Inventory
                 // the view form instead.
                 if (await HasRightModifyVoucher(mstrRowID, false))
                 {
-                    parentWindow.OpenTab(sender, e, Convert.ToInt32(FUNCTION_ID.FUNCTION_INVENTORY_INTERNAL_GOODS_RECEIPT), (int)FORM_ACTION_TYPE.EDIT_TYPE, mstrRowID);
+                    parentWindow.OpenTab(sender, e, Convert.ToInt32(MsgId.EmployeeReturnsGoods), (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrRowID);
                 }
                 else
                 {
-                    parentWindow.OpenTab(sender, e, Convert.ToInt32(FUNCTION_ID.FUNCTION_INVENTORY_INTERNAL_GOODS_RECEIPT), (int)FORM_ACTION_TYPE.VIEW_TYPE, mstrRowID);
+                    parentWindow.OpenTab(sender, e, Convert.ToInt32(MsgId.EmployeeReturnsGoods), (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, mstrRowID);
                 }
 
             }

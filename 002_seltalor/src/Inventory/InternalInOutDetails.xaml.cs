@@ -422,12 +422,12 @@ namespace seltalor.Inventory
                     blnHasRight = true;
                 else
                 {
-                    if (intDocType == sysEnum.VoucherType.StockInInternal)
+                    if (intDocType == gVar.VoucherType.StockInInternal)
                     {
                         blnHasModifyRight = gVar.gUser.InternalStockInEdit == 1;
                     }
 
-                    else if (intDocType == sysEnum.VoucherType.StockOutInternal)
+                    else if (intDocType == gVar.VoucherType.StockOutInternal)
                     {
                         blnHasModifyRight = gVar.gUser.InternalStockOutEdit == 1;
                     }
@@ -485,9 +485,9 @@ namespace seltalor.Inventory
                 int intOpType;
                 // The voucher opens in edit mode when allowed, otherwise in read-only review.
                 if (HasRightModifyVoucher(mintCurDocType, mstrDocID) == true)
-                    intOpType = sysEnum.OPType.Edit;
+                    intOpType = gVar.ENUM_OP_TYPE.OP_TYPE_EDIT;
                 else
-                    intOpType = sysEnum.OPType.Review;
+                    intOpType = gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY;
 
                 ViewEdit(sender, e, mintCurDocType.ToString(), mstrDocID, intOpType);
             }
@@ -572,7 +572,7 @@ namespace seltalor.Inventory
                   " FROM stock_io   " +
                   "INNER JOIN internal_stockin  ON internal_stockin.row_id = stock_io.voucher_id  " +
                   "WHERE stock_io.owner_id=" + gVar.gstrOwnerID +
-                  " and stock_io.voucher_type_id =" + sysEnum.VoucherType.StockInInternal.ToString() + strDate + strWarehouse + strByDoc;
+                  " and stock_io.voucher_type_id =" + gVar.VoucherType.StockInInternal.ToString() + strDate + strWarehouse + strByDoc;
 
                 if (cboDept.SelectedValue != null)
                 {
@@ -595,7 +595,7 @@ namespace seltalor.Inventory
                   " FROM stock_io   " +
                   "INNER JOIN internal_stockout  ON internal_stockout.row_id = stock_io.voucher_id  " +
                   "WHERE stock_io.owner_id=" + gVar.gstrOwnerID +
-                  " and stock_io.voucher_type_id =" + sysEnum.VoucherType.StockOutInternal.ToString() + strDate + strWarehouse + strByDoc;
+                  " and stock_io.voucher_type_id =" + gVar.VoucherType.StockOutInternal.ToString() + strDate + strWarehouse + strByDoc;
 
                 if (cboDept.SelectedValue != null)
                 {
@@ -615,11 +615,11 @@ namespace seltalor.Inventory
                 else
                 {
                     int intDocType = int.Parse(strDocType);
-                    if (intDocType == sysEnum.VoucherType.StockOutInternal)
+                    if (intDocType == gVar.VoucherType.StockOutInternal)
                     {
                         strItemID = "(" + strStockOut + ") ";
                     }
-                    else if (intDocType == sysEnum.VoucherType.StockInInternal)
+                    else if (intDocType == gVar.VoucherType.StockInInternal)
                     {
                         strItemID = "(" + strStockIn + ") ";
                     }
@@ -637,9 +637,9 @@ namespace seltalor.Inventory
                 strSQL = "SELECT distinct t.row_id,t.sort_id," +
                     "t.doc_type,t.doc_id,CONCAT_WS(" + gFun.SngQuote("-") +
                     ", t.doc_type, t.doc_id) as doc_type_and_id" +
-                    ",(case when t.doc_type=" + sysEnum.VoucherType.StockInInternal.ToString() +
-                    " then " + gFun.SngQuote(sysFun.GetVoucherTypeName(sysEnum.VoucherType.StockInInternal)) +
-                    "  when t.doc_type = " + sysEnum.VoucherType.StockOutInternal.ToString() + " then " + gFun.SngQuote(sysFun.GetVoucherTypeName(sysEnum.VoucherType.StockOutInternal)) +
+                    ",(case when t.doc_type=" + gVar.VoucherType.StockInInternal.ToString() +
+                    " then " + gFun.SngQuote(sysFun.GetVoucherTypeName(gVar.VoucherType.StockInInternal)) +
+                    "  when t.doc_type = " + gVar.VoucherType.StockOutInternal.ToString() + " then " + gFun.SngQuote(sysFun.GetVoucherTypeName(gVar.VoucherType.StockOutInternal)) +
                     " else ''  end ) as doc_type_note,t.doc_date,t.doc_no,t.received_by,t.recipient " +
                     " ,DATE_FORMAT(t.doc_date,'%Y-%m-%d %H:%i:%s') as doc_date_new " +
                     " ,t.goods_id,t.qty_new,t.remark,dept.dept_name ";
@@ -697,25 +697,25 @@ namespace seltalor.Inventory
                 strSQL = strSQL + " ,(case when " + gVar.gUser.IsAdmin.ToString() + "=1 then 1 " +
 
 
-                         " when (t.doc_type=" + sysEnum.VoucherType.StockOutInternal.ToString() + " and " + gVar.gUser.InternalStockOutEdit.ToString() + "=1 and "
+                         " when (t.doc_type=" + gVar.VoucherType.StockOutInternal.ToString() + " and " + gVar.gUser.InternalStockOutEdit.ToString() + "=1 and "
                          + gVar.gUser.EditOtherVoucher.ToString() + "=1) then 1 " +
-                         "when (t.doc_type=" + sysEnum.VoucherType.StockOutInternal.ToString() + " and " + gVar.gUser.InternalStockOutEdit.ToString() + " =1 and "
+                         "when (t.doc_type=" + gVar.VoucherType.StockOutInternal.ToString() + " and " + gVar.gUser.InternalStockOutEdit.ToString() + " =1 and "
                          + gVar.gUser.EditOtherVoucher.ToString() + "=0" +
                          " and t.created_by=" + gVar.gUser.UserID.ToString() + ") then 1" +
 
 
-                         " when (t.doc_type=" + sysEnum.VoucherType.StockInInternal.ToString() + " and " + gVar.gUser.InternalStockInEdit.ToString() + "=1 and "
+                         " when (t.doc_type=" + gVar.VoucherType.StockInInternal.ToString() + " and " + gVar.gUser.InternalStockInEdit.ToString() + "=1 and "
                          + gVar.gUser.EditOtherVoucher.ToString() + "=1) then 1 " +
-                         "when (t.doc_type=" + sysEnum.VoucherType.StockInInternal.ToString() + " and " + gVar.gUser.InternalStockInEdit.ToString() + " =1 and "
+                         "when (t.doc_type=" + gVar.VoucherType.StockInInternal.ToString() + " and " + gVar.gUser.InternalStockInEdit.ToString() + " =1 and "
                          + gVar.gUser.EditOtherVoucher.ToString() + "=0" +
                          " and t.created_by=" + gVar.gUser.UserID.ToString() + ") then 1" +
 
 
                          " else 0 end) as has_right_edit ";
 
-                strSQL = strSQL + ",(case when t.doc_type=" + sysEnum.VoucherType.StockOutInternal.ToString() + "" +
+                strSQL = strSQL + ",(case when t.doc_type=" + gVar.VoucherType.StockOutInternal.ToString() + "" +
                           "  then 'Red'" +
-                          "  when t.doc_type=" + sysEnum.VoucherType.StockInInternal.ToString() + " then " +
+                          "  when t.doc_type=" + gVar.VoucherType.StockInInternal.ToString() + " then " +
                           "  'Blue'  else 'Black'  end) as my_color";
 
 
@@ -884,12 +884,12 @@ namespace seltalor.Inventory
                     // not just the current page.
                     decQty = decimal.Parse(gFun.RemoveNumberGroupSeparator(mDataTable.Rows[i]["qty_new"].ToString()));
 
-                    if (intDocType == sysEnum.VoucherType.StockInInternal)
+                    if (intDocType == gVar.VoucherType.StockInInternal)
                     {
                         decStockInQty = decStockInQty + decQty;
 
                     }
-                    else if (intDocType == sysEnum.VoucherType.StockOutInternal)
+                    else if (intDocType == gVar.VoucherType.StockOutInternal)
                     {
                         decStockOutQty = decStockOutQty + decQty;
                     }
@@ -919,7 +919,7 @@ namespace seltalor.Inventory
                 strDocType = gFun.SeparateStr(strTag, 0, '-');
                 strDocID = gFun.SeparateStr(strTag, 1, '-');
 
-                ViewEdit(sender, e, strDocType, strDocID, sysEnum.OPType.Review);
+                ViewEdit(sender, e, strDocType, strDocID, gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY);
             }
             catch (Exception ex)
             {
@@ -993,7 +993,7 @@ namespace seltalor.Inventory
                 strDocType = gFun.SeparateStr(strTag, 0, '-');
                 strDocID = gFun.SeparateStr(strTag, 1, '-');
 
-                ViewEdit(sender, e, strDocType, strDocID, sysEnum.OPType.Edit);
+                ViewEdit(sender, e, strDocType, strDocID, gVar.ENUM_OP_TYPE.OP_TYPE_EDIT);
             }
             catch (Exception ex)
             {
@@ -1009,11 +1009,11 @@ namespace seltalor.Inventory
                 // Only internal stock-in and stock-out vouchers have a tab to open here; other
                 // types are ignored. 354 and 356 are the message ids passed to OpenTab.
                 int intDocType = int.Parse(strDocType);
-                if (intDocType == sysEnum.VoucherType.StockInInternal)
+                if (intDocType == gVar.VoucherType.StockInInternal)
                 {
                     intNewMsgId = 354;
                 }
-                else if (intDocType == sysEnum.VoucherType.StockOutInternal)
+                else if (intDocType == gVar.VoucherType.StockOutInternal)
                 {
                     intNewMsgId = 356;
                 }

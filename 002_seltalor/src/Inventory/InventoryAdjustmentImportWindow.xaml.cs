@@ -86,17 +86,17 @@ namespace seltalor.Inventory
                     return;
                 }
 
-                string strTemplateName = ExcelHelper.GetImportTemplateName((int)ExcelHelper.ExcelTemplateImport.InventoryAdjustment);
+                string strTemplateName = ExcelHelper.GetImportTemplateName((int)gVar.INDEX_INV_ADJUSTMENT);
                 if (strTemplateName == null)
                 {
                     return;
                 }
 
-                string strTemplatePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + ExcelHelper.GetPrintTemplateFolderName(false, (int)gVar.BizType.InventoryAdjustment) + "\\" + strTemplateName;
+                string strTemplatePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + ExcelHelper.GetPrintTemplateFolderName(false, (int)MsgId.InventoryCount) + "\\" + strTemplateName;
 
                 //弹出窗口,设置保存路径  
                 string strSaveFilePath = null;
-                string strSaveFileName = ExcelHelper.GetSaveNameForImportTemplate((int)ExcelHelper.ExcelTemplateImport.InventoryAdjustment);
+                string strSaveFileName = ExcelHelper.GetSaveNameForImportTemplate((int)gVar.INDEX_INV_ADJUSTMENT);
                 // A timestamp is appended so repeated downloads suggest distinct file names.
                 strSaveFileName = strSaveFileName + gFun.GetCurTimeStr(true, false) + ".xlsx";
 
@@ -431,7 +431,7 @@ namespace seltalor.Inventory
                 ShowProgressBar(40);
 
                 // 添加到库存调整
-                if ((moFromUC as InventoryAdjustment).AddInBatch(dt, (int)gVar.BizType.InventoryAdjustment))
+                if ((moFromUC as InventoryAdjustment).AddInBatch(dt, (int)MsgId.InventoryCount))
                 {
                     ShowProgressBar(100);
                     MessageBox.Show(gFun.ReadTextFromLanguage("11843") + dt.Rows.Count.ToString());//  Import completed 导入完成  
@@ -527,7 +527,7 @@ namespace seltalor.Inventory
                 //设置新窗口的父窗口为当前窗口和关闭父窗口新窗口跟着关闭  
                 oWindow.Owner = Window.GetWindow(this);
                 // The picker is initialised before it is shown modally.
-                await oWindow.InitAsync((int)gVar.BizType.InventoryAdjustment);
+                await oWindow.InitAsync((int)MsgId.InventoryCount);
                 oWindow.ShowDialog();
 
                 // Whatever gVar holds after the picker closes becomes the current filter and the

@@ -437,7 +437,7 @@ namespace seltalor.Inventory
                 strId = (sender as Image).Tag.ToString();
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
                 parentWindow.OpenTab(sender, e, 352,
-                      (int)FormActionType.View, strId);
+                      (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strId);
 
             }
             catch (Exception ex)
@@ -463,7 +463,7 @@ namespace seltalor.Inventory
                 strId = (sender as Image).Tag.ToString();
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
                 parentWindow.OpenTab(sender, e, 352,
-                     (int)FormActionType.Modify, strId);
+                     (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strId);
             }
             catch (Exception ex)
             {
@@ -643,7 +643,7 @@ namespace seltalor.Inventory
             {
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
                 parentWindow.OpenTab(sender, e, 352,
-                     (int)FormActionType.Add);
+                     (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -718,12 +718,12 @@ namespace seltalor.Inventory
                 if (await HasRightModifyVoucher(mstrRowID, false))
                 {
                     parentWindow.OpenTab(sender, e, 352,
-                    (int)FormActionType.Modify, mstrRowID);
+                    (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrRowID);
                 }
                 else
                 {
                     parentWindow.OpenTab(sender, e, 352,
-                         (int)FormActionType.View, mstrRowID);
+                         (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, mstrRowID);
                 }
 
             }

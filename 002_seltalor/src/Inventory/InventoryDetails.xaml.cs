@@ -130,7 +130,7 @@ namespace seltalor.Inventory
                 // are ignored.
                 if (strShowCost != null)
                 {
-                    if (int.Parse(strShowCost) == BIZConstant.CONST_FUNCTION_TRUE)
+                    if (int.Parse(strShowCost) == gVar.YesNo.Yes)
                     {
                         if (gVar.gUser.CanViewCost())
                         {
@@ -303,7 +303,7 @@ namespace seltalor.Inventory
                 if (NeedShowCost())
                 {
 
-                    if (gVar.gUser.IsAdmin == BIZConstant.CONST_FUNCTION_TRUE || gVar.gUser.CanRecalculateCost == BIZConstant.CONST_FUNCTION_TRUE)
+                    if (gVar.gUser.IsAdmin == gVar.YesNo.Yes || gVar.gUser.CanRecalculateCost == gVar.YesNo.Yes)
                     {
                         spRecost.Visibility = Visibility.Visible;
                     }
@@ -347,7 +347,7 @@ namespace seltalor.Inventory
                 }
                 // The to date is used only if it was enabled last time. When it is off, the date
                 // is still set to today for when the box gets checked.
-                if (gVar.giniLocal.ReadInt(INI_DEFAULT_DATE_SECTION, "SPECIFY_TO_DATE_INVENTORY_DETAIL", BIZConstant.CONST_FUNCTION_FALSE) == BIZConstant.CONST_FUNCTION_TRUE)
+                if (gVar.giniLocal.ReadInt(INI_DEFAULT_DATE_SECTION, "SPECIFY_TO_DATE_INVENTORY_DETAIL", gVar.YesNo.No) == gVar.YesNo.Yes)
                 {
                     chkSpecifyInventoryDate.IsChecked = true;
                     SetVisibleInventoryDate(true);
@@ -374,7 +374,7 @@ namespace seltalor.Inventory
                 if (gVar.gUser.CanViewCost())
                 {
                     chkShowCost.Visibility = System.Windows.Visibility.Visible;
-                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(INVENTORY_DETAIL_MSG_ID, "SHOW_COST", "0")) == BIZConstant.CONST_FUNCTION_TRUE)
+                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(INVENTORY_DETAIL_MSG_ID, "SHOW_COST", "0")) == gVar.YesNo.Yes)
                     {
                         chkShowCost.IsChecked = true;
                     }
@@ -454,8 +454,8 @@ namespace seltalor.Inventory
                     mstrSmallUnitName = dr["SmallUnitName"].ToString();
                     // Batches apply only when both the system and this goods item enable them. The
                     // same holds for double units below.
-                    mblnEnabledBatchNo = (gVar.SysPara.EnabledBatchNo && int.Parse(dr["enabled_batch_no"].ToString()) == BIZConstant.CONST_FUNCTION_TRUE);
-                    if (int.Parse(dr["enabled_double_units"].ToString()) == BIZConstant.CONST_FUNCTION_TRUE
+                    mblnEnabledBatchNo = (gVar.SysPara.EnabledBatchNo && int.Parse(dr["enabled_batch_no"].ToString()) == gVar.YesNo.Yes);
+                    if (int.Parse(dr["enabled_double_units"].ToString()) == gVar.YesNo.Yes
                     && gVar.SysPara.EnabledDoubleUnits == true)
                     {
                         mblnEnabledDoubleUnits = true;
@@ -530,7 +530,7 @@ namespace seltalor.Inventory
                     strTotalInitialQty = "0";
                 }
                 strSql = "select sum(qty_small_unit) from stock_io ";
-                strSql += " where goods_id=" + strGoodsID + " and is_valid=" + BIZConstant.CONST_FUNCTION_TRUE;
+                strSql += " where goods_id=" + strGoodsID + " and is_valid=" + gVar.YesNo.Yes;
                 if (blnSpecifyWarehouse)
                 {
                     strSql += " and warehouse_id=" + strWarehouseID;
@@ -554,7 +554,7 @@ namespace seltalor.Inventory
                 if (NeedShowCost())
                 {
                     strSql = "select avg_unit_cost_su from stock_io ";
-                    strSql += " where owner_id=" + gVar.gstrOwnerID + " and goods_id=" + strGoodsID + " and is_valid=" + BIZConstant.CONST_FUNCTION_TRUE;
+                    strSql += " where owner_id=" + gVar.gstrOwnerID + " and goods_id=" + strGoodsID + " and is_valid=" + gVar.YesNo.Yes;
                     if (blnSpecifyWarehouse)
                     {
                         strSql += " and warehouse_id=" + strWarehouseID;
@@ -663,7 +663,7 @@ namespace seltalor.Inventory
                         // With the international module installed, non-return shipments show the
                         // commercial invoice number instead of the voucher number.
                         if (gVar.gblnIsInstalledInternationalSW
-                            && int.Parse(dtDoc.Rows[i]["is_return"].ToString()) == BIZConstant.CONST_FUNCTION_FALSE)
+                            && int.Parse(dtDoc.Rows[i]["is_return"].ToString()) == gVar.YesNo.No)
                         {
                             numberValue = dtDoc.Rows[i]["invoice_no"].ToString();//commercial invoice No
                         }
@@ -1304,7 +1304,7 @@ namespace seltalor.Inventory
                 }
 
                 sql = sql + " where stock_io.owner_id=" + gVar.gstrOwnerID
-                            + " and stock_io.is_valid=" + BIZConstant.CONST_FUNCTION_TRUE
+                            + " and stock_io.is_valid=" + gVar.YesNo.Yes
                             + " and stock_io.goods_id=" + mstrGoodsID;
                 if (dateFrom.SelectedDate != null)
                 {
@@ -1727,12 +1727,12 @@ namespace seltalor.Inventory
                 int ini_SPECIFY_TO_DATE_VALUE;
                 if (chkSpecifyInventoryDate.IsChecked == true)
                 {
-                    ini_SPECIFY_TO_DATE_VALUE = BIZConstant.CONST_FUNCTION_TRUE;
+                    ini_SPECIFY_TO_DATE_VALUE = gVar.YesNo.Yes;
                     ini_DATE_TO_INVENTORY_DETAIL = dateTo.SelectedDate.Value.ToShortDateString();
                 }
                 else
                 {
-                    ini_SPECIFY_TO_DATE_VALUE = BIZConstant.CONST_FUNCTION_FALSE;
+                    ini_SPECIFY_TO_DATE_VALUE = gVar.YesNo.No;
                     ini_DATE_TO_INVENTORY_DETAIL = "";
                 }
                 // The show-cost choice is saved only for users allowed to view costs. Other users

@@ -173,7 +173,7 @@ namespace seltalor.Inventory
                 // is read back in InitCtrls.
                 if (cboWarehouse.SelectedValue != null )
                 {
-                    sysFun.WriteIniByMsgIDAndUser(Convert.ToInt32(INI_FILE.INVENTORY_REPORT), "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(Convert.ToInt32(MsgId.InventoryReport), "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
                 }
 
             }
@@ -270,10 +270,10 @@ namespace seltalor.Inventory
                 dateInventory.SelectedDate = null;
 
                 // The saved page size defaults to 20.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(Convert.ToInt32(INI_FILE.INVENTORY_REPORT), "PAGE_SIZE", "20"), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(Convert.ToInt32(MsgId.InventoryReport), "PAGE_SIZE", "20"), 500);
 
                 WarehouseUtil.cboLoadWarehousesWithTextAll(cboWarehouse, 0); 
-                cboWarehouse.SelectedValue = sysFun.ReadIniByMsgIDAndUser(Convert.ToInt32(INI_FILE.INVENTORY_REPORT), "DEF_WAREHOUSE_ID_CBO", "-1");
+                cboWarehouse.SelectedValue = sysFun.ReadIniByMsgIDAndUser(Convert.ToInt32(MsgId.InventoryReport), "DEF_WAREHOUSE_ID_CBO", "-1");
                   // When the saved warehouse matches no entry, the first entry is used.
                   if (cboWarehouse.SelectedValue==null)
                 {
@@ -282,7 +282,7 @@ namespace seltalor.Inventory
 
                 // int.Parse throws if the saved value is not numeric. That jumps to the catch and
                 // skips the rest of this method.
-                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(Convert.ToInt32(INI_FILE.INVENTORY_REPORT), "HIDE_ZERO_INVENTORY", "0")) == 1)
+                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(Convert.ToInt32(MsgId.InventoryReport), "HIDE_ZERO_INVENTORY", "0")) == 1)
                 {
                     chkHideZeroInventory.IsChecked = true;
                 }
@@ -417,7 +417,7 @@ namespace seltalor.Inventory
                     SetProgressBarVisible(true);
                     // If cost calculation fails, the method returns false before querying.
                     // mDataTable keeps whatever it held before.
-                    if (! await CostClass.CaculateAllCost(Convert.ToInt32(INI_FILE.INVENTORY_REPORT) , this)) { return false; }
+                    if (! await CostClass.CaculateAllCost(Convert.ToInt32(MsgId.InventoryReport) , this)) { return false; }
                 }
                 else
                 {
@@ -1066,7 +1066,7 @@ namespace seltalor.Inventory
                 {
                     strCheckDate = null;
                 }
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Convert.ToInt32(INI_FILE.INVENTORY_REPORT_DETAIL) , -1, strGoodsID, null, strCheckDate, strWarehouseID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, Convert.ToInt32(MsgId.InventoryDetails) , -1, strGoodsID, null, strCheckDate, strWarehouseID);
             }
             catch (Exception ex)
             {
@@ -1176,7 +1176,7 @@ namespace seltalor.Inventory
             {
                 return;
             }
-            sysFun.WriteIniByMsgIDAndUser(Convert.ToInt32(INI_FILE.INVENTORY_REPORT), "HIDE_ZERO_INVENTORY", "1");
+            sysFun.WriteIniByMsgIDAndUser(Convert.ToInt32(MsgId.InventoryReport), "HIDE_ZERO_INVENTORY", "1");
         }
 
         private void chkHideZeroInventory_Unchecked(object sender, RoutedEventArgs e)
@@ -1185,7 +1185,7 @@ namespace seltalor.Inventory
             {
                 return;
             }
-            sysFun.WriteIniByMsgIDAndUser(Convert.ToInt32(INI_FILE.INVENTORY_REPORT), "HIDE_ZERO_INVENTORY", "0");
+            sysFun.WriteIniByMsgIDAndUser(Convert.ToInt32(MsgId.InventoryReport), "HIDE_ZERO_INVENTORY", "0");
         }
 
         private void txtDocNo_KeyDown(object sender, KeyEventArgs e)
@@ -1198,7 +1198,7 @@ namespace seltalor.Inventory
             try
             {
                 GoodsCategoryWindow oWindow = new GoodsCategoryWindow() { Owner = (MainWindow)Window.GetWindow(this) };
-                await oWindow.InitAsync(Convert.ToInt32(INI_FILE.INVENTORY_REPORT));
+                await oWindow.InitAsync(Convert.ToInt32(MsgId.InventoryReport));
                 oWindow.ShowDialog();
 
                 // The selection is read from globals after the dialog closes. The dialog result is
@@ -1269,7 +1269,7 @@ namespace seltalor.Inventory
                 else
                 {
                     mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-                    sysFun.WriteIniByMsgIDAndUser(Convert.ToInt32(INI_FILE.INVENTORY_REPORT), "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(Convert.ToInt32(MsgId.InventoryReport), "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                 }
                 ShowPaging(mintCurPage);
             }

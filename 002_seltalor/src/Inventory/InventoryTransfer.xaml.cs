@@ -331,7 +331,7 @@ namespace seltalor.Inventory
                 // loaded row, and abs_qty turns it back into the entered figure. Ordering by
                 // sort_id restores the grid order that was saved from RowNo.
                 sql += " where stock_io.voucher_id=@voucher_id" +
-                    " and stock_io.voucher_type_id=" + ((int)cVoucherType.TransferVoucher).ToString() +
+                    " and stock_io.voucher_type_id=" + ((int)gVar.VoucherType.Transfer).ToString() +
                     " and stock_io.qty<0 and goods.owner_id = @owner_id" +
                     " order by stock_io.sort_id asc,stock_io.row_id asc ";
 
@@ -477,7 +477,7 @@ namespace seltalor.Inventory
                 sql = @"select distinct * 
                     from  stock_io 
                     where voucher_id=@voucher_id" + 
-                    " and voucher_type_id=" + ((int)cVoucherType.TransferVoucher).ToString() + 
+                    " and voucher_type_id=" + ((int)gVar.VoucherType.Transfer).ToString() + 
                     " and owner_id = @owner_id" +
                     " order by row_id asc";
                 using (MySqlConnection conn = await MySqlUtil.GetOpenConnectionAsync())
@@ -1619,7 +1619,7 @@ namespace seltalor.Inventory
             List<MySqlParameter> lstInsertParams = new List<MySqlParameter>();
             List<MySqlParameter> lstUpdateParams = new List<MySqlParameter>();
             string strHeadInsert;
-            int intVoucherType = (int)cVoucherType.TransferVoucher;
+            int intVoucherType = (int)gVar.VoucherType.Transfer;
             try
             {
                 // On edit, the rows the user removed (both halves, queued by imgRemove) are
@@ -2641,7 +2641,7 @@ namespace seltalor.Inventory
                             if (mintOpType == INSERT)
                             {
                                 strVoucherNo = await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID,
-                                    dateVoucher.SelectedDate.Value, (int)cVoucherType.TransferVoucher);
+                                    dateVoucher.SelectedDate.Value, (int)gVar.VoucherType.Transfer);
                                 if (strVoucherNo == null || strVoucherNo.Length <= 0)
                                 {
                                     // Returning here leaves the transaction uncommitted, and
@@ -2681,7 +2681,7 @@ namespace seltalor.Inventory
                                         // The old voucher date, the removed rows and the snapshot
                                         // taken at load are passed along with the current lines.
                                         if (await CostClass.UpdateFlagWhenSave(tran,
-                                            (int)cVoucherType.TransferVoucher, strId, strVoucherDate,
+                                            (int)gVar.VoucherType.Transfer, strId, strVoucherDate,
                                             mstrOldDateTime, mintOpType,
                                             mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal))
                                         {
@@ -2955,7 +2955,7 @@ namespace seltalor.Inventory
         private void imgPrevPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             GridClass.ListViewPaging(
-                cPagerAction.PREV,
+                gVar.ENUM_MOVE_PAGE.MOVE_PAGE_PREV,
                 sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords,
                 mtxtCurGoodsName.Text);
         }
@@ -2963,7 +2963,7 @@ namespace seltalor.Inventory
         private void imgNextPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             GridClass.ListViewPaging(
-                cPagerAction.NEXT,
+                gVar.ENUM_MOVE_PAGE.MOVE_PAGE_NEXT,
                 sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords,
                 mtxtCurGoodsName.Text);
         }

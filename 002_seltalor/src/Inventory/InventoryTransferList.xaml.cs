@@ -129,7 +129,7 @@ namespace seltalor.Inventory {
  left join warehouse as warehouse_from on warehouse_from.warehouse_id=goods_transfer.warehouse_id_from 
  left join warehouse as warehouse_to on warehouse_to.warehouse_id=goods_transfer.warehouse_id_to 
  where goods_transfer.owner_id=" + gVar.gstrOwnerID + " " +
-" and stock_io.voucher_type_id=" + (int)VOUCHER_TYPE.ENUM_GOODS_TRANSFER + @"";
+" and stock_io.voucher_type_id=" + (int)gVar.VoucherType.Transfer + @"";
 
             // Keywords are trimmed and lower-cased once, then reused in every LIKE clause.
             String strKeywords = txtKeywords.Text.Trim().ToLower();
@@ -206,7 +206,7 @@ namespace seltalor.Inventory {
         private void imgView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
             try {
                 string strId = ((Image)sender).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MENU_IDS.MNUITEM_INVENTORY_TRANSFER, (int)showMode.VIEW, strId);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.InventoryTransfer, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strId);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             }
@@ -215,7 +215,7 @@ namespace seltalor.Inventory {
         private void imgEdit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
             try {
                 string strId = ((Image)sender).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MENU_IDS.MNUITEM_INVENTORY_TRANSFER, (int)showMode.EDIT, strId);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.InventoryTransfer, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strId);
 
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
@@ -352,7 +352,7 @@ namespace seltalor.Inventory {
 
         private void btnAddNew_Click(object sender, RoutedEventArgs e) {
             try {
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MENU_IDS.MNUITEM_INVENTORY_TRANSFER, (int)showMode.ADD);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.InventoryTransfer, (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             }
@@ -414,11 +414,11 @@ namespace seltalor.Inventory {
                 // No message is shown here. A user without edit rights gets the transfer opened
                 // read-only instead.
                 if (await HasRightModifyVoucher(mstrRowID, false).ConfigureAwait(true)) {
-                    parentWindow.OpenTab(sender, e, (int)MENU_IDS.MNUITEM_INVENTORY_TRANSFER, (int)showMode.EDIT, mstrRowID);
+                    parentWindow.OpenTab(sender, e, (int)MsgId.InventoryTransfer, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrRowID);
                     return;
                 }
 
-                parentWindow.OpenTab(sender, e, (int)MENU_IDS.MNUITEM_INVENTORY_TRANSFER, (int)showMode.VIEW, mstrRowID);
+                parentWindow.OpenTab(sender, e, (int)MsgId.InventoryTransfer, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, mstrRowID);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             } finally {

@@ -271,7 +271,7 @@ namespace seltalor.Purchase
                     // currency is kept instead of being replaced by the supplier's default.
                     await LoadDocInfo(mstrPOID);
                     HandleCurrency(cboSupplier.SelectedValue.ToString(), false);
-                    await sysFun.LoadDocDetailsFromDB((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, mintOpType, mstrPOID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, false, mblnIsFromSO);
+                    await sysFun.LoadDocDetailsFromDB((int)MsgId.PurchaseOrder, mintOpType, mstrPOID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, false, mblnIsFromSO);
                     // Snapshot of the rows as stored. It is used when printing without saving
                     // edits.
                     mcolGoodsOriginal = sysFun.CopymcolGoodsChose(mcolGoodsChose);
@@ -907,7 +907,7 @@ namespace seltalor.Purchase
 
                     // The default warehouse depends on the rows already in the collection, so it
                     // is chosen before this row is added.
-                    goodsChose.WarehouseID = WarehouseUtil.GetDefaultWarehouseID((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, mcolGoodsChose).ToString();
+                    goodsChose.WarehouseID = WarehouseUtil.GetDefaultWarehouseID((int)MsgId.PurchaseOrder, mcolGoodsChose).ToString();
 
                     goodsChose.SONo = colPurchaseToSO[intI].SONo;
                     goodsChose.ShipDate = colPurchaseToSO[intI].ShipDate;
@@ -1180,12 +1180,12 @@ namespace seltalor.Purchase
                     intIndex = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
                 }
 
-                var tupleAdd = await sysFun.AddItemToListFromDB((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, mcolGoodsChose, strGoodsID, mintSN, moCS, moCSCurreny, grd, null, false, false, blnIsFromPopup,
+                var tupleAdd = await sysFun.AddItemToListFromDB((int)MsgId.PurchaseOrder, mcolGoodsChose, strGoodsID, mintSN, moCS, moCSCurreny, grd, null, false, false, blnIsFromPopup,
                     intIndex, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1, mintIsTaxInclusive);
 
                 success = tupleAdd.success;
                 // mintSN comes back advanced by the rows the helper created.
-                mintSN = tupleAdd.intSN;
+                mintSN = tupleAdd.intMintSN;
 
                 UpdateTotal(true);
                 sysFun.UpdateAllRowNo(mcolGoodsChose);
@@ -1384,7 +1384,7 @@ namespace seltalor.Purchase
 
                 SelectGoodsWindow oWindow = new SelectGoodsWindow();
                 oWindow.Owner = (MainWindow)Window.GetWindow(this);
-                await oWindow.InitAsync(this, (int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, intTotalGoodsSelected, strKeywords, strWarehouseIDLast);
+                await oWindow.InitAsync(this, (int)MsgId.PurchaseOrder, intTotalGoodsSelected, strKeywords, strWarehouseIDLast);
                 // The dialog is modal and receives this control, so picks can reach AddToCart
                 // while it is open.
                 oWindow.ShowDialog();
@@ -1982,7 +1982,7 @@ namespace seltalor.Purchase
                         + ",@voucher_date,@ship_date"
                         + ",@description," + strTotalQty
                         + "," + "0" + "," + strTotalAmount
-                        + "," + (int)gVar.ENUM_RECEIVE_PAY_ITEM_STATUS.RECEIVE_PAY_ITEM_STATUS_OPEN
+                        + "," + (int)EnumSalesOrderStatus.OPEN
                         + "," + gVar.gUser.UserID.ToString()
                         + "," + strIsReturn + "," + strBuyerID + ","
                         + strTotalAmount + "," + strDeposit + "," + strPaymentModeID
@@ -2866,14 +2866,14 @@ namespace seltalor.Purchase
                 // Otherwise finally opens the printer settings.
                 if (intPrintType == (int)gVar.ENUM_PRINT_TYPES.PRINT_TYPE_PRINTER)
                 {
-                    if (gVar.giniLocal.ReadString("active_printer", ((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO).ToString(), "").Length <= 0)
+                    if (gVar.giniLocal.ReadString("active_printer", ((int)MsgId.PurchaseOrder).ToString(), "").Length <= 0)
                     {
                         blnNotYetSetPrinter = true;
                         MessageBox.Show(gFun.ReadTextFromLanguage("30030"));
                         return;
                     }
 
-                    if (PrinterClass.ExistedPrinterName(gVar.giniLocal.ReadString("active_printer", ((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO).ToString(), "")) == false)
+                    if (PrinterClass.ExistedPrinterName(gVar.giniLocal.ReadString("active_printer", ((int)MsgId.PurchaseOrder).ToString(), "")) == false)
                     {
                         blnNotYetSetPrinter = true;
                         MessageBox.Show(gFun.ReadTextFromLanguage("30031"));
@@ -2998,7 +2998,7 @@ namespace seltalor.Purchase
                     }
                 }
 
-                await ExcelHelper.PrintDoc((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, oCol, mstrPOID, intPrintType, moCSCurreny, strDocNo);
+                await ExcelHelper.PrintDoc((int)MsgId.PurchaseOrder, oCol, mstrPOID, intPrintType, moCSCurreny, strDocNo);
             }
             catch (Exception ex)
             {
@@ -3125,7 +3125,7 @@ namespace seltalor.Purchase
         /// </summary>
         void btnQuery_Click(object sender, RoutedEventArgs e)
         {
-            ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO_QUERY);
+            ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.PurchaseOrderList);
         }// btnQuery_Click()
         /// <summary>
         /// btnPrinterSettings_Click.
@@ -3134,7 +3134,7 @@ namespace seltalor.Purchase
         {
             PrinterSetupWindow oWindow = new PrinterSetupWindow();
             oWindow.Owner = (MainWindow)Window.GetWindow(this);
-            oWindow.ReceiverData((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO);
+            oWindow.ReceiverData((int)MsgId.PurchaseOrder);
             oWindow.ShowDialog();
         }// btnPrinterSettings_Click()
         /// <summary>
@@ -3368,7 +3368,7 @@ namespace seltalor.Purchase
 
                 int intNewOpType = (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD;// 1 = gVar.ENUM_OP_TYPE.OP_TYPE_ADD, 2 = gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, 3 = gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, 6 = gVar.ENUM_OP_TYPE.OP_TYPE_FROM_SALES_ORDER_TO_PO
 
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, intNewOpType);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.PurchaseOrder, intNewOpType);
             }
             catch (Exception ex)
             {
@@ -3429,17 +3429,17 @@ namespace seltalor.Purchase
 
                 if (decTotalRecivedQty <= 0)
                 {
-                    intStatus = (int)gVar.ENUM_RECEIVE_PAY_ITEM_STATUS.RECEIVE_PAY_ITEM_STATUS_OPEN;
+                    intStatus = (int)EnumSalesOrderStatus.OPEN;
                 }
                 else
                 {
                     if (intCountOfShipped >= intCount)
                     {
-                        intStatus = (int)gVar.ENUM_RECEIVE_PAY_ITEM_STATUS.RECEIVE_PAY_ITEM_STATUS_CLOSED;
+                        intStatus = (int)EnumSalesOrderStatus.CLOSE;
                     }
                     else
                     {
-                        intStatus = (int)gVar.ENUM_RECEIVE_PAY_ITEM_STATUS.RECEIVE_PAY_ITEM_STATUS_PARTIALLY_RECEIVED;
+                        intStatus = (int)EnumSalesOrderStatus.UNFINISHED;
                     }
                 }
 
@@ -3634,7 +3634,7 @@ namespace seltalor.Purchase
                                         {
 
                                             // PO Deposit
-                                            if (await sysFun.SavePurchasePayment((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, mintOpType, tran, strPOID, strSupplierID, dateVoucher.SelectedDate.Value,
+                                            if (await sysFun.SavePurchasePayment((int)MsgId.PurchaseOrder, mintOpType, tran, strPOID, strSupplierID, dateVoucher.SelectedDate.Value,
                                                 strVoucherDate, strVoucherNo, decDeposit, strPaymentModeID, strPayerID, INDEX_SO_ORDER_QTY, strPOID, strPOID, intCurrencyID, strExRate) >= 0)
                                             {
                                                 // Update latest Purchase Price
@@ -3657,7 +3657,7 @@ namespace seltalor.Purchase
                                                 {
                                                     string strStatusID = await MySqlUtil.GetSingleValueAsync("select status_id from po where poid=" + strPOID, tran);
 
-                                                    if (strStatusID != null && strStatusID.Length > 0 && int.Parse(strStatusID) != (int)gVar.ENUM_RECEIVE_PAY_ITEM_STATUS.RECEIVE_PAY_ITEM_STATUS_OPEN)
+                                                    if (strStatusID != null && strStatusID.Length > 0 && int.Parse(strStatusID) != (int)EnumSalesOrderStatus.OPEN)
                                                     {
                                                         if (await UpdatePOStatus(tran, strPOID) == false)
                                                         {
@@ -3768,7 +3768,7 @@ namespace seltalor.Purchase
                         // so the next save updates them instead of inserting them again.
                         if (SalesClass.ExistNullRowIDOfDocDetail(mcolGoodsChose))
                         {
-                            await sysFun.LoadDocDetailsFromDB((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, mintOpType, mstrPOID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, false, false);
+                            await sysFun.LoadDocDetailsFromDB((int)MsgId.PurchaseOrder, mintOpType, mstrPOID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, false, false);
 
                             mcolGoodsOriginal = sysFun.CopymcolGoodsChose(mcolGoodsChose);
 
@@ -3799,7 +3799,7 @@ namespace seltalor.Purchase
 
                 // Retitles the tab opened for PO documents, then reinitialises this control in
                 // edit mode. mstrPOID must already hold the new ID.
-                intCurSelectedIndex = (int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO;
+                intCurSelectedIndex = (int)MsgId.PurchaseOrder;
                 MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);
 
                 string strTitle = gFun.ReadTextFromLanguage("10491");
@@ -3931,14 +3931,14 @@ namespace seltalor.Purchase
         void chkSameTaxRate_Checked(object sender, RoutedEventArgs e)
         {
             // Stored per user and read back when a new order is opened.
-            sysFun.WriteIniByMsgIDAndUser((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, "SAME_TAX_RATE_PURCHASE", "1");
+            sysFun.WriteIniByMsgIDAndUser((int)MsgId.PurchaseOrder, "SAME_TAX_RATE_PURCHASE", "1");
         }// chkSameTaxRate_Checked()
         /// <summary>
         /// Set tax rate same on all items?
         /// </summary>
         void chkSameTaxRate_Unchecked(object sender, RoutedEventArgs e)
         {
-            sysFun.WriteIniByMsgIDAndUser((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, "SAME_TAX_RATE_PURCHASE", "0");
+            sysFun.WriteIniByMsgIDAndUser((int)MsgId.PurchaseOrder, "SAME_TAX_RATE_PURCHASE", "0");
         }// chkSameTaxRate_Unchecked()
         /// <summary>
         /// Update active Payment Mode.
@@ -3948,7 +3948,7 @@ namespace seltalor.Purchase
             // Remembered per user as the default payment mode.
             if (cboPaymentMode.SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, "PAYMENT_MODE", cboPaymentMode.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser((int)MsgId.PurchaseOrder, "PAYMENT_MODE", cboPaymentMode.SelectedValue.ToString());
             }
         }// cboPaymentMode_SelectionChanged()
         /// <summary>
@@ -3989,7 +3989,7 @@ namespace seltalor.Purchase
                 {
                     CurrencyChangeExRateFromDoc oWindow = new CurrencyChangeExRateFromDoc();
                     oWindow.Owner = (MainWindow)Window.GetWindow(this);
-                    oWindow.InitAsync((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, moCSCurreny, moCS, mcolGoodsChose, mintIsTaxInclusive);
+                    oWindow.InitAsync((int)MsgId.PurchaseOrder, moCSCurreny, moCS, mcolGoodsChose, mintIsTaxInclusive);
 
                     oWindow.ShowDialog();
 
@@ -4444,7 +4444,7 @@ namespace seltalor.Purchase
                 strWarehouseIDNew = ((WarehouseModel)((sender as ComboBox).SelectedItem)).WarehouseID;
 
                 // The new warehouse becomes this user's default for later rows.
-                sysFun.WriteIniByMsgIDAndUser((int)gVar.ENUM_DOC_TYPES.DOC_TYPE_PO, "DEF_WAREHOUSE_ID", strWarehouseIDNew);
+                sysFun.WriteIniByMsgIDAndUser((int)MsgId.PurchaseOrder, "DEF_WAREHOUSE_ID", strWarehouseIDNew);
 
                 if ((sender as ComboBox).Tag != null)
                 {

@@ -226,7 +226,7 @@ namespace seltalor.Purchase {
         private void Permission() {
             //设置自定义列的文本标题
             sysFun.SetCustomFiledVisibleOnGrid(
-                gVar.enumDocCustomFieldType.PO.ToInt(),
+                MsgId.PurchaseOrder.ToInt(),
                 grd,
                 INDEX_CUSTOM_FIELD1);
 
@@ -298,7 +298,7 @@ namespace seltalor.Purchase {
                 //page-size
                 sysFun.cboLoadPaging(
                     cboPageSize,
-                    sysFun.ReadIniByMsgIDAndUser(gVar.enumFNCS.PURCHASE_ORDER_LIST.ToInt(), "PAGE_SIZE", "20"),
+                    sysFun.ReadIniByMsgIDAndUser(MsgId.PurchaseOrderList.ToInt(), "PAGE_SIZE", "20"),
                     500);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
@@ -368,13 +368,13 @@ namespace seltalor.Purchase {
                 // blue, everything else is red. The receive button flag is 0 only for closed
                 // orders.
                 strSQL += ",FORMAT(po.subtotal," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as subtotal_new,  FORMAT(po.tax," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as tax_new,  FORMAT(po.total_amount," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_amount_new,  FORMAT(po.deposit," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as deposit_new, customer_supplier.cs_name as supplier_name,customer_supplier.cs_code, buyer_table.fullname as buyer_name,prepare_person.fullname as prepared_by_name,modify_person.fullname as modified_by_name, (CASE po.status_id " +
-                    " when " + gVar.enumPOStatus.CLOSED.ToInt() + " then 'Green' " +
-                    " when " + gVar.enumPOStatus.PARTIAL_CLOSED.ToInt() + " then 'Blue' " +
+                    " when " + EnumSalesOrderStatus.CLOSE.ToInt() + " then 'Green' " +
+                    " when " + EnumSalesOrderStatus.UNFINISHED.ToInt() + " then 'Blue' " +
                     " else 'Red' end) as StatusColor, (CASE po.status_id " +
-                    " when " + gVar.enumPOStatus.CLOSED.ToInt() + " then 0 " +
+                    " when " + EnumSalesOrderStatus.CLOSE.ToInt() + " then 0 " +
                     " else 1 end) as is_visible_of_ship_btn, (CASE po.status_id " +
-                    " when " + gVar.enumPOStatus.CLOSED.ToInt() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10576")) + " " +
-                    " when " + gVar.enumPOStatus.PARTIAL_CLOSED.ToInt() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10574")) + " " +
+                    " when " + EnumSalesOrderStatus.CLOSE.ToInt() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10576")) + " " +
+                    " when " + EnumSalesOrderStatus.UNFINISHED.ToInt() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10574")) + " " +
                     " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("10573")) + " " +
                     " end) as status_name, 0 as has_right_rec_goods,0 as has_right_edit,0 as has_right_delete ";
 
@@ -435,7 +435,7 @@ namespace seltalor.Purchase {
 
                 var strGoodsKeyWords = txtGoodsKeywords.Text.Trim();
                 if (strGoodsKeyWords.Length > 0) {
-                    strWhere += sysFun.GetDocGoodsSearchCondition((int)gVar.enumDocType.PURC_ORDER, strGoodsKeyWords);
+                    strWhere += sysFun.GetDocGoodsSearchCondition((int)gVar.VoucherType.PurchaseOrder, strGoodsKeyWords);
                 }
 
                 if (gVar.SysPara.EnabledPurchaseBySO) {
@@ -475,8 +475,8 @@ namespace seltalor.Purchase {
                     String strTmp = cboOrderStatus.SelectedValue.ToString();
                     // UNFINISHED is not a stored status; it expands to NOT_YET or PARTIAL_CLOSED.
                     // ToString("D") writes the enum's numeric value into the SQL.
-                    if (int.Parse(strTmp) == gVar.enumPOStatus.UNFINISHED.ToInt()) {
-                        strWhere += " and (po.status_id=" + gVar.enumPOStatus.NOT_YET.ToString("D") + " or po.status_id=" + gVar.enumPOStatus.PARTIAL_CLOSED.ToString("D") + ")";
+                    if (int.Parse(strTmp) == EnumSalesOrderStatus.WIP.ToInt()) {
+                        strWhere += " and (po.status_id=" + EnumSalesOrderStatus.OPEN.ToString("D") + " or po.status_id=" + EnumSalesOrderStatus.UNFINISHED.ToString("D") + ")";
                     } else {
                         strWhere += " and po.status_id=" + strTmp;
                     }
@@ -688,8 +688,8 @@ namespace seltalor.Purchase {
                     = (MainWindow)Window.GetWindow(this);
                 parentWindow.OpenTab(
                     sender, e,
-                    gVar.enumFNCS.PURCHASE_ORDER.ToInt(),
-                    gVar.enumFNCSOperator.VIEW.ToInt(),
+                    MsgId.PurchaseOrder.ToInt(),
+                    gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY.ToInt(),
                     strVoucherId);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
@@ -709,8 +709,8 @@ namespace seltalor.Purchase {
                     = (MainWindow)Window.GetWindow(this);
                 parentWindow.OpenTab(
                     sender, e,
-                    gVar.enumFNCS.PURCHASE_ORDER.ToInt(),
-                    gVar.enumFNCSOperator.EDIT.ToInt(),
+                    MsgId.PurchaseOrder.ToInt(),
+                    gVar.ENUM_OP_TYPE.OP_TYPE_EDIT.ToInt(),
                     strVoucherId);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
@@ -987,12 +987,12 @@ namespace seltalor.Purchase {
             try {
                 strPOID = (sender as Image).Tag.ToString();
                 // Closed orders cannot be received.
-                if (int.Parse( await GetOrderStatus(strPOID) )== gVar.enumPOStatus.CLOSED.ToInt()) {
+                if (int.Parse( await GetOrderStatus(strPOID) )== EnumSalesOrderStatus.CLOSE.ToInt()) {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30229"));
                     return;
                 }
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, gVar.enumFNCS.PURCHASE_RECEIVING_GOODS.ToInt(), gVar.enumFNCSOperator.FROM_ORDER.ToInt(), strPOID);
+                parentWindow.OpenTab(sender, e, MsgId.WarehouseReceipt.ToInt(), gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER.ToInt(), strPOID);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             }
@@ -1012,7 +1012,7 @@ namespace seltalor.Purchase {
         private void btnAddNewOrder_Click(object sender, RoutedEventArgs e) {
             try {
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, gVar.enumFNCS.PURCHASE_ORDER.ToInt(), gVar.enumFNCSOperator.NEW.ToInt());
+                parentWindow.OpenTab(sender, e, MsgId.PurchaseOrder.ToInt(), gVar.ENUM_OP_TYPE.OP_TYPE_ADD.ToInt());
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             }
@@ -1068,14 +1068,14 @@ namespace seltalor.Purchase {
                 if (await HasRightModifyVoucher(mstrPOID, false)) {
                     parentWindow.OpenTab(
                         sender, e,
-                        gVar.enumFNCS.PURCHASE_ORDER.ToInt(),
-                        gVar.enumFNCSOperator.EDIT.ToInt(),
+                        MsgId.PurchaseOrder.ToInt(),
+                        gVar.ENUM_OP_TYPE.OP_TYPE_EDIT.ToInt(),
                         mstrPOID);
                 } else {
                     parentWindow.OpenTab(
                         sender, e,
-                        gVar.enumFNCS.PURCHASE_ORDER.ToInt(),
-                        gVar.enumFNCSOperator.VIEW.ToInt(),
+                        MsgId.PurchaseOrder.ToInt(),
+                        gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY.ToInt(),
                         mstrPOID);
                 }
             } catch (Exception ex) {
@@ -1182,7 +1182,7 @@ namespace seltalor.Purchase {
                 String strPageSize = cboPageSize.SelectedValue.ToString();
                 // Saved per user and read back as the default in InitCtrls.
                 sysFun.WriteIniByMsgIDAndUser(
-                    gVar.enumFNCS.PURCHASE_ORDER_LIST.ToInt(),
+                    MsgId.PurchaseOrderList.ToInt(),
                     "PAGE_SIZE", 
                     strPageSize);
             }
@@ -1329,7 +1329,7 @@ namespace seltalor.Purchase {
 
                     // Receiving needs admin or PiAdd and is never offered for a closed order.
                     if (gVar.gUser.IsAdmin == 1 || gVar.gUser.PiAdd == 1) {
-                        if (statusID != gVar.enumPOStatus.CLOSED.ToInt()) {
+                        if (statusID != EnumSalesOrderStatus.CLOSE.ToInt()) {
                             shipRight = 1;
                         }
                     }

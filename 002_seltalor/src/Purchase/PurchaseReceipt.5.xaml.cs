@@ -404,7 +404,7 @@ namespace seltalor.Purchase
                 // A new receipt stores the date alone and is checked against the voucher quantity
                 // limit. An edited receipt keeps the time picked in the hour, minute and second
                 // boxes.
-                if ((mintOpType == sysEnum.FORM_STATUS.ADDNew) || (mintOpType == sysEnum.FORM_STATUS.AddFromOtherForm))
+                if ((mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD) || (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER))
                 {
                     strVoucherDate = gFun.FormatDateTime(dtpVoucherDate, false, false);
 
@@ -553,7 +553,7 @@ namespace seltalor.Purchase
                             // transaction. An empty number skips every write, and the transaction
                             // is rolled back.
                             bool blnHasVoucherNo = true;
-                            if ((mintOpType == sysEnum.FORM_STATUS.ADDNew) || (mintOpType == sysEnum.FORM_STATUS.AddFromOtherForm))
+                            if ((mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD) || (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER))
                             {
                                 strVoucherNo = await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, intVoucherTypeID, mblnIsReturn);
                                 if ((strVoucherNo == null) || (strVoucherNo.Length <= 0))
@@ -570,7 +570,7 @@ namespace seltalor.Purchase
                                 strTotalAmount, strTotalDisAmount, strPayment, strPaymentModeID, strTotalShipping, strTotalPaidShipping,
                                 intCurrencyID, strExRate, intCurrencyIDShipping, strExRateShipping, strDepositDeduction) > 0))
                             {
-                                if ((mintOpType == sysEnum.FORM_STATUS.ADDNew) || (mintOpType == sysEnum.FORM_STATUS.AddFromOtherForm))
+                                if ((mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD) || (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER))
                                 {
                                     // The new key is read back inside the same transaction by
                                     // voucher number and supplier. Descending order makes the
@@ -621,7 +621,7 @@ namespace seltalor.Purchase
                                                     // edited one only moves existing payment records to
                                                     // the current supplier and recomputes the payment
                                                     // status.
-                                                    if ((mintOpType == sysEnum.FORM_STATUS.ADDNew) || (mintOpType == sysEnum.FORM_STATUS.AddFromOtherForm))
+                                                    if ((mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD) || (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER))
                                                     {
                                                         blnPaymentSaved = (await sysFun.SavePurchasePayment(105, mintOpType, tran, strPIID, strCSID,
                                                      dateVoucher.SelectedDate.Value, strVoucherDate, strVoucherNo, decPayment, strPaymentModeID, strPayerID, intVoucherTypeID, strPIID, mstrPOID,
@@ -639,7 +639,7 @@ namespace seltalor.Purchase
                                                         // When an edit has a linked order, the deposit
                                                         // deduction stored against this receipt is replaced
                                                         // and the amount paid is recomputed.
-                                                        if ((IsValidPOID() == true) && (mintOpType == sysEnum.FORM_STATUS.Edit))
+                                                        if ((IsValidPOID() == true) && (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                                                         {
                                                             if ((await MySqlUtil.ExecuteNonQueryAsync("update make_payment_vs_receive_items set payment=@payment" +
                                                                 " where owner_id=@owner_id and from_doc_type_id=6 and piid=@piid", tran, null,
@@ -722,7 +722,7 @@ namespace seltalor.Purchase
 
                     // For a new receipt, Save and New clears the form, while Save switches it to
                     // edit mode on the new key. AddFromOtherForm is handled further down.
-                    if (mintOpType == sysEnum.FORM_STATUS.ADDNew)
+                    if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                     {
                         if (blnIsClickedSaveAndNewButton == true)
                         {
@@ -734,7 +734,7 @@ namespace seltalor.Purchase
                             await ChangeFromAddToEdit();
                         }
                     }
-                    else if (mintOpType == sysEnum.FORM_STATUS.Edit)
+                    else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                     {
                         // Rows added during the edit have no row ID yet. The details are reloaded
                         // from the database to pick up those IDs, and the original copy and row
@@ -769,7 +769,7 @@ namespace seltalor.Purchase
                     }
 
 
-                    if ((blnIsClickedSaveButton == true) && (mintOpType == sysEnum.FORM_STATUS.AddFromOtherForm))
+                    if ((blnIsClickedSaveButton == true) && (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER))
                     {
                         mstrPIID = await GetPIIDAfterAdd(null);
                         if (mstrPIID == null)
@@ -924,7 +924,7 @@ namespace seltalor.Purchase
 
                 SupplierSetupWindow oWindow = new SupplierSetupWindow();
                 oWindow.Owner = Window.GetWindow(this);
-                await oWindow.InitAsync(sysEnum.FORM_STATUS.ADDNew, null);
+                await oWindow.InitAsync(gVar.ENUM_OP_TYPE.OP_TYPE_ADD, null);
                 oWindow.ShowDialog();
 
                 if (gVar.NeedReloadSupplier == true)
@@ -979,8 +979,8 @@ namespace seltalor.Purchase
             if (cboIsTaxInclusive.SelectedValue != null)
             {
                 mintIsTaxInclusive = int.Parse(cboIsTaxInclusive.SelectedValue.ToString());
-                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(sysEnum.FORM_TYPE.PURCHASE, grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, mintIsTaxInclusive);
-                DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, sysEnum.FORM_TYPE.PURCHASE);
+                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(gVar.enumDocCategory.PURCHASE, grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, mintIsTaxInclusive);
+                DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, gVar.enumDocCategory.PURCHASE);
                 UpdateTotal(false);                
             }
         }

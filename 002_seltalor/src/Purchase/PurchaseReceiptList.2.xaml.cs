@@ -250,7 +250,7 @@ namespace seltalor.Purchase
         {            
             // Custom field columns start at INDEX_CUSTOM_FIELD1, and their visibility follows the
             // ePI settings.
-            sysFun.SetCustomFiledVisibleOnGrid(sysConst.sysMsg.ePI, grd, INDEX_CUSTOM_FIELD1);            
+            sysFun.SetCustomFiledVisibleOnGrid(MsgId.WarehouseReceipt, grd, INDEX_CUSTOM_FIELD1);            
             
             // Add New is shown to users with PiAdd or admin rights.
             if (gVar.gUser.PiAdd == 1  || gVar.gUser.IsAdmin == 1)
@@ -328,7 +328,7 @@ namespace seltalor.Purchase
 
                 // Page size is read here and written back at 1497 under the ePO id and the
                 // PAGE_SIZE key, with 20 as the default.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(sysConst.sysMsg.ePO, "PAGE_SIZE", "20"));
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(MsgId.PurchaseReceiptList, "PAGE_SIZE", "20"));
                 await EmployeeClass.cboLoadEmployee(cboPurchaser, -1, null, true, true, true, false, true, false, false);            
 
                 List<IDTextClass> lstComboItems = new List<IDTextClass>();
@@ -414,7 +414,7 @@ namespace seltalor.Purchase
                     ",0 as has_right_delete" + 
                     ", prepare_person.fullname as prepared_by_name" +
                     ",modify_person.fullname as modified_by_name " + 
-                    ",(case when pi.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(sysConst.voucher_type.eP)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(sysConst.voucher_type.ePI)) + " end ) as doc_type " + 
+                    ",(case when pi.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(gVar.VoucherType.PurchaseReturn)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(gVar.VoucherType.Purchase)) + " end ) as doc_type " + 
                     ",FORMAT(pi.total_qty," + gVar.SysPara.QtyDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_qty_new " + 
                     ", FORMAT(pi.subtotal," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as subtotal_new " +
                     ", FORMAT(pi.tax," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as tax_new " +
@@ -422,8 +422,8 @@ namespace seltalor.Purchase
                     ", FORMAT(pi.amount_paid," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as amount_paid_new" +
                     ", FORMAT(pi.total_amount-pi.amount_paid," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as balance_due_new" +
 
-                   ",(case when pi.status_id=" + ((int)sysConst.PaymentStatus.ePs).ToString() + "  then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11311")) + " when pi.status_id=" + ((int)sysConst.PaymentStatus.ePad).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11310")) + " when pi.status_id=" + ((int)sysConst.PaymentStatus.ePa).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11309")) + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("11308")) + "  end) as status_new" +
-                   ",(case when pi.status_id=" + ((int)sysConst.PaymentStatus.ePs).ToString() + "  then 'Green'  when pi.status_id=" + ((int)sysConst.PaymentStatus.ePad).ToString() + " then  'Green'  when pi.status_id=" + ((int)sysConst.PaymentStatus.ePa).ToString() + " then 'Blue'  else 'Black'  end) as status_color" + 
+                   ",(case when pi.status_id=" + ((int)gVar.SBStatus.SENT).ToString() + "  then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11311")) + " when pi.status_id=" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11310")) + " when pi.status_id=" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11309")) + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("11308")) + "  end) as status_new" +
+                   ",(case when pi.status_id=" + ((int)gVar.SBStatus.SENT).ToString() + "  then 'Green'  when pi.status_id=" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE).ToString() + " then  'Green'  when pi.status_id=" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL).ToString() + " then 'Blue'  else 'Black'  end) as status_color" + 
 
                     ", FORMAT(pi.total_freight," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_freight_new " +
                     ", FORMAT(pi.paid_freight," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as paid_freight_new " +
@@ -573,7 +573,7 @@ namespace seltalor.Purchase
                 string strGoodsKeywds = txtGoodsKeywords.Text.Trim();
                 if (strGoodsKeywds.Length > 0)
                 {
-                    strWhere += sysFun.GetDocGoodsSearchCondition((int)sysConst.voucher_type.ePI, strGoodsKeywds);
+                    strWhere += sysFun.GetDocGoodsSearchCondition((int)gVar.VoucherType.Purchase, strGoodsKeywds);
                 }
 
                 // The supplier filter applies only when a value is selected and the box still has
@@ -621,9 +621,9 @@ namespace seltalor.Purchase
                 {
                     // The combined "paid" choice expands to both ePad and ePs. Any other status is
                     // matched exactly through a parameter.
-                    if (int.Parse(cboPaymentStatus.SelectedValue.ToString()) == (int)sysConst.payment_status.eP)
+                    if (int.Parse(cboPaymentStatus.SelectedValue.ToString()) == (int)gVar.SBStatus.HAD_BEEN_SETTLE)
                     {
-                        strWhere = strWhere + " and pi.status_id in (" + ((int)sysConst.PaymentStatus.ePad).ToString() + "," + ((int)sysConst.PaymentStatus.ePs).ToString() + ")";
+                        strWhere = strWhere + " and pi.status_id in (" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE).ToString() + "," + ((int)gVar.SBStatus.SENT).ToString() + ")";
                     }
                     else
                     {
@@ -689,8 +689,8 @@ namespace seltalor.Purchase
                     string currencyID = voucherGroup.Key.ToString();
                     string strCurrencyCode = voucherGroup.First()["currency_code_new"].ToString();
                     string strCurrencySymbol = voucherGroup.First()["currency_symbol_new"].ToString();
-                    decimal totalPurchaseAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)sysConst.is_return.eIsNotReturn).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
-                    decimal totalReturnAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)sysConst.is_return.eIsReturn).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
+                    decimal totalPurchaseAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)gVar.YesNo.No).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
+                    decimal totalReturnAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)gVar.YesNo.Yes).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
                     // The total is the plain sum of both parts. No sign is applied here, so any
                     // sign comes from the stored amounts.
                     decimal totalAmount =totalPurchaseAmount+totalReturnAmount;
@@ -881,14 +881,14 @@ namespace seltalor.Purchase
                 // opens.
                 if (await MySqlUtil.ExistsAsync("select * from pi where piid=@piid and is_return=1 ", null, null, new MySqlParameter("@piid", strPIID)))
                 {
-                    intVoucherTypeID = (int)sysConst.sysMsg.eP;
+                    intVoucherTypeID = (int)MsgId.PurchaseReturn;
                 }
                 else
                 {
-                    intVoucherTypeID = (int)sysConst.sysMsg.ePI;
+                    intVoucherTypeID = (int)MsgId.WarehouseReceipt;
                 }
 
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, intVoucherTypeID, (int)sysConst.eViewMode.eViewRow, strPIID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, intVoucherTypeID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strPIID);
             }
 
 
@@ -914,21 +914,21 @@ namespace seltalor.Purchase
 
                 if (await MySqlUtil.ExistsAsync("select * from pi where piid=@piid and is_return=1 ", null, null, new MySqlParameter("@piid", strPIID)))
                 {
-                    intVoucherTypeID = (int)sysConst.sysMsg.eP;
+                    intVoucherTypeID = (int)MsgId.PurchaseReturn;
                 }
                 else
                 {
-                    intVoucherTypeID = (int)sysConst.sysMsg.ePI;
+                    intVoucherTypeID = (int)MsgId.WarehouseReceipt;
                 }
 
                 MainWindow mb = (MainWindow)Window.GetWindow(this);
                 if (blnIsEdit)
                 {
-                    mb.OpenTab(sender, e, intVoucherTypeID, (int)sysConst.eViewMode.eEditSave, strPIID);
+                    mb.OpenTab(sender, e, intVoucherTypeID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strPIID);
                 }
                 else
                 {
-                    mb.OpenTab(sender, e, intVoucherTypeID, (int)sysConst.eViewMode.eViewRow, strPIID);
+                    mb.OpenTab(sender, e, intVoucherTypeID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strPIID);
                 }
 
 
@@ -987,7 +987,7 @@ namespace seltalor.Purchase
 
         private async void imgDelete_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            int intVoucherTypeID = (int)sysConst.voucher_type.ePI;
+            int intVoucherTypeID = (int)gVar.VoucherType.Purchase;
             string strVoucherNo = null;
             string strPOID = null;
             string strVoucherDate = null;
@@ -1014,11 +1014,11 @@ namespace seltalor.Purchase
                             // In case deleted data is return
                             if (int.Parse(dr["is_return"].ToString()) == 1)
                             {
-                                intVoucherTypeID = (int)sysConst.voucher_type.eP;
+                                intVoucherTypeID = (int)gVar.VoucherType.PurchaseReturn;
                             }
                             else
                             {
-                                intVoucherTypeID = (int)sysConst.voucher_type.ePI;
+                                intVoucherTypeID = (int)gVar.VoucherType.Purchase;
                             }
 
                             strVoucherDate = dr["voucher_date_new"].ToString();
@@ -1150,7 +1150,7 @@ namespace seltalor.Purchase
         {
             try
             {
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)sysConst.sysMsg.ePI, (int)sysConst.eViewMode.eAddNew);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.WarehouseReceipt, (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -1371,7 +1371,7 @@ namespace seltalor.Purchase
                 // Line amounts are converted with each line's rate and summed per voucher, for
                 // comparison with the pi total.
                 sql = "select distinct voucher_id as piid,sum(taxed_amount* ex_rate) as total" +
-                    " from stock_io " + strWhere  + " and voucher_type_id in (" + ((int)sysConst.voucher_type.ePI).ToString() + "," + ((int)sysConst.voucher_type.eP).ToString() + ") group by voucher_id " +
+                    " from stock_io " + strWhere  + " and voucher_type_id in (" + ((int)gVar.VoucherType.Purchase).ToString() + "," + ((int)gVar.VoucherType.PurchaseReturn).ToString() + ") group by voucher_id " +
                     "  order by voucher_id";
 
                 DataTable dtStockIO = await MySqlUtil.GetDataTableAsync(sql);
@@ -1439,7 +1439,7 @@ namespace seltalor.Purchase
             mintCurPage = 1;
             if (cboPageSize.SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser(sysConst.sysMsg.ePO, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MsgId.PurchaseReceiptList, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
             ShowCurPage(mintCurPage);
         }

@@ -186,7 +186,7 @@ namespace seltalor.Purchase
                                                 }                                               
                                                 mcolGoodsChose[intI].QTY = decQty.ToString();
 
-                                                DispalyedPriceClass.HandleQtyChange(decQty, mcolGoodsChose[intI].SN, ref mcolGoodsChose, false, mintIsTaxInclusive, (int)gEnumClass.OpType.Update);
+                                                DispalyedPriceClass.HandleQtyChange(decQty, mcolGoodsChose[intI].SN, ref mcolGoodsChose, false, mintIsTaxInclusive, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT);
                                             }
                                                                                         
                                         }
@@ -208,7 +208,7 @@ namespace seltalor.Purchase
                         intIndex = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, intSNPopup.ToString());
                     }
                 }
-                (bool blnSuccess, int intSN) = await sysFun.AddItemToListFromDB((int)gEnumClass.DocumentType.Purchase, mcolGoodsChose, strGoodsID, mintSN, moCS, moCSCurreny, grd, null, chkShowInventory.IsChecked==true,mblnIsReturn,blnIsFromPopup,intIndex,decQtyToAdd,blnSpecifyUnit,intIsUsingSU,oGS1,mintIsTaxInclusive);
+                (bool blnSuccess, int intSN) = await sysFun.AddItemToListFromDB((int)MsgId.WarehouseReceipt, mcolGoodsChose, strGoodsID, mintSN, moCS, moCSCurreny, grd, null, chkShowInventory.IsChecked==true,mblnIsReturn,blnIsFromPopup,intIndex,decQtyToAdd,blnSpecifyUnit,intIsUsingSU,oGS1,mintIsTaxInclusive);
                 success = blnSuccess;
                 // The returned SN becomes the next serial, so later rows get distinct SN values
                 // that event handlers match through Tag.
@@ -313,9 +313,9 @@ namespace seltalor.Purchase
                         // load, so the totals pass on its own leaves the row values unchanged.
                         if (!mblnIsFirstTimeLoading & blnNeedUpdateAmount)
                         {
-                            DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, intI,(int)gEnumClass.OpType.Update,mintIsTaxInclusive);
-                            DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, intI,(int)gEnumClass.OpType.Update, mintIsTaxInclusive);
-                            DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, intI,(int)gEnumClass.OpType.Update, mintIsTaxInclusive);
+                            DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, intI,(int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT,mintIsTaxInclusive);
+                            DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, intI,(int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mintIsTaxInclusive);
+                            DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, intI,(int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mintIsTaxInclusive);
                         }
                         if (mintIsTaxInclusive == 1)
                         {
@@ -369,7 +369,7 @@ namespace seltalor.Purchase
 
                 txtSubtotal.Text = gFun.Thousands(decSubtotal, gVar.SysPara.AmountDP);
                 txtTotalAmount.Text = gFun.Thousands(decTotalAmount, gVar.SysPara.AmountDP);
-                if ((mintOpType == (int)gEnumClass.OpType.OrderRefModified) && (mdecOrderDeposit > 0))
+                if ((mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER) && (mdecOrderDeposit > 0))
                 {
                     // The deduction is capped at the receipt total. For example, a deposit balance
                     // of 500 against a total of 300 shows 300.
@@ -599,7 +599,7 @@ namespace seltalor.Purchase
                 SelectGoodsWindow oWindow = new SelectGoodsWindow();
                 oWindow.Owner = MainWindow.GetWindow(this);
 
-                await oWindow.InitAsync(this, (int)(gEnumClass.DocumentType.Purchase), intRowID, strKeywords, strOldWarehouseID,null,null,0);
+                await oWindow.InitAsync(this, (int)(MsgId.WarehouseReceipt), intRowID, strKeywords, strOldWarehouseID,null,null,0);
 
                 // ShowDialog blocks until the window closes, so any AddToCart calls made from it
                 // have finished before the flag is checked.
@@ -760,7 +760,7 @@ namespace seltalor.Purchase
                 string strSN = txtBox.Tag.ToString();
                 decimal decQty = gFun.MyRound(decimal.Parse(strNewValue), gVar.SysPara.QtyDP);
                 
-                DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true,false, mintIsTaxInclusive, (int)gEnumClass.OpType.Update);
+                DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true,false, mintIsTaxInclusive, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT);
             }
             catch (Exception ex)
             {
@@ -899,7 +899,7 @@ namespace seltalor.Purchase
                     if (mcolGoodsChose[intI].SN.Equals(strSN))
                     {
                         // update
-                        if (mintOpType == (int)gEnumClass.OpType.Update)
+                        if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                         {
                             if (mcolGoodsChose[intI].GoodsID != null)
                             {
@@ -976,7 +976,7 @@ namespace seltalor.Purchase
                 // counts as zero.
                 decimal decTotalAmount = decimal.Parse(strTotalAmount);                
 
-                if (mintOpType == (int)gEnumClass.OpType.Add)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     strThisPayment = txtThisPayment.Text;
                     if (strThisPayment.Length <= 0)
@@ -986,7 +986,7 @@ namespace seltalor.Purchase
                     decimal decPaymentNew = decimal.Parse(strThisPayment);
                     decTotalPaid = decPaymentNew;
                 }
-                else if (mintOpType==(int)gEnumClass.OpType.OrderRefModified)
+                else if (mintOpType==(int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
                 {
                     strThisPayment = txtThisPayment.Text;
                     if (strThisPayment.Length <= 0)

@@ -465,7 +465,7 @@ namespace seltalor.Purchase
                 strSql += strFromTable;
 
                 string strWhere = "  where customer_supplier.owner_id = " + gVar.gstrOwnerID
-                    + "  and customer_supplier.type=" + ((int)gEnumCustomerSupplierType.Supplier).ToString();
+                    + "  and customer_supplier.type=" + ((int)gVar.CustomerSupplierType.CSUPPLIER).ToString();
 
                 //Name,Code
                 string strKeyWords = this.txtKeywords.Text.Trim().ToLower();
@@ -780,7 +780,7 @@ namespace seltalor.Purchase
                 mblnNeedRefreshData = false;
                 SupplierSetupWindow oWindow = new SupplierSetupWindow();
                 oWindow.Owner = System.Windows.Window.GetWindow(this);
-                await oWindow.InitAsync((int)gEnumEditType.Add, null);
+                await oWindow.InitAsync((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD, null);
                 oWindow.ShowDialog();
 
                 if (mblnNeedRefreshData)
@@ -826,7 +826,7 @@ namespace seltalor.Purchase
                 {
                     return;
                 }
-                ShowEdit((int)gEnumEditType.Edit, strSupplierID);
+                ShowEdit((int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strSupplierID);
             }
             catch (Exception ex)
             {
@@ -861,7 +861,7 @@ namespace seltalor.Purchase
                 {
                     return;
                 }
-                ShowEdit((int)gEnumEditType.View, strSupplierID);
+                ShowEdit((int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strSupplierID);
             }
             catch (Exception ex)
             {
@@ -891,11 +891,11 @@ namespace seltalor.Purchase
                 // view mode.
                 if (gVar.gUser.SupplierEdit == 1 || gVar.gUser.IsAdmin == 1)
                 {
-                    intOption = (int)gEnumEditType.Edit;
+                    intOption = (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT;
                 }
                 else
                 {
-                    intOption = (int)gEnumEditType.View;
+                    intOption = (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY;
                 }
                 ShowEdit(intOption, this.mstrSupplierID);
             }

@@ -57,7 +57,7 @@ namespace seltalor.Purchase
                 await InitCtrls();
                 mcolAddr.Clear();
 
-                if (mintOpType == (int)EnumOpType.AddNew)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     AddNewRow();
                     strTitle = gFun.ReadTextFromLanguage("30306");//新增往来账号
@@ -65,7 +65,7 @@ namespace seltalor.Purchase
                     // transaction.
                     txtCode.Text = await sysFun.GetNewCSCodePreview(false);
                 }
-                else if (mintOpType == (int)EnumOpType.Edit)
+                else if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     await sysFun.LoadPaymentTerms(cboPaymentTerms);
                     strTitle = gFun.ReadTextFromLanguage("30307");//编辑
@@ -78,7 +78,7 @@ namespace seltalor.Purchase
                         AddNewRow();
                     }
                 }
-                else if (mintOpType == (int)EnumOpType.LookOver)
+                else if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                 {
                     await sysFun.LoadPaymentTerms(cboPaymentTerms);
                     strTitle = gFun.ReadTextFromLanguage("30308");//查看
@@ -328,7 +328,7 @@ namespace seltalor.Purchase
                             addr.SN = intI;
                             addr.IsNewAdded = false;
                             addr.IsVisibleDeleteBtn = true;
-                            if (mintOpType == (int)EnumOpType.LookOver)
+                            if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                             {
                                 addr.IsVisibleDeleteBtn = false;
                             }
@@ -389,7 +389,7 @@ namespace seltalor.Purchase
                     spExRate.Visibility = Visibility.Collapsed;
                 }
 
-                if (intOpType == (int)EnumOpType.LookOver)
+                if (intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                 {
                     imgAdd.Visibility = Visibility.Hidden;
                     btnSave.Visibility = Visibility.Hidden;
@@ -409,7 +409,7 @@ namespace seltalor.Purchase
 
                 switch (intOpType)
                 {
-                    case (int)EnumOpType.AddNew:
+                    case (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD:
                         if (gVar.SysPara.EnableMCurrencyPurchase)
                         {
                             cboCurrency.Visibility = Visibility.Visible;
@@ -420,7 +420,7 @@ namespace seltalor.Purchase
                     // multi-currency on, edit rights, and no transactions yet for this supplier.
                     // That check is awaited inside an async void method, so the icon can appear
                     // after LoadDataAsync has returned.
-                    case (int)EnumOpType.Edit:
+                    case (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT:
                         spCurrencyEdit.Visibility = Visibility.Visible;
                         imgModifyCurrency.Visibility = Visibility.Collapsed;
                         if (gVar.SysPara.EnableMCurrencyPurchase && gVar.gUser.CanEditSupplier() == true)
@@ -553,9 +553,9 @@ namespace seltalor.Purchase
                 // Names must be unique per owner among suppliers only. In Edit the supplier's own
                 // row is excluded. @row_id is passed in every mode but used only by the Edit
                 // clause.
-                strSql = "select * from customer_supplier where cs_name=@cs_name and type=" + ((int)EnumCSType.Supplier).ToString() + " and owner_id=" + gVar.gstrOwnerID;
+                strSql = "select * from customer_supplier where cs_name=@cs_name and type=" + ((int)gVar.CustomerSupplierType.CSUPPLIER).ToString() + " and owner_id=" + gVar.gstrOwnerID;
 
-                if (intOpType == (int)EnumOpType.Edit)
+                if (intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     strSql = strSql + " and row_id<>@row_id";
                 }
@@ -638,7 +638,7 @@ namespace seltalor.Purchase
                 }
 
                 // In Edit the supplier's own row is excluded from the code check.
-                if (await sysFun.ExistCSCode(false, strCode, mintOpType == (int)EnumOpType.Edit, mstrSupplierID))
+                if (await sysFun.ExistCSCode(false, strCode, mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrSupplierID))
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("10636"));
                     return;
@@ -661,7 +661,7 @@ namespace seltalor.Purchase
                 {
                     // Only a new supplier takes its currency from the combo. In Edit intCurrencyID
                     // stays -1, and currency changes go through the separate currency dialog.
-                    if (mintOpType == (int)EnumOpType.AddNew)
+                    if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                     {
                         if (cboCurrency.SelectedValue == null)
                         {
@@ -766,7 +766,7 @@ namespace seltalor.Purchase
                         #region Save Sp
                         if (await PurchaseClass.SaveSupplier(tran, mintOpType, strCode, strSupplierName, strCategoryID, strDesc, strInitialDue, mstrSupplierID, strPaymentTermsID, strIsShippingCompany, intCurrencyID, decExRate) >= 0)
                         {
-                            if (mintOpType == (int)EnumOpType.AddNew)
+                            if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                             {
                                 strNewSupplierID = await MySqlUtil.GetSingleValueAsync("SELECT LAST_INSERT_ID() AS new_id", tran);
 
@@ -779,7 +779,7 @@ namespace seltalor.Purchase
                                 // supplier with multi-currency on. That is the only case where
                                 // intCurrencyID was taken from the combo; otherwise it is still
                                 // -1.
-                                if (gVar.SysPara.EnableMCurrencyPurchase == false || mintOpType != (int)EnumOpType.AddNew ||
+                                if (gVar.SysPara.EnableMCurrencyPurchase == false || mintOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD ||
                                     await CurrencyClass.UpdateExRateIfIsZero(tran, intCurrencyID, decExRate) >= 0)
                                 {
                                     #region Commit sp
@@ -830,7 +830,7 @@ namespace seltalor.Purchase
 
                     MessageBox.Show(gFun.ReadTextFromLanguage("30014"));
 
-                    if (mintOpType == (int)EnumOpType.AddNew)
+                    if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                     {
                         gVar.gstrSupplierIDLastAdded = strNewSupplierID;
                         // The code preview is fetched again after the commit so it reflects the
@@ -842,7 +842,7 @@ namespace seltalor.Purchase
 
                     // Add mode clears the form for the next entry, while Edit keeps what was
                     // saved.
-                    if (mintOpType == (int)EnumOpType.AddNew)
+                    if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                     {
                         ClearCtrlsAfterSave();
                     }
@@ -875,7 +875,7 @@ namespace seltalor.Purchase
                     int result;
                     // In Add mode every row is inserted. In Edit only rows added in this window
                     // are inserted, and stored rows are updated by address_id.
-                    if (mintOpType == (int)EnumOpType.AddNew || addr.IsNewAdded)
+                    if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD || addr.IsNewAdded)
                     {
                         result = await InsertAddrAsync(tran, supplierId, addr);
                     }
@@ -967,7 +967,7 @@ namespace seltalor.Purchase
         /// </summary>
         private async Task<string> GetSupplierIdAsync(MySqlTransaction tran, string supplierName)
         {
-            if (mintOpType == (int)EnumOpType.Edit)
+            if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 return mstrSupplierID;
 
             // Get the added supplier ID by name
@@ -980,7 +980,7 @@ namespace seltalor.Purchase
                 tran,
                 null,
                 new MySqlParameter("@owner_id", gVar.gstrOwnerID),
-                new MySqlParameter("@type", (int)EnumCSType.Supplier),
+                new MySqlParameter("@type", (int)gVar.CustomerSupplierType.CSUPPLIER),
                 new MySqlParameter("@name", supplierName));
 
             if (string.IsNullOrEmpty(supplierId))
@@ -1107,7 +1107,7 @@ namespace seltalor.Purchase
 
                 // Only a new supplier takes the currency's current rate. An existing supplier
                 // keeps the initial rate loaded from its row.
-                if (mintOpType == (int)EnumOpType.AddNew)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     decimal decExRate;
                     string strExRate = "";

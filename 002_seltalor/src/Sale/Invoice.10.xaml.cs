@@ -189,18 +189,18 @@ namespace seltalor.Sale {
 						int intMsgIDWhenUpdateSBStatus; // Just for updating SB Status
 						if (mblnIsReturn) {
 							intMsgIDWhenUpdateSBStatus = INDEX_OFF;
-							intVoucherTypeID = gVar.VoucherType.Refund; // 4
+							intVoucherTypeID = gVar.VoucherType.Return; // 4
 						}
 						else {
 							intMsgIDWhenUpdateSBStatus = INDEX_UNIT_PRICE;
-							intVoucherTypeID = gVar.VoucherType.Sales; // 3
+							intVoucherTypeID = gVar.VoucherType.Invoice; // 3
 						}
 						if (mintOpType == 1 || mintOpType == 5) { // Add
 							strVoucherNo = await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, intVoucherTypeID, mblnIsReturn);
 							// An empty number aborts the save and rolls back.
 							if (strVoucherNo == null || strVoucherNo.Length <= 0) goto Finish;
 							strInvoiceNo = GetInvoiceNo(strVoucherNo);
-							if (strVoucherNo == null || strVoucherNo.Length <= 0) goto Finish;
+							if (strInvoiceNo == null || strInvoiceNo.Length <= 0) goto Finish;
 						}
 						else { // Edit
 							strVoucherNo = txtVoucherNo.Text;
@@ -279,16 +279,16 @@ namespace seltalor.Sale {
 						// Update Payment(Deposit) for the corresonding SO
 						if (IsValidSOID() && mintOpType == 2) {
 							// 根据数据库里已有的 DepositDeduction 和 界面里的 DepositDeduction 多退少补 Payment
-							if (await MySqlUtil.ExecuteNonQueryAsync("update receive_payement_vs_invoice set payment=@payment where owner_id=@owner_id and from_doc_type_id=" + gVar.VoucherType.Order + "" + " and sbid=@sbid", tran, null, new MySqlParameter("@payment", strDepositDeduction), new MySqlParameter("@owner_id", gVar.gstrOwnerID), new MySqlParameter("@sbid", mstrSbid))<0) goto Finish;
+							if (await MySqlUtil.ExecuteNonQueryAsync("update receive_payement_vs_invoice set payment=@payment where owner_id=@owner_id and from_doc_type_id=" + gVar.VoucherType.DepositDeduction + "" + " and sbid=@sbid", tran, null, new MySqlParameter("@payment", strDepositDeduction), new MySqlParameter("@owner_id", gVar.gstrOwnerID), new MySqlParameter("@sbid", mstrSbid))<0) goto Finish;
 							if (await sysFun.UpdateSalesAmountReceived(intMsgIDWhenUpdateSBStatus, strSbid, tran) < 0) goto Finish;
 						}
 
 						// Update and Save Costing
 						if (mblnIsReturn) {
-							intVoucherTypeID = gVar.VoucherType.Refund;
+							intVoucherTypeID = gVar.VoucherType.Return;
 						}
 						else {
-							intVoucherTypeID = gVar.VoucherType.Sales;
+							intVoucherTypeID = gVar.VoucherType.Invoice;
 						}
 						if (!await CostClass.UpdateFlagWhenSave(tran, intVoucherTypeID, strSbid, strVoucherDate, mstrOldDateTime, mintOpType, mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal)) goto Finish;
 						if (gVar.SysPara.EnabledSalesTax) {
@@ -301,7 +301,7 @@ namespace seltalor.Sale {
 							else {
 								strTaxRate = txtTaxRate.Text.Trim();
 							}
-							sysFun.WriteIniByMsgIDAndUser(gVar.MessageID.TaxRateSales, "TAX_RATE_SALES", strTaxRate);
+							sysFun.WriteIniByMsgIDAndUser(MsgId.TaxRateSales, "TAX_RATE_SALES", strTaxRate);
 						}
 						// The delivery status default is remembered only for a plain add.
 						if (gVar.SysPara.EnabledDeliveryStatus && mintOpType == 1) {

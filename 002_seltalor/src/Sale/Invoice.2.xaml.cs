@@ -60,7 +60,7 @@ namespace seltalor.Sale
                 }
 
 
-                if ((intOpType == (int)LibVar.OptionType.AddNew) | (intOpType == (int)LibVar.OptionType.CopyForNew))
+                if ((intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD) | (intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER))
                 {
                     if (CanAddPayment())
                     {
@@ -84,12 +84,12 @@ namespace seltalor.Sale
                         {
                             imgAddPayment.Visibility = System.Windows.Visibility.Collapsed;
                         }
-                        else if (CanAddPayment() && decAmount != 0 && decReceived < decAmount && mintOpType != (int)LibVar.OptionType.ForConvert)
+                        else if (CanAddPayment() && decAmount != 0 && decReceived < decAmount && mintOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                         {
                             imgAddPayment.Visibility = System.Windows.Visibility.Visible;
                         }
 
-                        if (mintOpType != (int)LibVar.OptionType.ForConvert)
+                        if (mintOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                         {
                             // ExistPayment is queried only when asked. Otherwise the cached
                             // mblnExistRP is trusted.
@@ -200,7 +200,7 @@ namespace seltalor.Sale
                 {
                     // Discount columns appear with the price-edit right, and always on Update or
                     // ForConvert.
-                    if (gVar.gUser.EditSalesPrices != 0 || intOpType == (int)LibVar.OptionType.Update || intOpType == (int)LibVar.OptionType.ForConvert)
+                    if (gVar.gUser.EditSalesPrices != 0 || intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT || intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                     {
                         // Only one of the two discount columns is shown. INDEX_OFF is used with
                         // international software, the rate column otherwise.
@@ -247,7 +247,7 @@ namespace seltalor.Sale
                     btnSelectGoods.Visibility = System.Windows.Visibility.Visible;
                     btnSave.Visibility = System.Windows.Visibility.Visible;
 
-                    if (intOpType == (int)LibVar.OptionType.AddNew)
+                    if (intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                     {
                         // Save-and-new is offered only on AddNew, not on CopyForNew.
                         btnSaveAndNew.Visibility = System.Windows.Visibility.Visible;
@@ -315,7 +315,7 @@ namespace seltalor.Sale
                 }
 
                 // New stays hidden during ForConvert even for users with the add right.
-                if ((gVar.gUser.SbAdd == 1 | gVar.gUser.IsAdmin == 1) && (intOpType != (int)LibVar.OptionType.ForConvert))
+                if ((gVar.gUser.SbAdd == 1 | gVar.gUser.IsAdmin == 1) && (intOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY))
                 {
                     btnNew.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -548,12 +548,12 @@ namespace seltalor.Sale
                 // above still follows its checked state.
                 switch (mintOpType)
                 {
-                    case (int)LibVar.OptionType.AddNew:
-                    case (int)LibVar.OptionType.CopyForNew:
+                    case (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD:
+                    case (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER:
                         chkShowInventory.Visibility = System.Windows.Visibility.Visible;
                         break;
 
-                    case (int)LibVar.OptionType.Update:
+                    case (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT:
                         chkShowInventory.Visibility = System.Windows.Visibility.Visible;
                         break;
 

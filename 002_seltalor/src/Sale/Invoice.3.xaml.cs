@@ -337,7 +337,7 @@ namespace seltalor.Sale
                             txtDesc.Text = dr["description"].ToString();
 
                             //2018-10-23 show availabe undelivered qty instead of just showing total order qty
-                            txtTotalQty.Text = gFun.Thousands(decimal.Parse(dr["total_order_qty"].ToString()) - decimal.Parse(dr["total_shiped_qty"].ToString()), gVar.SysPara.AmountDP);
+                            txtTotalQty.Text = gFun.Thousands(decimal.Parse(dr["total_order_qty"].ToString()) - decimal.Parse(dr["total_shiped_qty"].ToString()), gVar.SysPara.QtyDP);
 
 
 

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using MySqlConnector;  // MySQL .NET Connector  
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
-using static seltalor.Util.BillingValuesClass;
 using System.Threading.Tasks;
 
 namespace seltalor.Sale
@@ -68,7 +67,7 @@ namespace seltalor.Sale
 
                 o.UnitID = dataTable.Rows[intIndex]["unit_id"].ToString();
                 o.UnitName = dataTable.Rows[intIndex]["unit_name_new"].ToString();
-                if (gVar.SysPara.EnabledDoubleUnits && int.Parse(dataTable.Rows[intIndex]["enabled_double_units"].ToString()) == (int)gc.YesNo.Yes)
+                if (gVar.SysPara.EnabledDoubleUnits && int.Parse(dataTable.Rows[intIndex]["enabled_double_units"].ToString()) == (int)gVar.YesNo.Yes)
                 {
                     o.EnabledDoubleUnits = true;
                     o.BigUnitID = dataTable.Rows[intIndex]["big_unit_id"].ToString();
@@ -143,7 +142,7 @@ namespace seltalor.Sale
                 }
                 o.IsVisibleForSwitchUnitIcon = false;
                 o.EnabledBatchNo = false;
-                if (gVar.SysPara.EnabledBatchNo && int.Parse(dataTable.Rows[intIndex]["enabled_batch_no"].ToString()) == (int)gc.YesNo.Yes)
+                if (gVar.SysPara.EnabledBatchNo && int.Parse(dataTable.Rows[intIndex]["enabled_batch_no"].ToString()) == (int)gVar.YesNo.Yes)
                 {
                     o.EnabledBatchNo = true;
                 }
@@ -183,7 +182,7 @@ namespace seltalor.Sale
                 o.TaxedAmount = gFun.Thousands(decimal.Parse(o.QTY) * decimal.Parse(o.TaxedDiscPrice), gVar.SysPara.AmountDP);
                 // Tax-inclusive documents display the taxed figures; Amount and TaxedAmount are
                 // both kept either way.
-                if (intIsTaxInclusive == (int)gc.YesNo.Yes)
+                if (intIsTaxInclusive == (int)gVar.YesNo.Yes)
                 {
                     o.DisplayedAmount = o.TaxedAmount;
                     o.DisplayedPrice = o.TaxedPrice;
@@ -204,10 +203,10 @@ namespace seltalor.Sale
                         o.LimitPriceBigUnit = gFun.MyRound(decimal.Parse(dataTable.Rows[intIndex]["limit_price_big_unit"].ToString()), gVar.SysPara.PriceDP).ToString();
                     }
                 }
-                sysFun.SetVisiblePriceHistoryIcon(o, (int)GOODS.GOODS_IN_SALES);
-                sysFun.SetEnabledPrice(o, (int)GOODS.GOODS_IN_SALES);
+                sysFun.SetVisiblePriceHistoryIcon(o, (int)gVar.enumDocCategory.SALES);
+                sysFun.SetEnabledPrice(o, (int)gVar.enumDocCategory.SALES);
 
-                CurrencyClass.SetCurrencyToGoodsObject((int)seltalor.Util.gc.DOCUMENT_TYPE.DOCUMENT_TYPE_SALES, o, moCSCurreny);
+                CurrencyClass.SetCurrencyToGoodsObject((int)seltalor.Util.gVar.enumDocCategory.SALES, o, moCSCurreny);
 
                 // A trailing row with no GoodsID is the empty entry row. Replacing it instead of
                 // appending keeps it from ending up above the new line.
@@ -342,7 +341,7 @@ namespace seltalor.Sale
         /// Adds a goods item, either merging into an existing row or adding a new one depending on
         /// the system settings. Returns false when the item is refused or the user declines.
         /// </summary>
-        public async Task<bool> AddToCart(string strGoodsID, decimal decQtyToAdd = 1, bool blnSpecifyUnit = false, int intIsUsingSU = (int)gc.YN.Yes, bool blnCheckIfAlreadyAdded = true, bool blnShowMsgIfExist = true, string strWarehouseIDFromSelectGoods = null, bool blnIsFromPopup = false, int intSNPopup = -1, GS1Class oGS1 = null)
+        public async Task<bool> AddToCart(string strGoodsID, decimal decQtyToAdd = 1, bool blnSpecifyUnit = false, int intIsUsingSU = (int)gVar.YesNo.Yes, bool blnCheckIfAlreadyAdded = true, bool blnShowMsgIfExist = true, string strWarehouseIDFromSelectGoods = null, bool blnIsFromPopup = false, int intSNPopup = -1, GS1Class oGS1 = null)
         {
             int i, intGoodsID;
             int intIndexInSO = -1, intIndexInSelected = -1;
@@ -538,7 +537,7 @@ namespace seltalor.Sale
         {
             try
             {
-                if ((moCS != null && moCS.price_level_id == (int)CS.CS_LEVEL_WALK_IN) | blnNeedClearCustomer)
+                if ((moCS != null && moCS.price_level_id == (int)gVar.enumPriceLevel.PRICE_RETAIL) | blnNeedClearCustomer)
                 {
                     cboCustomer.SelectedIndex = -1;
                 }
@@ -551,7 +550,7 @@ namespace seltalor.Sale
                 mcolGoodsChose.Clear();
                 if (cboCustomer.SelectedValue != null)
                 {
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, (int)gc.GOODS.GOODS_IN_SALES, txtTotalRows, (int)gc.DOCUMENT_TYPE.DOCUMENT_TYPE_SALES,mblnIsReturn);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, (int)gVar.enumDocCategory.SALES, txtTotalRows, (int)gVar.enumDocCategory.SALES,mblnIsReturn);
                 }
 
                 txtTotalRows.Text = "";
@@ -655,9 +654,9 @@ namespace seltalor.Sale
                         // first-time loading, so loaded row amounts are summed as they stand.
                         if (!mblnIsFirstTimeLoading & blnNeedUpdateAmount)
                         {
-                            DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, i, (int)gc.GOODS.GOODS_IN_SALES, mintIsTaxInclusive);
-                            DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, i, (int)gc.GOODS.GOODS_IN_SALES, mintIsTaxInclusive);
-                            DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, i, (int)gc.GOODS.GOODS_IN_SALES, mintIsTaxInclusive);
+                            DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, i, (int)gVar.enumDocCategory.SALES, mintIsTaxInclusive);
+                            DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, i, (int)gVar.enumDocCategory.SALES, mintIsTaxInclusive);
+                            DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, i, (int)gVar.enumDocCategory.SALES, mintIsTaxInclusive);
                         }
 
                         if (mcolGoodsChose[i].Amount != null && mcolGoodsChose[i].Amount.Length > 0)
@@ -718,7 +717,7 @@ namespace seltalor.Sale
                 // Tax-inclusive documents take the taxed sum as the source, so taxed 226 minus tax
                 // 26 gives subtotal 200. Otherwise the taxed subtotal is built up from the untaxed
                 // one.
-                if (mintIsTaxInclusive == (int)gc.YesNo.Yes)
+                if (mintIsTaxInclusive == (int)gVar.YesNo.Yes)
                 {
                     decTotalAmount = decTotalTaxedAmount - decTotalTaxAmount;
                 }
@@ -750,7 +749,7 @@ namespace seltalor.Sale
                 // The deduction is the smaller of the total after adjustment and the remaining
                 // deposit. A total of 240 with a deposit balance of 300 deducts 240; with a
                 // balance of 100 it deducts 100.
-                if (mintOpType == (int)gc.OpType.OP_NEW_INVOICE_WITH_PREPAYMENT && mdecOrderDeposit>0)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER && mdecOrderDeposit>0)
                 {
                     decimal temp_balance_after_adjustment = decimal.Parse(txtTotalAmountAfterDiscount.Text);
                     if (temp_balance_after_adjustment >= mdecDepositBalance)
@@ -766,14 +765,14 @@ namespace seltalor.Sale
 
                 await ShowAmountReceived(mintOpType, false ,false);
 
-                // Prefills this payment as the total after adjustment minus mdecOrderDeposit, not
-                // mdecDepositBalance, e.g. 240 - 100 = 140. This happens only when small change is
-                // off and either full payment is the default or the customer is reserved.
+                // Prefills this payment as the total after adjustment minus the deposit deduction
+                // (when the order has a deposit), e.g. 240 - 100 = 140. This happens only when small
+                // change is off and either full payment is the default or the customer is reserved.
                 if (gVar.SysPara.EnabledSmallChange == false)
                 {
                     if(gVar.SysPara.DefaultFullPaymentForSaleBill || mblnIsReservedCustomer)
                     {
-                        txtThisPayment.Text = gFun.Thousands(decimal.Parse(txtTotalAmountAfterDiscount.Text) - mdecOrderDeposit, gVar.SysPara.AmountDP);
+                        txtThisPayment.Text = gFun.Thousands(decimal.Parse(txtTotalAmountAfterDiscount.Text) - (mdecOrderDeposit > 0 ? decimal.Parse(txtDepositDeduction.Text) : 0), gVar.SysPara.AmountDP);
                     }
                 }
 

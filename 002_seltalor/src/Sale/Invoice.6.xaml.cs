@@ -228,7 +228,7 @@ namespace seltalor.Sale
                     intIsFromMultipleSO = 0;
                 }
 
-                if (mintOpType == (int)gdfOpType.新建 || mintOpType == (int)gdfOpType.复制)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD || mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
                 {
                     strSbInsert = "insert into sb(owner_id,is_tax_inclusive,customer_id,sales_id,voucher_no,invoice_no," +
                         "voucher_date,description,this_collection,settlement_account_id,total_qty,subtotal,tax_rate," +
@@ -310,7 +310,7 @@ namespace seltalor.Sale
                 strAmount = gFun.StandardSQLNumber(decAmount.ToString());
                 strDueAdded = gFun.StandardSQLNumber(decDueAdded.ToString());
                 #region 保存应收应付
-                if (mintOpType == (int)gdfOpType.新建 || mintOpType == (int)gdfOpType.复制)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD || mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
                 {
                     strMoneyIOInsert = "insert into money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id," +
                         "voucher_date,amount,paid,settlement_account_id,due_added,created_by,currency_id,ex_rate) " +
@@ -365,13 +365,13 @@ namespace seltalor.Sale
                 int intVoucherType;
                 if (mblnIsReturn)
                 {
-                    intVoucherType = (int)gdfVoucherType.销售退货;
+                    intVoucherType = (int)gVar.VoucherType.Return;
                 }
                 else
                 {
-                    intVoucherType = (int)gdfVoucherType.销售;
+                    intVoucherType = (int)gVar.VoucherType.Invoice;
                 }
-                if (mintOpType == (int)gdfOpType.新建 || mintOpType == (int)gdfOpType.复制)
+                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD || mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
                 {
                     strSbid = await MySqlUtil.GetSingleValueAsync("select sbid from sb where owner_id= " + gVar.gstrOwnerID
                         + " and customer_id=" + strCustomerID + " and voucher_no=" + gFun.SngQuote(strVoucherNo), tran);
@@ -381,7 +381,7 @@ namespace seltalor.Sale
                         return intResult;
                     }
                 }
-                else if (mintOpType == (int)gdfOpType.修改)
+                else if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     strSbid = this.mstrSbid;
                     //delete from database
@@ -412,11 +412,11 @@ namespace seltalor.Sale
                 {
                     if (mcolGoodsChose[intI].GoodsID != null)
                     {
-                        if (mintOpType == (int)gdfOpType.新建 || mintOpType == (int)gdfOpType.复制)
+                        if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD || mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
                         {
                             blnAddNew = true;
                         }
-                        else if (mintOpType == (int)gdfOpType.修改)
+                        else if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                         {
                             if (mcolGoodsChose[intI].IsNewAdded)
                             {

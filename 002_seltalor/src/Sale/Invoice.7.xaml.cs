@@ -7,7 +7,6 @@ using MySqlConnector;
 using seltalor.Util;
 using seltalor.Settings;
 using System.Threading.Tasks;
-using static seltalor.Util.sysConstant;
 using static seltalor.Util.CSClass;
 using static seltalor.Util.gVar;
 using static seltalor.Util.gFun;
@@ -297,7 +296,7 @@ namespace seltalor.Sale
                     // falls back to the second entry.
                     if (cboPaymentMode.SelectedValue == null)
                     {
-                        int intValue = int.Parse(sysFun.ReadIniByMsgIDAndUser(2, "PAYMENT_MODE", "-1"));
+                        int intValue = int.Parse(sysFun.ReadIniByMsgIDAndUser(INDEX_UNIT_PRICE, "PAYMENT_MODE", "-1"));
                         if (intValue < 0)
                         {
                             cboPaymentMode.SelectedIndex = 1;
@@ -695,9 +694,9 @@ namespace seltalor.Sale
                     }
                 }
 
-                // msgId 5 prints under the invoice number; every other type uses the voucher
+                // msgId 20 prints under the invoice number; every other type uses the voucher
                 // number.
-                bool blnIsInvoice = msgId == 5;
+                bool blnIsInvoice = msgId == 20;
 
                 //remove empty rows
                 sysFun.RemoveEmptyRows(mcolGoodsChose);
@@ -819,7 +818,7 @@ namespace seltalor.Sale
 
                 //invoice or sales return
                 //change doc_type to 9 for using the page size of the pos printer
-                if (msgId == 2 || msgId == 16)
+                if (msgId == 10 || msgId == 11)
                 {
                     if (sysFun.IsUsingPosReceiptPageSize(msgId))
                     {
@@ -992,22 +991,22 @@ namespace seltalor.Sale
         {
             try
             {
-                // Sales invoices print as msgId 5 when the international software is installed,
-                // else as 2. Returns always print as 16.
+                // Sales invoices print as msgId 20 when the international software is installed,
+                // else as 10. Returns always print as 11.
                 if (mblnIsReturn == false)
                 {
                     if (gVar.gblnIsInstalledInternationalSW)
                     {
-                        await HandlePrint(sender, 5);
+                        await HandlePrint(sender, 20);
                     }
                     else
                     {
-                        await HandlePrint(sender, 2);
+                        await HandlePrint(sender, 10);
                     }
                 }
                 else
                 {
-                    await HandlePrint(sender, 16);
+                    await HandlePrint(sender, 11);
                 }
             }
             catch (Exception ex)
@@ -1150,7 +1149,7 @@ namespace seltalor.Sale
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow w = (MainWindow)Window.GetWindow(this);
-            w.OpenTab(sender, e, 3, -1, null, null, null, null, null, null);
+            w.OpenTab(sender, e, 12, -1, null, null, null, null, null, null);
         }
         /// <summary>
         /// when print any report, if printer name did nt set, it

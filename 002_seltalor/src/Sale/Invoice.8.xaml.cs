@@ -769,11 +769,11 @@ namespace seltalor.Sale
                     decTotalAmountAfterDiscount = decimal.Parse(txtTotalAmountAfterDiscount.Text);
 
 
-                    decSmallChange = decPaymentReceived - decTotalAmountAfterDiscount;
+                    decSmallChange = Math.Abs(decPaymentReceived) - Math.Abs(decTotalAmountAfterDiscount);
                     if (decSmallChange < 0)
                         decSmallChange = 0;
 
-                    if (decPaymentReceived >= decTotalAmountAfterDiscount)
+                    if (Math.Abs(decPaymentReceived) >= Math.Abs(decTotalAmountAfterDiscount))
                         decThisPayment = decTotalAmountAfterDiscount;
                     else
                         decThisPayment = decPaymentReceived;

@@ -108,7 +108,7 @@ namespace seltalor.Sale
                 mblnIsReturn = blnIsReturn;
                 // In this mode strId is an order id; otherwise it is an invoice id. The other id
                 // is cleared so a reused control keeps no id from a previous document.
-                if (intOpType == Constant.OP_TYPE_ADD_FROM_SO)
+                if (intOpType == gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
                 {
                     mstrSoid = strId;
                     mstrSbid = null;
@@ -174,7 +174,7 @@ namespace seltalor.Sale
                 }
 
 
-                if (mintOpType == Constant.OP_TYPE_ADD)
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     mdecOrderDeposit = 0;
@@ -189,7 +189,7 @@ namespace seltalor.Sale
                         EmployeeClass.SelectEmployeeByUser(cboSales);
                     }
                     // 调用ini
-                    if (gVar.giniConfig.ReadInt("SHOW_INVENTORY", "USER_ID" + gVar.gUser.UserID.ToString(), 1) == 1)
+                    if (sysFun.ReadIniByMsgIDAndUser(INDEX_UNIT_PRICE, "SHOW_INVENTORY", "1") == "1")
                     {
                         chkShowInventory.IsChecked = true;
                     }
@@ -198,7 +198,7 @@ namespace seltalor.Sale
                         chkShowInventory.IsChecked = false;
                     }
                 }
-                else if (mintOpType == Constant.OP_TYPE_QUERY || mintOpType == Constant.OP_TYPE_MODIFY)
+                else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY || mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     // Inventory display is always off when viewing or editing.
                     if (chkShowInventory.IsChecked == true)
@@ -229,7 +229,7 @@ namespace seltalor.Sale
                     mblnExistRP = await ExistPayment(mstrSbid);
                     
                 }
-                else if (mintOpType == Constant.OP_TYPE_ADD_FROM_SO)
+                else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     chkShowInventory.IsChecked = false;
@@ -240,6 +240,8 @@ namespace seltalor.Sale
                     await sysFun.LoadDocDetailsFromDB(INDEX_AMOUNT, mintOpType, mstrSoid, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, false, false);
 
                     mcolGoodsOriginal = sysFun.CopymcolGoodsChose(mcolGoodsChose);
+                    // The order lines, which AddToCart allows when non-order items are prohibited.
+                    mcolGoodsSO = sysFun.CopymcolGoodsChose(mcolGoodsChose);
                     mintSN = mcolGoodsChose.Count;
                     await LoadSBBySO(mstrSoid);
                     // This follows the same repair sequence as the invoice path, but reloads from
@@ -257,7 +259,7 @@ namespace seltalor.Sale
                 // This reads mdecOrderDeposit, so it runs after the document loads above. In plain
                 // add mode that value was reset to 0, so the balance shows 0.
                 await GetDepositeBalance(mintOpType, mstrSoid, mstrSbid); //LoadSB主要将谓SO的定金过来，这个页面的定金只是对应SB，也就是IV本身的deposit，不要搞混了
-                if (mintOpType != Constant.OP_TYPE_ADD)
+                if (mintOpType != gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     // This runs only for documents loaded from the database or an order, after the
                     // customer has been set by the loads above.
@@ -278,7 +280,7 @@ namespace seltalor.Sale
                     UpdateTotal(false);
                 }
 
-                if (mintOpType == Constant.OP_TYPE_MODIFY)
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     // The snapshot is taken last, after every load and total update, so a later
                     // comparison reflects only the user's edits.
@@ -414,7 +416,7 @@ namespace seltalor.Sale
                     };
                     if (strSbid != null)  // 修改时， 要排除当前正在修改的sb
                     {
-                        if (intOpType == Constant.OP_TYPE_MODIFY || intOpType == Constant.OP_TYPE_QUERY)
+                        if (intOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT || intOpType == gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                         {
                             // The invoice being edited or viewed is left out of the sum, so its
                             // own deduction is not counted against the deposit it may still use.
@@ -556,7 +558,7 @@ namespace seltalor.Sale
             // Any of add, edit or admin rights allows changes, but never in query mode.
             if (gVar.gUser.SbAdd == 1 || gVar.gUser.SbEdit == 1 || gVar.gUser.IsAdmin == 1)
             {
-                if (intOpType != Constant.OP_TYPE_QUERY)
+                if (intOpType != gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                 {
                     return true;
                 }
@@ -573,7 +575,7 @@ namespace seltalor.Sale
                 // Payments from opening balances and advance receipts are not counted as existing
                 // payments here. On a database error the method returns false.
                 blnExist = await MySqlUtil.ExistsAsync("select row_id from receive_payement_vs_invoice where sbid=@sbid  and owner_id = @owner_id"
-                    + $" and from_doc_type_id not in ({(int)Constant.DocTypeID.OPENING_FINANCIAL},{(int)Constant.DocTypeID.ADVANCED_RECEIVE})",
+                    + $" and from_doc_type_id not in ({(int)gVar.VoucherType.DepositDeduction},{(int)gVar.VoucherType.SODeposit})",
                     null, null,
                     new MySqlParameter("@sbid", strSbid),
                     new MySqlParameter("@owner_id", gVar.gstrOwnerID));

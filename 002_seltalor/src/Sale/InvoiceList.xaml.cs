@@ -746,11 +746,11 @@ namespace seltalor.Sale
                 {
                     string strType;
                     strType = cboDocType.SelectedValue.ToString();
-                    if (int.Parse(strType) == (int)gVar.Module.INVOICE)
+                    if (int.Parse(strType) == (int)MsgId.BillOfSale)
                     {
                         queryPart2 += " and sb.is_return=0";
                     }
-                    else if (int.Parse(strType) == (int)gVar.Module.SALES_RETURN)
+                    else if (int.Parse(strType) == (int)MsgId.SaleReturn)
                     {
                         queryPart2 += " and sb.is_return=1";
                     }
@@ -859,7 +859,7 @@ namespace seltalor.Sale
                 keywordsInGoods = txtGoodsKeywords.Text.Trim();
                 if (keywordsInGoods.Length > 0)
                 {
-                    queryPart2 += sysFun.GetDocGoodsSearchCondition((int)gVar.IOType.OUT, keywordsInGoods);
+                    queryPart2 += sysFun.GetDocGoodsSearchCondition((int)gVar.VoucherType.Invoice, keywordsInGoods);
                 }
 
                 string soNo;
@@ -1125,7 +1125,7 @@ namespace seltalor.Sale
             {
                 // Tag is bound to sbid in the cell template.
                 string strSbid = (sender as Image).Tag.ToString();
-                await ViewEdit(sender, e, strSbid, (int)gVar.OpType.View);
+                await ViewEdit(sender, e, strSbid, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY);
             }
             catch (Exception ex)
             {
@@ -1140,7 +1140,7 @@ namespace seltalor.Sale
 
                 // Only editing needs the database rights check. Viewing is open to anyone who sees
                 // the row.
-                if (intOpType == (int)gVar.OpType.Edit)
+                if (intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     if (!await HasRightModifyVoucher(strSbid))
                     {
@@ -1161,12 +1161,12 @@ namespace seltalor.Sale
                 b = await MySqlUtil.ExistsAsync("select * from sb where sbid=" + strSbid + " and is_return=1 ");
                 if (b)
                 {
-                    intVoucherTypeID = (int)gVar.Module.SALES_RETURN;
+                    intVoucherTypeID = (int)MsgId.SaleReturn;
                     soid = (-1).ToString();
                 }
                 else
                 {
-                    intVoucherTypeID = (int)gVar.Module.INVOICE;
+                    intVoucherTypeID = (int)MsgId.BillOfSale;
                     soid = null;
                 }
 
@@ -1188,7 +1188,7 @@ namespace seltalor.Sale
             try
             {
                 string strSbid = (sender as Image).Tag.ToString();
-                await ViewEdit(sender, e, strSbid, (int)gVar.OpType.Edit);
+                await ViewEdit(sender, e, strSbid, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT);
             }
             catch (Exception ex)
             {
@@ -1306,7 +1306,7 @@ namespace seltalor.Sale
                         " inner join receipt on receipt.receipt_id=receive_payement_vs_invoice.rpid " +
                         " where receive_payement_vs_invoice.owner_id=" + gVar.gstrOwnerID +
                         " and receive_payement_vs_invoice.sbid=" + strSbid +
-                        " and receive_payement_vs_invoice.from_doc_type_id=" + ((int)gVar.VoucherType.BalanceBroughtForward).ToString() +
+                        " and receive_payement_vs_invoice.from_doc_type_id=" + ((int)gVar.VoucherType.DepositDeduction).ToString() +
                         "  GROUP BY receive_payement_vs_invoice.sbid ";
 
                 string strRPNo = gFun.RemoveExtraChar(await MySqlUtil.GetSingleValueAsync(sql), ",");
@@ -1540,7 +1540,7 @@ namespace seltalor.Sale
         {
             try
             {
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)gVar.Module.INVOICE, (int)gVar.OpType.Add, null, null, null, null, null, null);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.BillOfSale, (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD, null, null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -1562,11 +1562,11 @@ namespace seltalor.Sale
                 // back to viewing without a message.
                 if (await HasRightModifyVoucher(mstrSbid, false))
                 {
-                    intOpType = (int)gVar.OpType.Edit;
+                    intOpType = (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT;
                 }
                 else
                 {
-                    intOpType = (int)gVar.OpType.View;
+                    intOpType = (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY;
                 }
                 await ViewEdit(sender, e, mstrSbid, intOpType);
             }

@@ -958,7 +958,7 @@ namespace seltalor.Sale
         }
 
         /// <summary>
-        /// Creates one receipt per ticked bill whose status_id is not 2, for the still-open amount,
+        /// Creates one receipt per ticked bill whose status_id is not 2 or 4, for the still-open amount,
         /// then money_io and receive_payement_vs_invoice rows per receipt, and updates the bills'
         /// received amounts. Everything runs in one transaction, which is committed only if every
         /// step succeeds.
@@ -1004,6 +1004,7 @@ namespace seltalor.Sale
                         try
                         {
                             bool blnFailed = false;
+                            List<string> lstNewVoucherNo = new List<string>();
                             string strSqlHeaderRP = "insert into receipt(owner_id,customer_id,payee_id,voucher_no,voucher_date,account_period,total_amount,payment_mode_id,from_doc_type,from_doc_id,created_by) values ";
                             intCount = 0;
                             strSqlRP = "";
@@ -1012,9 +1013,9 @@ namespace seltalor.Sale
                             {
                                 if (int.Parse(mDataTable.Rows[intI]["is_checked"].ToString()) == 1)
                                 {
-                                    // Status 2 bills get no receipt. Their invoice numbers are
+                                    // Paid bills (status 2 or 4) get no receipt. Their invoice numbers are
                                     // collected for the closing message.
-                                    if (int.Parse(mDataTable.Rows[intI]["status_id"].ToString()) == 2)
+                                    if (int.Parse(mDataTable.Rows[intI]["status_id"].ToString()) == 2 || int.Parse(mDataTable.Rows[intI]["status_id"].ToString()) == 4)
                                     {
                                         if (strDocNoPaid.Length > 0)
                                         {
@@ -1030,6 +1031,7 @@ namespace seltalor.Sale
                                         // Each receipt gets its own document number, fetched
                                         // inside the same transaction.
                                         string voucherNO = await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, dateReceivePayment.SelectedDate.Value, 20);
+                                        lstNewVoucherNo.Add(voucherNO);
                                         string strCustomerID = mDataTable.Rows[intI]["customer_id"].ToString();
                                         decimal decTotalAmountAfterDiscount = decimal.Parse(mDataTable.Rows[intI]["total_amount_after_discount_new"].ToString());
                                         decimal decAmountReceived = decimal.Parse(mDataTable.Rows[intI]["amount_received"].ToString());
@@ -1073,7 +1075,8 @@ namespace seltalor.Sale
                             if (!blnFailed && (strSqlRP.Length <= 0 || await MySqlUtil.ExecuteNonQueryAsync(strSqlRP, tran) >= 0))
                             {
                                 // Reads back the receipts linked to the collected bills, so the
-                                // money_io and link rows use the stored receipt_id values.
+                                // money_io and link rows use the stored receipt_id values; only
+                                // the receipts made in this run (lstNewVoucherNo) are taken.
                                 string strSqlAllRP = "select distinct receipt.*,sb.invoice_no  from receipt  inner join sb on sb.sbid=receipt.from_doc_id   where receipt.owner_id= " + gVar.gstrOwnerID + "  and receipt.from_doc_type=" + 3 + " and receipt.from_doc_id in (" + allSbid + ")";
                                 // When every ticked bill was skipped, allSbid is empty and no
                                 // query runs. The IN list would otherwise be empty.
@@ -1086,6 +1089,10 @@ namespace seltalor.Sale
                                     for (int intI = 0; intI < dtblAllRPID.Rows.Count; intI++)
                                     {
                                         DataRow rowRP = dtblAllRPID.Rows[intI];
+                                        if (!lstNewVoucherNo.Contains(rowRP["voucher_no"].ToString()))
+                                        {
+                                            continue;
+                                        }
                                         intCount++;
                                         if (intCount == 1)
                                         {
@@ -1233,10 +1240,10 @@ namespace seltalor.Sale
                                 {
                                     if (int.Parse(mDataTable.Rows[i]["is_checked"].ToString()) == 1)
                                     {
-                                        // The loop stops at the first ticked row with status 2 and
+                                        // The loop stops at the first ticked row with status 2 or 4 and
                                         // shows its invoice number. Ids collected before that row
                                         // are still updated; later rows are not.
-                                        if (int.Parse(mDataTable.Rows[i]["status_id"].ToString()) == 2)
+                                        if (int.Parse(mDataTable.Rows[i]["status_id"].ToString()) == 2 || int.Parse(mDataTable.Rows[i]["status_id"].ToString()) == 4)
                                         {
                                             MessageBox.Show(gFun.ReadTextFromLanguage("11008") + "\n" + gFun.ReadTextFromLanguage("10897") + mDataTable.Rows[i]["invoice_no"]);
                                             break;

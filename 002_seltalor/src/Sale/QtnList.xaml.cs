@@ -620,7 +620,7 @@ namespace seltalor.Sale
 				      + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("10570")) + " end) as status_name "
 				      + ", CONCAT(FORMAT(sq.tax_rate," + gVar.SysPara.TaxRateDP + "," + gFun.GetMySQLLocale() + "),'%') as tax_rate_note"
 				      + ", ( CASE sq.status_id "
-				      + " when " + ((int) SoStatus.Closed) +
+				      + " when " + ((int) QtnStatus.Closed) +
 				      " then 0 " //,this so already closed,can not ship any more.
 				      + " else 1 end) as is_visible_of_ship_btn "
 				      + " , 0 as has_right_create_so"
@@ -742,7 +742,7 @@ namespace seltalor.Sale
 				var strGoodsKeywords = txtGoodsKeywords.Text.Trim();
 				if (strGoodsKeywords.Length > 0)
 				{
-					strCondition += sysFun.GetDocGoodsSearchCondition((int) DocType.Quotation, strGoodsKeywords);
+					strCondition += sysFun.GetDocGoodsSearchCondition((int) gVar.VoucherType.Quotation, strGoodsKeywords);
 				}
 
 				// SelectedValue can remain after the text has been cleared, so the customer filter
@@ -834,7 +834,7 @@ namespace seltalor.Sale
 				var strId = ((Image) sender).Tag.ToString();
 
 				var parentWindow = (MainWindow) Window.GetWindow(this);
-				parentWindow.OpenTab(sender, e, (int) MenuType.VoucherDoc, (int) VoucherDocMenuType.ViewQuotation, strId);
+				parentWindow.OpenTab(sender, e, (int) MsgId.Quotation, (int) gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strId);
 			}
 			catch (Exception ex)
 			{
@@ -915,7 +915,7 @@ namespace seltalor.Sale
 				grd.IsEnabled = false;
 
 				var parentWindow = (MainWindow) Window.GetWindow(this);
-				parentWindow.OpenTab(sender, e, (int) MenuType.VoucherDoc, (int) VoucherDocMenuType.ModifyQuotation, strId);
+				parentWindow.OpenTab(sender, e, (int) MsgId.Quotation, (int) gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strId);
 			}
 			catch (Exception ex)
 			{
@@ -1066,7 +1066,7 @@ namespace seltalor.Sale
 			{
 				var strId = ((Image) sender).Tag.ToString();
 				var parentWindow = (MainWindow) Window.GetWindow(this);
-				parentWindow.OpenTab(sender, e, (int) MenuType.Sales, (int) VoucherDocMenuType.QuotationToOrder, strId);
+				parentWindow.OpenTab(sender, e, (int) MsgId.SalesOrder, (int) gVar.ENUM_OP_TYPE.OP_TYPE_FROM_QUOTATION, strId);
 			}
 			catch (Exception ex)
 			{
@@ -1092,7 +1092,7 @@ namespace seltalor.Sale
 			try
 			{
 				var parentWindow = (MainWindow) Window.GetWindow(this);
-				parentWindow.OpenTab(sender, e, (int) MenuType.VoucherDoc, (int) VoucherDocMenuType.AddQuotation);
+				parentWindow.OpenTab(sender, e, (int) MsgId.Quotation, (int) gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
 			}
 			catch (Exception ex)
 			{
@@ -1117,11 +1117,11 @@ namespace seltalor.Sale
 				// is false, so the not-your-voucher message is suppressed.
 				if (await HasRightModifyVoucher(mstrSQID, false) == true)
 				{
-					parentWindow.OpenTab(sender, e, (int) MenuType.VoucherDoc, (int) VoucherDocMenuType.ModifyQuotation, mstrSQID);
+					parentWindow.OpenTab(sender, e, (int) MsgId.Quotation, (int) gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrSQID);
 				}
 				else
 				{
-					parentWindow.OpenTab(sender, e, (int) MenuType.VoucherDoc, (int) VoucherDocMenuType.ViewQuotation, mstrSQID);
+					parentWindow.OpenTab(sender, e, (int) MsgId.Quotation, (int) gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, mstrSQID);
 				}
 			}
 			catch (Exception ex)

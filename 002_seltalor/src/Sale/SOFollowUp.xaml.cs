@@ -127,7 +127,7 @@ namespace seltalor.Sale
                     this.mintPageSize = int.Parse(this.cboPageSize.SelectedValue.ToString());
                     if (this.cboPageSize.SelectedValue != null)
                     {
-                        Util.sysFun.WriteIniByMsgIDAndUser(53, "PAGE_SIZE", this.cboPageSize.SelectedValue.ToString());
+                        Util.sysFun.WriteIniByMsgIDAndUser(5, "PAGE_SIZE", this.cboPageSize.SelectedValue.ToString());
                     }
                 }
 
@@ -359,15 +359,15 @@ namespace seltalor.Sale
                     gVar.NeedReloadCustomerComboBox = await sysFun.NeedReloadCS(true);
                 }
                 await LoadSalesperson();
-                // The page size is stored per user under message id 53, key PAGE_SIZE, and
+                // The page size is stored per user under message id 5, key PAGE_SIZE, and
                 // defaults to 500.
-                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(53, "PAGE_SIZE", "500"), 500);
+                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(5, "PAGE_SIZE", "500"), 500);
                 this.mintPageSize = int.Parse(this.cboPageSize.SelectedValue.ToString());
                 // The start date is the first day of the month six months back. For example, on
                 // the 15th, AddMonths(-6) is followed by AddDays(-14).
                 this.dateFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
                 this.cboOrderStatus.ItemsSource = gVar.lstSalesOrderStatus;
-                this.cboOrderStatus.SelectedValue = ((int)ReceiveOrderStatus.InComplete).ToString();
+                this.cboOrderStatus.SelectedValue = ((int)EnumSalesOrderStatus.WIP).ToString();
 
 
                 sysFun.SetVisibleGridForItemBase(grd, INDEX_BARCODE, INDEX_BRAND, INDEX_MODEL, INDEX_SPEC);
@@ -973,18 +973,18 @@ namespace seltalor.Sale
                 {
                     switch (int.Parse(this.cboOrderStatus.SelectedValue.ToString()))
                     {
-                        case (int)ReceiveOrderStatus.Unfilled:
+                        case (int)EnumSalesOrderStatus.OPEN:
                             strWherePart = strWherePart + @" and so_detail.shipped_qty=0 ";
                             break;
-                        case (int)ReceiveOrderStatus.Processing:
+                        case (int)EnumSalesOrderStatus.UNFINISHED:
                             strWherePart = strWherePart + @" and so_detail.shipped_qty>0 and so_detail.shipped_qty<so_detail.order_qty";
                             break;
                         // InComplete covers both Unfilled and Processing: every line with shipped
                         // < ordered.
-                        case (int)ReceiveOrderStatus.InComplete:
+                        case (int)EnumSalesOrderStatus.WIP:
                             strWherePart = strWherePart + @" and so_detail.shipped_qty<so_detail.order_qty";
                             break;
-                        case (int)ReceiveOrderStatus.Completed:
+                        case (int)EnumSalesOrderStatus.CLOSE:
                             strWherePart = strWherePart + @" and so_detail.shipped_qty>=so_detail.order_qty";
                             break;
                     }

@@ -936,7 +936,7 @@ namespace seltalor.Sale
                 strSQL += " ,so.voucher_no as so_no";
                 // Returns get the name of voucher type 4 and sales the name of type 3. Reserved
                 // cash and unspecified customers show language texts instead of cs_name.
-                strSQL = strSQL + ",sb.sbid,sb.voucher_date,sb.is_return  ,DATE_FORMAT(sb.voucher_date,'%Y-%m-%d %H:%i:%s') as voucher_date_new,(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(4)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(3)) + " end ) as doc_type ,(case when customer_supplier.is_reserved=" + ((byte)CSReservationEnum.Cash).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + ((byte)CSReservationEnum.Unspecified).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name ,customer_supplier.cs_code";
+                strSQL = strSQL + ",sb.sbid,sb.voucher_date,sb.is_return  ,DATE_FORMAT(sb.voucher_date,'%Y-%m-%d %H:%i:%s') as voucher_date_new,(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(4)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(3)) + " end ) as doc_type ,(case when customer_supplier.is_reserved=" + ((byte)gVar.CS_Reserved_Type.CASH).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + ((byte)gVar.CS_Reserved_Type.MEMBER).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name ,customer_supplier.cs_code";
                 strSQL += ",stock_io.currency_id,stock_io.ex_rate ";
 
                 if (gVar.SysPara.EnableMCurrencySales == true)
@@ -991,7 +991,7 @@ namespace seltalor.Sale
                 // Only rows of this owner and of the sales and returned-from-sales voucher types
                 // are read.
                 string strSQLWhere = " where stock_io.owner_id=" + gVar.gstrOwnerID + " and " +
-                                     " stock_io.voucher_type_id in (" + ((int)DefVoucherType.Sales).ToString() + "," + ((int)DefVoucherType.ReturnedGoodsFormSales).ToString() + ")";
+                                     " stock_io.voucher_type_id in (" + ((int)gVar.VoucherType.Invoice).ToString() + "," + ((int)gVar.VoucherType.Return).ToString() + ")";
 
                 if (this.dateFrom.SelectedDate.HasValue)
                 {

@@ -584,8 +584,8 @@ namespace seltalor.Sale
                     strSQL = strSQL + " left join unit as tblbig_unit on goods.big_unit_id=tblbig_unit.unit_id ";     //启用大小单位
 
                 //根据条件判断where条件
-                string strWhere = " where stock_io.owner_id=" + gVar.gstrOwnerID + " and  (stock_io.voucher_type_id=" + ((int)StockIOTypeEnum.ArraignmentSaleOrRental).ToString()
-                    + " or stock_io.voucher_type_id=" + ((int)StockIOTypeEnum.SalesReturnOrStorage).ToString() + ")";
+                string strWhere = " where stock_io.owner_id=" + gVar.gstrOwnerID + " and  (stock_io.voucher_type_id=" + ((int)gVar.VoucherType.Invoice).ToString()
+                    + " or stock_io.voucher_type_id=" + ((int)gVar.VoucherType.Return).ToString() + ")";
                 if (dateFrom.SelectedDate.HasValue)
                     strWhere = strWhere + " and stock_io.voucher_date>=" + gFun.SngQuote(gFun.FormatDateTime(dateFrom.SelectedDate.Value));
                 if (dateTo.SelectedDate.HasValue)
@@ -695,7 +695,8 @@ namespace seltalor.Sale
             string strDateTo = null;
             try
             {
-                // The Tag is bound to goods_id in the goods-code column template.
+                // The Tag is bound to goods_code in the goods-code column template; the sales
+                // detail (53) of that goods is opened, for the customer chosen here if any.
                 string strID = (sender as System.Windows.Controls.Image).Tag.ToString();
 
                 if (dateFrom.SelectedDate.HasValue)
@@ -703,7 +704,7 @@ namespace seltalor.Sale
                 if (dateTo.SelectedDate.HasValue)
                     strDateTo = gFun.FormatDate(dateTo.SelectedDate.Value);
 
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 12, -1, strID, strDateFrom, strDateTo);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 53, -1, cboCustomer.SelectedValue == null ? "" : cboCustomer.SelectedValue.ToString(), strID);
             }
             catch (Exception ex)
             {

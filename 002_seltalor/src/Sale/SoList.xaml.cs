@@ -868,7 +868,7 @@ namespace seltalor.Sale
                 // it takes no further clicks meanwhile.
                 grd.IsEnabled = false;
                 string strSOID = (sender as Image).Tag.ToString();
-                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, (int)CommonParentMenu.SO_Menu, (int)CommonChildMenu.VIEW_VOUCHER, strSOID);
+                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.SalesOrder, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strSOID);
 
             }
             catch (Exception ex)
@@ -947,7 +947,7 @@ namespace seltalor.Sale
                 // Rights are checked before the grid is disabled, so a refusal leaves the grid
                 // enabled.
                 grd.IsEnabled = false;
-                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, (int)CommonParentMenu.SO_Menu, (int)CommonChildMenu.CREATE_VOUCHER, strSOID);
+                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.SalesOrder, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strSOID);
 
             }
             catch (Exception ex)
@@ -1133,7 +1133,7 @@ namespace seltalor.Sale
                     return;
                 }
 
-                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, (int)CommonParentMenu.DOC_MENU, (int)CommonChildMenu.SI_FROM_SO, strOrderID);
+                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.BillOfSale, (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER, strOrderID);
 
             }
             catch (Exception ex)
@@ -1161,7 +1161,7 @@ namespace seltalor.Sale
         {
             try
             {
-                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, (int)CommonParentMenu.SO_Menu, 
+                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.SalesOrder, 
                     1);
             }
             catch (Exception ex)
@@ -1186,10 +1186,10 @@ namespace seltalor.Sale
                 // it read-only with no refusal message.
                 if (await HasRightModifyVoucher(mstrSoid, false))
                 {
-                    parentWindow.OpenTab(sender, e, (int)CommonParentMenu.SO_Menu, (int)CommonChildMenu.CREATE_VOUCHER, mstrSoid);
+                    parentWindow.OpenTab(sender, e, (int)MsgId.SalesOrder, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mstrSoid);
                     return;
                 }              
-                parentWindow.OpenTab(sender, e, (int)CommonParentMenu.SO_Menu, (int)CommonChildMenu.VIEW_VOUCHER, mstrSoid);
+                parentWindow.OpenTab(sender, e, (int)MsgId.SalesOrder, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, mstrSoid);
 
             }
             catch (Exception ex)

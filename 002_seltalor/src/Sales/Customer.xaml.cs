@@ -231,6 +231,7 @@ namespace seltalor.Sales
 
 
                             strAllID += strId;
+                            intAffected += 1;
 
                         }
                     }
@@ -287,7 +288,7 @@ namespace seltalor.Sales
             try
             {
                 // The saved page size for this form and user is used, defaulting to "20".
-                sysFun.cboLoadPaging(cboPageSize,sysFun.ReadIniByMsgIDAndUser((int)(gVar.enumFormID.FID_CUSTOMER),"PAGE_SIZE","20"), 500);
+                sysFun.cboLoadPaging(cboPageSize,sysFun.ReadIniByMsgIDAndUser((int)(MsgId.Customer),"PAGE_SIZE","20"), 500);
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
 
                 cboPriceType.Items.Clear();
@@ -554,7 +555,7 @@ namespace seltalor.Sales
                 // Only this owner's non-reserved rows of the customer type are listed.
                 strWhere = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID
                            + "  and customer_supplier.is_reserved=0 "
-                           + "  and type=" + ((int)gVar.enumMemberType.MEMBER_CUSTOMER).ToString();
+                           + "  and type=" + ((int)gVar.CustomerSupplierType.CCUSTOMER).ToString();
 
 
              
@@ -732,7 +733,7 @@ namespace seltalor.Sales
                     else
                     {
                         this.mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-                        sysFun.WriteIniByMsgIDAndUser((int)(gVar.enumFormID.FID_CUSTOMER), "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                        sysFun.WriteIniByMsgIDAndUser((int)(MsgId.Customer), "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                     }
 
                     BuildDataForPaging(mintCurPage);
@@ -856,7 +857,7 @@ namespace seltalor.Sales
                 gVar.NeedReloadCustomerGrid = false;
                 CustomerSetupWindow oWindow = new CustomerSetupWindow();
                 oWindow.Owner = System.Windows.Window.GetWindow(this);
-                await oWindow.InitAsync((int)gVar.enumOPType.OP_ADD, null);
+                await oWindow.InitAsync((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD, null);
                 // ShowDialog blocks until the window closes, so the flag is read after the user is
                 // done.
                 oWindow.ShowDialog();
@@ -904,7 +905,7 @@ namespace seltalor.Sales
                     return;
                 }
 
-                await ShowCustomer((int)gVar.enumOPType.OP_UPDATE, strID);
+                await ShowCustomer((int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strID);
             }
             catch (Exception ex)
             {
@@ -944,7 +945,7 @@ namespace seltalor.Sales
                     return;
                 }
 
-                await ShowCustomer((int)gVar.enumOPType.OP_VIEW, strID);
+                await ShowCustomer((int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strID);
             }
             catch (Exception ex)
             {
@@ -961,7 +962,7 @@ namespace seltalor.Sales
                 // This cast needs the control to be hosted in MainWindow, which opens the
                 // exclusive price tab for this customer.
                 MainWindow oWindow=(MainWindow)System.Windows.Window.GetWindow(this);
-                oWindow.OpenTab(sender, e, (int)gVar.enumFormID.FID_EXCLUSIVE_PRICE, -1, strID);
+                oWindow.OpenTab(sender, e, (int)MsgId.CustomerSpecificPrice, -1, strID);
 
 
             }
@@ -987,11 +988,11 @@ namespace seltalor.Sales
                 // view only.
                 if (gVar.gUser.IsAdmin == 1 || gVar.gUser.CustomerEdit == 1)
                 {
-                    intOpType = (int)gVar.enumOPType.OP_UPDATE;
+                    intOpType = (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT;
                 }
                 else
                 {
-                    intOpType = (int)gVar.enumOPType.OP_VIEW;
+                    intOpType = (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY;
                 }
 
                 await ShowCustomer(intOpType, mstrCustomerID);
@@ -1078,7 +1079,7 @@ namespace seltalor.Sales
 
                 // The bar is hidden only when the export reports success; the button and cursor
                 // are restored either way.
-                if (ExcelHelper.ExportCustomer(this, mDataTableAllCustomers))
+                if (await ExcelHelper.ExportCustomer(this, mDataTableAllCustomers))
                 {
                     progressBar.Visibility = Visibility.Hidden;
                 }

@@ -76,7 +76,7 @@ namespace seltalor.Settings
                 txtCSTitle.Text = strMsgText;
                 txtCSName.Text = mstrCSName;
                 cboCurrency.SelectedValue = mintCurrencyID;
-                await sysFun.cboLoadCurrency(cboCurrency);
+                await sysFun.cboLoadCurrency(cboCurrency, false);
             }
             catch (Exception exp)
             {

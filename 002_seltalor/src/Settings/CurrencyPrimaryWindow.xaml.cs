@@ -25,7 +25,7 @@ namespace seltalor.Settings
             {
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                await sysFun.cboLoadCurrency(cboPrimaryCurrency);
+                await sysFun.cboLoadCurrency(cboPrimaryCurrency, false);
                 cboPrimaryCurrency.SelectedValue = gVar.PrimaryCurrency.CurrencyID;
             }
             catch (Exception exp)

@@ -157,13 +157,14 @@ namespace seltalor.Settings
                             return;
                         }
                     }
-                    sql = "update route set note=@note where id=@id";
+                    sql = "update route set note=@note where row_id=@id";
                     if (await Util.MySqlUtil.ExecuteNonQueryAsync(sql, null, null, new MySqlParameter("@note", strName), new MySqlParameter("@id", mstrCurID))>0)
                     {
+                        success = true;
                         MessageBox.Show(ReadTextFromLanguage("30014"));
                     }
                 }
-                // Feedback is called only after a successful insert.
+                // Feedback is called only after a successful save.
                 if (success)
                 {
                     DeliveryRouteWindow.Feedback(true);

@@ -78,7 +78,7 @@ namespace seltalor.Settings
             try
             {
                 // New is shown only to administrators or to users whose DeptAdd flag equals Y.
-                if (seltalor.Util.gVar.gUser.IsAdmin == (int)seltalor.Util.gVar.YN.Y || seltalor.Util.gVar.gUser.DeptAdd == (int)seltalor.Util.gVar.YN.Y)
+                if (seltalor.Util.gVar.gUser.IsAdmin == (int)seltalor.Util.gVar.YesNo.Yes || seltalor.Util.gVar.gUser.DeptAdd == (int)seltalor.Util.gVar.YesNo.Yes)
                 {
                     this.btnAddNew.Visibility = Visibility.Visible;
                 }
@@ -180,7 +180,7 @@ namespace seltalor.Settings
                 {
                     if (intId == int.Parse(mDataTable.Rows[i]["dept_id"].ToString()))
                     {
-                        returnValue = (int.Parse(mDataTable.Rows[i]["is_valid"].ToString()) == (int)seltalor.Util.gVar.YN.Y);
+                        returnValue = (int.Parse(mDataTable.Rows[i]["is_valid"].ToString()) == (int)seltalor.Util.gVar.YesNo.Yes);
                         break;
                     }
                 }
@@ -359,7 +359,7 @@ namespace seltalor.Settings
                 oWindow.Owner = Window.GetWindow(this);
                 // InitAsync here returns void and must run before ShowDialog. ShowDialog blocks
                 // until the window closes, and then the static flag is checked.
-                oWindow.InitAsync((int)seltalor.Util.gVar.OpType.New);
+                oWindow.InitAsync((int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
                 oWindow.ShowDialog();
 
                 if (mblnNeedRefreshData)
@@ -386,7 +386,7 @@ namespace seltalor.Settings
 
                 DeptEditWindow oWindow = new DeptEditWindow();
                 oWindow.Owner = Window.GetWindow(this);
-                oWindow.InitAsync((int)seltalor.Util.gVar.OpType.Modify, strDeptID, strDeptName, blnIsValid);
+                oWindow.InitAsync((int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strDeptID, strDeptName, blnIsValid);
                 oWindow.ShowDialog();
 
                 if (mblnNeedRefreshData)
@@ -427,7 +427,7 @@ namespace seltalor.Settings
 
                 EmployeeEditWindow oWindow = new EmployeeEditWindow();
                 oWindow.Owner = Window.GetWindow(this);
-                await oWindow.InitAsync((int)seltalor.Util.gVar.OpType.View, strEmployeeID);
+                await oWindow.InitAsync((int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strEmployeeID);
                 oWindow.ShowDialog();
             }
             catch (Exception ex)
@@ -442,7 +442,7 @@ namespace seltalor.Settings
             {
                 // Opens the editor only when a row is selected and that row's can_edit is Y.
                 if (mstrID == null) { return; }
-                if (mintCanEdit == (int)seltalor.Util.gVar.YN.Y)
+                if (mintCanEdit == (int)seltalor.Util.gVar.YesNo.Yes)
                 {
                     ShowEdit(mstrID);
                 }
@@ -479,7 +479,7 @@ namespace seltalor.Settings
                     return;
                 }
                 mstrID = null;
-                mintCanEdit = (int)seltalor.Util.gVar.YN.N;
+                mintCanEdit = (int)seltalor.Util.gVar.YesNo.No;
             }
             catch (Exception ex)
             {

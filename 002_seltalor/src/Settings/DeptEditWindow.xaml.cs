@@ -35,12 +35,12 @@ namespace seltalor.Settings
         {
             mintOpType = intOpType;
 
-            if (mintOpType == (int)seltalor.Util.gVar.OpType.New)
+            if (mintOpType == (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
             {
                 this.Title = seltalor.Util.gFun.ReadTextFromLanguage("11860");
                 this.chkDisabled.Visibility = Visibility.Collapsed;
             }
-            else if (mintOpType == (int)seltalor.Util.gVar.OpType.Modify)
+            else if (mintOpType == (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
             {
                 this.Title = seltalor.Util.gFun.ReadTextFromLanguage("11861");
                 mstrID = strId;
@@ -64,6 +64,11 @@ namespace seltalor.Settings
             try
             {
                 string strDeptName = this.txtDeptName.Text.Trim();
+                if (strDeptName.Length <= 0)
+                {
+                    System.Windows.MessageBox.Show(seltalor.Util.gFun.ReadTextFromLanguage("30012"));
+                    return;
+                }
 
                 string strSQL;
                 //1.檢查名稱在組織內是否重覆
@@ -71,7 +76,7 @@ namespace seltalor.Settings
                     + " and dept_name=@dept_name";
                 // When modifying, the row itself is excluded, so saving with an unchanged name
                 // passes the duplicate check.
-                if (mintOpType == (int)seltalor.Util.gVar.OpType.Modify)
+                if (mintOpType == (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     strSQL = strSQL + " and dept_id!=" + mstrID;
                 }
@@ -81,7 +86,7 @@ namespace seltalor.Settings
                     return;
                 }
 
-                if (mintOpType == (int)seltalor.Util.gVar.OpType.New)
+                if (mintOpType == (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     strSQL = "insert into dept(owner_id,dept_name) values(" + seltalor.Util.gVar.gstrOwnerID + ",@dept_name)";
                     if (await seltalor.Util.MySqlUtil.ExecuteNonQueryAsync(strSQL, null, null, new MySqlParameter("@dept_name", strDeptName)) > 0)
@@ -94,7 +99,7 @@ namespace seltalor.Settings
                         Settings.Dept.Feedback(true);
                     }
                 }
-                else if (mintOpType == (int)seltalor.Util.gVar.OpType.Modify)
+                else if (mintOpType == (int)seltalor.Util.gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     // A checked Disabled box stores is_valid as 0; otherwise the row is marked
                     // valid again.

@@ -48,11 +48,11 @@ namespace seltalor.Settings
         {
             mintOpType = intOpType;
 
-            if (mintOpType == MyDictionary.INSERT)
+            if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
             {
                 this.Title = gFun.ReadTextFromLanguage("30000");
             }
-            else if (mintOpType == MyDictionary.UPDATE)
+            else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
             {
                 this.Title = gFun.ReadTextFromLanguage("30001");
 
@@ -127,7 +127,7 @@ namespace seltalor.Settings
                 string strName=null;
                
 
-                if (mintOpType == MyDictionary.INSERT)
+                if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     // Trimming makes a whitespace-only name count as empty and keeps surrounding
                     // spaces out of stored names.
@@ -167,7 +167,7 @@ namespace seltalor.Settings
                     }
                     
                 }
-                else if (mintOpType == MyDictionary.UPDATE)
+                else if (mintOpType == gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                    
                     strName = txtName.Text.Trim().ToString();

@@ -149,7 +149,7 @@ namespace seltalor.Settings
 
                 // The row is loaded before ShowDialog so the name box is filled when the dialog
                 // appears.
-                await oWindow.InitAsync(MyDictionary.UPDATE, strId);
+                await oWindow.InitAsync(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strId);
 
                 oWindow.ShowDialog();
 
@@ -202,7 +202,7 @@ namespace seltalor.Settings
                 // Only existence matters, so "limit 0,1" stops at the first match. The voucher
                 // type is an enum value, not user input.
                 string sqlStr = "select row_id from money_io where income_expense_category_id=@category_id"
-                    + " and voucher_type_id=" + ((int)MyEnum.InOrOutFrmType.NormalExpense).ToString()
+                    + " and voucher_type_id=" + ((int)gVar.VoucherType.Expense).ToString()
                     + " and owner_id=@owner_id  limit 0,1";
                 if (await MySqlUtil.ExistsAsync(sqlStr, null, null, new MySqlParameter("@category_id", strId), new MySqlParameter("@owner_id", gVar.gstrOwnerID))==true)
                 {
@@ -337,7 +337,7 @@ namespace seltalor.Settings
 
             oWindow.Owner = Window.GetWindow(this);
 
-            await oWindow.InitAsync(MyDictionary.INSERT);
+            await oWindow.InitAsync(gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
 
             oWindow.ShowDialog();
 

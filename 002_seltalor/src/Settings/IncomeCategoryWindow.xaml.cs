@@ -120,10 +120,10 @@ namespace seltalor.Settings
                     }
                     else
                     {
-                        if (gVar.gUser.ExpenseCategoryEdit == 1)
+                        if (gVar.gUser.IncomeCategoryEdit == 1)
                             intEdit = 1;
 
-                        if (gVar.gUser.ExpenseCategoryDelete == 1)
+                        if (gVar.gUser.IncomeCategoryDelete == 1)
                             intDel = 1;
                     }
 
@@ -220,7 +220,7 @@ namespace seltalor.Settings
 
                 if (await MySqlUtil.ExistsAsync("select row_id from money_io where income_expense_category_id=@category_id" +
                     " and voucher_type_id=" +
-                    ((int)gEnumAppVariable.VoucherType.OtherIn).ToString()
+                    ((int)gVar.VoucherType.Income).ToString()
                     + " and owner_id=@owner_id"
                     + "  limit 0,1", null, null,
                     new MySqlParameter("@category_id", strId),

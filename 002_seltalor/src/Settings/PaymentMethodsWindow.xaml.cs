@@ -161,7 +161,7 @@ namespace seltalor.Settings
 
                 oWindow.Owner = (PaymentMethodsWindow)Window.GetWindow(this);
 
-                await oWindow.InitAsync(MyDictionary.UPDATE, strId);
+                await oWindow.InitAsync(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strId);
 
                 oWindow.ShowDialog();
 
@@ -229,7 +229,7 @@ namespace seltalor.Settings
 
             oWindow.Owner = (PaymentMethodsWindow)Window.GetWindow(this);
 
-            await oWindow.InitAsync(MyDictionary.INSERT);
+            await oWindow.InitAsync(gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
 
             oWindow.ShowDialog();
 
@@ -341,7 +341,7 @@ namespace seltalor.Settings
 
             oWindow.Owner = (PaymentMethodsWindow)Window.GetWindow(this);
 
-            await oWindow.InitAsync(MyDictionary.INSERT);
+            await oWindow.InitAsync(gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
 
             oWindow.ShowDialog();
 

@@ -63,7 +63,7 @@ namespace seltalor.Settings
 
                 // The action column is collapsed only when the user is not admin and holds neither
                 // of the two rights tested here.
-                if (gVar.gUser.IsAdmin == 0 && gVar.gUser.PaymentTermsEdit == 0 && gVar.gUser.PaymentModeDelete == 0)
+                if (gVar.gUser.IsAdmin == 0 && gVar.gUser.PaymentTermsEdit == 0 && gVar.gUser.PaymentTermsDelete == 0)
                 {
                     grd.Columns[0].Visibility = Visibility.Collapsed;
                 }
@@ -87,7 +87,7 @@ namespace seltalor.Settings
             try
             {
                 string sql = "select *";
-                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.PaymentModeEdit == 1)
+                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.PaymentTermsEdit == 1)
                 {
                     sql = sql + ",1 as has_right_edit ";
                 }
@@ -95,7 +95,7 @@ namespace seltalor.Settings
                 {
                     sql = sql + ",0 as has_right_edit ";
                 }
-                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.PaymentModeDelete == 1)
+                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.PaymentTermsDelete == 1)
                 {
                     sql = sql + ",1 as has_right_delete ";
                 }

@@ -53,7 +53,7 @@ namespace seltalor.Settings
         {
             await InitCtrls();
 
-            if (mintOpType == (int)gEnumOpType.Add)
+            if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
             {
                 Title = gFun.ReadTextFromLanguage("30008"); //新建
                 chkFobid.IsChecked = false;
@@ -61,7 +61,7 @@ namespace seltalor.Settings
                 txtPSW.Visibility = Visibility.Visible;
                 spFobid.Visibility = Visibility.Hidden;
             }
-            else if (mintOpType == (int)gEnumOpType.Mod)
+            else if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
             {
                 Title = gFun.ReadTextFromLanguage("30009"); //修改
                 spSyncAddEmployee.Visibility = Visibility.Hidden;
@@ -209,7 +209,7 @@ namespace seltalor.Settings
                 }
 
                 strPSW = txtPSW.Text.Trim();
-                if (strPSW.Length <= 0)
+                if (mintOpType == 1 && strPSW.Length <= 0)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30276"));
                     return;
@@ -401,7 +401,7 @@ namespace seltalor.Settings
                         }
 
                         MessageBox.Show(gFun.ReadTextFromLanguage("30014")); //操作成功！
-                        if (mintOpType == (int)gEnumOpType.Add)
+                        if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                         {
                             ClearCtrls();
                         }
@@ -450,7 +450,7 @@ namespace seltalor.Settings
 
         private void txtUsername_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (mintOpType == (int)gEnumOpType.Add)
+            if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
             {
                 if (!mblnHasEnteredFullname)
                 {

@@ -500,7 +500,15 @@ namespace seltalor.Settings
 
     //Error:Not target rowed Data grid
     //Ref:https://stackoverflow.com/questions/6430829/dynamically-binding-datarow-to-datagrid
-    grd.ItemsSource = mDataTable.DefaultView;
+    //当前页的行
+    DataTable dt = mDataTable.Clone();
+    int intStart = intPageSize * (intCurPage - 1);
+    int intEnd = Math.Min(intStart + intPageSize, intNumRows);
+    for (int i = intStart; i < intEnd; i++)
+    {
+     dt.ImportRow(mDataTable.Rows[i]);
+    }
+    grd.ItemsSource = dt.DefaultView;
 
    }
    catch (Exception ex)

@@ -316,7 +316,10 @@ namespace seltalor.Settings
                     return;
                 }
 
-                ShowEdit(mstrWarehouseID);
+                if (HasRightModify(mstrWarehouseID))
+                {
+                    ShowEdit(mstrWarehouseID);
+                }
             }
             catch (Exception ex)
             {

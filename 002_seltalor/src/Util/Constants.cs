@@ -114,6 +114,13 @@ namespace seltalor.Util
             public const int CUSTOM = 20;
         }
 
+        //import template types of ExcelHelper.GetImportTemplateName
+        public const int INDEX_CUSTOMER = 1;
+        public const int INDEX_SUPPLIER = 2;
+        public const int INDEX_PERSONALISED_PRICE = 3;
+        public const int INDEX_ITEMS = 4;
+        public const int INDEX_INV_ADJUSTMENT = 5;
+
         public static class enumTextLength
         {
             public const int PO_COMMENT = 100;

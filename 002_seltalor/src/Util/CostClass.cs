@@ -139,7 +139,7 @@ namespace seltalor.Util
                                 strSqlPurchase += strPriceNew;
                             }
                             strSqlPurchase += " from stock_io  inner join goods on goods.goods_id=stock_io.goods_id  where stock_io.owner_id=" +
-                                gVar.gstrOwnerID + " and stock_io.voucher_type_id in (" + (int)FormSubType.Purchases + "," + (int)FormSubType.PurchaseReturns + ") and (stock_io.need_update_purchase_avg_cost=1 or stock_io.need_update_cost_after_now=1) ";
+                                gVar.gstrOwnerID + " and stock_io.voucher_type_id in (" + (int)gVar.VoucherType.Purchase + "," + (int)gVar.VoucherType.PurchaseReturn + ") and (stock_io.need_update_purchase_avg_cost=1 or stock_io.need_update_cost_after_now=1) ";
 
                             if (blnSpecifySomeGoods)
                             {
@@ -319,7 +319,7 @@ namespace seltalor.Util
                                         }
                                         //update the stockiodata 
                                         string cmd = strSqlUpdateInBatch + "update stock_io set avg_unit_cost_su=" + gFun.StandardSQLNumber(decAvgUnitCostSU.ToString()) +
-                                      ",need_update_cost_after_now=0 ,need_update_purchase_avg_cost=0  where owner_id=" + gVar.gstrOwnerID + " and goods_id=" + strGoodsID + " and voucher_type_id not in (" + (int)FormSubType.Purchases + "," + (int)FormSubType.PurchaseReturns +
+                                      ",need_update_cost_after_now=0 ,need_update_purchase_avg_cost=0  where owner_id=" + gVar.gstrOwnerID + " and goods_id=" + strGoodsID + " and voucher_type_id not in (" + (int)gVar.VoucherType.Purchase + "," + (int)gVar.VoucherType.PurchaseReturn +
                                         ") and voucher_date>=" + gFun.SngQuote(strStartDate);
                                         if (strEndDate != null)
                                         {
@@ -418,7 +418,7 @@ namespace seltalor.Util
             try
             {
                 string strSql = "select DISTINCT goods_id,voucher_date,avg_unit_cost_su from stock_io " +
-                    " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id =" + (int)FormSubType.Purchases + " and need_update_purchase_avg_cost=0 " +
+                    " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id =" + (int)gVar.VoucherType.Purchase + " and need_update_purchase_avg_cost=0 " +
                     " and goods_id in " + strAllGoodsIDs + " order by goods_id,voucher_date desc";
                 dt = await MySqlUtil.GetDataTableAsync(strSql, tran);
             }
@@ -532,7 +532,7 @@ namespace seltalor.Util
                 strSql += ",0 as balance_qty";
 
                 strSql += " from stock_io  where goods_id in " + strAllGoodsIDs + " and owner_id=" + gVar.gstrOwnerID + " and voucher_date>=" +
-                    gFun.SngQuote(strStartDate) + " and voucher_date<=" + gFun.SngQuote(strEndDate) + " and voucher_type_id!=" + (int)FormSubType.InventoryCheck + " order by goods_id,voucher_date asc,row_id asc";
+                    gFun.SngQuote(strStartDate) + " and voucher_date<=" + gFun.SngQuote(strEndDate) + " and voucher_type_id!=" + (int)gVar.VoucherType.StockCount + " order by goods_id,voucher_date asc,row_id asc";
 
                 dtInOutData = await MySqlUtil.GetDataTableAsync(strSql, tran);
             }
@@ -695,7 +695,7 @@ namespace seltalor.Util
                 }
                 strSelect = "select distinct goods_id,DATE_FORMAT(min(voucher_date),'%Y-%m-%d %H:%i:%s') as voucher_date_new " +
                                      " from stock_io where owner_id=" + gVar.gstrOwnerID +
-                                     " and voucher_type_id not in (" + (int)FormSubType.Purchases + "," + (int)FormSubType.PurchaseReturns + ") and is_new=1 ";
+                                     " and voucher_type_id not in (" + (int)gVar.VoucherType.Purchase + "," + (int)gVar.VoucherType.PurchaseReturn + ") and is_new=1 ";
                 if (blnSpecifyGoods)
                 {
                     strSelect += " and goods_id in " + strSepcifyGoodsID;
@@ -724,7 +724,7 @@ namespace seltalor.Util
                     // Ordered by date descending, so the first row found for a goods is its latest
                     // purchase on or before that goods' earliest new movement.
                     cmd = "select row_id,DATE_FORMAT(voucher_date,'%Y-%m-%d %H:%i:%s') as voucher_date_new,goods_id " +
-                        " from stock_io  where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + (int)FormSubType.Purchases;
+                        " from stock_io  where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + (int)gVar.VoucherType.Purchase;
 
                     cmd += " and (" + strWhereGoods + ")";
                     cmd += " order by voucher_date desc ";
@@ -867,8 +867,8 @@ namespace seltalor.Util
                 }
 
                 int result2 = await MySqlUtil.ExecuteNonQueryAsync("update stock_io set is_new = 1 " +
-                  " where owner_id=" + gVar.gstrOwnerID + " and goods_id in " + strAllGoodsIDs + " and voucher_type_id!=" + (int)FormSubType.Purchases +
-                  " and voucher_type_id!=" + (int)FormSubType.PurchaseReturns + " and voucher_date>=" + gFun.SngQuote(strVoucherDate) + " and is_new=0", tran);
+                  " where owner_id=" + gVar.gstrOwnerID + " and goods_id in " + strAllGoodsIDs + " and voucher_type_id!=" + (int)gVar.VoucherType.Purchase +
+                  " and voucher_type_id!=" + (int)gVar.VoucherType.PurchaseReturn + " and voucher_date>=" + gFun.SngQuote(strVoucherDate) + " and is_new=0", tran);
                 if (result2 < 0)
                 {
                     return false;
@@ -974,7 +974,7 @@ namespace seltalor.Util
             {
                 string strComd = "select distinct stock_io.goods_id " +
                     "from stock_io  inner join goods on goods.goods_id=stock_io.goods_id  where stock_io.owner_id=" + gVar.gstrOwnerID +
-                    " and stock_io.voucher_type_id !=" + (int)FormSubType.Purchases + " and stock_io.voucher_type_id !=" + (int)FormSubType.PurchaseReturns +
+                    " and stock_io.voucher_type_id !=" + (int)gVar.VoucherType.Purchase + " and stock_io.voucher_type_id !=" + (int)gVar.VoucherType.PurchaseReturn +
                     " and stock_io.need_update_cost_after_now=1";
                 if (blnSpecifyGoods)
                 {
@@ -987,7 +987,7 @@ namespace seltalor.Util
                 {
                     strComd = "update stock_io  inner join goods on stock_io.goods_id=goods.goods_id  set stock_io.avg_unit_cost_su=if(goods.initial_unit_cost!=0,goods.initial_unit_cost,goods.purchase_price*goods.ex_rate_purchase) " +
                        ",stock_io.need_update_cost_after_now=0,stock_io.need_update_purchase_avg_cost=0  where stock_io.owner_id=" + gVar.gstrOwnerID +
-                       " and stock_io.need_update_cost_after_now=1  and voucher_type_id !=" + (int)FormSubType.Purchases + " and voucher_type_id !=" + (int)FormSubType.PurchaseReturns;
+                       " and stock_io.need_update_cost_after_now=1  and voucher_type_id !=" + (int)gVar.VoucherType.Purchase + " and voucher_type_id !=" + (int)gVar.VoucherType.PurchaseReturn;
 
                     if (blnSpecifyGoods)
                     {
@@ -1087,7 +1087,7 @@ namespace seltalor.Util
                     strPriceNew += " as price_for_shipping";
                 }
 
-                strCmd = "select " + strPriceNew + ",is_small_unit from stock_io  where owner_id= " + gVar.gstrOwnerID + " and goods_id=" + strGoodsID + " and voucher_type_id=" + (int)FormSubType.Purchases + " order by voucher_date asc,row_id asc limit 0,1";
+                strCmd = "select " + strPriceNew + ",is_small_unit from stock_io  where owner_id= " + gVar.gstrOwnerID + " and goods_id=" + strGoodsID + " and voucher_type_id=" + (int)gVar.VoucherType.Purchase + " order by voucher_date asc,row_id asc limit 0,1";
 
                 using (MySqlCommand cmd = new MySqlCommand(strCmd, tran.Connection, tran))
                 {
@@ -1346,7 +1346,7 @@ namespace seltalor.Util
                 {
                     sql = "select avg_unit_cost_su from stock_io  where goods_id=" + strGoodsID +
                         " and owner_id=" + gVar.gstrOwnerID + " and need_update_purchase_avg_cost=0  and (voucher_type_id= "
-                        + (int)FormSubType.Purchases + " or voucher_type_id=" + (int)FormSubType.PurchaseReturns + ") and voucher_date<=" +
+                        + (int)gVar.VoucherType.Purchase + " or voucher_type_id=" + (int)gVar.VoucherType.PurchaseReturn + ") and voucher_date<=" +
                         gFun.SngQuote(strVoucherDate) + " order by voucher_date desc,row_id desc  limit 0,1";
 
                     strAvgUnitCost = await MySqlUtil.GetSingleValueAsync(sql, tran);
@@ -1474,7 +1474,7 @@ namespace seltalor.Util
                                 // balance is only right if outgoing movements carry negative
                                 // quantities.
                                 decTotalQtyOld += decFormulaQty;
-                                if (intVoucherTypeID == (int)FormSubType.Purchases || intVoucherTypeID == (int)FormSubType.PurchaseReturns)
+                                if (intVoucherTypeID == (int)gVar.VoucherType.Purchase || intVoucherTypeID == (int)gVar.VoucherType.PurchaseReturn)
                                 {
                                     decFormulaAmount = gFun.MyRound(decimal.Parse(dtblInOutData.Rows[intJ]["amount_new"].ToString()), gVar.SysPara.AmountDP);
 
@@ -1568,7 +1568,7 @@ namespace seltalor.Util
                 string sql;
                 sql = "select avg_unit_cost_su,need_update_purchase_avg_cost from stock_io " +
                     "where owner_id=" + gVar.gstrOwnerID + " and goods_id=@goods_id" +
-                    " and voucher_type_id =" + (int)FormSubType.Purchases + " and voucher_date<=@voucher_date" +
+                    " and voucher_type_id =" + (int)gVar.VoucherType.Purchase + " and voucher_date<=@voucher_date" +
                     " order by voucher_date desc  limit 0,1";
 
                 using (MySqlConnection conn = await MySqlUtil.GetOpenConnectionAsync())
@@ -1730,7 +1730,7 @@ namespace seltalor.Util
                                         blnIsPriceFreightChanged = false;
                                     }
 
-                                    if (intVoucherTypeID == (int)FormSubType.Purchases || intVoucherTypeID == (int)FormSubType.PurchaseReturns)
+                                    if (intVoucherTypeID == (int)gVar.VoucherType.Purchase || intVoucherTypeID == (int)gVar.VoucherType.PurchaseReturn)
                                     {
                                         if (mcolGoodsChose[intI].TaxedPrice != null && decimal.Parse(mcolGoodsChose[intI].TaxedPrice) != decimal.Parse(mcolGoodsOriginal[intJ].TaxedPrice))
                                         {
@@ -1820,11 +1820,10 @@ namespace seltalor.Util
             {
                 switch (intOpType)
                 {
-                    case (int)OpType.Added:
-                    case (int)OpType.CopyAdded:
+                    case (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD:
                         colGoodsChange = GetAllGoodsIDForAdd(mcolGoodsChose);
                         break;
-                    case (int)OpType.Edit:
+                    case (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT:
                         if (strOldDate != strVoucherDate || intOldCurrencyID != intNewCurrencyID)
                         {
                             DateTime dt1 = gFun.StrToDateTime(strOldDate);
@@ -1865,22 +1864,22 @@ namespace seltalor.Util
                 strAllGoodsIDs = BuildIDList("(" + strAllGoodsIDs + ")");
                 
 
-                if (intVoucherTypeID == (int)FormSubType.Transfer)//调拨单
+                if (intVoucherTypeID == (int)gVar.VoucherType.Transfer)//调拨单
                 {
                     sql = "select row_id from stock_io where goods_id in " + strAllGoodsIDs + " and voucher_date>=" + gFun.SngQuote(strVoucherDate);
                     if (strVoucherID != null)
                     {
-                        sql += " and (voucher_type_id!=" + (int)FormSubType.Transfer + " and voucher_id!=@voucher_id)";
+                        sql += " and (voucher_type_id!=" + (int)gVar.VoucherType.Transfer + " and voucher_id!=@voucher_id)";
                     }
                     sql += " limit 0,1";
 
                     if (await MySqlUtil.ExistsAsync(sql, tran, null, new MySqlParameter("@voucher_id", strVoucherID)))
                     {
                         blnNeedUpdateFlag = false;
-                        if (intOpType != (int)OpType.Delete)
+                        if (intOpType != (int)gVar.ENUM_OP_TYPE.OP_TYPE_DELETE)
                         {
                             sql = "update stock_io set need_update_purchase_avg_cost=0,need_update_cost_after_now=0,is_new=0 " +
-                         " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + (int)FormSubType.Transfer + " and voucher_id=@voucher_id";
+                         " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + (int)gVar.VoucherType.Transfer + " and voucher_id=@voucher_id";
 
                             if (await MySqlUtil.ExecuteNonQueryAsync(sql, tran, null, new MySqlParameter("@voucher_id", strVoucherID)) < 0)
                             {

@@ -88,7 +88,7 @@ namespace seltalor.Util
                     // foreign use. Returns false without querying when multi-currency purchasing
                     // is switched off.
                     string strSQL1 = "select row_id from customer_supplier where owner_id=@owner_id"
-                                     + " and type=" + (int)gEnum.CSType.siSupplier
+                                     + " and type=" + (int)gVar.CustomerSupplierType.CSUPPLIER
                                      + " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + (-1).ToString() + ")"
                                      + " limit 0,1";
 
@@ -133,7 +133,7 @@ namespace seltalor.Util
                     // table shows a currency other than the primary and -1; the order only affects
                     // how many queries run.
                     strSQL = "select row_id from customer_supplier where owner_id=@owner_id"
-                            + " and type=" + (int)gEnum.CSType.siCustomer + " and is_reserved=0 "
+                            + " and type=" + (int)gVar.CustomerSupplierType.CCUSTOMER + " and is_reserved=0 "
                             + strWhere;
                     blnIsUse = await MySqlUtil.ExistsAsync(strSQL, null, null, NewOwnerParameter());
                     if (blnIsUse == true)
@@ -222,11 +222,11 @@ namespace seltalor.Util
             {
                 // Only sales and purchase documents can carry a foreign currency; every other
                 // category always works in the primary currency.
-                if (intDocCategory == gEnum.DocCategory.dcSales)
+                if (intDocCategory == gVar.enumDocCategory.SALES)
                 {
                     blnHas = gVar.SysPara.EnableMCurrencySales;
                 }
-                else if (intDocCategory == gEnum.DocCategory.dcPurchase)
+                else if (intDocCategory == gVar.enumDocCategory.PURCHASE)
                 {
                     blnHas = gVar.SysPara.EnableMCurrencyPurchase;
                 }
@@ -260,7 +260,7 @@ namespace seltalor.Util
                 // from users without that right even when multi-currency is on. spWholeExRate is
                 // only ever made visible here, never collapsed, so it keeps whatever state it had
                 // on the other paths.
-                if (intDocCategory == gEnum.DocCategory.dcPurchase && gVar.gUser.CanViewCost() == false)
+                if (intDocCategory == gVar.enumDocCategory.PURCHASE && gVar.gUser.CanViewCost() == false)
                 {
                     spExRateAndEdit.Visibility = System.Windows.Visibility.Collapsed;
                 }
@@ -280,7 +280,7 @@ namespace seltalor.Util
                         spExRateAndEdit.Visibility = System.Windows.Visibility.Visible;
                         // Voided documents never get the edit icon; otherwise the user needs the
                         // EditExRate right or admin rights.
-                        if (intOpType != gEnum.DocOpType.doptVoid
+                        if (intOpType != gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY
                             && (gVar.gUser.EditExRate == 1
                                 || gVar.gUser.IsAdmin == 1))
                         {
@@ -761,7 +761,7 @@ namespace seltalor.Util
                 }
                 // Runs after either branch, so purchase documents always show the same symbol for
                 // shipping as for the goods.
-                if (intDocCategory == gEnum.DocCategory.dcPurchase)
+                if (intDocCategory == gVar.enumDocCategory.PURCHASE)
                 {
                     oGoods.CurrencySymbolShipping = oGoods.CurrencySymbol;
                 }

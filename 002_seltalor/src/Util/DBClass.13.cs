@@ -25,7 +25,7 @@ namespace seltalor.Util
                 {
                     mcolMaxDolNoOfPayments.Clear();
                     string strSql = "SELECT owner_id,voucher_type_id,year_of_voucher,max(max_no) as max_no_new "
-                        + "FROM voucher_no   group by owner_id,voucher_type_id,year_of_voucher   having voucher_type_id in (" + enumDocType.receivePayment.Code().ToString() + "," + enumDocType.makePayment.Code().ToString() + ")   order by owner_id,voucher_type_id,year_of_voucher ";
+                        + "FROM voucher_no   group by owner_id,voucher_type_id,year_of_voucher   having voucher_type_id in (" + gVar.VoucherType.Receipt.Code().ToString() + "," + gVar.VoucherType.Payment.Code().ToString() + ")   order by owner_id,voucher_type_id,year_of_voucher ";
                     using (MySqlCommand cmd = new MySqlCommand(strSql, tran.Connection, tran))
                     {
                         // The command timeout is in seconds.
@@ -163,7 +163,7 @@ namespace seltalor.Util
                         string strColName;
                         // Receipts take the "receipt" column. Every other type, makePayment
                         // included, takes "payment_bill".
-                        if (intDocTypeID == enumDocType.receivePayment.Code())
+                        if (intDocTypeID == gVar.VoucherType.Receipt.Code())
                         {
                             strColName = "receipt";
                         }
@@ -539,7 +539,7 @@ namespace seltalor.Util
                 /*
                  * 1)添入新的payment_bill
                  */
-                string strSql = "select distinct owner_id,voucher_type_id,voucher_id,amount,count(voucher_id)  from money_io  group by owner_id,voucher_type_id,voucher_id,amount  having count(voucher_id) > 1  and amount=0  and voucher_type_id=" + enumDocType.makePayment.Code().ToString();
+                string strSql = "select distinct owner_id,voucher_type_id,voucher_id,amount,count(voucher_id)  from money_io  group by owner_id,voucher_type_id,voucher_id,amount  having count(voucher_id) > 1  and amount=0  and voucher_type_id=" + gVar.VoucherType.Payment.Code().ToString();
                 // The query above picks make-payment voucher ids whose money_io rows repeat with
                 // amount 0 for the same owner, type and voucher id. A null table means the read
                 // failed and returns -1. When there are no such vouchers the method returns 1 and
@@ -566,7 +566,7 @@ namespace seltalor.Util
                 // This fetches all money_io rows of those voucher ids, not just the zero ones. The
                 // payer comes from the bill each row currently points at, and the inner join drops
                 // rows whose bill is missing.
-                strSql = "select money_io.*,payment_bill.payer_id  from  money_io  inner join payment_bill on money_io.owner_id=payment_bill.owner_id and money_io.voucher_id=payment_bill.payment_id  where money_io.voucher_id in (" + strWrongVoucherIds + ") and money_io.voucher_type_id=" + enumDocType.makePayment.Code() + " order by money_io.owner_id,money_io.voucher_id,money_io.row_id";
+                strSql = "select money_io.*,payment_bill.payer_id  from  money_io  inner join payment_bill on money_io.owner_id=payment_bill.owner_id and money_io.voucher_id=payment_bill.payment_id  where money_io.voucher_id in (" + strWrongVoucherIds + ") and money_io.voucher_type_id=" + gVar.VoucherType.Payment.Code() + " order by money_io.owner_id,money_io.voucher_id,money_io.row_id";
                 dtblMoneyIO = await MySqlUtil.GetDataTableAsync(strSql, tran);
 
                 //使用transaction时为了快速insert改用strSqlInsert取代dataset的method
@@ -598,7 +598,7 @@ namespace seltalor.Util
                         dat =  gFun.StrToDate(dtblMoneyIO.Rows[intI]["voucher_date"].ToString());
                         strDocDate = gFun.FormatDate(dat);
 
-                        strNewDocNo = await GetNewDocNoOfPaymentFromMemory(tran, enumDocType.makePayment.Code(), Int32.Parse(dtblMoneyIO.Rows[intI]["owner_id"].ToString()), dat);
+                        strNewDocNo = await GetNewDocNoOfPaymentFromMemory(tran, gVar.VoucherType.Payment.Code(), Int32.Parse(dtblMoneyIO.Rows[intI]["owner_id"].ToString()), dat);
                         if (strNewDocNo == null || strNewDocNo.Length <= 0)
                         {
                             return -1;
@@ -671,7 +671,7 @@ namespace seltalor.Util
                 // test leaves bills that have no recorded row out of the join.
                 strSql = "update money_io inner join payment_bill on payment_bill.owner_id=money_io.owner_id and payment_bill.row_id_money_io=money_io.row_id "
                     + " set money_io.voucher_id=payment_bill.payment_id "
-                    + " where money_io.voucher_type_id="+enumDocType.makePayment.Code()+" and payment_bill.row_id_money_io>0";
+                    + " where money_io.voucher_type_id="+gVar.VoucherType.Payment.Code()+" and payment_bill.row_id_money_io>0";
                 intResult = await MySqlUtil.ExecuteNonQueryAsync(strSql, tran);
                 if (intResult < 0)
                 {
@@ -720,7 +720,7 @@ namespace seltalor.Util
                 // join.
                 strSql = "select money_io.*,po.buyer_id as payer_id,po.poid, abs(money_io.paid) as paid_new "
                     + "  from money_io  inner join po on po.owner_id=money_io.owner_id and po.poid=money_io.voucher_id"
-                    + "  where money_io.voucher_type_id=" + enumDocType.oldPurchasePaymentDeposit.Code() + " order by money_io.owner_id,money_io.row_id";
+                    + "  where money_io.voucher_type_id=" + gVar.VoucherType.PODeposit.Code() + " order by money_io.owner_id,money_io.row_id";
                 dtblOldDepositMoneyIO = await MySqlUtil.GetDataTableAsync(strSql, tran);
                 if (dtblOldDepositMoneyIO == null)
                 {
@@ -740,7 +740,7 @@ namespace seltalor.Util
                     intCount++;
                     DateTime dat =  gFun.StrToDate(dtblOldDepositMoneyIO.Rows[intI]["voucher_date"].ToString());
                     strDocDate = gFun.FormatDate(dat);
-                    strNewDocNo = await GetNewDocNoOfPaymentFromMemory(tran, enumDocType.makePayment.Code(), Int32.Parse(dtblOldDepositMoneyIO.Rows[intI]["owner_id"].ToString()), dat);
+                    strNewDocNo = await GetNewDocNoOfPaymentFromMemory(tran, gVar.VoucherType.Payment.Code(), Int32.Parse(dtblOldDepositMoneyIO.Rows[intI]["owner_id"].ToString()), dat);
                     if (strNewDocNo == null || strNewDocNo.Length <= 0)
                     {
                         return -1;
@@ -762,7 +762,7 @@ namespace seltalor.Util
                     }
                     // from_doc_type and from_doc_id record the old deposit type and the purchase
                     // order id. The update below finds each bill through them.
-                    strSql = strSql + "(" + dtblOldDepositMoneyIO.Rows[intI]["owner_id"].ToString() + "," + dtblOldDepositMoneyIO.Rows[intI]["customer_supplier_id"].ToString() + "," + dtblOldDepositMoneyIO.Rows[intI]["payer_id"].ToString() + "," + gFun.SngQuote(strNewDocNo) + "," + gFun.SngQuote(strDocDate) + "," + gFun.SngQuote(strDocDate) + "," + gFun.StandardSQLNumber(dtblOldDepositMoneyIO.Rows[intI]["paid_new"].ToString()) + "," + strMonthSettlementAccountID + "," + enumDocType.oldPurchasePaymentDeposit.Code().ToString() + "," + dtblOldDepositMoneyIO.Rows[intI]["poid"].ToString() + "," + dtblOldDepositMoneyIO.Rows[intI]["created_by"].ToString() + ")";
+                    strSql = strSql + "(" + dtblOldDepositMoneyIO.Rows[intI]["owner_id"].ToString() + "," + dtblOldDepositMoneyIO.Rows[intI]["customer_supplier_id"].ToString() + "," + dtblOldDepositMoneyIO.Rows[intI]["payer_id"].ToString() + "," + gFun.SngQuote(strNewDocNo) + "," + gFun.SngQuote(strDocDate) + "," + gFun.SngQuote(strDocDate) + "," + gFun.StandardSQLNumber(dtblOldDepositMoneyIO.Rows[intI]["paid_new"].ToString()) + "," + strMonthSettlementAccountID + "," + gVar.VoucherType.PODeposit.Code().ToString() + "," + dtblOldDepositMoneyIO.Rows[intI]["poid"].ToString() + "," + dtblOldDepositMoneyIO.Rows[intI]["created_by"].ToString() + ")";
                     if (intCount >= 500)
                     {
                         intResult = await MySqlUtil.ExecuteNonQueryAsync(strSql, tran);
@@ -792,11 +792,11 @@ namespace seltalor.Util
                     strSql = "update money_io "
                     + " inner join payment_bill on payment_bill.owner_id=money_io.owner_id "
                     + " and payment_bill.from_doc_type=money_io.voucher_type_id and payment_bill.from_doc_id=money_io.voucher_id "
-                    + " set money_io.voucher_type_id=" + enumDocType.makePayment.Code()
+                    + " set money_io.voucher_type_id=" + gVar.VoucherType.Payment.Code()
                     + " ,paid=abs(paid) "
                     + " ,money_io.remark=" + gFun.SngQuote(gFun.ReadTextFromLanguage("11226"))
                     + " ,money_io.voucher_id=payment_bill.payment_id "
-                    + " where money_io.voucher_type_id=" + enumDocType.oldPurchasePaymentDeposit.Code();
+                    + " where money_io.voucher_type_id=" + gVar.VoucherType.PODeposit.Code();
                     intResult = await MySqlUtil.ExecuteNonQueryAsync(strSql, tran);
                     if (intResult < 0)
                     {
@@ -805,7 +805,7 @@ namespace seltalor.Util
 
                     //2)insert make_payment_vs_receive_items
                     strSql = "select distinct payment_id,from_doc_id from payment_bill "
-                        + " where from_doc_type=" + enumDocType.oldPurchasePaymentDeposit.Code();
+                        + " where from_doc_type=" + gVar.VoucherType.PODeposit.Code();
                     // Bills keep from_doc_type after money_io has been rewritten, so this query
                     // still finds every converted bill by its purchase order id.
                     DataTable dtblAllPaymentID = await MySqlUtil.GetDataTableAsync(strSql, tran);
@@ -830,7 +830,7 @@ namespace seltalor.Util
                         string strPOID = dtblOldDepositMoneyIO.Rows[intI]["poid"].ToString();
                         string strPaymentID = sysFun.GetPaymentIDFromDatable(dtblAllPaymentID, Int32.Parse(strPOID));
                         // piid is written as -1 here and filled in by the join with pi below.
-                        strSql = strSql + "(" + dtblOldDepositMoneyIO.Rows[intI]["owner_id"].ToString() + "," + strPaymentID + "," + enumDocType.oldPurchasePaymentDeposit.Code().ToString() + ",-1," + strPOID + "," + gFun.StandardSQLNumber(dtblOldDepositMoneyIO.Rows[intI]["paid_new"].ToString()) + "," + dtblOldDepositMoneyIO.Rows[intI]["created_by"].ToString() + ")";
+                        strSql = strSql + "(" + dtblOldDepositMoneyIO.Rows[intI]["owner_id"].ToString() + "," + strPaymentID + "," + gVar.VoucherType.PODeposit.Code().ToString() + ",-1," + strPOID + "," + gFun.StandardSQLNumber(dtblOldDepositMoneyIO.Rows[intI]["paid_new"].ToString()) + "," + dtblOldDepositMoneyIO.Rows[intI]["created_by"].ToString() + ")";
                         if (intCount >= 500)
                         {
                             intResult = await MySqlUtil.ExecuteNonQueryAsync(strSql, tran);

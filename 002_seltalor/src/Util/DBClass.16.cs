@@ -47,7 +47,7 @@ namespace seltalor.Util
                 sql = "select money_io.*,so.sales_id as payee_id,so.soid " +
                     " from money_io " +
                     " inner join so on so.owner_id=money_io.owner_id and so.soid=money_io.voucher_id " +
-                    " where money_io.voucher_type_id=" + (int)gEnumGoodsIOType.eSOPayment + " and money_io.paid>0 " +
+                    " where money_io.voucher_type_id=" + (int)gVar.VoucherType.SODeposit + " and money_io.paid>0 " +
                     " order by money_io.owner_id,money_io.row_id";
 
                 dtblOldDepositMoneyIO = await MySqlUtil.GetDataTableAsync(sql, tran);
@@ -72,7 +72,7 @@ namespace seltalor.Util
                     // One number per source row, for that row's owner and voucher date. An empty
                     // number stops the run with -1, and batches already executed remain inside
                     // tran.
-                    strNewReceiptNo = await GetNewDocNoOfPaymentFromMemory(tran, (int)gEnumWKDocType.eReceipt, Int32.Parse(dtblOldDepositMoneyIO.Rows[intI]["owner_id"].ToString()), dtmTime);
+                    strNewReceiptNo = await GetNewDocNoOfPaymentFromMemory(tran, (int)gVar.VoucherType.Receipt, Int32.Parse(dtblOldDepositMoneyIO.Rows[intI]["owner_id"].ToString()), dtmTime);
                     if (strNewReceiptNo == null || strNewReceiptNo.Length <= 0) return -1;
 
 
@@ -106,7 +106,7 @@ namespace seltalor.Util
                     sql = sql + "," + strAPSettlementID;
                     // from_doc_type and from_doc_id (the soid) are what the money_io update and
                     // the receipt read below match on, so change them together.
-                    sql = sql + "," + (int)gEnumGoodsIOType.eSOPayment;
+                    sql = sql + "," + (int)gVar.VoucherType.SODeposit;
                     sql = sql + "," + dtblOldDepositMoneyIO.Rows[intI]["soid"].ToString();
                     sql = sql + "," + dtblOldDepositMoneyIO.Rows[intI]["created_by"].ToString() + ")";
 
@@ -142,10 +142,10 @@ namespace seltalor.Util
                     // are not read again on a later run.
                     sql = "update money_io " +
                             " inner join receipt on receipt.owner_id=money_io.owner_id  and receipt.from_doc_type=money_io.voucher_type_id and receipt.from_doc_id=money_io.voucher_id " +
-                            " set money_io.voucher_type_id=" + (int)gEnumGoodsIOType.eReceipt +
+                            " set money_io.voucher_type_id=" + (int)gVar.VoucherType.Receipt +
                             ",money_io.remark=" + gFun.SngQuote(gFun.ReadTextFromLanguage("11226")) +
                             ",money_io.voucher_id=receipt.receipt_id " +
-                            " where money_io.voucher_type_id=" + (int)gEnumGoodsIOType.eSOPayment;
+                            " where money_io.voucher_type_id=" + (int)gVar.VoucherType.SODeposit;
 
                     intResult = await MySqlUtil.ExecuteNonQueryAsync(sql, tran);
                     if (intResult < 0)
@@ -157,7 +157,7 @@ namespace seltalor.Util
 
                     //READ ALL RECEIPT ID
                     sql = "select distinct receipt_id,from_doc_id from receipt " +
-                        " where from_doc_type=" + (int)gEnumGoodsIOType.eSOPayment;
+                        " where from_doc_type=" + (int)gVar.VoucherType.SODeposit;
 
                     dtblAllRPID = await MySqlUtil.GetDataTableAsync(sql, tran);
                     if (dtblAllRPID == null) return -1;
@@ -186,7 +186,7 @@ namespace seltalor.Util
                         strRPID = sysFun.GetRPIDFromDatable(dtblAllRPID, Int32.Parse(strSBID));
                         sql = sql + "(" + dtblOldDepositMoneyIO.Rows[intI]["owner_id"].ToString();
                         sql = sql + "," + strRPID;
-                        sql = sql + "," + (int)gEnumGoodsIOType.eSOPayment;
+                        sql = sql + "," + (int)gVar.VoucherType.SODeposit;
                         // sbid is written as -1 here and filled in by the sb update below.
                         sql = sql + ",-1," + strSBID;
                         sql = sql + "," + gFun.StandardSQLNumber(dtblOldDepositMoneyIO.Rows[intI]["paid"].ToString());
@@ -286,8 +286,8 @@ namespace seltalor.Util
                 {
                     //Read pick up
                     sql = "select receipt.*   from receipt" +
-                        " where receipt.from_doc_type=" + (int)gEnumGoodsIOType.ePickup +
-                        " and receipt.receipt_id not in (select receipt_id from receive_payement_vs_invoice where from_doc_type=" + (int)gEnumGoodsIOType.ePickup + ") ";
+                        " where receipt.from_doc_type=" + (int)gVar.VoucherType.Return +
+                        " and receipt.receipt_id not in (select receipt_id from receive_payement_vs_invoice where from_doc_type=" + (int)gVar.VoucherType.Return + ") ";
 
                     dtblPickup = await MySqlUtil.GetDataTableAsync(sql, tran);
                     if (dtblPickup == null) return -1;
@@ -377,7 +377,7 @@ namespace seltalor.Util
                 // equals it and the row is skipped on the next run.
                 sql = sql + " from money_io " +
                 " inner join sb  on sb.owner_id=money_io.owner_id and sb.sbid=money_io.voucher_id " +
-                " where money_io.voucher_type_id in (" + (int)gEnumGoodsIOType.eSB + "," + (int)gEnumGoodsIOType.ePickup + ") and money_io.paid!=0 " +
+                " where money_io.voucher_type_id in (" + (int)gVar.VoucherType.Invoice + "," + (int)gVar.VoucherType.Return + ") and money_io.paid!=0 " +
                 " and money_io.amount-money_io.paid=money_io.due_added " +//some payment is not yet insert into bp and rpa table,this that payment
                 " and sb.this_collection!=0 " +//this that payment is not 0
                 " order by money_io.owner_id,money_io.row_id";
@@ -414,7 +414,7 @@ namespace seltalor.Util
 
                         dtmTime = gFun.StrToDate(dtblOldSBPayment.Rows[intI]["voucher_date"].ToString());
                         strDocDate = gFun.FormatDate(dtmTime);
-                        strNewRPNo = await GetNewDocNoOfPaymentFromMemory(tran, (int)gEnumWKDocType.eReceipt, Int32.Parse(dtblOldSBPayment.Rows[intI]["owner_id"].ToString()), dtmTime);
+                        strNewRPNo = await GetNewDocNoOfPaymentFromMemory(tran, (int)gVar.VoucherType.Receipt, Int32.Parse(dtblOldSBPayment.Rows[intI]["owner_id"].ToString()), dtmTime);
                         if (strNewRPNo == null || strNewRPNo.Length <= 0) return -1;
 
                         if (intCount == 1)
@@ -477,7 +477,7 @@ namespace seltalor.Util
 
                     //READ ALL RECEIPT ID
                     sql = "select distinct receipt_id,from_doc_id from receipt " +
-                        " where from_doc_type in (" + (int)gEnumGoodsIOType.eSB + "," + (int)gEnumGoodsIOType.ePickup + ") " +
+                        " where from_doc_type in (" + (int)gVar.VoucherType.Invoice + "," + (int)gVar.VoucherType.Return + ") " +
                         "and from_doc_id in (" + allSbid + ")";
                     
                     // allSbid is non-empty here because at least one row was read. The read also
@@ -536,7 +536,7 @@ namespace seltalor.Util
                         //money_io
                         strSqlMoneyIO = strSqlMoneyIO + "(" + dtblOldSBPayment.Rows[intI]["owner_id"].ToString()
                                         + "," + dtblOldSBPayment.Rows[intI]["customer_supplier_id"].ToString()
-                                        + "," + (int)gEnumGoodsIOType.eReceipt
+                                        + "," + (int)gVar.VoucherType.Receipt
                                         + "," + strRPID
                                         + "," + gFun.SngQuote(strDocDate)
                                         + ",0," + gFun.StandardSQLNumber(dtblOldSBPayment.Rows[intI]["paid"].ToString())
@@ -615,7 +615,7 @@ namespace seltalor.Util
                 // Must run before the status update, which reads amount_received.
                 if (allSbid != null && allSbid.Length > 0)
                 {
-                    intResult = await sysFun.UpdateSalesAmountReceived((int)gEnumGoodType.eAll, allSbid, tran);
+                    intResult = await sysFun.UpdateSalesAmountReceived((int)MsgId.BillOfSale, allSbid, tran);
                     if (intResult < 0)
                         return -1;
                 }
@@ -626,11 +626,11 @@ namespace seltalor.Util
                     // received 120 gives ePickup, 100 gives ePaid, 40 gives ePartialPayment, and 0
                     // keeps the current status. A total of 0 with 0 received falls into ePaid.
                     sql = "update sb set status_id =case  when (amount_received >total_amount_after_discount and total_amount_after_discount!=0 && amount_received!=0)  then " +
-                                (int)gEnumSalesStatus.ePickup +
+                                (int)gVar.SBStatus.SENT +
                                 " when amount_received=total_amount_after_discount then  " + //when total amount=0 then cannot follow here,it need to do next line
-                                (int)gEnumSalesStatus.ePaid +
+                                (int)gVar.SBStatus.HAD_BEEN_SETTLE +
                                 " when (amount_received<total_amount_after_discount and amount_received!=0)   then " +
-                                (int)gEnumSalesStatus.ePartialPayment +
+                                (int)gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL +
                                 " else status_id  end";
                 }
                 else
@@ -638,12 +638,12 @@ namespace seltalor.Util
                     // Same cases, except a bill matching none of them becomes eConfirmedSales
                     // instead of keeping its status.
                     sql = "update sb set status_id =case  when (amount_received >total_amount_after_discount and total_amount_after_discount!=0 && amount_received!=0)  then " +
-                           (int)gEnumSalesStatus.ePickup +
+                           (int)gVar.SBStatus.SENT +
                            " when amount_received=total_amount_after_discount then  " + //when total amount=0 then cannot follow here,it need to do next line
-                           (int)gEnumSalesStatus.ePaid +
+                           (int)gVar.SBStatus.HAD_BEEN_SETTLE +
                            " when (amount_received<total_amount_after_discount and amount_received!=0)   then " +
-                           (int)gEnumSalesStatus.ePartialPayment +
-                           " else " + (int)gEnumSalesStatus.eConfirmedSales + " end";
+                           (int)gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL +
+                           " else " + (int)gVar.SBStatus.DRAFT + " end";
                 }
 
                 intResult = await MySqlUtil.ExecuteNonQueryAsync(sql, tran);

@@ -278,7 +278,7 @@ namespace seltalor.Util
                         command.CommandTimeout = 100;
                         command.Parameters.AddWithValue("@owner_id", strOwnerID);
                         command.Parameters.AddWithValue("@voucher_id", strDocumentID);
-                        command.Parameters.AddWithValue("@voucher_type_id", (int)EnumStockIOType.Stock_Count);
+                        command.Parameters.AddWithValue("@voucher_type_id", (int)gVar.VoucherType.StockCount);
                             using (MySqlDataReader dataReader = await command.ExecuteReaderAsync())
                             {
                                 // SUM over no matching rows yields NULL, so a document without

@@ -675,7 +675,7 @@ namespace seltalor.Util
                     // qty_small_unit but a non-negative qty is left as is.
                     sqlBatch = sqlBatch +
                         "update stock_io set qty=abs(qty),qty_small_unit=abs(qty_small_unit)  " +
-                        "where voucher_type_id=" + (int)StockVoucherType.stockOut + " and qty<0;";
+                        "where voucher_type_id=" + (int)gVar.VoucherType.StockOutInternal + " and qty<0;";
 
 
                     // Widens description to 500 characters on sq, so, sb, po and pi. Longer

@@ -124,7 +124,7 @@ namespace seltalor.Util
                     // are set to the untaxed values.
                     sqlBatch = sqlBatch
                         + "update stock_io set tax_rate=0,tax=0,taxed_price=unit_price,taxed_disc_price=unit_price,taxed_amount=amount "
-                        + " where voucher_type_id in (" + Convert.ToInt32(EnumUtil.VoucherType.PurchaseReturn).ToString() + "," + Convert.ToInt32(EnumUtil.VoucherType.SalesReturn).ToString() + "); ";
+                        + " where voucher_type_id in (" + Convert.ToInt32(gVar.VoucherType.PurchaseReturn).ToString() + "," + Convert.ToInt32(gVar.VoucherType.Return).ToString() + "); ";
                     if (!await MySqlUtil.ExistsAsync("show columns from sys_para like 'enabled_purchase_tax'", tran))
                     {
                         sqlBatch = sqlBatch + "ALTER TABLE sys_para ADD enabled_purchase_tax TINYINT NOT NULL DEFAULT '1'; ";
@@ -240,7 +240,7 @@ namespace seltalor.Util
                         // Only receipts with a Receipt-type money_io row for the same voucher and
                         // owner get a mode from settlement_account_id; the rest keep the default
                         // -1.
-                        sqlBatch = sqlBatch + "update receipt inner join money_io on money_io.voucher_id=receipt.receipt_id and money_io.owner_id=receipt.owner_id set receipt.payment_mode_id=money_io.settlement_account_id where money_io.voucher_type_id=" + Convert.ToInt32(EnumUtil.VoucherType.Receipt).ToString() + ";";
+                        sqlBatch = sqlBatch + "update receipt inner join money_io on money_io.voucher_id=receipt.receipt_id and money_io.owner_id=receipt.owner_id set receipt.payment_mode_id=money_io.settlement_account_id where money_io.voucher_type_id=" + Convert.ToInt32(gVar.VoucherType.Receipt).ToString() + ";";
                     }
                     if (!await MySqlUtil.ExistsAsync("show columns from receipt like 'row_id_money_io'", tran))
                     {
@@ -318,7 +318,7 @@ namespace seltalor.Util
                         sqlBatch = sqlBatch + "ALTER TABLE payment_bill ADD payment_mode_id INT(11) NOT NULL DEFAULT -1 AFTER total_amount; ";
                         // Same backfill as for receipts: payment bills without a matching
                         // Payment-type money_io row for the same owner keep -1.
-                        sqlBatch = sqlBatch + "update payment_bill inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.owner_id=payment_bill.owner_id set payment_bill.payment_mode_id=money_io.settlement_account_id where money_io.voucher_type_id=" + Convert.ToInt32(EnumUtil.VoucherType.Payment).ToString() + ";";
+                        sqlBatch = sqlBatch + "update payment_bill inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.owner_id=payment_bill.owner_id set payment_bill.payment_mode_id=money_io.settlement_account_id where money_io.voucher_type_id=" + Convert.ToInt32(gVar.VoucherType.Payment).ToString() + ";";
                     }
                     if (!await MySqlUtil.ExistsAsync("show columns from payment_bill like 'row_id_money_io'", tran))
                     {
@@ -436,7 +436,7 @@ namespace seltalor.Util
                 // no SO detail link and no updated flag; "limit 0,1" stops the probe at the first
                 // such row.
                 if (await MySqlUtil.ExistsAsync($"select row_id from stock_io " +
-                    $" where voucher_type_id={Convert.ToInt32(EnumUtil.VoucherType.SalesBill)} " +
+                    $" where voucher_type_id={Convert.ToInt32(gVar.VoucherType.Invoice)} " +
                     $" and soid>0 and row_id_of_so_detail<0 and is_updated_soid=0 limit 0,1", tran))
                 {
                     // Only non-return bills built from a single SO; merged bills are handled
@@ -462,7 +462,7 @@ namespace seltalor.Util
                             $" inner join so_detail on so_detail.goods_id=stock_io.goods_id " +
                             $" set stock_io.soid=so_detail.soid,stock_io.row_id_of_so_detail=so_detail.row_id " +
                             $",stock_io.is_updated_soid=1 where stock_io.voucher_id=" + strSBID + " and " +
-                            $"stock_io.voucher_type_id={Convert.ToInt32(EnumUtil.VoucherType.SalesBill)} and " +
+                            $"stock_io.voucher_type_id={Convert.ToInt32(gVar.VoucherType.Invoice)} and " +
                             $"so_detail.soid=" + strSOID + " and stock_io.is_updated_soid=0"; ;
                         // Statements are sent in groups of 500, joined by ";", to keep each
                         // command bounded. For 1,234 bills that is two sends of 500 here and one
@@ -501,7 +501,7 @@ namespace seltalor.Util
                         string strAllSOID = gFun.RemoveExtraChar(await MySqlUtil.GetSingleValueAsync($" select group_concat(distinct soid separator ',') " +
                             $" from stock_io " +
                             $" where voucher_id in ({strAllSBID}) and  " +
-                            $" voucher_type_id={Convert.ToInt32(EnumUtil.VoucherType.SalesBill)} " +
+                            $" voucher_type_id={Convert.ToInt32(gVar.VoucherType.Invoice)} " +
                             $" and soid>0", null), ",");
                         if (strAllSOID != null && strAllSOID.Length > 0)
                         {
@@ -514,7 +514,7 @@ namespace seltalor.Util
                                 $" and so_detail.soid=stock_io.soid " +
                                 $" set stock_io.row_id_of_so_detail=so_detail.row_id " +
                                 $",stock_io.is_updated_soid=1 where stock_io.soid in ({strAllSOID}) and " +
-                                $"stock_io.voucher_type_id={Convert.ToInt32(EnumUtil.VoucherType.SalesBill)} " +
+                                $"stock_io.voucher_type_id={Convert.ToInt32(gVar.VoucherType.Invoice)} " +
                                 $" and stock_io.row_id_of_so_detail<0 and stock_io.is_updated_soid=0", tran);
                             if (intResult < 0)
                             {

@@ -232,9 +232,7 @@ namespace seltalor.Util
 
                     if (!await MySqlUtil.ExistsAsync("show tables like 'po_detail_merge'", tran))
                     {
-                        // Unlike the other new tables, row_id here has no AUTO_INCREMENT, so every
-                        // insert must supply it.
-                        sqlBatch += @"CREATE TABLE po_detail_merge ( row_id int(11) NOT NULL, poid int(11) NOT NULL, owner_id int(11) NOT NULL, warehouse_id int(11) NOT NULL, goods_id int(11) NOT NULL, unit_id int(11) NOT NULL COMMENT '单位', qty decimal(16,6) NOT NULL DEFAULT '0' COMMENT '订单数量', rec_qty decimal(16,6) NOT NULL DEFAULT '0' COMMENT '收货数量', unit_price decimal(16,6) NOT NULL COMMENT '单价', amount decimal(16,6) NOT NULL COMMENT '金额', remark varchar(200) DEFAULT NULL, height decimal(16,6) DEFAULT NULL, width decimal(16,6) DEFAULT NULL, length decimal(16,6) DEFAULT NULL, PRIMARY KEY (row_id)) ENGINE=InnoDB DEFAULT CHARSET=utf8 AUTO_INCREMENT=1;";
+                        sqlBatch += @"CREATE TABLE po_detail_merge ( row_id int(11) NOT NULL AUTO_INCREMENT, poid int(11) NOT NULL, owner_id int(11) NOT NULL, warehouse_id int(11) NOT NULL, goods_id int(11) NOT NULL, unit_id int(11) NOT NULL COMMENT '单位', qty decimal(16,6) NOT NULL DEFAULT '0' COMMENT '订单数量', rec_qty decimal(16,6) NOT NULL DEFAULT '0' COMMENT '收货数量', unit_price decimal(16,6) NOT NULL COMMENT '单价', amount decimal(16,6) NOT NULL COMMENT '金额', remark varchar(200) DEFAULT NULL, height decimal(16,6) DEFAULT NULL, width decimal(16,6) DEFAULT NULL, length decimal(16,6) DEFAULT NULL, PRIMARY KEY (row_id)) ENGINE=InnoDB DEFAULT CHARSET=utf8 AUTO_INCREMENT=1;";
                     }
 
                     if (!await MySqlUtil.ExistsAsync("show columns from user like 'ep_view'", tran))

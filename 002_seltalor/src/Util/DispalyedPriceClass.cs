@@ -16,6 +16,10 @@ namespace seltalor.Util
     /// </summary>
     public static class DispalyedPriceClass
     {
+        // set while a cell handler updates lines, so the text changes it causes in other cells
+        // (same quantity / discount on every line, rate and off of one line) do not run it again
+        private static bool mblnIsChanging = false;
+
         /// <summary>
         /// Adds "(tax inclusive)" or "(tax exclusive)" under the headers of the price, discounted
         /// price and amount columns; an index of -1 is skipped.
@@ -168,19 +172,31 @@ namespace seltalor.Util
 
         public static void txtDiplayedPrice_TextChanged(object sender, ref ObservableCollection<GoodsChoseClass> mcolGoodsChose, int intIsTaxInclusive, int intDocCategory)
         {
-            TextBox txt = sender as TextBox;
-            string strValue = txt.Text.Trim();
-            int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
-            if (intI < 0 || !gFun.IsDecimal(strValue))
+            if (mblnIsChanging)
             {
                 return;
             }
+            mblnIsChanging = true;
+            try
+            {
+                TextBox txt = sender as TextBox;
+                string strValue = txt.Text.Trim();
+                int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
+                if (intI < 0 || !gFun.IsDecimal(strValue))
+                {
+                    return;
+                }
 
-            GoodsChoseClass oGoods = mcolGoodsChose[intI];
-            oGoods.DisplayedPrice = strValue;
-            UpdateDisplayedDiscPriceFromPrice(oGoods, intDocCategory);
-            UpdateDisplayedAmountFromDiscPrice(oGoods, intDocCategory, ToDecimal(oGoods.QTY), gVar.SysPara.AmountDP);
-            UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
+                GoodsChoseClass oGoods = mcolGoodsChose[intI];
+                oGoods.DisplayedPrice = strValue;
+                UpdateDisplayedDiscPriceFromPrice(oGoods, intDocCategory);
+                UpdateDisplayedAmountFromDiscPrice(oGoods, intDocCategory, ToDecimal(oGoods.QTY), gVar.SysPara.AmountDP);
+                UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
+            }
+            finally
+            {
+                mblnIsChanging = false;
+            }
         }
 
         /// <summary>
@@ -188,22 +204,34 @@ namespace seltalor.Util
         /// </summary>
         public static void txtQty_TextChanged(object sender, ref ObservableCollection<GoodsChoseClass> mcolGoodsChose, bool blnSynQty, bool blnIsReturn, int intIsTaxInclusive, int intDocCategory)
         {
-            TextBox txt = sender as TextBox;
-            string strValue = txt.Text.Trim();
-            string strSN = txt.Tag.ToString();
-            if (!gFun.IsDecimal(strValue))
+            if (mblnIsChanging)
             {
                 return;
             }
-
-            decimal decQty = decimal.Parse(strValue);
-            for (int intI = 0; intI < mcolGoodsChose.Count; intI++)
+            mblnIsChanging = true;
+            try
             {
-                if (mcolGoodsChose[intI].GoodsID != null && (blnSynQty || mcolGoodsChose[intI].SN.Equals(strSN)))
+                TextBox txt = sender as TextBox;
+                string strValue = txt.Text.Trim();
+                string strSN = txt.Tag.ToString();
+                if (!gFun.IsDecimal(strValue))
                 {
-                    mcolGoodsChose[intI].QTY = strValue;
-                    HandleQtyChange(decQty, mcolGoodsChose[intI].SN, ref mcolGoodsChose, blnIsReturn, intIsTaxInclusive, intDocCategory);
+                    return;
                 }
+
+                decimal decQty = decimal.Parse(strValue);
+                for (int intI = 0; intI < mcolGoodsChose.Count; intI++)
+                {
+                    if (mcolGoodsChose[intI].GoodsID != null && (blnSynQty || mcolGoodsChose[intI].SN.Equals(strSN)))
+                    {
+                        mcolGoodsChose[intI].QTY = strValue;
+                        HandleQtyChange(decQty, mcolGoodsChose[intI].SN, ref mcolGoodsChose, blnIsReturn, intIsTaxInclusive, intDocCategory);
+                    }
+                }
+            }
+            finally
+            {
+                mblnIsChanging = false;
             }
         }
 
@@ -238,19 +266,31 @@ namespace seltalor.Util
 
         public static void txtDisplayedDiscPrice_TextChanged(object sender, ref ObservableCollection<GoodsChoseClass> mcolGoodsChose, int intIsTaxInclusive, int intDocCategory)
         {
-            TextBox txt = sender as TextBox;
-            string strValue = txt.Text.Trim();
-            int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
-            if (intI < 0 || !gFun.IsDecimal(strValue))
+            if (mblnIsChanging)
             {
                 return;
             }
+            mblnIsChanging = true;
+            try
+            {
+                TextBox txt = sender as TextBox;
+                string strValue = txt.Text.Trim();
+                int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
+                if (intI < 0 || !gFun.IsDecimal(strValue))
+                {
+                    return;
+                }
 
-            GoodsChoseClass oGoods = mcolGoodsChose[intI];
-            oGoods.DisplayedDiscPrice = strValue;
-            UpdateDiscountRateFromDiscPrice(oGoods, intDocCategory);
-            UpdateDisplayedAmountFromDiscPrice(oGoods, intDocCategory, ToDecimal(oGoods.QTY), gVar.SysPara.AmountDP);
-            UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
+                GoodsChoseClass oGoods = mcolGoodsChose[intI];
+                oGoods.DisplayedDiscPrice = strValue;
+                UpdateDiscountRateFromDiscPrice(oGoods, intDocCategory);
+                UpdateDisplayedAmountFromDiscPrice(oGoods, intDocCategory, ToDecimal(oGoods.QTY), gVar.SysPara.AmountDP);
+                UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
+            }
+            finally
+            {
+                mblnIsChanging = false;
+            }
         }
 
         /// <summary>
@@ -259,28 +299,40 @@ namespace seltalor.Util
         /// </summary>
         public static void txtDisplayedAmount_TextChanged(object sender, ref ObservableCollection<GoodsChoseClass> mcolGoodsChose, bool blnIsReturn, int intIsTaxInclusive, int intDocCategory)
         {
-            TextBox txt = sender as TextBox;
-            string strValue = txt.Text.Trim();
-            int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
-            if (intI < 0 || !gFun.IsDecimal(strValue))
+            if (mblnIsChanging)
             {
                 return;
             }
-
-            GoodsChoseClass oGoods = mcolGoodsChose[intI];
-            oGoods.DisplayedAmount = strValue;
-            decimal decQty = ToDecimal(oGoods.QTY);
-            if (decQty != 0)
+            mblnIsChanging = true;
+            try
             {
-                decimal decDiscPrice = decimal.Parse(strValue) / decQty;
-                if (blnIsReturn)
+                TextBox txt = sender as TextBox;
+                string strValue = txt.Text.Trim();
+                int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
+                if (intI < 0 || !gFun.IsDecimal(strValue))
                 {
-                    decDiscPrice = Math.Abs(decDiscPrice);
+                    return;
                 }
-                oGoods.DisplayedDiscPrice = gFun.Thousands(decDiscPrice, gVar.SysPara.PriceDP);
-                UpdateDiscountRateFromDiscPrice(oGoods, intDocCategory);
+
+                GoodsChoseClass oGoods = mcolGoodsChose[intI];
+                oGoods.DisplayedAmount = strValue;
+                decimal decQty = ToDecimal(oGoods.QTY);
+                if (decQty != 0)
+                {
+                    decimal decDiscPrice = decimal.Parse(strValue) / decQty;
+                    if (blnIsReturn)
+                    {
+                        decDiscPrice = Math.Abs(decDiscPrice);
+                    }
+                    oGoods.DisplayedDiscPrice = gFun.Thousands(decDiscPrice, gVar.SysPara.PriceDP);
+                    UpdateDiscountRateFromDiscPrice(oGoods, intDocCategory);
+                }
+                UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
             }
-            UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
+            finally
+            {
+                mblnIsChanging = false;
+            }
         }
 
         /// <summary>
@@ -289,41 +341,65 @@ namespace seltalor.Util
         /// </summary>
         public static void txtItemTaxRate_TextChanged(object sender, ref ObservableCollection<GoodsChoseClass> mcolGoodsChose, int intIsTaxInclusive, int intDocCategory)
         {
-            TextBox txt = sender as TextBox;
-            string strValue = txt.Text.Trim();
-            int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
-            if (intI < 0 || !gFun.IsDecimal(strValue))
+            if (mblnIsChanging)
             {
                 return;
             }
+            mblnIsChanging = true;
+            try
+            {
+                TextBox txt = sender as TextBox;
+                string strValue = txt.Text.Trim();
+                int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
+                if (intI < 0 || !gFun.IsDecimal(strValue))
+                {
+                    return;
+                }
 
-            mcolGoodsChose[intI].TaxRate = strValue;
-            UpdateAllRealDataFromDisplayedData(mcolGoodsChose, intIsTaxInclusive, intDocCategory);
+                mcolGoodsChose[intI].TaxRate = strValue;
+                UpdateAllRealDataFromDisplayedData(mcolGoodsChose, intIsTaxInclusive, intDocCategory);
+            }
+            finally
+            {
+                mblnIsChanging = false;
+            }
         }
 
         private static void HandleDiscountChange(object sender, ObservableCollection<GoodsChoseClass> mcolGoodsChose, bool blnSynDiscountRate, bool blnIsOff, int intIsTaxInclusive, int intDocCategory)
         {
-            TextBox txt = sender as TextBox;
-            string strValue = txt.Text.Trim();
-            string strSN = txt.Tag.ToString();
-            if (!gFun.IsDecimal(strValue))
+            if (mblnIsChanging)
             {
                 return;
             }
-
-            decimal decValue = decimal.Parse(strValue);
-            string strOther = gFun.FormatDiscountRate(100 - decValue, gVar.SysPara.DiscRateDP);
-            for (int intI = 0; intI < mcolGoodsChose.Count; intI++)
+            mblnIsChanging = true;
+            try
             {
-                GoodsChoseClass oGoods = mcolGoodsChose[intI];
-                if (oGoods.GoodsID != null && (blnSynDiscountRate || oGoods.SN.Equals(strSN)))
+                TextBox txt = sender as TextBox;
+                string strValue = txt.Text.Trim();
+                string strSN = txt.Tag.ToString();
+                if (!gFun.IsDecimal(strValue))
                 {
-                    oGoods.DiscountRate = blnIsOff ? strOther : strValue;
-                    oGoods.Off = blnIsOff ? strValue : strOther;
-                    UpdateDisplayedDiscPriceFromPrice(oGoods, intDocCategory);
-                    UpdateDisplayedAmountFromDiscPrice(oGoods, intDocCategory, ToDecimal(oGoods.QTY), gVar.SysPara.AmountDP);
-                    UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
+                    return;
                 }
+
+                decimal decValue = decimal.Parse(strValue);
+                string strOther = gFun.FormatDiscountRate(100 - decValue, gVar.SysPara.DiscRateDP);
+                for (int intI = 0; intI < mcolGoodsChose.Count; intI++)
+                {
+                    GoodsChoseClass oGoods = mcolGoodsChose[intI];
+                    if (oGoods.GoodsID != null && (blnSynDiscountRate || oGoods.SN.Equals(strSN)))
+                    {
+                        oGoods.DiscountRate = blnIsOff ? strOther : strValue;
+                        oGoods.Off = blnIsOff ? strValue : strOther;
+                        UpdateDisplayedDiscPriceFromPrice(oGoods, intDocCategory);
+                        UpdateDisplayedAmountFromDiscPrice(oGoods, intDocCategory, ToDecimal(oGoods.QTY), gVar.SysPara.AmountDP);
+                        UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
+                    }
+                }
+            }
+            finally
+            {
+                mblnIsChanging = false;
             }
         }
 

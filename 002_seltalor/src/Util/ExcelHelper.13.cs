@@ -23,7 +23,7 @@ namespace seltalor.Util
             {
                 switch (msgId)
                 {
-                    case gEnum.FormID.SalesQtn:
+                    case MsgId.Quotation:
                         // Quotations return voucher_date unformatted, while the other forms
                         // convert it with DATE_FORMAT. The export therefore receives a date value
                         // here instead of text.
@@ -90,7 +90,7 @@ namespace seltalor.Util
                             " left join customer_supplier_contact on customer_supplier_contact.row_id=sq.customer_contact_id " +
                             " where sq.sqid=@doc_id";
                         break;
-                    case gEnum.FormID.SalesOrder:
+                    case MsgId.SalesOrder:
                         strSQL = "select distinct so.customer_id,customer_supplier.cs_code as customer_code" +
                             ",customer_supplier.cs_name  as customer_name,so.customer_po_no " +
                             ",so.description,so.voucher_no "
@@ -148,17 +148,17 @@ namespace seltalor.Util
                             " left join customer_supplier_contact on customer_supplier_contact.row_id=so.customer_contact_id " +
                             " where so.soid=@doc_id";
                         break;
-                    case gEnum.FormID.SalesBill:
-                    case gEnum.FormID.SalesBillInstallment:
-                    case gEnum.FormID.SalesKongFu:
-                    case gEnum.FormID.SalesOrderSB:
-                    case gEnum.FormID.ReservationSB:
+                    case MsgId.BillOfSale:
+                    case MsgId.SaleReturn:
+                    case MsgId.CashSale:
+                    case MsgId.Receipt:
+                    case MsgId.DeliveryNote:
                         // Five sales forms share the sb table and this query. The extra settlement
                         // and cash columns are added for SalesBill alone.
                         strSQL = "select distinct sb.customer_id,customer_supplier.cs_code as customer_code " +
-                            ",(case when customer_supplier.is_reserved=" + ((int)gEnum.IsReservedCustomer.IsReserved).ToString() + "" +
+                            ",(case when customer_supplier.is_reserved=" + ((int)gVar.CS_Reserved_Type.CASH).ToString() + "" +
                             " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " " +
-                            " when customer_supplier.is_reserved=" + ((int)gEnum.IsReservedCustomer.NotReserved).ToString() + "" +
+                            " when customer_supplier.is_reserved=" + ((int)gVar.CS_Reserved_Type.MEMBER).ToString() + "" +
                             " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " " +
                             " else customer_supplier.cs_name end) as customer_name," +
                             "sb.customer_po_no " +
@@ -222,7 +222,7 @@ namespace seltalor.Util
                         // The payment-method and cash columns are only for SalesBill.
                         // settlement_account is joined under the same test, so the two checks must
                         // match.
-                        if (msgId == gEnum.FormID.SalesBill)
+                        if (msgId == MsgId.BillOfSale)
                         {
                             strSQL = strSQL + ",settlement_account.account_name as payment_method " +
                                ",FORMAT(sb.actual_paid," + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") as amount_received_pos " +
@@ -245,7 +245,7 @@ namespace seltalor.Util
                             strSQL = strSQL + " left join delivery_status on delivery_status.row_id=sb.delivery_status_id ";
 
                         }
-                        if (msgId == gEnum.FormID.SalesBill)
+                        if (msgId == MsgId.BillOfSale)
                         {
                            strSQL= strSQL + " left join settlement_account on settlement_account.account_id=sb.settlement_account_id ";
                         }
@@ -257,7 +257,7 @@ namespace seltalor.Util
                             " left join so on so.soid=sb.soid " +
                             " where sb.sbid=@doc_id";
                         break;
-                    case gEnum.FormID.PO:
+                    case MsgId.PurchaseOrder:
                         strSQL = "select distinct  po.supplier_id,customer_supplier.cs_code as supplier_code" +
                             ",customer_supplier.cs_name as supplier_name" +
                             " ,po.description,voucher_no" +
@@ -283,10 +283,10 @@ namespace seltalor.Util
                             " left join payment_terms on payment_terms.row_id = po.payment_terms_id " +
                             " where poid=@doc_id";
                         break;
-                    case gEnum.FormID.PR:
+                    case MsgId.WarehouseReceipt:
                     // Purchase receipts and prepaid purchase invoices share the pi table and this
                     // query.
-                    case gEnum.FormID.PIPrePaid:
+                    case MsgId.PurchaseReturn:
                         strSQL = "select distinct  pi.supplier_id,customer_supplier.cs_code as supplier_code" +
                             ",customer_supplier.cs_name as supplier_name" +
                             " ,pi.description,pi.voucher_no" +
@@ -310,7 +310,7 @@ namespace seltalor.Util
                         strSQL = strSQL + " ,payment_terms.note as payment_terms_note";
                         // po_no exists only for PR. It is paired with the "left join po" that is
                         // added under the same test.
-                        if (msgId == gEnum.FormID.PR)
+                        if (msgId == MsgId.WarehouseReceipt)
                         {
                             strSQL = strSQL + ",po.voucher_no as po_no ";
                         }
@@ -320,14 +320,14 @@ namespace seltalor.Util
                             " left join employee as buyer_table on buyer_table.row_id=pi.buyer_id " +
                             " left join payment_terms on payment_terms.row_id = pi.payment_terms_id ";//paymentterm
                         // This join must match the po_no column added above.
-                        if (msgId == gEnum.FormID.PR)
+                        if (msgId == MsgId.WarehouseReceipt)
                         {
                             strSQL = strSQL + " left join po on pi.poid=po.poid ";
                         }
 
                         strSQL = strSQL + " where pi.piid=@doc_id";
                         break;
-                    case gEnum.FormID.StockIn:
+                    case MsgId.EmployeeReturnsGoods:
                         strSQL = "select internal_stockin.description,voucher_no" +
                             ", DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new" +
                             " , FORMAT(total_qty," + gVar.SysPara.QtyDP + "," + gFun.GetMySQLLocale() + ") as total_qty_new,"+
@@ -338,7 +338,7 @@ namespace seltalor.Util
                             " left join employee as table_handled_by on table_handled_by.row_id=internal_stockin.handled_by " +
                             " where internal_stockin.row_id=@doc_id";
                         break;
-                    case gEnum.FormID.StockOut:
+                    case MsgId.GoodsRequisition:
                         strSQL = "select internal_stockout.description,voucher_no" +
                             ", DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new" +
                             " , FORMAT(total_qty," + gVar.SysPara.QtyDP + "," + gFun.GetMySQLLocale() + ") as total_qty_new," +
@@ -349,7 +349,7 @@ namespace seltalor.Util
                             " left join employee as table_handled_by on table_handled_by.row_id=internal_stockout.handled_by " +
                             " where internal_stockout.row_id=@doc_id";
                         break;
-                    case gEnum.FormID.InternalTransfer:
+                    case MsgId.InventoryTransfer:
                         strSQL = "select goods_transfer.description,voucher_no" +
                             ",employee.fullname as handled_by" +
                             ",warehouse_from.warehouse_name as warehouse_name_from ,warehouse_to.warehouse_name as warehouse_name_to " +
@@ -363,7 +363,7 @@ namespace seltalor.Util
                             " left join warehouse as warehouse_to on warehouse_to.warehouse_id=goods_transfer.warehouse_id_to "+
                             " where goods_transfer.row_id=@doc_id";
                         break;
-                    case gEnum.FormID.StockCount:
+                    case MsgId.InventoryCount:
                         // For a stock count, voucher_date is exported under the name deadline, to
                         // the minute.
                         strSQL = "select  DATE_FORMAT(voucher_date,'%Y-%m-%d %H:%i') as deadline , FORMAT(total_inventory," + gVar.SysPara.QtyDP + "," + gFun.GetMySQLLocale() + ") as total_inventory_new," +
@@ -379,14 +379,14 @@ namespace seltalor.Util
                         break;
                     // For the account forms, strDocID is a customer_supplier row id rather than a
                     // voucher id. The owner filter limits the match to gOwnerID's records.
-                    case gEnum.FormID.AccountReceivable:
+                    case MsgId.CustomerStatement:
                         strSQL = "select customer_supplier.cs_name as customer_name,customer_supplier.cs_code as customer_code" +
                             ",payment_terms.note as payment_terms_note " +
                             " from customer_supplier  " +
                             " left join payment_terms on payment_terms.row_id = customer_supplier.payment_terms_id " +
                             " where customer_supplier.owner_id=@owner_id and customer_supplier.row_id=@doc_id";
                         break;
-                    case gEnum.FormID.AccountPayable:
+                    case MsgId.SupplierStatement:
                         // Same as the receivable case, but the columns are named supplier_name and
                         // supplier_code.
                         strSQL = "select customer_supplier.cs_name as supplier_name,customer_supplier.cs_code as supplier_code" +

@@ -77,6 +77,7 @@ namespace seltalor.Util
             finally
             {
                 //Try to release the xlApp variable to release RCW.
+                if (xlApp != null) xlApp.GetType().InvokeMember("Quit", BindingFlags.InvokeMethod, null, xlApp, null);
                 xlApp = null;
                 GC.Collect();
             }
@@ -225,27 +226,27 @@ namespace seltalor.Util
                     //15. [Price Type No]
                     ExcelHelper.AddValidation(oSheet, strPriceType, 15, intStartRowNo);
                     //17. [Delivery Charge Type]
-                    ExcelHelper.AddValidation(oSheet, gVar.RemoveExtraChar(gVar.ConstStr("strDeliveryTypeDataSource")), 17, intStartRowNo);
+                    ExcelHelper.AddValidation(oSheet, gFun.RemoveExtraChar(gVar.ConstStr("strDeliveryTypeDataSource")), 17, intStartRowNo);
                     //18. [Terms Of Payment]
-                    ExcelHelper.AddValidation(oSheet, gVar.RemoveExtraChar(gVar.ConstStr("strTermsOfPaymentDataSource")), 18, intStartRowNo);
+                    ExcelHelper.AddValidation(oSheet, gFun.RemoveExtraChar(gVar.ConstStr("strTermsOfPaymentDataSource")), 18, intStartRowNo);
                     //31. [Package Type]
-                    ExcelHelper.AddValidation(oSheet, gVar.RemoveExtraChar(gVar.ConstStr("strPackageTypeDataSource")), 31, intStartRowNo);
+                    ExcelHelper.AddValidation(oSheet, gFun.RemoveExtraChar(gVar.ConstStr("strPackageTypeDataSource")), 31, intStartRowNo);
                     //34. [Delivery Goods Type]
-                    ExcelHelper.AddValidation(oSheet, gVar.RemoveExtraChar(gVar.ConstStr("strDeliveryGoodsTypeDataSource")), 34, intStartRowNo);
+                    ExcelHelper.AddValidation(oSheet, gFun.RemoveExtraChar(gVar.ConstStr("strDeliveryGoodsTypeDataSource")), 34, intStartRowNo);
                     //41. [Client/Direct Batch Price Overwrite]
-                    ExcelHelper.AddValidation(oSheet, gVar.RemoveExtraChar(gVar.ConstStr("strClientDirectBatchOverwriteDataSource")), 41, intStartRowNo);
+                    ExcelHelper.AddValidation(oSheet, gFun.RemoveExtraChar(gVar.ConstStr("strClientDirectBatchOverwriteDataSource")), 41, intStartRowNo);
                     //44. [Customer Type]
-                    ExcelHelper.AddValidation(oSheet, gVar.RemoveExtraChar(gVar.ConstStr("strCustomerTypeDataSource")), 44, intStartRowNo);
+                    ExcelHelper.AddValidation(oSheet, gFun.RemoveExtraChar(gVar.ConstStr("strCustomerTypeDataSource")), 44, intStartRowNo);
                     //52. [Deliver To Different Address]
                     ExcelHelper.AddValidation(oSheet, gVar.ConstStr("blnYesOrNoDataSource"), 52, intStartRowNo);
                     //57. [Discount vs Custom Price]
-                    ExcelHelper.AddValidation(oSheet, gVar.RemoveExtraChar(gVar.ConstStr("strDiscountVsCustomPriceDataSource")), 57, intStartRowNo);
+                    ExcelHelper.AddValidation(oSheet, gFun.RemoveExtraChar(gVar.ConstStr("strDiscountVsCustomPriceDataSource")), 57, intStartRowNo);
                     // Column 58 only gets a drop-down in an import template; in an export it is
                     // skipped.
                     if (!blnIsExport)
                     {
                         //58. [Price Automation Points No]
-                        ExcelHelper.AddValidation(oSheet, gVar.RemoveExtraChar(gVar.ConstStr("strPriceAutomationPointsDataSource")), 58, intStartRowNo);
+                        ExcelHelper.AddValidation(oSheet, gFun.RemoveExtraChar(gVar.ConstStr("strPriceAutomationPointsDataSource")), 58, intStartRowNo);
                     }
                 }
 

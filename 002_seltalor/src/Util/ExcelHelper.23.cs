@@ -260,7 +260,7 @@ namespace seltalor.Util
         /// Fills the customer template from dataTable and reports progress on oUC. Progress goes 15
         /// before the loop, 15 to 95 across the rows, and 100 after the write.
         /// </summary>
-        public static bool ExportCustomer(Customer oUC, DataTable dataTable)
+        public static async System.Threading.Tasks.Task<bool> ExportCustomer(Customer oUC, DataTable dataTable)
         {//import_customer
             Excel.Application excel = null;
             Excel.Workbook workBook = null;
@@ -311,7 +311,7 @@ namespace seltalor.Util
 
                 sheet.Cells[myRowStart - 1, 5].value = gFun.ReadTextFromLanguage("10782");
 
-                PrepareValidationForSales(sheet, true);
+                await PrepareValidationForSales(sheet, true);
                 oUC.ShowProgressBar(15);
 
                 num = 0;
@@ -335,7 +335,7 @@ namespace seltalor.Util
                     dArr[num, 8] = dataTable.Rows[i]["invoice_tax_no"];
                     dArr[num, 9] = dataTable.Rows[i]["description"].ToString();
 
-                    SetContactAddreeForCustomerExport(dArr, num, dataTable.Rows[i]["row_id"].ToString());
+                    await SetContactAddreeForCustomerExport(dArr, num, dataTable.Rows[i]["row_id"].ToString());
 
                     if (gVar.SysPara.EnabledDeliveryWay)
                     {

@@ -84,7 +84,7 @@ namespace seltalor.Util
                 #region handle for the template
 
                 // Template handling is counted as the first 15 percent of the progress bar.
-                PrepareValidationForPurchase(oSheet, true);
+                await PrepareValidationForPurchase(oSheet, true);
                 oUC.ShowProgressBar(15);
 
                 #endregion
@@ -217,7 +217,7 @@ namespace seltalor.Util
         /// and written into indices 10 to 15 and 17 of the given row. The row needs at least 18
         /// columns.
         /// </summary>
-        private static async void SetContactAddreeForCustomerExport(object[,] objData, int intIndex, string strCSID)
+        private static async Task SetContactAddreeForCustomerExport(object[,] objData, int intIndex, string strCSID)
         {
             string strAddr = "";
             string strRoute = "";
@@ -385,7 +385,7 @@ namespace seltalor.Util
         /// With two warehouses and start c, these are c to c+2 and c+3 to c+5. Errors are shown in
         /// a message box.
         /// </summary>
-        private static async void GetInitialDataForGoodsExport(object[,] objData, int intIndex, ObservableCollection<WarehouseModel> colWarehouse,
+        private static async Task GetInitialDataForGoodsExport(object[,] objData, int intIndex, ObservableCollection<WarehouseModel> colWarehouse,
             string strInitialCombanation, string strGoodsID, int intEnabledInventoryAlertOfCurGoods, int intTrackInventory)
         {
             string strWarehouseID;
@@ -578,6 +578,7 @@ namespace seltalor.Util
             }
         }
 
+#if OUT_OF_BUILD // written for another product (gVar.gSettings, ExcelConstants.HEADER_*, sys_para columns that do not exist); the goods export is ExportGoodsImportFileByCollumn in ExcelHelper.42.cs
         /// <summary>
         /// Copies the goods template to a user-chosen path and fills one row per goods from row 9.
         /// Cost columns are hidden from users without rights. Per-warehouse column blocks and
@@ -1273,6 +1274,7 @@ namespace seltalor.Util
 
             return success;
         }
+#endif
 
 
     }

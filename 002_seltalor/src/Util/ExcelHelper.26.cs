@@ -37,7 +37,7 @@ namespace seltalor.Util
                 bool blnIsCustomer;
 
                 // Any msgId other than CustomerStatement is treated as a supplier statement.
-                if (msgId == (int)ModuleClass.gtype_StatementOfConsignTransaction.CustomerStatement)
+                if (msgId == (int)MsgId.CustomerStatement)
                 {
                     blnIsCustomer = true;
                     // If the template has no January field, the method returns before Year or
@@ -264,13 +264,13 @@ namespace seltalor.Util
         /// instead of two per month. Every month gets a formatted number, zero when there are no
         /// rows, and it never writes "-". No first-business-date check and no MyRound are applied.
         /// </summary>
-        public static async void GetMonthlyArApNew(Excel.Worksheet oSheet, int msgId, StatementClass oStatmentInfo)
+        public static async System.Threading.Tasks.Task GetMonthlyArApNew(Excel.Worksheet oSheet, int msgId, StatementClass oStatmentInfo)
         {
             try
             {
                 bool blnIsCustomer;
 
-                if (msgId == (int)ModuleClass.gtype_StatementOfConsignTransaction.CustomerStatement)
+                if (msgId == (int)MsgId.CustomerStatement)
                 {
                     blnIsCustomer = true;
                     if (!FoundStrOnExcel(oSheet, FIELD_AR_OF_JAN))

@@ -54,7 +54,7 @@ namespace seltalor.Util
 
                 // The template is copied over the chosen path, replacing any file the user picked,
                 // so the template itself is never edited.
-                System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false, (int)PrintTemplate.SalesPerformance) + "\\" + strTemplateFile, strFilePath, true);
+                System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false, (int)MsgId.SalesPerformance) + "\\" + strTemplateFile, strFilePath, true);
 
                 xlApp = new Microsoft.Office.Interop.Excel.Application();
                 xlWorkBook = xlApp.Workbooks.Open(strFilePath);
@@ -162,7 +162,7 @@ namespace seltalor.Util
 
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false, (int)PrintTemplate.SalesVolume) + "\\" + strTemplateFile, strFilePath, true);
+                System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName(false, (int)MsgId.SalesVolume) + "\\" + strTemplateFile, strFilePath, true);
 
                 xlApp = new Microsoft.Office.Interop.Excel.Application();
                 xlWorkBook = xlApp.Workbooks.Open(strFilePath);

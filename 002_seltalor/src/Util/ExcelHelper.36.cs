@@ -247,7 +247,7 @@ namespace seltalor.Util
                             }
                             itemGoodsExcel.IsMultiSpec = IsMultiSpec;
 
-                            if (int.Parse(IsMultiSpec) == (int)AppConst.TrueFalse.False)
+                            if (int.Parse(IsMultiSpec) == (int)gVar.YesNo.No)
                             {
                                 //非多规格
                                 if (array[i, 7] != null)
@@ -288,7 +288,7 @@ namespace seltalor.Util
                             }
 
                             itemGoodsExcel.EnabledDoubleUnits = EnabledDoubleUnits;
-                            if (gVar.SysPara.EnabledDoubleUnits && int.Parse(EnabledDoubleUnits) == (int)AppConst.TrueFalse.True)
+                            if (gVar.SysPara.EnabledDoubleUnits && int.Parse(EnabledDoubleUnits) == (int)gVar.YesNo.Yes)
                             {
                                 //启用辅助单位
                                 if (array[i, 12] != null)
@@ -534,7 +534,7 @@ namespace seltalor.Util
                                 {
                                     itemGoodsExcel.LimitPriceSmallUnit = array[i, INDEX_LIMIT_PRICE_GOODS_IMPORT].ToString();
                                 }
-                                if ((int.Parse(EnabledDoubleUnits) == (int)AppConst.TrueFalse.True) && gVar.SysPara.EnabledDoubleUnits && (array[i, INDEX_LIMIT_PRICE_LU_GOODS_IMPORT] != null))
+                                if ((int.Parse(EnabledDoubleUnits) == (int)gVar.YesNo.Yes) && gVar.SysPara.EnabledDoubleUnits && (array[i, INDEX_LIMIT_PRICE_LU_GOODS_IMPORT] != null))
                                 {
                                     itemGoodsExcel.LimitPriceBigUnit = array[i, INDEX_LIMIT_PRICE_LU_GOODS_IMPORT].ToString();
                                 }
@@ -601,7 +601,7 @@ namespace seltalor.Util
                             }
 
                             //是否跟踪库存
-                            itemGoodsExcel.TrackInventory = (int)AppConst.TrueFalse.True;
+                            itemGoodsExcel.TrackInventory = (int)gVar.YesNo.Yes;
                             // Inventory is tracked by default. Only a visible AP column with "NO"
                             // turns it off, and the check ignores case because of ToUpper, so "no"
                             // also counts.
@@ -612,7 +612,7 @@ namespace seltalor.Util
                                     string strTrackInventory = array[i, INDEX_TRACK_INVENTORY_GOODS_IMPORT].ToString().ToUpper();
                                     if ((strTrackInventory.Length > 0) && (strTrackInventory.Equals("NO"))) //跟踪库存为NO
                                     {
-                                        itemGoodsExcel.TrackInventory = (int)AppConst.TrueFalse.False;
+                                        itemGoodsExcel.TrackInventory = (int)gVar.YesNo.No;
                                     }
                                 }
                             }
@@ -622,7 +622,7 @@ namespace seltalor.Util
                             // The goods-level minimum stock applies only when alerts are
                             // available, the goods track inventory, and alerts are not per
                             // warehouse. A blank cell leaves alerts off for this item.
-                            if (sysFun.CanUseInventoryAlert() && (itemGoodsExcel.TrackInventory == (int)AppConst.TrueFalse.True) && !gVar.SysPara.IsSubWarehouseAlert)
+                            if (sysFun.CanUseInventoryAlert() && (itemGoodsExcel.TrackInventory == (int)gVar.YesNo.Yes) && !gVar.SysPara.IsSubWarehouseAlert)
                             {
                                 if (array[i, INDEX_MIN_STOCK_GOODS_IMPORT] != null)
                                 {
@@ -634,7 +634,7 @@ namespace seltalor.Util
                                             MessageBox.Show(gFun.ReadTextFromLanguage("11047") + "\n" + gFun.ReadTextFromLanguage("30100") + itemGoodsExcel.GoodsCode);
                                             return null;
                                         }
-                                        itemGoodsExcel.IsEnabledInventoryAlert = (int)AppConst.TrueFalse.True;
+                                        itemGoodsExcel.IsEnabledInventoryAlert = (int)gVar.YesNo.Yes;
                                         itemGoodsExcel.MinStock = strGoodsMinStock;
                                     }
                                 }
@@ -642,7 +642,7 @@ namespace seltalor.Util
 
                             // Opening stock is read only for goods that track inventory, and only
                             // when the sheet named at least one warehouse.
-                            if ((arrWarehouse.Count > 0) && (itemGoodsExcel.TrackInventory == (int)AppConst.TrueFalse.True))
+                            if ((arrWarehouse.Count > 0) && (itemGoodsExcel.TrackInventory == (int)gVar.YesNo.Yes))
                             {
                                 int j = 1;
                                 // Warehouse data is read again from column 44, in the same order
@@ -758,12 +758,12 @@ namespace seltalor.Util
 
                                         if (blNeedUpdateAlert)
                                         {
-                                            itemInitialData.EnabledInventoryAlert = (int)AppConst.TrueFalse.True;
+                                            itemInitialData.EnabledInventoryAlert = (int)gVar.YesNo.Yes;
                                             itemInitialData.MinQty = strMinQty;
                                         }
                                         else
                                         {
-                                            itemInitialData.EnabledInventoryAlert = (int)AppConst.TrueFalse.False;
+                                            itemInitialData.EnabledInventoryAlert = (int)gVar.YesNo.No;
                                             itemInitialData.MinQty = "0";
                                         }
 

@@ -60,8 +60,8 @@ namespace seltalor.Util
             try
             {
                 // POS sales order printing places two copies on one sheet.
-                bool blIsSplitOnePage = msgId == (int)McConstMsgId.MID_POS_PreOrPrintSO;
-                if (intPrintType == (int)MgcPrt.PRT_DOC)
+                bool blIsSplitOnePage = msgId == (int)MsgId.DeliveryNote;
+                if (intPrintType == (int)gVar.ENUM_PRINT_TYPES.PRINT_TYPE_EXPORT)
                 {
                     strFilePath = SaveFileDialogForExportExcel(msgId, strDocNo);
                     if (strFilePath != null)
@@ -164,36 +164,36 @@ namespace seltalor.Util
                     // For statements, the customer or supplier ID from the statement is used as
                     // the document ID.
                     strDocID = oStatementInfo.CSID;
-                    GetMonthlyArApNew(oSheet, msgId, oStatementInfo);
+                    await GetMonthlyArApNew(oSheet, msgId, oStatementInfo);
                 }
                 myDataTable = await GetDataTableOfDoc(msgId, strDocID);
                 switch (msgId)
                 {
-                    case (int)MConst.MID_SalesOrder:
-                    case (int)MConst.MID_POS_PreOrPrintSO:
-                    case (int)MConst.MID_Invoice:
-                    case (int)MConst.MID_POS_PreOrPrintInvoice:
-                    case (int)MConst.MID_PrintSO:
-                    case (int)MConst.MID_Quotation:
-                    case (int)MConst.MID_ReturnGoods:
+                    case (int)MsgId.SalesOrder:
+                    case (int)MsgId.DeliveryNote:
+                    case (int)MsgId.BillOfSale:
+                    case (int)MsgId.Receipt:
+                    case (int)MsgId.CashSale:
+                    case (int)MsgId.Quotation:
+                    case (int)MsgId.SaleReturn:
                         // Rows[0] requires the document query to return at least one row. An empty
                         // table throws here, and the message box shows the error.
                         strCustomerID = myDataTable.Rows[0]["customer_id"].ToString();
                         myDataTableDefaultContactCompanyAddress = await GetDataTableOfDefaultCustomerContact(strCustomerID);
                         myDataTableDefaultAddress = await GetDataTableOfDefaultCSAddress(msgId, strCustomerID);
                         break;
-                    case (int)MConst.MID_PurchaseOrder:
-                    case (int)MConst.MID_Purchase:
-                    case (int)MConst.MID_BackPurchase:
+                    case (int)MsgId.PurchaseOrder:
+                    case (int)MsgId.WarehouseReceipt:
+                    case (int)MsgId.PurchaseReturn:
                         strSupplierID = myDataTable.Rows[0]["supplier_id"].ToString();
                         myDataTableDefaultAddress = await GetDataTableOfDefaultCSAddress(msgId, strSupplierID);
                         break;
-                    case (int)MConst.MID_PrintSC:
+                    case (int)MsgId.SupplierStatement:
                         strCustomerID = oStatementInfo.CSID;
                         myDataTableDefaultContactCompanyAddress = await GetDataTableOfDefaultCustomerContact(strCustomerID);
                         myDataTableDefaultAddress = await GetDataTableOfDefaultCSAddress(msgId, strCustomerID);
                         break;
-                    case (int)MConst.MID_Statement:
+                    case (int)MsgId.CustomerStatement:
                         strCustomerID = oStatementInfo.CSID;
                         myDataTableDefaultAddress = await GetDataTableOfDefaultCSAddress(msgId, strCustomerID);
                         break;
@@ -226,13 +226,13 @@ namespace seltalor.Util
                                     strValue = strNewValue;
                                     switch (msgId)
                                     {
-                                        case (int)MConst.MID_SalesOrder:
-                                        case (int)MConst.MID_POS_PreOrPrintSO:
-                                        case (int)MConst.MID_Invoice:
-                                        case (int)MConst.MID_POS_PreOrPrintInvoice:
-                                        case (int)MConst.MID_PrintSO:
-                                        case (int)MConst.MID_Quotation:
-                                        case (int)MConst.MID_ReturnGoods:
+                                        case (int)MsgId.SalesOrder:
+                                        case (int)MsgId.DeliveryNote:
+                                        case (int)MsgId.BillOfSale:
+                                        case (int)MsgId.Receipt:
+                                        case (int)MsgId.CashSale:
+                                        case (int)MsgId.Quotation:
+                                        case (int)MsgId.SaleReturn:
                                             strNewValue = ReplaceCustomerDefaultContactAddr(msgId, strValue, myDataTableDefaultContactCompanyAddress, myDataTableDefaultAddress);
                                             // Total codes are only looked for when the contact and
                                             // address replacement changed nothing.
@@ -247,13 +247,13 @@ namespace seltalor.Util
                                             else
                                                 strValue = strNewValue;
                                             break;
-                                        case (int)MConst.MID_PurchaseOrder:
-                                        case (int)MConst.MID_Purchase:
-                                        case (int)MConst.MID_BackPurchase:
+                                        case (int)MsgId.PurchaseOrder:
+                                        case (int)MsgId.WarehouseReceipt:
+                                        case (int)MsgId.PurchaseReturn:
                                             strValue = ReplaceSupplierAddrByCode(strValue, myDataTableDefaultAddress);
                                             break;
-                                        case (int)MConst.MID_Statement:
-                                        case (int)MConst.MID_PrintSC:
+                                        case (int)MsgId.CustomerStatement:
+                                        case (int)MsgId.SupplierStatement:
                                             strValue = ReplaceCustomerDefaultContactAddr(msgId, strValue, myDataTableDefaultContactCompanyAddress, myDataTableDefaultAddress);
                                             break;
                                     }
@@ -298,7 +298,7 @@ namespace seltalor.Util
                  seltalor.Util.ExcelPerf.ExcelPerformanceHelper.EndFastMode(oXL, excelState);
                 // Excel is closed after printing or on any failure. After a successful export it
                 // is left running.
-                if (intPrintType == (int)MgcPrt.PRT_PRINTER || !blReturn)
+                if (intPrintType == (int)gVar.ENUM_PRINT_TYPES.PRINT_TYPE_PRINTER || !blReturn)
                     KillExcel(oXL, oWB, oSheet);
             }
 

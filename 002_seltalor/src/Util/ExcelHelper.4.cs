@@ -484,7 +484,7 @@ namespace seltalor.Util
                                 }
 
                                 if (await CSClass.SaveCustomer(tran, 1, strCustomerCode, strCustomerName, strCategoryID,
-                                                                          strPriceLevelID, (int)sysFun.ECSType.Normal + "", "100", strDesc, strInitialDue,
+                                                                          strPriceLevelID, (int)gVar.CS_Reserved_Type.NONE + "", "100", strDesc, strInitialDue,
                                                                           strTaxNo, strPaymentTermsID, null, x, intCurrencyID, decExRate) <= 0)
                                 {
                                     break;

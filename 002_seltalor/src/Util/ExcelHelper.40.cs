@@ -160,10 +160,9 @@ namespace seltalor.Util
 
         /// <summary>
         /// Shows or hides optional sales columns, adds drop-down lists and inserts the primary
-        /// currency code. Being async void, it returns to its caller at the first await, before the
-        /// currency list and currency code are applied.
+        /// currency code.
         /// </summary>
-        async public static void PrepareValidationForSales(Microsoft.Office.Interop.Excel.Worksheet oSheet, bool blnIsExport)
+        async public static Task PrepareValidationForSales(Microsoft.Office.Interop.Excel.Worksheet oSheet, bool blnIsExport)
         {
             try
             {
@@ -298,10 +297,9 @@ namespace seltalor.Util
 
         /// <summary>
         /// Prepares the purchase import sheet: sets the currency column's visibility, adds a
-        /// currency drop-down and inserts the primary currency code. Also async void, so it returns
-        /// at the first await.
+        /// currency drop-down and inserts the primary currency code.
         /// </summary>
-        async public static void PrepareValidationForPurchase(Microsoft.Office.Interop.Excel.Worksheet oSheet, bool blnIsExport)
+        async public static Task PrepareValidationForPurchase(Microsoft.Office.Interop.Excel.Worksheet oSheet, bool blnIsExport)
         {
             try
             {

@@ -537,7 +537,7 @@ namespace seltalor.Util
                         var itemDetail = dataTable.Rows[i]["initial_combination"] == null ? null : dataTable.Rows[i]["initial_combination"].ToString();
                         // A DataRow indexer returns DBNull.Value rather than null, so an empty
                         // initial combination arrives here as an empty string.
-                        GetInitialDataForGoodsExport(objVals, nI, tmpList, itemDetail, goods_id, enInvenAlert, trackInventory);
+                        await GetInitialDataForGoodsExport(objVals, nI, tmpList, itemDetail, goods_id, enInvenAlert, trackInventory);
                     }
                     else
                     {

@@ -2314,7 +2314,7 @@ namespace seltalor.Util
         /// <summary>
         /// 域 [deadline] 截止日期
         /// </summary>
-        private const string FIELD_DEADLINE = "[deadline]" ;
+        public const string FIELD_DEADLINE = "[deadline]" ;
 
         /// <summary>
         /// 域 [count] 商品笔数

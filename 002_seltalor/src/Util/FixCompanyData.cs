@@ -107,7 +107,7 @@ namespace seltalor.Util
                     int intMaxSN = sysFun.ExtractNumberFromRight(strMaxVoucherNo);
                     // Only the current calendar year's counter is checked. A missing counter
                     // counts as 0.
-                    string strDBMaxNo = await MySqlUtil.GetSingleValueAsync("select max(max_no) from voucher_no where owner_id=@owner_id and voucher_type_id=" + ((int)gConst.VoucherType.SalesReturn).ToString() + " and year_of_voucher=" + System.DateTime.Now.Year.ToString(), null, null, new MySqlParameter("@owner_id", strOwnerID));
+                    string strDBMaxNo = await MySqlUtil.GetSingleValueAsync("select max(max_no) from voucher_no where owner_id=@owner_id and voucher_type_id=" + ((int)gVar.VoucherType.Return).ToString() + " and year_of_voucher=" + System.DateTime.Now.Year.ToString(), null, null, new MySqlParameter("@owner_id", strOwnerID));
                     if (strDBMaxNo != null && strDBMaxNo.Length > 0)
                     {
                         intMaxNo = int.Parse(strDBMaxNo);
@@ -121,7 +121,7 @@ namespace seltalor.Util
                     if (intMaxSN > intMaxNo)
                     {
                         //Insert 
-                        int intRetVal = await MySqlUtil.ExecuteNonQueryAsync("INSERT INTO voucher_no(owner_id,voucher_type_id,year_of_voucher,max_no,user_id) values(@owner_id," + ((int)gConst.VoucherType.SalesReturn).ToString()
+                        int intRetVal = await MySqlUtil.ExecuteNonQueryAsync("INSERT INTO voucher_no(owner_id,voucher_type_id,year_of_voucher,max_no,user_id) values(@owner_id," + ((int)gVar.VoucherType.Return).ToString()
                                                                              + "," + System.DateTime.Now.Year.ToString()
                                                                              + "," + intMaxSN.ToString() + "," + gVar.gUser.UserID.ToString() + ")",
                                                                              tran, null, new MySqlParameter("@owner_id", strOwnerID));
@@ -138,7 +138,7 @@ namespace seltalor.Util
                 if (strMaxVoucherNo != null && strMaxVoucherNo.Length > 0)
                 {
                     int intMaxSN = sysFun.ExtractNumberFromRight(strMaxVoucherNo);
-                    string strDBMaxNo = await MySqlUtil.GetSingleValueAsync("select max(max_no) from voucher_no where owner_id=@owner_id and voucher_type_id=" + ((int)gConst.VoucherType.PurchaseReturn).ToString() + " and year_of_voucher=" + System.DateTime.Now.Year.ToString(), null, null, new MySqlParameter("@owner_id", strOwnerID));
+                    string strDBMaxNo = await MySqlUtil.GetSingleValueAsync("select max(max_no) from voucher_no where owner_id=@owner_id and voucher_type_id=" + ((int)gVar.VoucherType.PurchaseReturn).ToString() + " and year_of_voucher=" + System.DateTime.Now.Year.ToString(), null, null, new MySqlParameter("@owner_id", strOwnerID));
                     if (strDBMaxNo != null && strDBMaxNo.Length > 0)
                     {
                         intMaxNo = int.Parse(strDBMaxNo);
@@ -150,7 +150,7 @@ namespace seltalor.Util
                     if (intMaxSN > intMaxNo)
                     {
                         //Insert 
-                        int intRetVal = await MySqlUtil.ExecuteNonQueryAsync("INSERT INTO voucher_no(owner_id,voucher_type_id,year_of_voucher,max_no,user_id) values(@owner_id," + ((int)gConst.VoucherType.PurchaseReturn).ToString()
+                        int intRetVal = await MySqlUtil.ExecuteNonQueryAsync("INSERT INTO voucher_no(owner_id,voucher_type_id,year_of_voucher,max_no,user_id) values(@owner_id," + ((int)gVar.VoucherType.PurchaseReturn).ToString()
                                                                              + "," + System.DateTime.Now.Year.ToString()
                                                                              + "," + intMaxSN.ToString() + "," + gVar.gUser.UserID.ToString() + ")",
                                                                              tran, null, new MySqlParameter("@owner_id", strOwnerID));

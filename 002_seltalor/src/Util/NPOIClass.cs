@@ -103,7 +103,7 @@ namespace seltalor.Util
                 if (gVar.SysPara.EnabledCustomPriceType)
                 {
                     //自定义价格设置
-                    for (int n = 0; n <= 5; n++)
+                    for (int n = 1; n <= 5; n++)
                     {
 
                         // Price types 1 to 5 map to small-unit columns T to X and large-unit
@@ -217,7 +217,7 @@ namespace seltalor.Util
                 if (!gVar.gUser.CanViewMinPrice())
                 {
                     SetColumnHidden(sheet, "Y", true);
-                    SetColumnHidden(sheet, "AG", !blnEnableDoubleUnits);
+                    SetColumnHidden(sheet, "AG", true);
                 }
 
                 // N and Q are hidden here but are still filled below when the user can view cost.

@@ -472,7 +472,7 @@ namespace seltalor.Util
                 string strSql = "select row_id as supplier_id,cs_name as supplier_name "
                     + " from customer_supplier "
                     + " where owner_id=" + gVar.gstrOwnerID
-                    + " and type=" + Convert.ToInt32(gcPartyNature.Supplier).ToString()
+                    + " and type=" + Convert.ToInt32(gVar.CustomerSupplierType.CSUPPLIER).ToString()
                     + " and status_id=1 ";
 
                 strSql = strSql + " order by cs_name";
@@ -534,7 +534,7 @@ namespace seltalor.Util
                 blnExisted = await MySqlUtil.ExistsAsync("select row_id  from customer_supplier "
                     + " where cs_name=@cs_name"
                     + " and owner_id = " + gVar.gstrOwnerID
-                    + " and type=" + Convert.ToInt32(gcPartyNature.Supplier).ToString()
+                    + " and type=" + Convert.ToInt32(gVar.CustomerSupplierType.CSUPPLIER).ToString()
                     + " limit 0,1 ", null, null, new MySqlParameter("@cs_name", strSupplierName));
                 if (blnExisted)
                 {
@@ -555,7 +555,7 @@ namespace seltalor.Util
             {
                 strId = await MySqlUtil.GetSingleValueAsync("select row_id from customer_supplier where cs_name=@cs_name"
                     + " and owner_id=" + gVar.gstrOwnerID
-                    + " and type=" + Convert.ToInt32(gcPartyNature.Supplier).ToString(),
+                    + " and type=" + Convert.ToInt32(gVar.CustomerSupplierType.CSUPPLIER).ToString(),
                     null, null, new MySqlParameter("@cs_name", strSupplierName));
             }
             catch (Exception ex)
@@ -601,11 +601,11 @@ namespace seltalor.Util
             try
             {
                 GetAllVoucherTypeForSupplierStatement = "("
-                   + Convert.ToInt32(gcVoucherType.Good_Return).ToString()
-                   + "," + Convert.ToInt32(gcVoucherType.Purchase).ToString()
-                   + "," + Convert.ToInt32(gcVoucherType.Stock_In_Adjustment).ToString()
-                   + "," + Convert.ToInt32(gcVoucherType.Opening_balance).ToString()
-                   + "," + Convert.ToInt32(gcVoucherType.Purchase_Return).ToString()
+                   + Convert.ToInt32(gVar.VoucherType.Purchase).ToString()
+                   + "," + Convert.ToInt32(gVar.VoucherType.PODeposit).ToString()
+                   + "," + Convert.ToInt32(gVar.VoucherType.Freight).ToString()
+                   + "," + Convert.ToInt32(gVar.VoucherType.Payment).ToString()
+                   + "," + Convert.ToInt32(gVar.VoucherType.PurchaseReturn).ToString()
                    + ")";
 
             }
@@ -653,7 +653,7 @@ namespace seltalor.Util
                   + " and po_detail.row_id=stock_io.row_id_of_po_detail "
                   + " inner join goods on goods.goods_id = stock_io.goods_id "
                   + " where stock_io.poid = @poid and stock_io.owner_id=" + gVar.gstrOwnerID + " and stock_io.voucher_type_id = "
-                  + Convert.ToInt32(gcVoucherType.Good_Return).ToString() + " group by stock_io.goods_id,stock_io.row_id_of_po_detail,stock_io.unit_id "
+                  + Convert.ToInt32(gVar.VoucherType.Purchase).ToString() + " group by stock_io.goods_id,stock_io.row_id_of_po_detail,stock_io.unit_id "
                   + " order by stock_io.goods_id ";
 
                 colUpdateShipQty.Clear();
@@ -675,7 +675,7 @@ namespace seltalor.Util
                             oShip.RowIDOfPODetail = dr["row_id_of_po_detail"].ToString();
                             oShip.UnitID = strUnitID;
                             oShip.ShippedQty = strTotalShippedQty;
-                            if (int.Parse(dr["enabled_double_units"].ToString()) == 0)
+                            if (int.Parse(dr["enabled_double_units"].ToString()) == 0 || strUnitID == dr["small_unit_id"].ToString())
                             {
                                 oShip.IsSmallUnit = 1;
                                 oShip.ShippedQtySmallUnit = oShip.ShippedQty;
@@ -943,12 +943,12 @@ namespace seltalor.Util
                     strDesc = "";
                 }
 
-                if (intOpType == (int)gcOpType.Add)
+                if (intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     strSql = "insert into customer_supplier(owner_id,cs_name,type,supplier_category_id,description,"
                         + "initial_due,created_by,cs_code,is_shipping_company,payment_terms_id,currency_id,initial_ex_rate"
                         + ")value(" + gVar.gstrOwnerID + ",@cs_name"
-                        + "," + Convert.ToInt32(gcPartyNature.Supplier).ToString() + ",@supplier_category_id,@description"
+                        + "," + Convert.ToInt32(gVar.CustomerSupplierType.CSUPPLIER).ToString() + ",@supplier_category_id,@description"
                         + "," + gFun.StandardSQLNumber(strInitialDue) + "," + gVar.gUser.UserID.ToString() + ",@cs_code"
                         + ",@is_shipping_company"
                         + ",@payment_terms_id," + intCurrencyID.ToString() + "," + gFun.StandardSQLNumber(decExRate.ToString()) + ")";

@@ -132,7 +132,7 @@ internal class SalesClass
 
                         strSqlBatch = strSqlBatch + "update so_detail set shipped_qty=@shipped_qty" + intI +
                                      " where goods_id=@goods_id" + intI + " and soid=@soid" + intI +
-                                     " and unit_id=@unit_id" + intI + " and owner_id=@owner_id";
+                                     " and owner_id=@owner_id";
 
                         if (colUpdateShipQty[intI].UnitID.Length > 0)
                         {

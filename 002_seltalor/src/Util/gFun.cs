@@ -218,8 +218,11 @@ namespace seltalor.Util
                 return false;
             if (k == Key.Back || k == Key.Delete || k == Key.Tab || k == Key.Enter || k == Key.Left || k == Key.Right || k == Key.Home || k == Key.End)
                 return false;
-            if ((k == Key.Decimal || k == Key.OemPeriod || k == Key.OemComma) && intDecimals > 0)
-                return strText.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+            if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
+                return false;
+            string strSep = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+            if ((k == Key.Decimal || (k == Key.OemPeriod && strSep == ".") || (k == Key.OemComma && strSep == ",")) && intDecimals > 0)
+                return strText.Contains(strSep);
             if ((k == Key.Subtract || k == Key.OemMinus) && blnAllowMinus)
                 return strText.Contains("-");
             return true;

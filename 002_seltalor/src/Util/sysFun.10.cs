@@ -29,22 +29,22 @@ namespace seltalor.Util
                 gVar.lstSalesOrderStatus.Clear();
                 // The leading empty entry gives each status list a blank "any" choice.
                 gVar.lstSalesOrderStatus.Add(new IDTextClass() { id = null, text = null });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass() { id = ((int)gVar.SalesOrderStatusID.NOT_START).ToString(), text = gFun.ReadTextFromLanguage("10552") });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass() { id = ((int)gVar.SalesOrderStatusID.IN_PROCESS).ToString(), text = gFun.ReadTextFromLanguage("10553") });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass() { id = ((int)gVar.SalesOrderStatusID.FINISHED).ToString(), text = gFun.ReadTextFromLanguage("10554") });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass() { id = ((int)gVar.SalesOrderStatusID.CANCELED).ToString(), text = gFun.ReadTextFromLanguage("10555") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass() { id = ((int)EnumSalesOrderStatus.OPEN).ToString(), text = gFun.ReadTextFromLanguage("10552") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass() { id = ((int)EnumSalesOrderStatus.UNFINISHED).ToString(), text = gFun.ReadTextFromLanguage("10553") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass() { id = ((int)EnumSalesOrderStatus.WIP).ToString(), text = gFun.ReadTextFromLanguage("10554") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass() { id = ((int)EnumSalesOrderStatus.CLOSE).ToString(), text = gFun.ReadTextFromLanguage("10555") });
 
                 gVar.lstQtnStatus.Clear();
                 gVar.lstQtnStatus.Add(new IDTextClass() { id = null, text = null });
-                gVar.lstQtnStatus.Add(new IDTextClass() { id = ((int)gVar.QTNStatusID.IN_VALID).ToString(), text = gFun.ReadTextFromLanguage("10568") });
-                gVar.lstQtnStatus.Add(new IDTextClass() { id = ((int)gVar.QTNStatusID.CONVERTED).ToString(), text = gFun.ReadTextFromLanguage("10570") });
+                gVar.lstQtnStatus.Add(new IDTextClass() { id = ((int)QtnStatus.Opening).ToString(), text = gFun.ReadTextFromLanguage("10568") });
+                gVar.lstQtnStatus.Add(new IDTextClass() { id = ((int)QtnStatus.Closed).ToString(), text = gFun.ReadTextFromLanguage("10570") });
 
                 gVar.lstPOStatus.Clear();
                 gVar.lstPOStatus.Add(new IDTextClass() { id = null, text = null });
-                gVar.lstPOStatus.Add(new IDTextClass() { id = ((int)gVar.POStatusID.NOT_START).ToString(), text = gFun.ReadTextFromLanguage("10573") });
-                gVar.lstPOStatus.Add(new IDTextClass() { id = ((int)gVar.POStatusID.IN_PROCESS).ToString(), text = gFun.ReadTextFromLanguage("10574") });
-                gVar.lstPOStatus.Add(new IDTextClass() { id = ((int)gVar.POStatusID.FINISHED).ToString(), text = gFun.ReadTextFromLanguage("10575") });
-                gVar.lstPOStatus.Add(new IDTextClass() { id = ((int)gVar.POStatusID.CANCELED).ToString(), text = gFun.ReadTextFromLanguage("10576") });
+                gVar.lstPOStatus.Add(new IDTextClass() { id = ((int)EnumSalesOrderStatus.OPEN).ToString(), text = gFun.ReadTextFromLanguage("10573") });
+                gVar.lstPOStatus.Add(new IDTextClass() { id = ((int)EnumSalesOrderStatus.UNFINISHED).ToString(), text = gFun.ReadTextFromLanguage("10574") });
+                gVar.lstPOStatus.Add(new IDTextClass() { id = ((int)EnumSalesOrderStatus.WIP).ToString(), text = gFun.ReadTextFromLanguage("10575") });
+                gVar.lstPOStatus.Add(new IDTextClass() { id = ((int)EnumSalesOrderStatus.CLOSE).ToString(), text = gFun.ReadTextFromLanguage("10576") });
 
                 // The page-size list has no blank entry, and id and text hold the same number.
                 gVar.lstRowsPerPage.Clear();
@@ -502,7 +502,7 @@ namespace seltalor.Util
                     }
 
                     sql = "SELECT cs_code  FROM customer_supplier WHERE owner_id=" + gVar.gstrOwnerID + " AND type=" + strType 
-                        + " AND is_reserved=" + ((int)(gVar.ReservedFlag.IS_NOT_RESERVED)).ToString()
+                        + " AND is_reserved=" + ((int)(gVar.CS_Reserved_Type.NONE)).ToString()
                         +" ORDER BY row_id DESC LIMIT 1";
                     string srRecentCode = await MySqlUtil.GetSingleValueAsync(sql, null, conn);
                     if(!string.IsNullOrEmpty(srRecentCode))
@@ -744,15 +744,15 @@ namespace seltalor.Util
                 }
                 string sqlSelect = "select row_id as customer_id,cs_name as customer_name " +
                         " from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and type=" + ((int)gVar.CustomerSupplierType.CCUSTOMER).ToString() +
-                        " and status_id=" + ((int)gVar.StatusID.ENABLE).ToString();
+                        " and status_id=" + ((int)gVar.YesNo.Yes).ToString();
                 if (!blnShowReservedCustomer)
                 {
-                    sqlSelect = sqlSelect + " and is_reserved=" + ((int)gVar.ReservedFlag.IS_NOT_RESERVED).ToString();
+                    sqlSelect = sqlSelect + " and is_reserved=" + ((int)gVar.CS_Reserved_Type.NONE).ToString();
                 }
                 if(blnOnlyForExclusivePrice)
                 {
                     // Limits the list to customers on price level PRICE3.
-                    sqlSelect = sqlSelect + " and price_level_id=" + ((int)gVar.PriceLevel.PRICE3).ToString();
+                    sqlSelect = sqlSelect + " and price_level_id=" + ((int)gVar.enumPriceLevel.PRICE_SPECIAL).ToString();
                 }
                 if (strKeyword != null && strKeyword.Length>0)
                 {
@@ -831,12 +831,12 @@ namespace seltalor.Util
                 {
                     sql = sql + " left join currency on customer_supplier.currency_id=currency.row_id ";
                 }
-                sql = sql + " where customer_supplier.owner_id=" + gVar.gstrOwnerID + " and customer_supplier.status_id=" + ((int)gVar.StatusID.ENABLE).ToString();
+                sql = sql + " where customer_supplier.owner_id=" + gVar.gstrOwnerID + " and customer_supplier.status_id=" + ((int)gVar.YesNo.Yes).ToString();
                 if (blnIsCustomer)
                 {
                     sql = sql + " and type=" + ((int)gVar.CustomerSupplierType.CCUSTOMER).ToString();
                     // Reserved customers are left out of the cached customer list.
-                    sql = sql + " and is_reserved=" + ((int)gVar.ReservedFlag.IS_NOT_RESERVED).ToString();
+                    sql = sql + " and is_reserved=" + ((int)gVar.CS_Reserved_Type.NONE).ToString();
                 }
                 else
                 {

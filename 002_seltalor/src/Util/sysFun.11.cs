@@ -97,7 +97,7 @@ namespace seltalor.Util
                         // 如果商品资料表中的进价为空或等于零，查询入库单中最新的含税入库价
                         sql = "select price_after_discount from stock_io where goods_id=@goods_id"
                                     + " and unit_id=@unit_id"
-                                    + " and voucher_type_id=" + ((int)gVar.VoucherType.cinProduct).ToString()
+                                    + " and voucher_type_id=" + ((int)gVar.VoucherType.Purchase).ToString()
                                     + " order by voucher_date desc  limit 0,1 ";
 
                         // This reuses the connection opened above, so both queries run on one
@@ -564,7 +564,7 @@ namespace seltalor.Util
 
             try
             {
-                if (intDocType == (int)gVar.DocType.dcSales)
+                if (intDocType == (int)gVar.enumDocCategory.SALES)
                 {
                     if (gVar.SysPara.EnabledSalesTax && gVar.SysPara.EnabledSalesTaxedPrice) // 开启了税金，并且开启了销售(报价单)价格输入框含税
                     {
@@ -576,7 +576,7 @@ namespace seltalor.Util
                         }
                     }
                 }
-                else if (intDocType == (int)gVar.DocType.dcPurchase)
+                else if (intDocType == (int)gVar.enumDocCategory.PURCHASE)
                 {
                     if (gVar.SysPara.EnabledPurchaseTax)
                     {
@@ -652,78 +652,78 @@ namespace seltalor.Util
             try
             {
                 string sql = "insert into sys_para_print (owner_id,msg_id,allow_fix_rows,is_fix_rows,number_of_rows,is_insert_blank_rows,is_autofit_row_height,remark) values ";
-                sql = sql + "(@owner_id," + ((int)gVar.PrintType.P_QUOTATION).ToString() + ",1,0,16,0,1,'Quotation')";
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_SALES_ORDER).ToString() + ",1,0,16,0,1,'sales order')";
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_SALES_INVOICE).ToString() + ",1,0,16,0,1,'invoice')";
+                sql = sql + "(@owner_id," + ((int)MsgId.Quotation).ToString() + ",1,0,16,0,1,'Quotation')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.SalesOrder).ToString() + ",1,0,16,0,1,'sales order')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.CashSale).ToString() + ",1,0,16,0,1,'invoice')";
                 // The bill-of-sale row count is read from the local ini under the print type's
                 // key. When that gives 0, the "sb" key is tried with a default of 16.
-                int intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_SALES_BILL_OF_SALES).ToString(), 0);
+                int intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.BillOfSale).ToString(), 0);
                 if (intRows == 0)
                 {
                     intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", "sb", 16);
                 }
 
                 int intIsUseBlankRowWhenPrint = 0;
-                intIsUseBlankRowWhenPrint = gVar.giniLocal.ReadInt("use_blank_row", ((int)gVar.PrintType.P_SALES_BILL_OF_SALES).ToString(), 0);
+                intIsUseBlankRowWhenPrint = gVar.giniLocal.ReadInt("use_blank_row", ((int)MsgId.BillOfSale).ToString(), 0);
 
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_SALES_BILL_OF_SALES).ToString()
+                sql = sql + ",(@owner_id," + ((int)MsgId.BillOfSale).ToString()
                     + ",1,1," + intRows.ToString() + "," + intIsUseBlankRowWhenPrint.ToString() + ",1,'bill of sale')";
                 // Sales receipts get no fixed rows and no auto-fit row height, unlike the other
                 // types.
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_SALES_RECEIPTS).ToString() + ",0,0"
+                sql = sql + ",(@owner_id," + ((int)MsgId.Receipt).ToString() + ",0,0"
                     + ",0,0,0,'sales receipts')";
 
 
                 // The sales return row repeats these reads under the bill-of-sale keys, so both
                 // types start with the same row count and blank-row setting.
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_SALES_BILL_OF_SALES).ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.BillOfSale).ToString(), 0);
                 if (intRows == 0)
                 {
                     intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", "sb", 16);
                 }
 
-                intIsUseBlankRowWhenPrint = gVar.giniLocal.ReadInt("use_blank_row", ((int)gVar.PrintType.P_SALES_BILL_OF_SALES).ToString(), 0);
+                intIsUseBlankRowWhenPrint = gVar.giniLocal.ReadInt("use_blank_row", ((int)MsgId.BillOfSale).ToString(), 0);
 
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_SALES_RETURN).ToString() + ",1,1," + intRows.ToString() + "," + intIsUseBlankRowWhenPrint.ToString() + ",1,'Sales Return')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.SaleReturn).ToString() + ",1,1," + intRows.ToString() + "," + intIsUseBlankRowWhenPrint.ToString() + ",1,'Sales Return')";
 
                 // The retry reads the same key and differs only in its default of 16. The internal
                 // stock in, stock out and transfer rows below follow the same pattern.
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_OUTPUT_ORDER).ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.Picking).ToString(), 0);
                 if (intRows == 0)
                 {
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_OUTPUT_ORDER).ToString(), 16);
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.Picking).ToString(), 16);
                 }
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_OUTPUT_ORDER).ToString() + ",1,1," + intRows.ToString() + ",0,1,'picking')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.Picking).ToString() + ",1,1," + intRows.ToString() + ",0,1,'picking')";
 
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_PURCHASE_ORDER).ToString() + ",1,0,0,0,1,'PO')";
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_PURCHASE_INVOICE).ToString() + ",1,0,16,0,1,'Receive items')";
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_PURCHASE_RETURN).ToString() + ",1,0,16,0,1,'Purchase Return')";
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_RECEIVE_PAYMENT).ToString() + ",1,0,0,0,1,'receive payment')";
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_MAKE_PAYMENT).ToString() + ",1,0,0,0,1,'make payment')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.PurchaseOrder).ToString() + ",1,0,0,0,1,'PO')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.WarehouseReceipt).ToString() + ",1,0,16,0,1,'Receive items')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.PurchaseReturn).ToString() + ",1,0,16,0,1,'Purchase Return')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.ReceivePayment).ToString() + ",1,0,0,0,1,'receive payment')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.MakePayment).ToString() + ",1,0,0,0,1,'make payment')";
 
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_CUST_STATEMENT).ToString() + ",0,0,0,0,1,'customer statement')";
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_SUPPLIER_STATEMENT).ToString() + ",0,0,0,0,1,'supplier statement')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.CustomerStatement).ToString() + ",0,0,0,0,1,'customer statement')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.SupplierStatement).ToString() + ",0,0,0,0,1,'supplier statement')";
 
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_INT_INBOUND).ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.EmployeeReturnsGoods).ToString(), 0);
                 if (intRows == 0)
                 {
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_INT_INBOUND).ToString(), 16);
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.EmployeeReturnsGoods).ToString(), 16);
                 }
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_INT_INBOUND).ToString() + ",1,1," + intRows.ToString() + ",0,1,'Internal Stock In')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.EmployeeReturnsGoods).ToString() + ",1,1," + intRows.ToString() + ",0,1,'Internal Stock In')";
 
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_INT_OUTBOUND).ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.GoodsRequisition).ToString(), 0);
                 if (intRows == 0)
                 {
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_INT_OUTBOUND).ToString(), 16);
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.GoodsRequisition).ToString(), 16);
                 }
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_INT_OUTBOUND).ToString() + ",1,1," + intRows.ToString() + ",0,1,'Internal Stock Out')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.GoodsRequisition).ToString() + ",1,1," + intRows.ToString() + ",0,1,'Internal Stock Out')";
 
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_INVENTORY_TRANSFER).ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.InventoryTransfer).ToString(), 0);
                 if (intRows == 0)
                 {
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)gVar.PrintType.P_INVENTORY_TRANSFER).ToString(), 16);
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", ((int)MsgId.InventoryTransfer).ToString(), 16);
                 }
-                sql = sql + ",(@owner_id," + ((int)gVar.PrintType.P_INVENTORY_TRANSFER).ToString() + ",1,1," + intRows.ToString() + ",0,1,'inventory transfter')";
+                sql = sql + ",(@owner_id," + ((int)MsgId.InventoryTransfer).ToString() + ",1,1," + intRows.ToString() + ",0,1,'inventory transfter')";
 
 
                 int i = await MySqlUtil.ExecuteNonQueryAsync(sql, null, null, new MySqlParameter("@owner_id", gVar.gstrOwnerID));
@@ -779,19 +779,19 @@ namespace seltalor.Util
                 // int.Parse below requires the numeric columns to be non-null.
                 gVar.gcolPrintParas.Clear();
                 sql = "select  * from sys_para_print where owner_id=@owner_id"
-                    + " and msg_id!=" + ((int)gVar.PrintType.P_RECEIVE_PAYMENT).ToString()
-                    + " and msg_id!=" + ((int)gVar.PrintType.P_MAKE_PAYMENT).ToString();
+                    + " and msg_id!=" + ((int)MsgId.ReceivePayment).ToString()
+                    + " and msg_id!=" + ((int)MsgId.MakePayment).ToString();
 
                 // The picking print type is listed only when a license is present, it allows
                 // pickup and picking is enabled. Receive and make payment are always left out, and
                 // the sales invoice type appears only on an international install.
                 if (gVar.gLicense == null || gVar.gLicense.CanUsePickup == 0 || !gVar.SysPara.EnabledPicking)
                 {
-                    sql = sql + " and  msg_id!= " + ((int)gVar.PrintType.P_OUTPUT_ORDER).ToString();
+                    sql = sql + " and  msg_id!= " + ((int)MsgId.Picking).ToString();
                 }
                 if (!gVar.gblnIsInstalledInternationalSW)
                 {
-                    sql = sql + " and  msg_id!= " + ((int)gVar.PrintType.P_SALES_INVOICE).ToString();
+                    sql = sql + " and  msg_id!= " + ((int)MsgId.CashSale).ToString();
                 }
 
                 sql = sql + " order by sort_id asc,row_id asc ";
@@ -925,7 +925,7 @@ namespace seltalor.Util
                 // Viewing or editing uses the full list, so a document naming a salesperson no
                 // longer on the job still shows that name. Other operation types offer only active
                 // salespersons.
-                if (intOpType == (int)gVar.OperationType.view || intOpType == (int)gVar.OperationType.edit)
+                if (intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY || intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
                 {
                     cbo.ItemsSource = gVar.dtblSalespersons.DefaultView;
                 }

@@ -1097,11 +1097,11 @@ namespace seltalor.Util
                     gVar.lstPriceType.Add(new IDTextClass { id = null, text = "" });
 
                     //默认下拉选项
-                    gVar.lstPriceType.Add(new IDTextClass { id = ((int)iconst.PriceType.Wholesale).ToString(), text = gFun.ReadTextFromLanguage("10017") });
+                    gVar.lstPriceType.Add(new IDTextClass { id = ((int)gVar.enumPriceLevel.PRICE_RETAIL).ToString(), text = gFun.ReadTextFromLanguage("10017") });
                     // The list order is fixed: a blank entry with a null id, then wholesale,
                     // retail and cost, then the custom levels in id order.
-                    gVar.lstPriceType.Add(new IDTextClass { id = ((int)iconst.PriceType.Retail).ToString(), text = gFun.ReadTextFromLanguage("10018") });
-                    gVar.lstPriceType.Add(new IDTextClass { id = ((int)iconst.PriceType.Cost).ToString(), text = gFun.ReadTextFromLanguage("20418") });
+                    gVar.lstPriceType.Add(new IDTextClass { id = ((int)gVar.enumPriceLevel.PRICE_WHOLESALE).ToString(), text = gFun.ReadTextFromLanguage("10018") });
+                    gVar.lstPriceType.Add(new IDTextClass { id = ((int)gVar.enumPriceLevel.PRICE_SPECIAL).ToString(), text = gFun.ReadTextFromLanguage("20418") });
 
 
                     // All custom price flags are reset, so a level that is disabled or deleted is
@@ -1117,7 +1117,7 @@ namespace seltalor.Util
                     // The lower bound is a constant concatenated into the SQL, while the owner is
                     // passed as a parameter. Only enabled levels are returned, in ascending id
                     // order.
-                    sql = "select * from customer_price_level  where owner_id=@owner_id and is_enabled=1  and price_level_id>=" + ((int)iconst.PriceType.CustomPriceBegin).ToString() + " order by price_level_id asc ";
+                    sql = "select * from customer_price_level  where owner_id=@owner_id and is_enabled=1  and price_level_id>=" + ((int)gVar.enumPriceLevel.PRICE_LEVEL_A).ToString() + " order by price_level_id asc ";
 
                 // This runs on the same connection after the first reader has closed. It runs even
                 // when no sys_para row was found.
@@ -1142,7 +1142,7 @@ namespace seltalor.Util
                         // list below.
                         switch (nPriceLevelID)
                         {
-                            case ((int)iconst.PriceType.CustomPrice1):
+                            case ((int)gVar.enumPriceLevel.PRICE_LEVEL_A):
                                 gVar.SysPara.EnabledCustomPriceType1 = true;
                                 // EnabledCustomPriceType becomes true as soon as any known custom
                                 // level is found. For example, a row for level 3 alone is enough.
@@ -1152,7 +1152,7 @@ namespace seltalor.Util
                                 }
                                 gVar.SysPara.CustomPriceTypeName1 = strTempName;
                                 break;
-                            case ((int)iconst.PriceType.CustomPrice2):
+                            case ((int)gVar.enumPriceLevel.PRICE_LEVEL_B):
                                 gVar.SysPara.EnabledCustomPriceType2 = true;
                                 if (!gVar.SysPara.EnabledCustomPriceType)
                                 {
@@ -1160,7 +1160,7 @@ namespace seltalor.Util
                                 }
                                 gVar.SysPara.CustomPriceTypeName2 = strTempName;
                                 break;
-                            case ((int)iconst.PriceType.CustomPrice3):
+                            case ((int)gVar.enumPriceLevel.PRICE_LEVEL_C):
                                 gVar.SysPara.EnabledCustomPriceType3 = true;
                                 if (!gVar.SysPara.EnabledCustomPriceType)
                                 {
@@ -1168,7 +1168,7 @@ namespace seltalor.Util
                                 }
                                 gVar.SysPara.CustomPriceTypeName3 = strTempName;
                                     break;
-                            case ((int)iconst.PriceType.CustomPrice4):
+                            case ((int)gVar.enumPriceLevel.PRICE_LEVEL_D):
                                 gVar.SysPara.EnabledCustomPriceType4 = true;
                                 if (!gVar.SysPara.EnabledCustomPriceType)
                                 {
@@ -1176,7 +1176,7 @@ namespace seltalor.Util
                                 }
                                     gVar.SysPara.CustomPriceTypeName4 = strTempName;
                                     break;
-                            case ((int)iconst.PriceType.CustomPrice5):
+                            case ((int)gVar.enumPriceLevel.PRICE_LEVEL_E):
                                     gVar.SysPara.EnabledCustomPriceType5 = true;
                                     if (!gVar.SysPara.EnabledCustomPriceType)
                                         {

@@ -11,7 +11,7 @@ namespace seltalor.Util
     partial class sysFun
     {
         //从数据集设置商品的基本信息
-        private static void SetGoodsBaseInfoFromDR(int intDocCategory,int msgId,GoodsChoseClass oGoods,MySqlDataReader dr, int intOpType, int intSN, int intMaxLengthQty, int intMaxLengthPrice, int intMaxLengthAmount, bool blnSpecifyUnit, int intIsUsingSU = (int)gVar.enumSUnitsState.隐藏 , int intCurUnitID = -1)
+        private static void SetGoodsBaseInfoFromDR(int intDocCategory,int msgId,GoodsChoseClass oGoods,MySqlDataReader dr, int intOpType, int intSN, int intMaxLengthQty, int intMaxLengthPrice, int intMaxLengthAmount, bool blnSpecifyUnit, int intIsUsingSU = (int)gVar.YesNo.No , int intCurUnitID = -1)
         {
             int intIsUseLastUnit = 0;
             
@@ -20,7 +20,7 @@ namespace seltalor.Util
             try
             {
                 // Both 追加已有 and 已有 rows count as not newly added, but only 已有 locks the row below.
-                if (intOpType == (int)(gVar.enumEditState.追加已有)|| intOpType == (int)(gVar.enumEditState.已有))
+                if (intOpType == (int)(gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)|| intOpType == (int)(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                 {
                     oGoods.IsNewAdded = false;
                 }
@@ -29,7 +29,7 @@ namespace seltalor.Util
                     oGoods.IsNewAdded = true;
                 }
 
-                if (intOpType == (int)(gVar.enumEditState.已有))
+                if (intOpType == (int)(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                 {
                     oGoods.IsEnabled = false;
                 }
@@ -101,7 +101,7 @@ namespace seltalor.Util
                 //用商品自带的值初始化 UnitID ，UnitName ，UsingSmallUnit 字段的值
                 //往来类单据需要从单据里读取；其他单据从商品上读取
                 //从商品取行数据，或者新增的时候取行数据需要下面的初始化
-                if (intOpType == (int)(gVar.enumEditState.新增))
+                if (intOpType == (int)(gVar.ENUM_OP_TYPE.OP_TYPE_ADD))
                 {
                     // A new row has no detail id yet.
                     oGoods.DetailID = null;
@@ -136,7 +136,7 @@ namespace seltalor.Util
                         // A caller-specified unit follows intIsUsingSU; otherwise the category's
                         // default setting picks it. Either way the big unit is only possible when
                         // both the system and the product enable double units.
-                        if ((blnSpecifyUnit && intIsUsingSU == (int)gVar.enumSUnitsState.使用) || (!blnSpecifyUnit && (intIsUseLastUnit == 1)))
+                        if ((blnSpecifyUnit && intIsUsingSU == (int)gVar.YesNo.Yes) || (!blnSpecifyUnit && (intIsUseLastUnit == 1)))
                         {
                             //大单位用 bu
                             oGoods.UnitID = oGoods.BigUnitID;
@@ -236,7 +236,7 @@ namespace seltalor.Util
 
 
                 //加在最后
-                if (intOpType == (int)(gVar.enumEditState.已有))
+                if (intOpType == (int)(gVar.ENUM_OP_TYPE.OP_TYPE_EDIT))
                 {
                     oGoods.IsEnabled = false;
                 }

@@ -57,7 +57,7 @@ namespace seltalor.Util
                 DataTable dtbl;
                 int i;
                 // Cash-sales receipts are left out of the list.
-                dtbl = await MySqlUtil.GetDataTableAsync("select distinct rpid from receive_payement_vs_invoice " + " where owner_id=@ownerId and sbid=@sbid and from_doc_type_id !=" + ((int)clsCfVariable.enmReceiveTypeID.CashSales).ToString(), tran, null,
+                dtbl = await MySqlUtil.GetDataTableAsync("select distinct rpid from receive_payement_vs_invoice " + " where owner_id=@ownerId and sbid=@sbid and from_doc_type_id !=" + ((int)gVar.VoucherType.Invoice).ToString(), tran, null,
                     new MySqlConnector.MySqlParameter[] { new MySqlConnector.MySqlParameter("@ownerId", gVar.gstrOwnerID), new MySqlConnector.MySqlParameter("@sbid", strSbid) });
                 if (dtbl.Rows.Count == 0) return "";
                 for (i = 0; i <= dtbl.Rows.Count - 1; i++)
@@ -83,7 +83,7 @@ namespace seltalor.Util
                 int i;
                 // Purchase-type rows are order payments and are left out. Deposit-deduction rows
                 // have payment_id -1 and are not excluded, so -1 can appear in the result.
-                dtbl = await MySqlUtil.GetDataTableAsync("select distinct payment_id from make_payment_vs_receive_items " + " where owner_id=@ownerId and piid=@piid and from_doc_type_id !=" + ((int)clsCfVariable.enmReceiveTypeID.Purchase).ToString(), tran, null,
+                dtbl = await MySqlUtil.GetDataTableAsync("select distinct payment_id from make_payment_vs_receive_items " + " where owner_id=@ownerId and piid=@piid and from_doc_type_id !=" + ((int)gVar.VoucherType.PODeposit).ToString(), tran, null,
                     new MySqlConnector.MySqlParameter[] { new MySqlConnector.MySqlParameter("@ownerId", gVar.gstrOwnerID), new MySqlConnector.MySqlParameter("@piid", strPIID) });
                 if (dtbl.Rows.Count == 0) return "";
                 for (i = 0; i <= dtbl.Rows.Count - 1; i++)
@@ -113,10 +113,10 @@ namespace seltalor.Util
                 // A zero total is never an overpayment here, so total 0 with paid 50 ends as
                 // Pending. Total 0 with paid 0 counts as Paid. The result is -1 if either string
                 // fails decimal.Parse.
-                if (dPaid > dTotalAmount && dTotalAmount != 0 && dPaid != 0) intStatusID = (int)clsCfVariable.enmPurchaseInvoiceState.OverPayment;
-                else if (dPaid == dTotalAmount) intStatusID = (int)clsCfVariable.enmPurchaseInvoiceState.Paid; 
-                else if (dPaid < dTotalAmount && dPaid != 0) intStatusID = (int)clsCfVariable.enmPurchaseInvoiceState.UnderPayment;
-                else intStatusID = (int)clsCfVariable.enmPurchaseInvoiceState.Pending;
+                if (dPaid > dTotalAmount && dTotalAmount != 0 && dPaid != 0) intStatusID = (int)gVar.SBStatus.SENT;
+                else if (dPaid == dTotalAmount) intStatusID = (int)gVar.SBStatus.HAD_BEEN_SETTLE; 
+                else if (dPaid < dTotalAmount && dPaid != 0) intStatusID = (int)gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL;
+                else intStatusID = (int)gVar.SBStatus.DRAFT;
             }
             catch (Exception ex)
             {
@@ -136,22 +136,22 @@ namespace seltalor.Util
                 dPaid = decimal.Parse(strPaid);
                 // Unlike GetPurchasePaymentStatus, a zero total with a positive payment counts as
                 // an overpayment. Pending is reached only when paid is 0 and the total is not.
-                if (dPaid > dTotalAmount && dPaid != 0) intStatusID = (int)clsCfVariable.enmPurchaseInvoiceState.OverPayment;
-                else if (dPaid == dTotalAmount) intStatusID = (int)clsCfVariable.enmPurchaseInvoiceState.Paid;
-                else if (dPaid < dTotalAmount && dPaid != 0) intStatusID = (int)clsCfVariable.enmPurchaseInvoiceState.UnderPayment;
-                else if (intStatusID == -1 && (msgId == (int)clsCfVariable.enmMessageType.Sales || msgId == (int)clsCfVariable.enmMessageType.SalesReturn || msgId == (int)clsCfVariable.enmMessageType.Repair || msgId == (int)clsCfVariable.enmMessageType.SO || msgId == (int)clsCfVariable.enmMessageType.DO))
+                if (dPaid > dTotalAmount && dPaid != 0) intStatusID = (int)gVar.SBStatus.SENT;
+                else if (dPaid == dTotalAmount) intStatusID = (int)gVar.SBStatus.HAD_BEEN_SETTLE;
+                else if (dPaid < dTotalAmount && dPaid != 0) intStatusID = (int)gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL;
+                else if (intStatusID == -1 && (msgId == (int)MsgId.BillOfSale || msgId == (int)MsgId.SaleReturn || msgId == (int)MsgId.CashSale || msgId == (int)MsgId.SalesOrder || msgId == (int)MsgId.Picking))
                 {
                     // Sales-side documents get a value from enmSalesInvoiceState rather than
                     // enmPurchaseInvoiceState. A DO starts at SignOff only when the license allows
                     // pickup and picking is switched on.
                     if (gVar.gLicense != null && gVar.gLicense.CanUsePickup == 1 && gVar.SysPara != null && gVar.SysPara.EnabledPicking)
                     {
-                        if (msgId == (int)clsCfVariable.enmMessageType.DO) intStatusID = (int)clsCfVariable.enmSalesInvoiceState.SignOff;
-                        else intStatusID = (int)clsCfVariable.enmSalesInvoiceState.Pending;
+                        if (msgId == (int)MsgId.Picking) intStatusID = (int)gVar.SBStatus.SAVED;
+                        else intStatusID = (int)gVar.SBStatus.DRAFT;
                     }
-                    else intStatusID = (int)clsCfVariable.enmSalesInvoiceState.Pending;
+                    else intStatusID = (int)gVar.SBStatus.DRAFT;
                 }
-                else intStatusID = (int)clsCfVariable.enmPurchaseInvoiceState.Pending;
+                else intStatusID = (int)gVar.SBStatus.DRAFT;
                 
                 
             }
@@ -399,13 +399,13 @@ namespace seltalor.Util
                 // empty remark.
                 switch (intFromDocTypeID)
                 {
-                    case (int)clsCfVariable.enmReceiveTypeID.Purchase:
-                    case (int)clsCfVariable.enmReceiveTypeID.CashPurchase:
+                    case (int)gVar.VoucherType.PODeposit:
+                    case (int)gVar.VoucherType.Purchase:
                         // Purchase remarks put a comma before the voucher number. The others
                         // append it directly.
                         strResult = gFun.ReadTextFromLanguage("11226") + "," + strVoucherNo;
                         break;
-                    case (int)clsCfVariable.enmMessageType.Sales:
+                    case (int)MsgId.BillOfSale:
                         if (gVar.gblnIsInstalledInternationalSW)
                         {
                             strResult = gFun.ReadTextFromLanguage("10897");
@@ -416,15 +416,15 @@ namespace seltalor.Util
                         }
                         strResult += strVoucherNo;
                         break;
-                    case (int)clsCfVariable.enmMessageType.Repair:
+                    case (int)MsgId.CashSale:
                         strResult = gFun.ReadTextFromLanguage("11110");
                         strResult += strVoucherNo;
                         break;
-                    case (int)clsCfVariable.enmMessageType.SalesReturn:
+                    case (int)MsgId.SaleReturn:
                         strResult = gFun.ReadTextFromLanguage("10082");
                         strResult += strVoucherNo;
                         break;
-                    case (int)clsCfVariable.enmMessageType.PurchaseReturn:
+                    case (int)MsgId.PurchaseReturn:
                         strResult = gFun.ReadTextFromLanguage("11304");
                         strResult += strVoucherNo;
                         break;
@@ -475,7 +475,7 @@ namespace seltalor.Util
 
                 // Adding always inserts. Other open types look up an existing payment for the same
                 // source document.
-                if (intOpType == (int)clsCfVariable.enmOpenType.AddNew||intOpType==(int)clsCfVariable.enmOpenType.AddWithReference)  //cannot use sS_TrnMode='ADD',not suitble for all case,e.g.normal add on purchase invoice
+                if (intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD||intOpType==(int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)  //cannot use sS_TrnMode='ADD',not suitble for all case,e.g.normal add on purchase invoice
                     blnExistData = false;
                 else
                 {
@@ -498,7 +498,7 @@ namespace seltalor.Util
                 {//payment !=0
                     // An order payment links by poid with piid set to "-1". An invoice payment
                     // links by piid with poid defaulting to "-1".
-                    if (intFromDocTypeID == (int)clsCfVariable.enmReceiveTypeID.Purchase)
+                    if (intFromDocTypeID == (int)gVar.VoucherType.PODeposit)
                     {
                         strPOID = strFromDocID;
                         strPIID = "-1";
@@ -536,7 +536,7 @@ namespace seltalor.Util
                         + ",modified_by=" + gVar.gUser.UserID.ToString() + ",modified_datetime=" + gFun.SngQuote(gFun.GetNowDateTime())
                         + ",currency_id=" + intCurrencyID.ToString()
                           + ",ex_rate=@exRate"
-                          + " where voucher_id=@paymentId and voucher_type_id = " + ((int)clsCfVariable.enmVoucherType.PurchasePayment).ToString() + " and owner_id=@ownerId;";
+                          + " where voucher_id=@paymentId and voucher_type_id = " + ((int)gVar.VoucherType.Payment).ToString() + " and owner_id=@ownerId;";
 
                         sqlBatch += "update make_payment_vs_receive_items set "
                             + "payment=" + strPayment
@@ -545,7 +545,7 @@ namespace seltalor.Util
                             + " where owner_id=@ownerId and payment_id=@paymentId";
                         // The WHERE column must match the one used at insert: poid for an order
                         // payment, piid otherwise.
-                        if (intFromDocTypeID == (int)clsCfVariable.enmReceiveTypeID.Purchase) sqlBatch += " and poid=@fromDocId";
+                        if (intFromDocTypeID == (int)gVar.VoucherType.PODeposit) sqlBatch += " and poid=@fromDocId";
                         else
                             sqlBatch += " and piid=@fromDocId";
                         intResult = await MySqlUtil.ExecuteNonQueryAsync(sqlBatch,tran, null,new MySqlConnector.MySqlParameter[] {
@@ -564,7 +564,7 @@ namespace seltalor.Util
                     {//insert new record
                         // This is the payment's own number. strVoucherNo is the source document's
                         // number and only goes into the remark.
-                        string strReceiptNo = await GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, oDatePayment, (int)clsCfVariable.enmVoucherType.PurchasePayment, false);
+                        string strReceiptNo = await GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, oDatePayment, (int)gVar.VoucherType.Payment, false);
 
                         sqlBatch += "insert into payment_bill(owner_id,supplier_id,payer_id,voucher_no,voucher_date,account_period,total_amount,payment_mode_id"
                          + ",from_doc_type,from_doc_id,created_by,currency_id,ex_rate) values("
@@ -589,7 +589,7 @@ namespace seltalor.Util
                         // money_io rows for this payment are found later by voucher_id together
                         // with the PurchasePayment voucher type, as the update branch above does.
                         sqlBatch = "insert into money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id,voucher_date,amount,paid,settlement_account_id,due_added,remark,created_by,currency_id,ex_rate) values("
-                             + "@ownerId,@supplierId," + ((int)clsCfVariable.enmVoucherType.PurchasePayment).ToString() + ",@paymentId," + gFun.SngQuote(strPaymentDate) + "," + strTotalAmount + "," + strPayment + ",@paymentModeId"
+                             + "@ownerId,@supplierId," + ((int)gVar.VoucherType.Payment).ToString() + ",@paymentId," + gFun.SngQuote(strPaymentDate) + "," + strTotalAmount + "," + strPayment + ",@paymentModeId"
                              + "," + strDueAdded + "," + gFun.SngQuote(strRemark) + "," + gVar.gUser.UserID.ToString() + "," + intCurrencyID.ToString() + ",@exRate);";
 
                         sqlBatch += "insert into make_payment_vs_receive_items(owner_id,payment_id,from_doc_type_id,piid,poid,payment,created_by,currency_id,ex_rate) values ("
@@ -611,20 +611,20 @@ namespace seltalor.Util
                 }//save receipt record
 
                 //for purchase order, no need to execute the below
-                if (intFromDocTypeID != (int)clsCfVariable.enmReceiveTypeID.Purchase)
+                if (intFromDocTypeID != (int)gVar.VoucherType.PODeposit)
                 {
                     blnNeedUpdateAmountPaid = true;
                     strPIID = strFromDocID;
 
                     //when create payment for PO,and use previous deposit
-                    if (decOrderDeposit > 0 && intOpType == (int)clsCfVariable.enmOpenType.AddWithReference && decDepositDeduction > 0)
+                    if (decOrderDeposit > 0 && intOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER && decDepositDeduction > 0)
                     {
                         // The deduction row uses payment_id -1 and is linked only by piid and
                         // poid. It is added only for AddWithReference when both the deposit and
                         // the deduction are above zero. This block runs even when the payment
                         // itself is 0, so a deduction can be recorded with no payment_bill row.
                         intResult = await MySqlUtil.ExecuteNonQueryAsync("insert into make_payment_vs_receive_items(owner_id,payment_id,from_doc_type_id,piid,currency_id,ex_rate,payment,poid,created_by) values("
-                            + "@ownerId,-1," + ((int)clsCfVariable.enmReceiveTypeID.PreviousDepositDeduction).ToString() + ",@piid," + intCurrencyID.ToString() + ",@exRate," + gFun.StandardSQLNumber(decDepositDeduction.ToString()) + ",@poid," + gVar.gUser.UserID.ToString() + ")",tran, null,new MySqlConnector.MySqlParameter[] {
+                            + "@ownerId,-1," + ((int)gVar.VoucherType.DepositDeduction).ToString() + ",@piid," + intCurrencyID.ToString() + ",@exRate," + gFun.StandardSQLNumber(decDepositDeduction.ToString()) + ",@poid," + gVar.gUser.UserID.ToString() + ")",tran, null,new MySqlConnector.MySqlParameter[] {
                             new MySqlConnector.MySqlParameter("@ownerId", gVar.gstrOwnerID),
                             new MySqlConnector.MySqlParameter("@piid", strPIID),
                             new MySqlConnector.MySqlParameter("@exRate", strExRate),

@@ -85,7 +85,7 @@ namespace seltalor.Util
                 };
                 // For these operation types a new receipt is always inserted, without looking for
                 // one already tied to the source document.
-                if (intOpType == 1 || intOpType == 7 || intOpType == sysConst.EnumOpType_ClosedRecords)
+                if (intOpType == 1 || intOpType == 7 || intOpType == gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
                 {
                     blnExistData = false;
                 }
@@ -123,7 +123,7 @@ namespace seltalor.Util
                     // Which link column holds the document depends on the source. A sales order
                     // goes in soid with sbid "-1"; anything else goes in sbid, with soid falling
                     // back to "-1" when empty.
-                    if (intFromDocTypeID == sysConst.EnumDocType.SalesOrder)
+                    if (intFromDocTypeID == gVar.VoucherType.SODeposit)
                     {
                         soid = strFromDocID;
                         strSbid = "-1";
@@ -158,7 +158,7 @@ namespace seltalor.Util
                         strSQL = strSQL + "update money_io set paid=" + strPayment + ",due_added=" + strDueAdded + ",amount=" + strTotalAmount + ",settlement_account_id=@payment_mode_id,customer_supplier_id=@customer_id"
                                        + ",voucher_date=" + gFun.SngQuote(strPaymentDate) + ",modified_by=" + gVar.gUser.UserID.ToString() + ",modified_datetime=" + gFun.SngQuote(gFun.GetNowDateTime())
                                        + ",currency_id=" + intCurrencyID.ToString() + ",ex_rate=@ex_rate"
-                                       + " where voucher_id=@rpid and voucher_type_id = " + sysConst.EnumVoucherType.Receipt.ToString() + " and owner_id=" + gVar.gstrOwnerID;
+                                       + " where voucher_id=@rpid and voucher_type_id = " + gVar.VoucherType.Receipt.ToString() + " and owner_id=" + gVar.gstrOwnerID;
                         strSQL += ";";
 
                         strSQL = strSQL + "update receive_payement_vs_invoice set payment=" + strPayment
@@ -166,7 +166,7 @@ namespace seltalor.Util
                             + " where owner_id=" + gVar.gstrOwnerID + " and rpid=@rpid";
                         // The link row is matched on soid for a sales order and on sbid otherwise,
                         // following the columns filled at insert.
-                        if (intFromDocTypeID == sysConst.EnumDocType.SalesOrder)
+                        if (intFromDocTypeID == gVar.VoucherType.SODeposit)
                         {
                             strSQL = strSQL + " and soid=@from_doc_id";
                         }
@@ -190,7 +190,7 @@ namespace seltalor.Util
                     {
                         // The receipt number is drawn inside the same transaction, from the
                         // payment date, before the insert that uses it.
-                        strNewReceiptNo = await GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, oDatePayment, sysConst.EnumVoucherType.Receipt);
+                        strNewReceiptNo = await GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID, oDatePayment, gVar.VoucherType.Receipt);
 
                         strSQL = strSQL + "insert into receipt(owner_id,customer_id,payee_id,voucher_no,voucher_date,account_period,total_amount,payment_mode_id,from_doc_type,from_doc_id,created_by,currency_id,ex_rate) "
                                            + "values(" + gVar.gstrOwnerID + ",@customer_id,@payee_id," + gFun.SngQuote(strNewReceiptNo) + "," + gFun.SngQuote(strPaymentDate) + "," + gFun.SngQuote(strAccountPeriod) + "," + strPayment + ","
@@ -212,7 +212,7 @@ namespace seltalor.Util
                         // number.
                         string strR = GetRemarkOfMoneyIO(intFromDocTypeID, strVoucherNo);
                         strSQL = "insert into money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id,voucher_date,amount,paid,settlement_account_id,due_added,remark,created_by,currency_id,ex_rate) "
-                                                  + "values(" + gVar.gstrOwnerID + ",@customer_id," + sysConst.EnumVoucherType.Receipt.ToString() + ",@rpid," + gFun.SngQuote(strPaymentDate) + "," + strTotalAmount + ","
+                                                  + "values(" + gVar.gstrOwnerID + ",@customer_id," + gVar.VoucherType.Receipt.ToString() + ",@rpid," + gFun.SngQuote(strPaymentDate) + "," + strTotalAmount + ","
                                                   + strPayment + ",@payment_mode_id," + strDueAdded + "," + gFun.SngQuote(strR) + "," + gVar.gUser.UserID.ToString() + "," + intCurrencyID.ToString() + ",@ex_rate)";
                         strSQL = strSQL + ";";
 
@@ -229,7 +229,7 @@ namespace seltalor.Util
                 }
 
                 //销售预约订金
-                if (intFromDocTypeID != sysConst.EnumDocType.SalesOrder)
+                if (intFromDocTypeID != gVar.VoucherType.SODeposit)
                 {
                     // Only documents other than sales orders get a deposit-deduction link row and
                     // a refreshed received amount. This also runs after a zero-payment delete.
@@ -241,7 +241,7 @@ namespace seltalor.Util
                     dicParams["@soid"] = soid;
                     if (decOrderDeposit > decimal.Zero)
                     {
-                        if (intOpType == sysConst.EnumOpType_ClosedRecords)
+                        if (intOpType == gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
                         {
                             if (decDepositDeduction > decimal.Zero)
                             {
@@ -251,7 +251,7 @@ namespace seltalor.Util
                                 strSQL = "insert into receive_payement_vs_invoice(owner_id,rpid,from_doc_type_id,sbid,currency_id,ex_rate,payment,soid,created_by) "
                                                + "values(" + gVar.gstrOwnerID + ","
                                                + sysConst.DefaultID + ","
-                                               + sysConst.EnumDocType.DepositDeduction.ToString() + ","
+                                               + gVar.VoucherType.DepositDeduction.ToString() + ","
                                                + "@sbid," + intCurrencyID.ToString() + ",@ex_rate,"
                                                + gFun.StandardSQLNumber(decDepositDeduction.ToString()) + "," //payment
                                                + "@soid," + gVar.gUser.UserID + ")";
@@ -411,19 +411,19 @@ namespace seltalor.Util
                     strSQL = strSQL + "@rpid and owner_id=" + gVar.gstrOwnerID;
                     strSQL = strSQL + ";";
 
-                    strSQL = strSQL + "delete from money_io  where voucher_id=@rpid and voucher_type_id = " + sysConst.EnumVoucherType.Receipt.ToString() + " and owner_id=" + gVar.gstrOwnerID;
+                    strSQL = strSQL + "delete from money_io  where voucher_id=@rpid and voucher_type_id = " + gVar.VoucherType.Receipt.ToString() + " and owner_id=" + gVar.gstrOwnerID;
                     // Link rows are removed only for sales order, sales and sales return sources;
                     // for other types only the receipt and money_io rows go.
-                    if (intFromDocTypeID == sysConst.EnumDocType.SalesOrder || intFromDocTypeID == sysConst.EnumDocType.Sales || intFromDocTypeID == sysConst.EnumDocType.SalesReturn)
+                    if (intFromDocTypeID == gVar.VoucherType.SODeposit || intFromDocTypeID == gVar.VoucherType.Invoice || intFromDocTypeID == gVar.VoucherType.Return)
                     {
                         strSQL = strSQL + ";";
 
                         strSQL = strSQL + "delete from receive_payement_vs_invoice  where owner_id=" + gVar.gstrOwnerID + " and rpid=@rpid and from_doc_type_id= " + intFromDocTypeID.ToString();
-                        if (intFromDocTypeID == sysConst.EnumDocType.SalesOrder)
+                        if (intFromDocTypeID == gVar.VoucherType.SODeposit)
                         {
                             strSQL = strSQL + " and soid=@from_doc_id";
                         }
-                        else if (intFromDocTypeID == sysConst.EnumDocType.Sales || intFromDocTypeID == sysConst.EnumDocType.SalesReturn)
+                        else if (intFromDocTypeID == gVar.VoucherType.Invoice || intFromDocTypeID == gVar.VoucherType.Return)
                         {
                             strSQL = strSQL + " and sbid=@from_doc_id";
                         }
@@ -466,19 +466,19 @@ namespace seltalor.Util
                     strSQL = strSQL + "@payment_id and owner_id=" + gVar.gstrOwnerID;
                     strSQL = strSQL + ";";
 
-                    strSQL = strSQL + "delete from money_io  where voucher_id=@payment_id and voucher_type_id = " + sysConst.EnumVoucherType.Payment.ToString() + " and owner_id=" + gVar.gstrOwnerID;
+                    strSQL = strSQL + "delete from money_io  where voucher_id=@payment_id and voucher_type_id = " + gVar.VoucherType.Payment.ToString() + " and owner_id=" + gVar.gstrOwnerID;
                     // Same rule for purchases: rows in make_payment_vs_receive_items go only for
                     // purchase order, purchase and purchase return, matched on poid or piid.
-                    if (intFromDocTypeID == sysConst.EnumDocType.PurchaseOrder || intFromDocTypeID == sysConst.EnumDocType.Purchase || intFromDocTypeID == sysConst.EnumDocType.PurchaseReturn)
+                    if (intFromDocTypeID == gVar.VoucherType.PODeposit || intFromDocTypeID == gVar.VoucherType.Purchase || intFromDocTypeID == gVar.VoucherType.PurchaseReturn)
                     {
                         strSQL = strSQL + ";";
 
                         strSQL = strSQL + "delete from make_payment_vs_receive_items  where owner_id=" + gVar.gstrOwnerID + " and payment_id=@payment_id and from_doc_type_id= " + intFromDocTypeID.ToString();
-                        if (intFromDocTypeID == sysConst.EnumDocType.PurchaseOrder)
+                        if (intFromDocTypeID == gVar.VoucherType.PODeposit)
                         {
                             strSQL = strSQL + " and poid=@from_doc_id";
                         }
-                        else if (intFromDocTypeID == sysConst.EnumDocType.Purchase || intFromDocTypeID == sysConst.EnumDocType.PurchaseReturn)
+                        else if (intFromDocTypeID == gVar.VoucherType.Purchase || intFromDocTypeID == gVar.VoucherType.PurchaseReturn)
                         {
                             strSQL = strSQL + " and piid=@from_doc_id";
                         }
@@ -556,7 +556,7 @@ namespace seltalor.Util
                 for (i = 0; i < mcolGoodsChose_copy.Count; i++)
                 {
                     //只检查跟踪库存的商品
-                    if (mcolGoodsChose_copy[i].TrackInventory == sysConst.Y)
+                    if (mcolGoodsChose_copy[i].TrackInventory == gVar.YesNo.Yes)
                     {
                         // A negative small-unit quantity after the read means saving would push
                         // stock below zero. The first such row stops the check; goods that do not
@@ -660,8 +660,8 @@ namespace seltalor.Util
                 olist.Clear();
 
                 olist.Add(new IDTextClass { id = null, text = null });
-                olist.Add(new IDTextClass { id = sysConst.EnumDocType.DeliveryOrder.ToString(), text = gFun.ReadTextFromLanguage("20603") });
-                olist.Add(new IDTextClass { id = sysConst.EnumDocType.Transfer.ToString(), text = gFun.ReadTextFromLanguage("20601") });
+                olist.Add(new IDTextClass { id = gVar.VoucherType.StockOutInternal.ToString(), text = gFun.ReadTextFromLanguage("20603") });
+                olist.Add(new IDTextClass { id = gVar.VoucherType.StockInInternal.ToString(), text = gFun.ReadTextFromLanguage("20601") });
 
                 cboDocType.ItemsSource = olist;
             }
@@ -721,7 +721,7 @@ namespace seltalor.Util
         public static Boolean CanViewCost()
         {
             // Admins see cost whatever their ViewCost flag.
-            if (gVar.gUser.ViewCost == sysConst.Y || gVar.gUser.IsAdmin == sysConst.Y)
+            if (gVar.gUser.ViewCost == gVar.YesNo.Yes || gVar.gUser.IsAdmin == gVar.YesNo.Yes)
             {
                 return true;
             }
@@ -824,10 +824,10 @@ namespace seltalor.Util
                 // international edition.
                 switch (intVoucherTypeID)
                 {
-                    case sysConst.EnumVoucherType.SalesOrder:
+                    case gVar.VoucherType.SalesOrder:
                         strName = gFun.ReadTextFromLanguage("20412");
                         break;
-                    case sysConst.EnumVoucherType.Sales:
+                    case gVar.VoucherType.Invoice:
                         if (gVar.gblnIsInstalledInternationalSW)
                         {
                             strName = gFun.ReadTextFromLanguage("10820");
@@ -838,28 +838,28 @@ namespace seltalor.Util
                         }
 
                         break;
-                    case sysConst.EnumVoucherType.SalesReturn:
+                    case gVar.VoucherType.Return:
                         strName = gFun.ReadTextFromLanguage("20416");
                         break;
-                    case sysConst.EnumVoucherType.PurchaseOrder:
+                    case gVar.VoucherType.PurchaseOrder:
                         strName = gFun.ReadTextFromLanguage("20504");
                         break;
-                    case sysConst.EnumVoucherType.Purchase:
+                    case gVar.VoucherType.Purchase:
                         strName = gFun.ReadTextFromLanguage("20506");
                         break;
-                    case sysConst.EnumVoucherType.PurchaseReturn:
+                    case gVar.VoucherType.PurchaseReturn:
                         strName = gFun.ReadTextFromLanguage("20508");
                         break;
-                    case sysConst.EnumVoucherType.Estimate:
+                    case gVar.VoucherType.Transfer:
                         strName = gFun.ReadTextFromLanguage("20607");
                         break;
-                    case sysConst.EnumVoucherType.AssemblyBill:
+                    case gVar.VoucherType.StockCount:
                         strName = gFun.ReadTextFromLanguage("20605");
                         break;
-                    case sysConst.EnumVoucherType.Transfer:
+                    case gVar.VoucherType.StockInInternal:
                         strName = gFun.ReadTextFromLanguage("20601");
                         break;
-                    case sysConst.EnumVoucherType.DeliveryOrder:
+                    case gVar.VoucherType.StockOutInternal:
                         strName = gFun.ReadTextFromLanguage("20603");
                         break;
                     default:
@@ -882,61 +882,61 @@ namespace seltalor.Util
             {
                 switch (msgId)
                 {
-                    case sysConst.MsgID_Order:
+                    case MsgId.Quotation:
                         strName = gFun.ReadTextFromLanguage("20411");
                         break;
-                    case sysConst.MsgID_Sales:
+                    case MsgId.SalesOrder:
                         strName = gFun.ReadTextFromLanguage("20412");
                         break;
-                    case sysConst.MsgID_SalesRecords:
+                    case MsgId.BillOfSale:
                         strName = gFun.ReadTextFromLanguage("20414");
                         break;
-                    case sysConst.MsgID_SalesReturn:
+                    case MsgId.SaleReturn:
                         strName = gFun.ReadTextFromLanguage("20416");
                         break;
-                    case sysConst.MsgID_SalesReceipt:
+                    case MsgId.CashSale:
                         strName = gFun.ReadTextFromLanguage("10820");
                         break;
-                    case sysConst.MsgID_CustomerDebit:
+                    case MsgId.Receipt:
                         strName = gFun.ReadTextFromLanguage("11572");
                         break;
-                    case sysConst.MsgID_EstimateItems:
+                    case MsgId.DeliveryNote:
                         strName = gFun.ReadTextFromLanguage("10622");
                         break;
-                    case sysConst.MsgID_PurchaseOrder:
+                    case MsgId.PurchaseOrder:
                         strName = gFun.ReadTextFromLanguage("20504");
                         break;
-                    case sysConst.MsgID_Purchase:
+                    case MsgId.WarehouseReceipt:
                         strName = gFun.ReadTextFromLanguage("20506");
                         break;
-                    case sysConst.MsgID_PurchaseReturn:
+                    case MsgId.PurchaseReturn:
                         strName = gFun.ReadTextFromLanguage("20508");
                         break;
-                    case sysConst.MsgID_Estimate:
+                    case MsgId.InventoryTransfer:
                         strName = gFun.ReadTextFromLanguage("20607");
                         break;
-                    case sysConst.MsgID_AssemblyBill:
+                    case MsgId.InventoryCount:
                         strName = gFun.ReadTextFromLanguage("20605");
                         break;
-                    case sysConst.MsgID_Transfer:
+                    case MsgId.EmployeeReturnsGoods:
                         strName = gFun.ReadTextFromLanguage("20601");
                         break;
-                    case sysConst.MsgID_DeliveryOrder:
+                    case MsgId.GoodsRequisition:
                         strName = gFun.ReadTextFromLanguage("20603");
                         break;
-                    case sysConst.MsgID_AY:
+                    case MsgId.CustomerStatement:
                         strName = gFun.ReadTextFromLanguage("20428");
                         break;
-                    case sysConst.MsgID_SupplierDebit:
+                    case MsgId.SupplierStatement:
                         strName = gFun.ReadTextFromLanguage("20514");
                         break;
-                    case sysConst.MsgID_CustomerBooking:
+                    case MsgId.ReceivePayment:
                         strName = gFun.ReadTextFromLanguage("20700");
                         break;
-                    case sysConst.MsgID_CustomerBooking_Contract:
+                    case MsgId.MakePayment:
                         strName = gFun.ReadTextFromLanguage("20702");
                         break;
-                    case sysConst.MsgID_ReceiptPayment:
+                    case MsgId.Picking:
                         strName = gFun.ReadTextFromLanguage("10967");
                         break;
                     default:
@@ -1293,7 +1293,7 @@ namespace seltalor.Util
 
                     // Start and end dates are saved only for a custom range; other range types
                     // leave the stored dates as they were.
-                    if (int.Parse(strDateRangeID) == sysConst.EnumDateRange.DateRange)
+                    if (int.Parse(strDateRangeID) == gVar.DateRangeCompareType.CUSTOM)
                     {
                         if (strDateFrom != null)
                         {

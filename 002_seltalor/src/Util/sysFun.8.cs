@@ -685,8 +685,8 @@ namespace seltalor.Util
                 if (gVar.CustomerIDReservedRetail == -1 || gVar.CustomerIDReservedWholesale == -1)
                 {
                     // The type filter is written into the SQL as the integer value of
-                    // eCSType.Customer. Only the owner id is a parameter.
-                    sql = "select row_id,is_reserved from customer_supplier  where owner_id = @owner_id and type=" + ((int)eCSType.Customer).ToString() + " and is_reserved>0";
+                    // gVar.CustomerSupplierType.CCUSTOMER. Only the owner id is a parameter.
+                    sql = "select row_id,is_reserved from customer_supplier  where owner_id = @owner_id and type=" + ((int)gVar.CustomerSupplierType.CCUSTOMER).ToString() + " and is_reserved>0";
                     using (MySqlConnection conn = await MySqlUtil.GetOpenConnectionAsync())
                     using (MySqlCommand cmd = new MySqlCommand(sql, conn))
                     {
@@ -773,7 +773,7 @@ namespace seltalor.Util
                 {
                     for (int j = 0; j < gVar.gcolCustomers.Count; j++)
                     {
-                        if (gVar.gcolCustomers[j].price_level_id == (int)ePriceLevel.特殊价)
+                        if (gVar.gcolCustomers[j].price_level_id == (int)gVar.enumPriceLevel.PRICE_SPECIAL)
                         {
                             col.Add(gVar.gcolCustomers[j]);
                         }
@@ -811,13 +811,13 @@ namespace seltalor.Util
                             if (j == 0)
                             {
                                 cs.id = gVar.CustomerIDReservedRetail.ToString();
-                                cs.price_level_id = (int)ePriceLevel.零售价;
+                                cs.price_level_id = (int)gVar.enumPriceLevel.PRICE_RETAIL;
                                 cs.name = strNameReservedRetail;
                             }
                             else
                             {
                                 cs.id = gVar.CustomerIDReservedWholesale.ToString();
-                                cs.price_level_id = (int)ePriceLevel.批发价;
+                                cs.price_level_id = (int)gVar.enumPriceLevel.PRICE_WHOLESALE;
                                 cs.name = strNameReservedWholesale;
                             }
                             cs.is_reserved = 1;
