@@ -725,7 +725,7 @@ namespace seltalor.Finance
                     strDateTo = gFun.FormatDate(dateTo.SelectedDate.Value);
                 }
                 MainWindow parentWindow = (MainWindow)Window.GetWindow(this);
-                parentWindow.OpenTab(sender, e, (int)seltalor.Util.gMsg.MsgIDType.SHOP_SMALLGOODSMANAGE, -1, strKeywords, strDateFrom, strDateTo, null, null, null);
+                parentWindow.OpenTab(sender, e, MsgId.Goods, -1, strKeywords, strDateFrom, strDateTo, null, null, null);
             }
             catch (Exception ex)
             {

@@ -10,8 +10,8 @@ namespace seltalor.GoodsFolder
 {
     /// <summary>
     /// Category tree: add, rename and delete categories, and pick one. The pick is returned in
-    /// gVar.CategoryID/CategoryName/CategoryLevel (null name when nothing was picked), and to
-    /// GoodsEdit through FeedbackGoodsCategory when opened from the goods editor (202).
+    /// gVar.CategoryID/CategoryName/CategoryLevel (left as they were when nothing is picked), and
+    /// to GoodsEdit through FeedbackGoodsCategory when opened from the goods editor (202).
     /// </summary>
     public partial class GoodsCategoryWindow : Window
     {
@@ -23,13 +23,10 @@ namespace seltalor.GoodsFolder
             InitializeComponent();
         }
 
-        public async Task InitAsync(int intMsgID)
+        public Task InitAsync(int intMsgID)
         {
             mintMsgID = intMsgID;
-            gVar.CategoryID = null;
-            gVar.CategoryName = null;
-            gVar.CategoryLevel = -1;
-            await Task.CompletedTask;
+            return Task.CompletedTask;
         }
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
