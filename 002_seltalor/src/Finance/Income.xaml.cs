@@ -395,7 +395,7 @@ namespace seltalor.Finance
 
         private async void imgCategorySettings_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            ExpenseCategoryWindow win = new ExpenseCategoryWindow();
+            IncomeCategoryWindow win = new IncomeCategoryWindow();
             win.Owner = Window.GetWindow(this);
             win.ShowDialog();
             // Categories are reloaded after the dialog closes, so changes made there appear in the

@@ -900,7 +900,7 @@ namespace seltalor.Sales
             //编辑的时候才能修改,已交易过的客户不能修改币种
             CurrencyCSEditWindow oWindow = new CurrencyCSEditWindow();
             oWindow.Owner = this;
-            await oWindow.InitAsync(2, mstrCustomerID, txtCustomerName.Text, mintCurrencyID);
+            await oWindow.InitAsync(1, mstrCustomerID, txtCustomerName.Text, mintCurrencyID);
             oWindow.ShowDialog();
             if (gVar.NeedRefreshCurrency_EditCS)
             {
