@@ -2065,6 +2065,21 @@ namespace seltalor.GoodsFolder
             }
         }
 
+        private async void btnGoodsLocation_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var oWindow = new GoodsLocationWindow();
+                oWindow.Owner = (MainWindow)Window.GetWindow(this);
+                await oWindow.InitAsync(((Button)sender).Tag.ToString());
+                oWindow.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
         private async void btnEnabledGoods_Click(object sender, RoutedEventArgs e)
         {
             try

@@ -1332,7 +1332,7 @@ namespace seltalor.GoodsFolder
                 if (strKeywordsSO.Length > 0)
                 {
                     strWhere = strWhere + " and (goods.goods_code like " + gFun.SqlLike(strKeywordsSO) + " or goods.goods_name like " + gFun.SqlLike(strKeywordsSO);
-                    if (gVar.SysPara.EnabledBrand) { strWhere = strWhere + " or goods.brand_name like " + gFun.SqlLike(strKeywordsSO); }
+                    if (gVar.SysPara.EnabledBrand) { strWhere = strWhere + " or brand.brand_name like " + gFun.SqlLike(strKeywordsSO); }
                     if (gVar.SysPara.EnabledModel) { strWhere = strWhere + " or goods.model like " + gFun.SqlLike(strKeywordsSO); }
                     if (gVar.SysPara.EnabledSpec) { strWhere = strWhere + " or goods.spec like " + gFun.SqlLike(strKeywordsSO); }
                     if (gVar.SysPara.EnabledBarcode) { strWhere = strWhere + " or goods.barcode like " + gFun.SqlLike(strKeywordsSO); }

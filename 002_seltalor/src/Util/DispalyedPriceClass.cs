@@ -452,7 +452,7 @@ namespace seltalor.Util
         /// (113 at 13% gives 100 and tax 13). Otherwise they are the untaxed ones and the tax is
         /// added (100 at 13% gives 113).
         /// </summary>
-        private static void UpdateRealDataFromDisplayedData(GoodsChoseClass oGoods, int intIsTaxInclusive, int intDocCategory, int intPriceDP, int intAmountDP)
+        internal static void UpdateRealDataFromDisplayedData(GoodsChoseClass oGoods, int intIsTaxInclusive, int intDocCategory, int intPriceDP, int intAmountDP)
         {
             decimal decTaxRate = ToDecimal(oGoods.TaxRate) / 100;
             decimal decPrice = ToDecimal(oGoods.DisplayedPrice);
@@ -487,7 +487,7 @@ namespace seltalor.Util
         /// null when strAmount equals price × quantity within the rounding of the price, else
         /// the right amount.
         /// </summary>
-        private static string GetCorrectAmount(string strPrice, string strQty, string strAmount, int intPriceDP, int intAmountDP)
+        internal static string GetCorrectAmount(string strPrice, string strQty, string strAmount, int intPriceDP, int intAmountDP)
         {
             decimal decQty = ToDecimal(strQty);
             decimal decAmount = gFun.MyRound(ToDecimal(strPrice) * decQty, intAmountDP);

@@ -16,6 +16,11 @@ namespace seltalor.Util
         /// </summary>
         public static void CalculateBalanceARAP(bool blnIsCustomer, DataTable dataTable)
         {
+            CalculateBalanceARAP(dataTable, gVar.SysPara.AmountDP);
+        }
+
+        public static void CalculateBalanceARAP(DataTable dataTable, int intAmountDP)
+        {
             decimal decBalance;
             bool blnHasPri = dataTable.Columns.Contains("balance_pri");
             for (int i = 0; i < dataTable.Rows.Count; i++)
@@ -23,12 +28,12 @@ namespace seltalor.Util
                 DataRow dr = dataTable.Rows[i];
                 decBalance = decimal.Parse(dr["beginning"].ToString()) + decimal.Parse(dr["debit"].ToString())
                     - decimal.Parse(dr["credit"].ToString());
-                dr["balance"] = gFun.Thousands(decBalance, gVar.SysPara.AmountDP);
+                dr["balance"] = gFun.Thousands(decBalance, intAmountDP);
                 if (blnHasPri)
                 {
                     decBalance = decimal.Parse(dr["beginning_pri"].ToString()) + decimal.Parse(dr["debit_pri"].ToString())
                         - decimal.Parse(dr["credit_pri"].ToString());
-                    dr["balance_pri"] = gFun.Thousands(decBalance, gVar.SysPara.AmountDP);
+                    dr["balance_pri"] = gFun.Thousands(decBalance, intAmountDP);
                 }
             }
         }

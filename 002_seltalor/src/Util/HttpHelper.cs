@@ -19,14 +19,14 @@ namespace seltalor.Util
             return "http://" + gVar.giniConfig.ReadString("licence", "server", "127.0.0.1:8765") + "/";
         }
 
-        private static int Post(string strAction, NameValueCollection fields, out string strMsg)
+        private static int Post(string strAction, NameValueCollection fields, out string strMsg, string strServerUrl = null)
         {
             strMsg = null;
             try
             {
                 using (WebClient client = new WebClient())
                 {
-                    string strReply = Encoding.UTF8.GetString(client.UploadValues(GetServerUrl() + strAction, fields));
+                    string strReply = Encoding.UTF8.GetString(client.UploadValues((strServerUrl ?? GetServerUrl()) + strAction, fields));
                     string[] arrReply = strReply.Split(new char[] { ';' }, 2);
                     strMsg = arrReply.Length > 1 ? arrReply[1] : null;
                     int intCode;
@@ -74,15 +74,24 @@ namespace seltalor.Util
         /// </summary>
         public static int VerifyPCNew(ref bool blnIsExpired, bool blnShowMsg)
         {
+            LicenseClass license = gVar.gLicense;
+            int intCode = VerifyPC(null, ref license, ref blnIsExpired);
+            gVar.gLicense = license;
+            return intCode;
+        }
+
+        /// <summary>VerifyPCNew's work on the given licence; strServerUrl null is the config.ini server.</summary>
+        public static int VerifyPC(string strServerUrl, ref LicenseClass license, ref bool blnIsExpired)
+        {
             string strMsg;
             string strMachineCode = GetMachineCode();
-            int intCode = Post("verify", new NameValueCollection { { "mc", strMachineCode } }, out strMsg);
-            if (gVar.gLicense == null)
+            int intCode = Post("verify", new NameValueCollection { { "mc", strMachineCode } }, out strMsg, strServerUrl);
+            if (license == null)
             {
-                gVar.gLicense = new LicenseClass();
-                gVar.gLicense.MachineCode = strMachineCode;
-                gVar.gLicense.IsActived = 0;
-                gVar.gLicense.OfflineAuth = 0;
+                license = new LicenseClass();
+                license.MachineCode = strMachineCode;
+                license.IsActived = 0;
+                license.OfflineAuth = 0;
             }
             blnIsExpired = false;
             return intCode;

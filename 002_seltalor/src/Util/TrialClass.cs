@@ -21,11 +21,18 @@ namespace seltalor.Util
         public static async Task<bool> BuildDataWhenRegisterTrial(string strCompanyName, string strContactName, string strUsername, string strPSW)
         {
             using (MySqlConnection conn = await MySqlUtil.GetOpenConnectionAsync())
+            {
+                return await BuildDataWhenRegisterTrial(conn, strCompanyName, strContactName, strUsername, strPSW, gVar.ServerID, gVar.gblnIsFromMSStore);
+            }
+        }
+
+        public static async Task<bool> BuildDataWhenRegisterTrial(MySqlConnection conn, string strCompanyName, string strContactName, string strUsername, string strPSW, int intServerID, bool blnIsFromMSStore)
+        {
             using (MySqlTransaction tran = await conn.BeginTransactionAsync())
             {
                 await MySqlUtil.ExecuteNonQueryAsync("insert into owner(owner_name,contact,email,server_id,trial_begin_date,is_from_ms_store) values(@owner_name,@contact,@email,@server_id,now(),@is_from_ms_store)", tran, null,
                     new MySqlParameter("@owner_name", strCompanyName), new MySqlParameter("@contact", strContactName), new MySqlParameter("@email", strUsername),
-                    new MySqlParameter("@server_id", gVar.ServerID), new MySqlParameter("@is_from_ms_store", gVar.gblnIsFromMSStore ? 1 : 0));
+                    new MySqlParameter("@server_id", intServerID), new MySqlParameter("@is_from_ms_store", blnIsFromMSStore ? 1 : 0));
                 string strOwnerID = await MySqlUtil.GetSingleValueAsync("select LAST_INSERT_ID()", tran);
                 int intOwnerID = int.Parse(strOwnerID);
 
