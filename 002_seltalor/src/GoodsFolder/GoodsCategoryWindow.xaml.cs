@@ -111,12 +111,12 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                gVar.NeedRefreshCategory_Goods = false;
+                gVar.NeedRefreshCategory_GoodsCategory = false;
                 CategoryEditWindow oWindow = new CategoryEditWindow();
                 oWindow.InitAsync(1, mdrvSelected["category_id"].ToString(), mdrvSelected["category_name"].ToString(), strLevel, null, null);
                 oWindow.Owner = this;
                 oWindow.ShowDialog();
-                if (gVar.NeedRefreshCategory_Goods)
+                if (gVar.NeedRefreshCategory_GoodsCategory)
                 {
                     await ReloadCategory();
                 }
@@ -148,13 +148,13 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                gVar.NeedRefreshCategory_Goods = false;
+                gVar.NeedRefreshCategory_GoodsCategory = false;
                 CategoryEditWindow oWindow = new CategoryEditWindow();
                 oWindow.InitAsync(2, mdrvSelected["parent_category_id"].ToString(), null, (intLevel - 1).ToString(),
                     mdrvSelected["category_id"].ToString(), mdrvSelected["category_name"].ToString());
                 oWindow.Owner = this;
                 oWindow.ShowDialog();
-                if (gVar.NeedRefreshCategory_Goods)
+                if (gVar.NeedRefreshCategory_GoodsCategory)
                 {
                     await ReloadCategory();
                 }

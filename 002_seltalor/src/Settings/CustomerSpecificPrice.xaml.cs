@@ -788,7 +788,7 @@ namespace seltalor.Settings {
                 {
                     Owner = Window.GetWindow(this)
                 };
-                await oWindow.InitAsync(this, 33, mcolGoodsChose.Count, strWarehouseID);
+                await oWindow.InitAsync(this, 33, mcolGoodsChose.Count, null, strWarehouseID);
                 oWindow.ShowDialog();
             }
             catch (Exception ex) {

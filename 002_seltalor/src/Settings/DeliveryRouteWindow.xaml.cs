@@ -216,7 +216,7 @@ namespace seltalor.Settings
             {
 
                 //路线检查，检查路线是否存在客户或供应商内
-                if (await MySqlUtil.ExistsAsync("select row_id from customer_supplier_addr where route_id=@route_id"
+                if (await MySqlUtil.ExistsAsync("select address_id from customer_supplier_addr where route_id=@route_id"
                     + " and owner_id=@owner_id"
                     + "  limit 0,1", null, null,
                     new MySqlParameter("@route_id", strId),

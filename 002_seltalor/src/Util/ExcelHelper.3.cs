@@ -466,7 +466,7 @@ namespace seltalor.Util
                                     // The cancel flag is checked once per valid row, just before
                                     // saving. Cancelling rolls back every supplier already saved
                                     // in this run.
-                                    if (gVar.gblnNeedToCancelImportCustomer) goto FuncExit;
+                                    if (gVar.gblnNeedToCancelImportSupplier) goto FuncExit;
 
                                     #endregion
 
