@@ -276,7 +276,7 @@ namespace seltalor.Finance
                 // The voucher number is fetched only to name the voucher in the confirmation text.
                 string strVoucherNo = await MySqlUtil.GetSingleValueAsync("select voucher_no from expense where expense_id=@expense_id", null, null, new MySqlParameter("@expense_id", strId));
 
-                if (MessageBox.Show(gFun.ReadTextFromLanguage("20410") + gFun.ReadTextFromLanguage("10405")+  strVoucherNo, gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30020") + gFun.ReadTextFromLanguage("10405")+  strVoucherNo, gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     if (await DeleteClass.DeleteExpense(strId))
                     {

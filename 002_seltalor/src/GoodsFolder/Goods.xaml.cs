@@ -1799,7 +1799,7 @@ namespace seltalor.GoodsFolder
                         if (mDataTableCurPageGoods.Rows[i]["barcode"].ToString().Length <= 0)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11654") + // Barcode error!
-                                            "\n" + gFun.ReadTextFromLanguage("30212") + mDataTableCurPageGoods.Rows[i]["goods_code"].ToString());
+                                            "\n" + gFun.ReadTextFromLanguage("30213") + mDataTableCurPageGoods.Rows[i]["goods_code"].ToString());
                             return false;
                         }
                     }
@@ -1978,7 +1978,7 @@ namespace seltalor.GoodsFolder
                         if (mDataTableCurPageGoods.Rows[i]["barcode"].ToString().Length <= 0)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11657") + // The barcode is empty, can't print barcode!  
-                                            "\n" + gFun.ReadTextFromLanguage("30212") + mDataTableCurPageGoods.Rows[i]["goods_code"].ToString());
+                                            "\n" + gFun.ReadTextFromLanguage("30213") + mDataTableCurPageGoods.Rows[i]["goods_code"].ToString());
                             return null;
                         }
 

@@ -393,7 +393,7 @@ namespace seltalor.Sale
                     this.grd.Columns[INDEX_AMOUNT_TAX_INCLUSIVE].Visibility = Visibility.Collapsed;
                     this.grd.Columns[INDEX_TAX].Visibility = Visibility.Collapsed;
                 }
-                sysFun.SetGridTemplateColumnStyle(grd, intPriceIndex, true); 
+                sysFun.SetGridTextColumnStyle(grd, intPriceIndex, true); 
 
                 if (gVar.SysPara.EnableMCurrencySales == true)
                     this.grd.Columns[INDEX_EX_RATE].Visibility = Visibility.Visible;

@@ -455,7 +455,7 @@ namespace seltalor.Util
                                 // is_specific flags set above, and the method still returns true.
                                 if (insertRowCount <= 0)
                                 {
-                                    MessageBox.Show(gFun.ReadTextFromLanguage("30763")); tran.Rollback(); return true;
+                                    MessageBox.Show(gFun.ReadTextFromLanguage("30078")); tran.Rollback(); return true;
                                 }
                                 else
                                 {
