@@ -106,6 +106,9 @@ namespace seltalor.Tests
                 Assert.Equal("1", await MySqlUtil.GetSingleValueAsync("select count(*) from currency where owner_id=@owner_id and is_primary=1", null, conn, Owner()));
                 Assert.Equal("1", await MySqlUtil.GetSingleValueAsync("select count(*) from warehouse where owner_id=@owner_id and is_reserved=1", null, conn, Owner()));
                 Assert.Equal("2", await MySqlUtil.GetSingleValueAsync("select count(*) from customer_supplier where owner_id=@owner_id and type=1 and is_reserved in (1,2)", null, conn, Owner()));
+                // the goods lists need the root category and the uncategorised one; documents need the admin as employee
+                Assert.Equal("2", await MySqlUtil.GetSingleValueAsync("select count(*) from goods_category where owner_id=@owner_id and level in (0,1)", null, conn, Owner()));
+                Assert.Equal("1", await MySqlUtil.GetSingleValueAsync("select count(*) from employee where owner_id=@owner_id", null, conn, Owner()));
             }
         }
     }

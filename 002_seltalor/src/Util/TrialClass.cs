@@ -14,8 +14,9 @@ namespace seltalor.Util
 
         /// <summary>
         /// Creates, in one transaction on the current database, the new company's rows: owner, admin user (the e-mail
-        /// as username), system parameters, document-number letters, primary currency (this machine's region),
-        /// reserved warehouse and the reserved retail (is_reserved=2) and wholesale (is_reserved=1) customers.
+        /// as username) and its employee row, system parameters, document-number letters, primary currency (this machine's region),
+        /// the system goods categories (root at level 0, "uncategorised" at level 1), reserved warehouse and the reserved
+        /// retail (is_reserved=2) and wholesale (is_reserved=1) customers.
         /// A failure throws and nothing is kept.
         /// </summary>
         public static async Task<bool> BuildDataWhenRegisterTrial(string strCompanyName, string strContactName, string strUsername, string strPSW)
@@ -38,6 +39,12 @@ namespace seltalor.Util
 
                 await MySqlUtil.ExecuteNonQueryAsync("insert into user(owner_id,username,psw,fullname,is_admin,on_job,forbid_login) values(@owner_id,@username,@psw,@fullname,1,1,0)", tran, null,
                     new MySqlParameter("@owner_id", intOwnerID), new MySqlParameter("@username", strUsername), new MySqlParameter("@psw", strPSW), new MySqlParameter("@fullname", strContactName));
+                string strUserID = await MySqlUtil.GetSingleValueAsync("select LAST_INSERT_ID()", tran);
+
+                // The admin is also the company's first employee, so the salesperson/buyer lists of a new document are not empty.
+                await MySqlUtil.ExecuteNonQueryAsync("insert into employee(owner_id,fullname,related_user_id) values(@owner_id,@fullname,@related_user_id)", tran, null,
+                    new MySqlParameter("@owner_id", intOwnerID), new MySqlParameter("@fullname", strContactName.Length > 50 ? strContactName.Substring(0, 50) : strContactName),
+                    new MySqlParameter("@related_user_id", int.Parse(strUserID)));
 
                 await MySqlUtil.ExecuteNonQueryAsync("insert into sys_para(owner_id) values(@owner_id)", tran, null, new MySqlParameter("@owner_id", intOwnerID));
 
@@ -51,10 +58,17 @@ namespace seltalor.Util
                     new MySqlParameter("@currency_name", strCurrencyName.Length > 30 ? strCurrencyName.Substring(0, 30) : strCurrencyName));
                 string strCurrencyID = await MySqlUtil.GetSingleValueAsync("select LAST_INSERT_ID()", tran);
 
+                string strSQL = "insert into goods_category(owner_id,category_name,is_sys,level,parent_category_id) values(@owner_id,@category_name,1,@level,@parent_category_id)";
+                await MySqlUtil.ExecuteNonQueryAsync(strSQL, tran, null, new MySqlParameter("@owner_id", intOwnerID), new MySqlParameter("@category_name", gFun.ReadTextFromLanguage("10062")),
+                    new MySqlParameter("@level", (object)0), new MySqlParameter("@parent_category_id", -1));
+                string strRootCategoryID = await MySqlUtil.GetSingleValueAsync("select LAST_INSERT_ID()", tran);
+                await MySqlUtil.ExecuteNonQueryAsync(strSQL, tran, null, new MySqlParameter("@owner_id", intOwnerID), new MySqlParameter("@category_name", gFun.ReadTextFromLanguage("10063")),
+                    new MySqlParameter("@level", 1), new MySqlParameter("@parent_category_id", int.Parse(strRootCategoryID)));
+
                 await MySqlUtil.ExecuteNonQueryAsync("insert into warehouse(owner_id,warehouse_name,is_reserved,is_valid) values(@owner_id,@warehouse_name,1,1)", tran, null,
                     new MySqlParameter("@owner_id", intOwnerID), new MySqlParameter("@warehouse_name", gFun.ReadTextFromLanguage("ID_WAREHOUSE_SINGULAR")));
 
-                string strSQL = "insert into customer_supplier(owner_id,cs_name,status_id,type,is_reserved,price_level_id,currency_id) values(@owner_id,@cs_name,1,@type,@is_reserved,@price_level_id,@currency_id)";
+                strSQL = "insert into customer_supplier(owner_id,cs_name,status_id,type,is_reserved,price_level_id,currency_id) values(@owner_id,@cs_name,1,@type,@is_reserved,@price_level_id,@currency_id)";
                 await MySqlUtil.ExecuteNonQueryAsync(strSQL, tran, null, new MySqlParameter("@owner_id", intOwnerID), new MySqlParameter("@cs_name", gFun.ReadTextFromLanguage("10518")),
                     new MySqlParameter("@type", (int)gVar.CustomerSupplierType.CCUSTOMER), new MySqlParameter("@is_reserved", 2),
                     new MySqlParameter("@price_level_id", (int)gVar.enumPriceLevel.PRICE_RETAIL), new MySqlParameter("@currency_id", int.Parse(strCurrencyID)));
