@@ -172,6 +172,21 @@ namespace seltalor.Util
 
         public static void txtDiplayedPrice_TextChanged(object sender, ref ObservableCollection<GoodsChoseClass> mcolGoodsChose, int intIsTaxInclusive, int intDocCategory)
         {
+            EditOneLine(sender, mcolGoodsChose, (oGoods, strValue) =>
+            {
+                oGoods.DisplayedPrice = strValue;
+                UpdateDisplayedDiscPriceFromPrice(oGoods, intDocCategory);
+                UpdateDisplayedAmountFromDiscPrice(oGoods, intDocCategory, ToDecimal(oGoods.QTY), gVar.SysPara.AmountDP);
+                UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
+            });
+        }
+
+        /// <summary>
+        /// The line of the sender (its Tag is the line's SN) takes the number typed, unless another edit is
+        /// still being applied or the text is not a number.
+        /// </summary>
+        private static void EditOneLine(object sender, ObservableCollection<GoodsChoseClass> mcolGoodsChose, Action<GoodsChoseClass, string> edit)
+        {
             if (mblnIsChanging)
             {
                 return;
@@ -182,16 +197,10 @@ namespace seltalor.Util
                 TextBox txt = sender as TextBox;
                 string strValue = txt.Text.Trim();
                 int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
-                if (intI < 0 || !gFun.IsDecimal(strValue))
+                if (intI >= 0 && gFun.IsDecimal(strValue))
                 {
-                    return;
+                    edit(mcolGoodsChose[intI], strValue);
                 }
-
-                GoodsChoseClass oGoods = mcolGoodsChose[intI];
-                oGoods.DisplayedPrice = strValue;
-                UpdateDisplayedDiscPriceFromPrice(oGoods, intDocCategory);
-                UpdateDisplayedAmountFromDiscPrice(oGoods, intDocCategory, ToDecimal(oGoods.QTY), gVar.SysPara.AmountDP);
-                UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
             }
             finally
             {
@@ -266,31 +275,13 @@ namespace seltalor.Util
 
         public static void txtDisplayedDiscPrice_TextChanged(object sender, ref ObservableCollection<GoodsChoseClass> mcolGoodsChose, int intIsTaxInclusive, int intDocCategory)
         {
-            if (mblnIsChanging)
+            EditOneLine(sender, mcolGoodsChose, (oGoods, strValue) =>
             {
-                return;
-            }
-            mblnIsChanging = true;
-            try
-            {
-                TextBox txt = sender as TextBox;
-                string strValue = txt.Text.Trim();
-                int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
-                if (intI < 0 || !gFun.IsDecimal(strValue))
-                {
-                    return;
-                }
-
-                GoodsChoseClass oGoods = mcolGoodsChose[intI];
                 oGoods.DisplayedDiscPrice = strValue;
                 UpdateDiscountRateFromDiscPrice(oGoods, intDocCategory);
                 UpdateDisplayedAmountFromDiscPrice(oGoods, intDocCategory, ToDecimal(oGoods.QTY), gVar.SysPara.AmountDP);
                 UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
-            }
-            finally
-            {
-                mblnIsChanging = false;
-            }
+            });
         }
 
         /// <summary>
@@ -299,22 +290,8 @@ namespace seltalor.Util
         /// </summary>
         public static void txtDisplayedAmount_TextChanged(object sender, ref ObservableCollection<GoodsChoseClass> mcolGoodsChose, bool blnIsReturn, int intIsTaxInclusive, int intDocCategory)
         {
-            if (mblnIsChanging)
+            EditOneLine(sender, mcolGoodsChose, (oGoods, strValue) =>
             {
-                return;
-            }
-            mblnIsChanging = true;
-            try
-            {
-                TextBox txt = sender as TextBox;
-                string strValue = txt.Text.Trim();
-                int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
-                if (intI < 0 || !gFun.IsDecimal(strValue))
-                {
-                    return;
-                }
-
-                GoodsChoseClass oGoods = mcolGoodsChose[intI];
                 oGoods.DisplayedAmount = strValue;
                 decimal decQty = ToDecimal(oGoods.QTY);
                 if (decQty != 0)
@@ -328,11 +305,7 @@ namespace seltalor.Util
                     UpdateDiscountRateFromDiscPrice(oGoods, intDocCategory);
                 }
                 UpdateRealDataFromDisplayedData(oGoods, intIsTaxInclusive, intDocCategory, gVar.SysPara.PriceDP, gVar.SysPara.AmountDP);
-            }
-            finally
-            {
-                mblnIsChanging = false;
-            }
+            });
         }
 
         /// <summary>
@@ -341,28 +314,12 @@ namespace seltalor.Util
         /// </summary>
         public static void txtItemTaxRate_TextChanged(object sender, ref ObservableCollection<GoodsChoseClass> mcolGoodsChose, int intIsTaxInclusive, int intDocCategory)
         {
-            if (mblnIsChanging)
+            ObservableCollection<GoodsChoseClass> colGoods = mcolGoodsChose;
+            EditOneLine(sender, colGoods, (oGoods, strValue) =>
             {
-                return;
-            }
-            mblnIsChanging = true;
-            try
-            {
-                TextBox txt = sender as TextBox;
-                string strValue = txt.Text.Trim();
-                int intI = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, txt.Tag.ToString());
-                if (intI < 0 || !gFun.IsDecimal(strValue))
-                {
-                    return;
-                }
-
-                mcolGoodsChose[intI].TaxRate = strValue;
-                UpdateAllRealDataFromDisplayedData(mcolGoodsChose, intIsTaxInclusive, intDocCategory);
-            }
-            finally
-            {
-                mblnIsChanging = false;
-            }
+                oGoods.TaxRate = strValue;
+                UpdateAllRealDataFromDisplayedData(colGoods, intIsTaxInclusive, intDocCategory);
+            });
         }
 
         private static void HandleDiscountChange(object sender, ObservableCollection<GoodsChoseClass> mcolGoodsChose, bool blnSynDiscountRate, bool blnIsOff, int intIsTaxInclusive, int intDocCategory)
