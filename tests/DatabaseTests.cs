@@ -71,6 +71,8 @@ namespace seltalor.Tests
 
                 Assert.Equal("2", await MySqlUtil.GetSingleValueAsync("select count(*) from invoice_type where owner_id=-1", null, conn));
                 Assert.Equal("3", await MySqlUtil.GetSingleValueAsync("select count(*) from sq_status where owner_id=-1", null, conn));
+                // the business-field list: the ids of sysFun.cboLoadField in its order
+                Assert.Equal("1,2,3,4,5,6,7,8,9,10,0", await MySqlUtil.GetSingleValueAsync("select group_concat(field_id order by sort_id) from field", null, conn));
                 Assert.True(await MySqlUtil.ExistsAsync("select row_id from common_currency where owner_id=-1 and currency_code='USD'", null, conn));
             }
         }

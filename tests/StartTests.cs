@@ -109,6 +109,8 @@ namespace seltalor.Tests
                 // the goods lists need the root category and the uncategorised one; documents need the admin as employee
                 Assert.Equal("2", await MySqlUtil.GetSingleValueAsync("select count(*) from goods_category where owner_id=@owner_id and level in (0,1)", null, conn, Owner()));
                 Assert.Equal("1", await MySqlUtil.GetSingleValueAsync("select count(*) from employee where owner_id=@owner_id", null, conn, Owner()));
+                // the five custom price levels that the system parameters enable and name
+                Assert.Equal("5", await MySqlUtil.GetSingleValueAsync("select count(*) from customer_price_level where owner_id=@owner_id and price_level_id between 4 and 8 and is_reserved=0 and is_enabled=0", null, conn, Owner()));
             }
         }
     }

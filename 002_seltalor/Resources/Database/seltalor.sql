@@ -1950,6 +1950,20 @@ INSERT INTO `invoice_type` (`owner_id`, `id`, `note`) VALUES (-1,2,'专用发票
 INSERT INTO `sq_status` (`owner_id`, `status_id`, `status_name`, `Color`) VALUES (-1,0,'报价中','Black');
 INSERT INTO `sq_status` (`owner_id`, `status_id`, `status_name`, `Color`) VALUES (-1,1,'已成交','Green');
 INSERT INTO `sq_status` (`owner_id`, `status_id`, `status_name`, `Color`) VALUES (-1,10,'已取消','Red');
+-- The business fields of sysFun.cboLoadField, in its order; "other" keeps id 0, which an auto-increment column takes only in this mode.
+SET @OLD_SQL_MODE=@@SQL_MODE, SQL_MODE=CONCAT(@@SQL_MODE,',NO_AUTO_VALUE_ON_ZERO');
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (1,'电子电器',1);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (2,'服装鞋帽',2);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (3,'食品饮料',3);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (4,'五金工具',4);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (5,'汽车配件',5);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (6,'化工原料',6);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (7,'家具建材',7);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (8,'医药器械',8);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (9,'办公文具',9);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (10,'农业',10);
+INSERT INTO `field` (`field_id`, `field_name`, `sort_id`) VALUES (0,'其他',11);
+SET SQL_MODE=@OLD_SQL_MODE;
 INSERT INTO `rows_each_page` (`id`, `rows`, `owner_id`, `rows_of_show`) VALUES (1,500,-1,500);
 INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (1,-1,'USD','$','US Dollar',0);
 INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (2,-1,'CNY','¥','Chinese Yuan Renminbi',0);

@@ -986,7 +986,7 @@ namespace seltalor.Finance
                     chkDefaultReceiveFullPayment.Visibility = Visibility.Collapsed;
                 }
 
-                if (intFromDocType == (int)Util.gVar.VoucherType.Return || intFromDocType == (int)Util.gVar.VoucherType.Return)
+                if (intFromDocType == (int)Util.gVar.VoucherType.Invoice || intFromDocType == (int)Util.gVar.VoucherType.Return)
                 {
                     spEditButtons.Visibility = Visibility.Collapsed;
                 }
@@ -1049,7 +1049,7 @@ namespace seltalor.Finance
                 string strOverhead;
                 switch (intFromDocTypeID)
                 {
-                    case (int)Util.gVar.VoucherType.Return:
+                    case (int)Util.gVar.VoucherType.Invoice:
                         {
                             spSONo.Visibility = Visibility.Collapsed;
                             spSBNo.Visibility = Visibility.Visible;

@@ -76,6 +76,11 @@ namespace seltalor.Util
                     new MySqlParameter("@type", (int)gVar.CustomerSupplierType.CCUSTOMER), new MySqlParameter("@is_reserved", 1),
                     new MySqlParameter("@price_level_id", (int)gVar.enumPriceLevel.PRICE_WHOLESALE), new MySqlParameter("@currency_id", int.Parse(strCurrencyID)));
 
+                // The custom price levels, off and unnamed until the user enables them in the system parameters.
+                for (int intLevel = gVar.enumPriceLevel.PRICE_LEVEL_A; intLevel <= gVar.enumPriceLevel.PRICE_LEVEL_E; intLevel++)
+                    await MySqlUtil.ExecuteNonQueryAsync("insert into customer_price_level(owner_id,price_level_id,is_enabled,is_reserved) values(@owner_id,@price_level_id,0,0)", tran, null,
+                        new MySqlParameter("@owner_id", intOwnerID), new MySqlParameter("@price_level_id", intLevel));
+
                 await tran.CommitAsync();
             }
             return true;
