@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Windows;
 using Microsoft.Office.Interop.Excel;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 
 namespace seltalor.Util
 {
@@ -23,11 +27,51 @@ namespace seltalor.Util
         }
 
         /// <summary>
-        /// A custom template copied into the local folder keeps the captions it was shipped with;
-        /// its field codes are filled when a document is printed.
+        /// Puts the captions of a custom template just copied into the local folder into the current
+        /// language: a text cell whose whole text is an English text (Resources\Lang\2.txt) gets the
+        /// current language's text of the same key; field codes and other cells stay. The file is
+        /// saved in place only when a caption changed.
         /// </summary>
         public static void TranslateCustomTempalte(int msgId, string strFilePath)
         {
+            Dictionary<string, string> dicKeyOfEnglishText = new Dictionary<string, string>();
+            foreach (KeyValuePair<string, string> kv in gFun.ReadLanguageFile(2))
+            {
+                if (!dicKeyOfEnglishText.ContainsKey(kv.Value))
+                {
+                    dicKeyOfEnglishText.Add(kv.Value, kv.Key);
+                }
+            }
+
+            XSSFWorkbook workbook;
+            using (FileStream fs = new FileStream(strFilePath, FileMode.Open, FileAccess.Read))
+            {
+                workbook = new XSSFWorkbook(fs);
+            }
+            bool blnChanged = false;
+            for (int intSheet = 0; intSheet < workbook.NumberOfSheets; intSheet++)
+            {
+                foreach (IRow row in workbook.GetSheetAt(intSheet))
+                {
+                    foreach (ICell cell in row)
+                    {
+                        string strKey;
+                        if (cell.CellType == NPOI.SS.UserModel.CellType.String && dicKeyOfEnglishText.TryGetValue(cell.StringCellValue, out strKey)
+                            && gFun.ReadTextFromLanguage(strKey) != cell.StringCellValue)
+                        {
+                            cell.SetCellValue(gFun.ReadTextFromLanguage(strKey));
+                            blnChanged = true;
+                        }
+                    }
+                }
+            }
+            if (blnChanged)
+            {
+                using (FileStream fs = new FileStream(strFilePath, FileMode.Create, FileAccess.Write))
+                {
+                    workbook.Write(fs);
+                }
+            }
         }
 
         public static void TranslateInvoiceList(Worksheet oSheet, string strDateRange, int intRowCount)

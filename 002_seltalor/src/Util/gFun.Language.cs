@@ -58,7 +58,7 @@ namespace seltalor.Util
         }
 
         //Resources\Lang\<id>.txt: one "key<TAB>text" line per key, \n written as an escape
-        private static Dictionary<string, string> ReadLanguageFile(int languageId)
+        internal static Dictionary<string, string> ReadLanguageFile(int languageId)
         {
             Dictionary<string, string> dicText = new Dictionary<string, string>();
             string strFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Lang", languageId.ToString() + ".txt");
