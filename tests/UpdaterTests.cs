@@ -59,6 +59,30 @@ namespace seltalor.Tests
         }
 
         [Fact]
+        public void Update_CopyFailsPartway_RestoresBackupEvenWithTrailingSeparator()
+        {
+            string appDir = Path.Combine(mRoot, "app");
+            string newDir = Path.Combine(mRoot, "new");
+            Directory.CreateDirectory(Path.Combine(newDir, "sub"));
+            Directory.CreateDirectory(appDir);
+            // A file where the update needs a folder, so the copy fails there.
+            File.WriteAllText(Path.Combine(appDir, "sub"), "file");
+            File.WriteAllText(Path.Combine(appDir, "data.txt"), "old");
+            File.WriteAllText(Path.Combine(newDir, "data.txt"), "new");
+            File.WriteAllText(Path.Combine(newDir, "sub", "x.txt"), "x");
+            string zip = Path.Combine(mRoot, "update.zip");
+            ZipFile.CreateFromDirectory(newDir, zip);
+
+            RunUpdater(zip, appDir + Path.DirectorySeparatorChar, "app.exe");
+
+            Assert.Equal("old", File.ReadAllText(Path.Combine(appDir, "data.txt")));
+            Assert.False(File.Exists(Path.Combine(appDir, "ata.txt")));
+            string log = File.ReadAllText(mLog);
+            Assert.Contains("ERROR: copy failed, restoring backup", log);
+            Assert.DoesNotContain("Updater success", log);
+        }
+
+        [Fact]
         public void Update_WithMissingZip_LeavesAppAndLogsFailure()
         {
             string appDir = Path.Combine(mRoot, "app");

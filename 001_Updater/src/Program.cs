@@ -53,7 +53,17 @@ namespace Updater
                 BackupCurrentFiles(appDir, backupDir);
 
                 Log("Step5: copy files");
-                CopyFiles(tempDir, appDir);
+                try
+                {
+                    CopyFiles(tempDir, appDir);
+                }
+                catch
+                {
+                    Log("ERROR: copy failed, restoring backup");
+                    CopyFiles(backupDir, appDir, true);
+                    Process.Start(Path.Combine(appDir, exeName));
+                    throw;
+                }
 
                 Log("Step6: start app");
                 Process.Start(Path.Combine(appDir, exeName));
@@ -104,7 +114,7 @@ namespace Updater
                 if (file.Contains("_backup"))
                     continue;
 
-                string relative = file.Substring(appDir.Length + 1);
+                string relative = file.Substring(appDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1);
 
                 string dest = Path.Combine(backupDir, relative);
 
@@ -117,7 +127,7 @@ namespace Updater
             }
         }
 
-        static void CopyFiles(string sourceDir, string targetDir)
+        static void CopyFiles(string sourceDir, string targetDir, bool restoring = false)
         {
             foreach (string file in Directory.GetFiles(
                 sourceDir,
@@ -139,7 +149,14 @@ namespace Updater
                 if (!Directory.Exists(destDir))
                     Directory.CreateDirectory(destDir);
 
-                File.Copy(file, dest, true);
+                try
+                {
+                    File.Copy(file, dest, true);
+                }
+                catch (Exception ex) when (restoring)
+                {
+                    Log("ERROR: restore " + relative + ": " + ex.Message);
+                }
             }
         }
 
