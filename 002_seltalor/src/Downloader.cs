@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
@@ -234,6 +235,9 @@ public class Downloader
                     request,
                     HttpCompletionOption.ResponseHeadersRead))
                 {
+                    response.EnsureSuccessStatusCode();
+                    if (response.StatusCode != HttpStatusCode.PartialContent)
+                        throw new HttpRequestException("Server did not return the requested range");
                     using (var stream = await response.Content.ReadAsStreamAsync())
                     using (var fs = new FileStream(
                         filePath,
