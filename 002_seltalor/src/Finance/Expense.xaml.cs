@@ -35,6 +35,8 @@ namespace seltalor.Finance
         /// 本人操作类型：-1:无  1:新单 2:修改 3:查阅
         /// </summary>
         public static int mintOpType = -1;
+        private string mstrCurVoucherID = null;
+        private int mintCurOpType = -1;
 
         /// <summary>
         /// 本窗口 是否 第一次 被加载
@@ -52,9 +54,11 @@ namespace seltalor.Finance
             {
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                // LoadDataAsync reads these static fields, so they are set before it is called.
+                // LoadDataAsync reads these fields, so they are set before it is called.
                 mintOpType = intOpType;
                 mstrVoucherID = strVoucherID;
+                mintCurOpType = intOpType;
+                mstrCurVoucherID = strVoucherID;
                 mblnIsFirstTimeLoading = true;
 
                 await LoadDataAsync();
@@ -86,23 +90,23 @@ namespace seltalor.Finance
                 //加载 IncomeExpenseCategory(Expense分类) 到内存 
                 await IncomeExpenseClass.LoadCategoryToApp(false);
 
-                SetVisible(mintOpType);
+                SetVisible(mintCurOpType);
                 Permission();
 
-                sysFun.SetSaveButtonContent(this.btnSave, mintOpType);
+                sysFun.SetSaveButtonContent(this.btnSave, mintCurOpType);
 
 
                 // A new voucher starts today with one empty row. Modify and Read load the stored
                 // header and rows. Any other type shows only the cleared grid.
-                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
+                if (mintCurOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     IncomeExpenseClass.AddNewRow(mcol);
                 }
-                else if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT || mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
+                else if (mintCurOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT || mintCurOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY)
                 {
-                    await IncomeExpenseClass.LoadDocInfo(mstrVoucherID, txtVoucherNo, dateVoucher, false);
-                    await IncomeExpenseClass.LoadDetail(mcol, mstrVoucherID, mintOpType, false);
+                    await IncomeExpenseClass.LoadDocInfo(mstrCurVoucherID, txtVoucherNo, dateVoucher, false);
+                    await IncomeExpenseClass.LoadDetail(mcol, mstrCurVoucherID, mintCurOpType, false);
 
                     IncomeExpenseClass.UpdateTotalAmount(mcol, txtTotalAmount);
                 }
@@ -221,7 +225,7 @@ namespace seltalor.Finance
         private void imgRemove_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // The total is recomputed only when a row was actually removed.
-            if (IncomeExpenseClass.Remove(sender, mcol, mcolRemove, mintOpType))
+            if (IncomeExpenseClass.Remove(sender, mcol, mcolRemove, mintCurOpType))
             {
                 IncomeExpenseClass.UpdateTotalAmount(mcol, txtTotalAmount);
             }
@@ -249,7 +253,7 @@ namespace seltalor.Finance
         {
             try
             {
-                if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY == mintOpType)
+                if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY == mintCurOpType)
                 {
                     // Hidden rather than Collapsed, so the bottom bar keeps its layout.
                     this.btnSave.Visibility = Visibility.Hidden;
@@ -287,7 +291,7 @@ namespace seltalor.Finance
                 string strVoucherDate = gFun.FormatDate(this.dateVoucher.SelectedDate.Value);
 
 
-                if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintOpType)
+                if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintCurOpType)
                 {
                     // The voucher-count limit is checked only for new vouchers; true stops the
                     // save.
@@ -327,6 +331,7 @@ namespace seltalor.Finance
                 }
 
 
+                IncomeExpenseClass.UpdateTotalAmount(mcol, txtTotalAmount);
                 string strTotalAmount = gFun.StandardSQLNumber(txtTotalAmount.Text);
 
 
@@ -352,7 +357,7 @@ namespace seltalor.Finance
                         IncomeExpenseClass.UpdateTotalAmount(mcol, txtTotalAmount);
 
                         bool blnDocNoOk = true;
-                        if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintOpType)
+                        if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintCurOpType)
                         {
                             // Only a new voucher gets a number, and it is taken inside the
                             // transaction so a rollback also discards it. An empty result skips
@@ -366,13 +371,13 @@ namespace seltalor.Finance
 
                         // A result of zero or more from SaveDoc counts as success; a negative
                         // result stops the save.
-                        if (blnDocNoOk && await IncomeExpenseClass.SaveDoc(tran, false, mintOpType, strVoucherDate, strDocNo, strTotalAmount, mstrVoucherID) >= 0)
+                        if (blnDocNoOk && await IncomeExpenseClass.SaveDoc(tran, false, mintCurOpType, strVoucherDate, strDocNo, strTotalAmount, mstrCurVoucherID) >= 0)
                         {
                             //保存在 帐户收支 和 帐户余额里
                             #region
                             string strInputMoneyIOIDExpense = null;
                             bool blnIDOk = true;
-                            if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintOpType)
+                            if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintCurOpType)
                             {
                                 // For a new voucher the movements are keyed on the id of the row
                                 // just inserted, so this read must come straight after SaveDoc
@@ -387,13 +392,13 @@ namespace seltalor.Finance
                             else
                             {
                                 // An edited voucher keeps its existing id.
-                                strInputMoneyIOIDExpense = mstrVoucherID;
+                                strInputMoneyIOIDExpense = mstrCurVoucherID;
                             }
 
 
                             // Removed rows are passed along so they are handled in the same
                             // transaction as the remaining rows.
-                            if (blnIDOk && await IncomeExpenseClass.SaveMoneyIOForOtherIncomeExpense(tran, false, mintOpType, mcol, mcolRemove, strInputMoneyIOIDExpense, strVoucherDate) >= 0)
+                            if (blnIDOk && await IncomeExpenseClass.SaveMoneyIOForOtherIncomeExpense(tran, false, mintCurOpType, mcol, mcolRemove, strInputMoneyIOIDExpense, strVoucherDate) >= 0)
                             {
                                 success = true;
                             }
@@ -427,11 +432,11 @@ namespace seltalor.Finance
 
                     // The screen stays in Append mode, so clearing it to one empty row gets it
                     // ready for the next new voucher.
-                    if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintOpType)
+                    if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD == mintCurOpType)
                     {
                         ClearData();
                     }
-                    else if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT == mintOpType)
+                    else if ((int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT == mintCurOpType)
                     {
                         // The removed rows are now stored, so they must not be processed again on
                         // the next save.
