@@ -809,7 +809,7 @@ namespace seltalor.Finance
                         dblRevenuePri = gFun.MyRound(dblRevenue * dblRate, gVar.SysPara.AmountDP);
                         mDataTable.Rows[i]["revenue_pri"] =gFun.Thousands(dblRevenuePri, gVar.SysPara.AmountDP);
 
-                        dblCostPri = decimal.Parse(mDataTable.Rows[i]["sales_cost_pri"].ToString());
+                        dblCostPri = mDataTable.Rows[i]["sales_cost_pri"].ToString().Length > 0 ? decimal.Parse(mDataTable.Rows[i]["sales_cost_pri"].ToString()) : 0;
                         dblCost = gFun.MyRound(dblCostPri / dblRate, gVar.SysPara.AmountDP);
                         mDataTable.Rows[i]["sales_cost_cc"] = gFun.Thousands(dblCost, gVar.SysPara.AmountDP);
 
