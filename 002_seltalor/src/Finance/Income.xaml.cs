@@ -34,6 +34,11 @@ namespace seltalor.Finance
         /// </summary>
         public static string mstrVoucherID = null;
         public static int mintOpType = -1;
+        /// <summary>
+        /// This instance's own mode and voucher ID, set by InitAsync and used by this screen.
+        /// </summary>
+        private string mstrCurVoucherID = null;
+        private int mintCurOpType = -1;
         private ObservableCollection<IncomeExpenseClass> mcol = new ObservableCollection<IncomeExpenseClass>();
         private ObservableCollection<IncomeExpenseClass> mcolRemove = new ObservableCollection<IncomeExpenseClass>();
         private bool mblnIsFirstTimeLoading = true;
@@ -53,6 +58,8 @@ namespace seltalor.Finance
                 Mouse.OverrideCursor = Cursors.Wait;
                 mintOpType = intOpType;
                 mstrVoucherID = strVoucherID;
+                mintCurOpType = intOpType;
+                mstrCurVoucherID = strVoucherID;
                 this.mblnIsFirstTimeLoading = true;
                 await this.LoadDataAsync();
             }
@@ -73,21 +80,21 @@ namespace seltalor.Finance
                 // InitCtrls clears both collections, so it must run before the detail rows are
                 // loaded.
                 InitCtrls();
-                SetVisible(mintOpType);
-                sysFun.SetSaveButtonContent(btnSave, mintOpType);
+                SetVisible(mintCurOpType);
+                sysFun.SetSaveButtonContent(btnSave, mintCurOpType);
                 // Lookup data is loaded before any row is added or loaded.
                 await PaymentModeClass.LoadDataToRes(false);
                 await IncomeExpenseClass.LoadIncomeCategoryToApp();
                 
-                if (mintOpType == conAddNew)
+                if (mintCurOpType == conAddNew)
                 {
                     this.dateVoucher.SelectedDate = DateTime.Now;
                     IncomeExpenseClass.AddNewRow(mcol);
                 }
-                else if (mintOpType == conEdit || mintOpType == conViewDetail)
+                else if (mintCurOpType == conEdit || mintCurOpType == conViewDetail)
                 {
-                    await IncomeExpenseClass.LoadDocInfo(mstrVoucherID, this.txtVoucherNo, dateVoucher, true);
-                    await IncomeExpenseClass.LoadDetail(mcol, mstrVoucherID, mintOpType, true);
+                    await IncomeExpenseClass.LoadDocInfo(mstrCurVoucherID, this.txtVoucherNo, dateVoucher, true);
+                    await IncomeExpenseClass.LoadDetail(mcol, mstrCurVoucherID, mintCurOpType, true);
                     IncomeExpenseClass.UpdateTotalAmount(mcol, txtTotalAmount);
                 }
                 PermissionControl();
@@ -183,7 +190,7 @@ namespace seltalor.Finance
         {
             // mcolRemove collects removed rows and is handed to the save, together with the
             // current mode.
-            if (IncomeExpenseClass.Remove(sender, mcol, mcolRemove, mintOpType))
+            if (IncomeExpenseClass.Remove(sender, mcol, mcolRemove, mintCurOpType))
             {
                 IncomeExpenseClass.UpdateTotalAmount(mcol, txtTotalAmount);
             }
@@ -207,7 +214,7 @@ namespace seltalor.Finance
         {
             try
             {
-                if (mintOpType == conViewDetail)
+                if (mintCurOpType == conViewDetail)
                 {
                     btnSave.Visibility = System.Windows.Visibility.Hidden;
                 }
@@ -236,7 +243,7 @@ namespace seltalor.Finance
                 string strVoucherDate = gFun.FormatDate((DateTime)dateVoucher.SelectedDate);
                 // The restricted voucher quantity is checked only for new vouchers, against the
                 // selected date.
-                if (mintOpType == conAddNew)
+                if (mintCurOpType == conAddNew)
                 {
                     bool isOver = await sysFun.IsOverRestrictedQtyOfVoucher("income", dateVoucher.SelectedDate.Value, true);
                     if (isOver)
@@ -267,8 +274,8 @@ namespace seltalor.Finance
                     }
                 }
 
-                // The saved total is the on-screen text converted by StandardSQLNumber, not a sum
-                // recomputed here.
+                // The total is recomputed from the rows before StandardSQLNumber converts it.
+                IncomeExpenseClass.UpdateTotalAmount(mcol, txtTotalAmount);
                 String strTotalAmount = gFun.StandardSQLNumber(txtTotalAmount.Text);
 
                 // The button is disabled to block a second save while one is running. The finally
@@ -283,7 +290,7 @@ namespace seltalor.Finance
                     {
                         try
                         {
-                            if (mintOpType == conAddNew)
+                            if (mintCurOpType == conAddNew)
                             {
                                 // The document number is requested on the same transaction as the
                                 // voucher insert. If it comes back empty, the method returns
@@ -298,10 +305,10 @@ namespace seltalor.Finance
                             // SaveDoc and SaveMoneyIOForOtherIncomeExpense report failure with a
                             // negative result. Only a zero or positive result from both sets
                             // success.
-                            if (await IncomeExpenseClass.SaveDoc(tran, true, mintOpType, strVoucherDate, strDocNo, strTotalAmount, mstrVoucherID) >= 0)
+                            if (await IncomeExpenseClass.SaveDoc(tran, true, mintCurOpType, strVoucherDate, strDocNo, strTotalAmount, mstrCurVoucherID) >= 0)
                             {
                                 string strVoucherID;
-                                if (mintOpType == conAddNew)
+                                if (mintCurOpType == conAddNew)
                                 {
                                     // This must run directly after SaveDoc on the same connection,
                                     // before any other insert, so that it yields the new voucher's
@@ -315,9 +322,9 @@ namespace seltalor.Finance
                                 }
                                 else
                                 {
-                                    strVoucherID = mstrVoucherID;
+                                    strVoucherID = mstrCurVoucherID;
                                 }
-                                if (await IncomeExpenseClass.SaveMoneyIOForOtherIncomeExpense(tran, true, mintOpType, mcol, mcolRemove, strVoucherID, strVoucherDate) >= 0)
+                                if (await IncomeExpenseClass.SaveMoneyIOForOtherIncomeExpense(tran, true, mintCurOpType, mcol, mcolRemove, strVoucherID, strVoucherDate) >= 0)
                                 {
                                     success = true;
                                 }
@@ -343,11 +350,11 @@ namespace seltalor.Finance
                 // passed to the next save again.
                 if (success)
                 {
-                    if (mintOpType == conAddNew)
+                    if (mintCurOpType == conAddNew)
                     {
                         ClearData();
                     }
-                    else if (mintOpType == conEdit)
+                    else if (mintCurOpType == conEdit)
                     {
                         mcolRemove.Clear();
                     }
