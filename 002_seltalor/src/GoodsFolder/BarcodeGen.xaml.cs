@@ -238,6 +238,10 @@ namespace seltalor.GoodsFolder
                 await sysFun.LoadBarcodeParameters();
                 intMax = gVar.BarcodePara.max_number;
                 dtExist = await GetDataTableOfExistingBarcode();
+                if (dtExist == null)
+                {
+                    return;
+                }
                 dtNonExistent = await GetDataTableOfNonExistent();
                 // With nothing to assign, no transaction is opened.
                 if (dtNonExistent.Rows.Count == 0)
