@@ -929,7 +929,7 @@ namespace seltalor.GoodsFolder
                                         strQtySU = dataTable.Rows[index]["inventory_qty_su"].ToString();
                                         if (string.IsNullOrWhiteSpace(strQtySU)) // 20150717 prevent runtime error convert Int32 because empty
                                         {
-                                            break;
+                                            continue;
                                         }
                                         decimal decQtySU = gFun.MyRound(decimal.Parse(strQtySU), gVar.SysPara.QtyDP);
                                         intBigUnitQty = (int)(decQtySU / conversionRate);
