@@ -691,9 +691,9 @@ namespace seltalor.GoodsFolder
                         }
 
 
-                        // Only null counts as zero here. The value is rounded to the price
+                        // A missing or empty value counts as zero here. The value is rounded to the price
                         // decimals.
-                        if (mlstInitial[intI].UnitCost == null)
+                        if (mlstInitial[intI].UnitCost == null || mlstInitial[intI].UnitCost.Length <= 0)
                         {
                             decUnitCost = 0;
                         }
@@ -703,7 +703,7 @@ namespace seltalor.GoodsFolder
 
                         }
                         decimal decAmount;
-                        if (mlstInitial[intI].Amount == null)
+                        if (mlstInitial[intI].Amount == null || mlstInitial[intI].Amount.Length <= 0)
                         {
                             decAmount = 0;
                         }
