@@ -811,6 +811,7 @@ namespace seltalor.GoodsFolder
                     if (colGoods[intI].BigUnitName != null && colGoods[intI].ConversionRate == null)
                     {
                         MessageBox.Show(gFun.ReadTextFromLanguage("30069"));
+                        success = false;
                         break;
                     }
 
@@ -1639,6 +1640,7 @@ namespace seltalor.GoodsFolder
                                             intResult = await MySqlUtil.ExecuteNonQueryAsync(strSqlUpdate, tran);
                                             if (intResult < 0)
                                             {
+                                                success = false;
                                                 blnSkipRemaining = true;
                                                 break;
                                             }
@@ -1727,6 +1729,7 @@ namespace seltalor.GoodsFolder
                                 intResult = await MySqlUtil.ExecuteNonQueryAsync(strSqlUpdate, tran);
                                 if (intResult < 0)
                                 {
+                                    success = false;
                                     blnSkipRemaining = true;
                                 }
                                 else
@@ -1892,6 +1895,12 @@ namespace seltalor.GoodsFolder
                     if (strAllGoodsIDsToDelete.Length > 0)
                     {
                         if (await MySqlUtil.ExecuteNonQueryAsync("delete from goods_initial where goods_id in ("
+                            + strAllGoodsIDsToDelete + ") and owner_id=" + gVar.gstrOwnerID, tran) < 0)
+                        {
+                            return false;
+                        }
+
+                        if (await MySqlUtil.ExecuteNonQueryAsync("update goods set initial_qty=0,initial_unit_cost=0,initial_amount=0 where goods_id in ("
                             + strAllGoodsIDsToDelete + ") and owner_id=" + gVar.gstrOwnerID, tran) < 0)
                         {
                             return false;
