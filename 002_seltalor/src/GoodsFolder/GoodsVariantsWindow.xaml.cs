@@ -123,7 +123,7 @@ namespace seltalor.GoodsFolder
         }
         #endregion
         /// <summary>
-        /// Stays null until a type row is selected; btnAddSpec_Click relies on that null to refuse
+        /// Null while no type row is selected; btnAddSpec_Click relies on that null to refuse
         /// adding a value.
         /// </summary>
         private string mstrSpecTypeID = null;
@@ -243,13 +243,17 @@ namespace seltalor.GoodsFolder
             int intI = 0;
             try
             {
-                mCollectionSpec.Clear();
                 DataTable dt = new DataTable();
                 // Values are filtered by type ID only; owner scoping comes from the type list they
                 // were picked from.
                 dt = await MySqlUtil.GetDataTableAsync("select * from goods_spec where spec_type_id=@spec_type_id" +
                     " order by spec_name asc ", null, null,
                     new MySqlParameter("@spec_type_id", strSpecTypeID));
+                if (strSpecTypeID != mstrSpecTypeID)
+                {
+                    return;
+                }
+                mCollectionSpec.Clear();
                 if (dt.Rows.Count > 0)
                 {
                     foreach (DataRow dr in dt.Rows)
@@ -426,7 +430,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                // The type ID is null only before any type row has been selected.
+                // The type ID is null when no type row is selected.
                 if (mstrSpecTypeID == null)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30062")); //请选择一个规格集类型。
@@ -477,6 +481,10 @@ namespace seltalor.GoodsFolder
                 // SelectedItem becomes null while the collection is cleared during a reload.
                 if ((sender as DataGrid).SelectedItem == null)
                 {
+                    mstrSpecTypeID = null;
+                    mstrSpecTypeName = null;
+                    mCollectionSpec.Clear();
+                    txtTotalSpec.Text = "0";
                     return;
                 }
                 SepcTypeClass mClass = (sender as DataGrid).SelectedItem as SepcTypeClass;
