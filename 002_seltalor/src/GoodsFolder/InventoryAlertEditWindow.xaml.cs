@@ -21,10 +21,9 @@ namespace seltalor.GoodsFolder
         private string mstrSmallUnitName;
 
         /// <summary>
-        /// Static, so every window of this type shares one list. Each load clears it first, and the
-        /// last window loaded owns its contents.
+        /// Each window of this type has its own list. Each load clears it first.
         /// </summary>
-        private static ObservableCollection<InventoryAlertClass> mlstData = new ObservableCollection<InventoryAlertClass>();
+        private ObservableCollection<InventoryAlertClass> mlstData = new ObservableCollection<InventoryAlertClass>();
 
         public InventoryAlertEditWindow()
         {
@@ -381,10 +380,10 @@ namespace seltalor.GoodsFolder
                                 }
                             }
                         }
-                        // Set before the commit; the finally block reloads and reports success
+                        // Set after the commit; the finally block reloads and reports success
                         // only when this is true.
-                        success = true;
                         await tran.CommitAsync();
+                        success = true;
                     } catch {
                         await tran.RollbackAsync();
                         throw;
