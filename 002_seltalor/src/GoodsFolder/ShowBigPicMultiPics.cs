@@ -927,8 +927,9 @@ namespace seltalor.GoodsFolder
 
                 if (gVar.NeedRefreshPic)
                 {
-                    // LoadAllPics refreshes the thumbnails and cache slot 0 only. Slots 2 to 16
-                    // keep any bytes already cached.
+                    // The cache is rebuilt empty so every large picture is read again, then
+                    // LoadAllPics refreshes the thumbnails and cache slot 0.
+                    InitColBigPic();
                     await LoadAllPics(mstrGoodsID);
                     gVar.NeedRefreshPic = false;
                     // NeedRefreshPic is reset after use so the next dialog starts clean. The goods
