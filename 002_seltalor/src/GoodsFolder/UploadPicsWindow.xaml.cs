@@ -51,6 +51,7 @@ namespace seltalor.GoodsFolder
                 // Until then mintMaxPics is 0, so a load run earlier would leave the collection
                 // empty.
                 InitCtrls();
+                Permission();
 
 
                 // The caller may pass the product text. When it is null or empty, it is looked up
@@ -378,6 +379,7 @@ namespace seltalor.GoodsFolder
             }
             catch (Exception ex)
             {
+                success = false;
                 _ = MessageBox.Show(ex.Message);
             }
             finally
