@@ -1701,7 +1701,7 @@ namespace seltalor.Inventory
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnPrint.IsEnabled = false;
-                btnPreview.IsEnabled = true;
+                btnPreview.IsEnabled = false;
 
                 // Only printing needs a stored printer for this screen that still exists.
                 // Otherwise printer settings open from finally.
