@@ -965,7 +965,7 @@ namespace seltalor.Inventory
                     {
                         if (msgId == 365)
                         {
-                            GoodsChoseClass goodsChoseClass = mcolGoodsChose.FirstOrDefault(x => int.Parse(x.GoodsID) == intGoodsID);
+                            GoodsChoseClass goodsChoseClass = mcolGoodsChose.FirstOrDefault(x => x.GoodsID != null && int.Parse(x.GoodsID) == intGoodsID);
                             if (goodsChoseClass != null)
                             {
                                 goodsChoseClass.QTYStockCount = dataTable.Rows[intIndex]["actual_qty"].ToString();
@@ -1514,7 +1514,7 @@ namespace seltalor.Inventory
                     {
                         if (strWhere.Length > 0)
                         {
-                            strWhere = " and " + strWhere;
+                            strWhere = " and (" + strWhere + ")";
                         }
 
                         strWhereGoodsBatchNo = strWhere;
@@ -1648,9 +1648,10 @@ namespace seltalor.Inventory
                 //cost表中需要获得截止日期之前（含截止日期）的加权平均成本
                 //ACost表中需要获得截止日期之前（含截止日期）的日期最大的那行记录的加权平均成本
                
-                DataTable dtblUnitCost = await MySqlUtil.GetDataTableAsync("select distinct goods_id,max(voucher_date) as latest_date,avg_unit_cost_su  from stock_io "
-                 + " where owner_id=" + gVar.gstrOwnerID + " and goods_id in " + strAllGoodsIDs
-                 + " and voucher_date<=" + gFun.SngQuote(strDeadline) + " group by goods_id,voucher_date,avg_unit_cost_su ");
+                DataTable dtblUnitCost = await MySqlUtil.GetDataTableAsync("select s.goods_id,s.voucher_date as latest_date,s.avg_unit_cost_su  from stock_io s "
+                 + " where s.owner_id=" + gVar.gstrOwnerID + " and s.goods_id in " + strAllGoodsIDs
+                 + " and s.voucher_date=(select max(t.voucher_date) from stock_io t where t.owner_id=s.owner_id and t.goods_id=s.goods_id"
+                 + " and t.voucher_date<=" + gFun.SngQuote(strDeadline) + ") order by s.goods_id,s.row_id desc ");
 
                 //从截止日期最大的那条记录的成本价，它有可能是上月的，
                 //给商品表批量的商品的设置一个成本，从大到小，否则大的可能不会生效
@@ -2076,7 +2077,7 @@ namespace seltalor.Inventory
 
                 for (intIndex = 0; intIndex < mcolGoodsChose.Count; intIndex++)
                 {
-                    if (int.Parse(mcolGoodsChose[intIndex].GoodsID) == intGoodsID)
+                    if (mcolGoodsChose[intIndex].GoodsID != null && int.Parse(mcolGoodsChose[intIndex].GoodsID) == intGoodsID)
                     {
                         if ((mintOpType == 2) && (mcolGoodsChose[intIndex].GoodsID != null))
                         {
@@ -2359,7 +2360,7 @@ namespace seltalor.Inventory
                             if (mcolGoodsChose[intI].UnitConversionRate != 0)
                             {
                                 strQtySU = (decDifferenceQty * mcolGoodsChose[intI].UnitConversionRate).ToString();
-                                strUnitCostSU =(decimal.Parse(mcolGoodsChose[intI].UnitPrice) * mcolGoodsChose[intI].UnitConversionRate).ToString();
+                                strUnitCostSU =(decimal.Parse(mcolGoodsChose[intI].UnitPrice) / mcolGoodsChose[intI].UnitConversionRate).ToString();
                             }
                             else
                             {
