@@ -561,6 +561,7 @@ namespace seltalor.Inventory
                     }
 
                     strSql = strSql + " and voucher_date" + "<" + gFun.SngQuote(strDateFrom);
+                    strSql += " order by voucher_date desc,row_id desc limit 1";
                     strUnitCost = await MySqlUtil.GetSingleValueAsync(strSql);
 
                     // The initial cost comes from goods_initial for a single warehouse, or from
