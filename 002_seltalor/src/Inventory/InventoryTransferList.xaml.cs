@@ -499,6 +499,7 @@ namespace seltalor.Inventory {
                         intCurPage = mintTotalPage;
                     }
                 }
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 if (mintTotalPage <= 1) {
