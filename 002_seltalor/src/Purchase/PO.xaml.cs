@@ -44,7 +44,8 @@ namespace seltalor.Purchase
         /// Each mblnFocus* flag is true only between a box's GotFocus and LostFocus. The
         /// TextChanged and SelectionChanged handlers return early while it is false, so values
         /// pushed in by binding or by code cause no recalculation. mblnIsFirstTimeLoading is set
-        /// again by InitAsync and cleared only at the end of UserControl_Loaded. While it is set,
+        /// again by InitAsync and cleared at the end of UserControl_Loaded, or by InitAsync when
+        /// the control is already loaded. While it is set,
         /// several handlers do nothing.
         /// </summary>
         bool mblnFocusItemTaxRate, mblnFocuscboWarehouse,
@@ -172,10 +173,14 @@ namespace seltalor.Purchase
                 mstrPOID = strPOID;
                 mcolPurchaseToSO = colPurchaseToSO;
                 mstrSupplierID = strSupplierID;
-                // Set again so handlers fired while reloading stay inactive. It is cleared only in
-                // UserControl_Loaded.
+                // Set again so handlers fired while reloading stay inactive. It is cleared in
+                // UserControl_Loaded, or here when the control is already loaded.
                 mblnIsFirstTimeLoading = true;
                 await LoadDataAsync();
+                if (IsLoaded)
+                {
+                    mblnIsFirstTimeLoading = false;
+                }
             }
             catch (Exception ex)
             {
@@ -252,7 +257,7 @@ namespace seltalor.Purchase
                     // again.
                     await LoadSuppliers(false, gVar.NeedReloadSupplier);
                     cboSupplier.SelectedValue = mstrSupplierID;
-                    CheckIfNeedReloadSupplier(mstrSupplierID);
+                    await CheckIfNeedReloadSupplier(mstrSupplierID);
                     // SelectedValue must already hold the supplier here, or loading ends in the
                     // catch below. HandleCurrency is async void, so this method does not wait for
                     // any database lookup inside it.
@@ -488,6 +493,7 @@ namespace seltalor.Purchase
                     spSubtotal.Visibility = Visibility.Visible;
                     spTotalAmount.Visibility = Visibility.Visible;
                     spDeposit.Visibility = Visibility.Visible;
+                    UpdateDespositRate();
 
                     grd.Columns[INDEX_UNIT_PRICE].Visibility = Visibility.Visible;
                     grd.Columns[INDEX_AMOUNT].Visibility = Visibility.Visible;
@@ -1008,7 +1014,7 @@ namespace seltalor.Purchase
 
                 // Selections are applied after the reader is closed.
                 cboSupplier.SelectedValue = strSupplierID;
-                CheckIfNeedReloadSupplier(strSupplierID);
+                await CheckIfNeedReloadSupplier(strSupplierID);
                 cboPurchaser.SelectedValue = strBuyerID;
                 // This is set while mblnIsFirstTimeLoading is true, so
                 // cboIsTaxInclusive_SelectionChanged returns early and the rows are not
@@ -1535,12 +1541,13 @@ namespace seltalor.Purchase
 
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = await CurrencyClass.LoadCurrencyOfCustomer(strSupplierID);
-                        if (moCSCurreny == null)
+                        var oLoadedCurrency = await CurrencyClass.LoadCurrencyOfCustomer(strSupplierID);
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11685"));
                             return; // Something error!
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
 
                     // The primary currency always shows rate 1. A zero rate shows empty, so
@@ -1863,7 +1870,7 @@ namespace seltalor.Purchase
         /// <summary>
         /// CheckIfNeedReloadSupplier
         /// </summary>
-        async void CheckIfNeedReloadSupplier(string strSupplierID)
+        async Task CheckIfNeedReloadSupplier(string strSupplierID)
         {
             try
             {
