@@ -363,6 +363,7 @@ namespace seltalor.Purchase
                 strSqlInsert = "insert into cost_log(goods_id,voucher_date,voucher_id,in_cost_small_unit,need_update_balance_cost,need_update_cost_after_now,owner_id) values ";
 
                 string strGoodsID;
+                int intRowCount = 0;
                 
                 for (int intI = 0; intI < mcolGoodsChose.Count; intI++)
                 {
@@ -379,10 +380,11 @@ namespace seltalor.Purchase
                         decPriceOfSmallUnit = gFun.MyRound(decimal.Parse(mcolGoodsChose[intI].UnitPrice) / mcolGoodsChose[intI].UnitConversionRate, gVar.SysPara.UnitCostDP);
                     //in_cost_small_unit
 
-                    if(intI>0)
+                    if(intRowCount>0)
                         strSqlInsert+=",";
 
-                    strSqlInsert += "("+ strGoodsID +"," +gFun.SngQuote(strVoucherDate) + "," + strVoucherID + "," + decPriceOfSmallUnit.ToString() +",1,1,"+ gVar.gstrOwnerID + ")";
+                    strSqlInsert += "("+ strGoodsID +"," +gFun.SngQuote(strVoucherDate) + "," + strVoucherID + "," + decPriceOfSmallUnit.ToString(System.Globalization.CultureInfo.InvariantCulture) +",1,1,"+ gVar.gstrOwnerID + ")";
+                    intRowCount++;
 
                     if(await ExistCostLogMoreThanVoucherDate(strGoodsID, strVoucherDate))
                     {
@@ -394,7 +396,7 @@ namespace seltalor.Purchase
 
                 intSuccessCount = await MySqlUtil.ExecuteNonQueryAsync(strSqlInsert, tran);
                 
-                if (intSuccessCount != mcolGoodsChose.Count)
+                if (intSuccessCount != intRowCount)
                     return -1;
             }
             catch (Exception ex)
