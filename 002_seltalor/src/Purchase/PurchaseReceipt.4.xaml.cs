@@ -698,9 +698,18 @@ namespace seltalor.Purchase
                 // flag is cleared only after the read finishes.
                 ThreadDelegate threadDelegate = new ThreadDelegate(async () =>
                 {
-                    await Util.InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose, false, null, null, null, null);
-
-                    mblnIsThreadRunning = false;
+                    try
+                    {
+                        await Util.InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose, false, null, null, null, null);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                    }
+                    finally
+                    {
+                        mblnIsThreadRunning = false;
+                    }
                 });
 
                 // Execute the delegate on the main thread (dispatcher) to update the UI or do other operations
@@ -823,7 +832,14 @@ namespace seltalor.Purchase
 
         private async void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            await HandlePrint(sender, e, 3);
+            try
+            {
+                await HandlePrint(sender, e, 3);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         private void txtUnitPriceShipping_TextChanged(object sender, TextChangedEventArgs e)
@@ -888,12 +904,12 @@ namespace seltalor.Purchase
                     strCSID = cboSupplier.SelectedValue.ToString();
                 }
                 strDocNo = txtVoucherNo.Text;
-                // Only the latest payment's date is needed, so the query sorts descending and
+                // Only the earliest payment's date is needed, so the query sorts ascending and
                 // takes one row. The payment list opens from that date.
                 string strSQL = "select  DATE_FORMAT(payment_bill.voucher_date, '%Y-%m-%d')  as voucher_date_new "
                 + " from make_payment_vs_receive_items "
                 + " inner join payment_bill on payment_bill.payment_id=make_payment_vs_receive_items.payment_id "
-                + "  where make_payment_vs_receive_items.owner_id=@owner_id and make_payment_vs_receive_items.piid=@piid order by payment_bill.voucher_date desc  limit 0,1";
+                + "  where make_payment_vs_receive_items.owner_id=@owner_id and make_payment_vs_receive_items.piid=@piid order by payment_bill.voucher_date asc  limit 0,1";
                 strCurrPaymentVoucherDate = await Util.MySqlUtil.GetSingleValueAsync(strSQL, null, null, new MySqlParameter[]
                 {
                     new MySqlParameter("@owner_id", Util.gVar.gstrOwnerID),
