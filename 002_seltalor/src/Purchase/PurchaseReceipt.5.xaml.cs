@@ -273,7 +273,7 @@ namespace seltalor.Purchase
         /// another supplier, those bills and the money_io rows of the first such bill are moved to
         /// strCSID. Returns 0 when nothing differs and a negative value when the bill update fails;
         /// otherwise it returns the money_io update result. Exceptions are shown in a message box,
-        /// not thrown.
+        /// not thrown, and give a negative result.
         /// </summary>
         public async Task<int> UpdateSupplierIDForPayment(string strCSID, string strRIID, MySqlTransaction tran)
         {
@@ -319,6 +319,7 @@ namespace seltalor.Purchase
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -602,8 +603,7 @@ namespace seltalor.Purchase
                                             // transaction back.
                                             if ((mstrPOID != null) && (mstrPOID.Length > 0) && (int.Parse(mstrPOID) >= 0))
                                             {
-                                                success = await PurchaseClass.UpdateRecQty(tran, mstrPOID);
-                                                blnRecQtyUpdated = success;
+                                                blnRecQtyUpdated = await PurchaseClass.UpdateRecQty(tran, mstrPOID);
                                             }
 
                                             // Latest purchase prices are left untouched for
