@@ -689,8 +689,8 @@ namespace seltalor.Purchase
                     string currencyID = voucherGroup.Key.ToString();
                     string strCurrencyCode = voucherGroup.First()["currency_code_new"].ToString();
                     string strCurrencySymbol = voucherGroup.First()["currency_symbol_new"].ToString();
-                    decimal totalPurchaseAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)gVar.YesNo.No).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
-                    decimal totalReturnAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)gVar.YesNo.Yes).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
+                    decimal totalPurchaseAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)gVar.YesNo.No).Sum(r => Convert.ToDecimal(gFun.RemoveNumberGroupSeparator(r["total_amount_new"].ToString())));
+                    decimal totalReturnAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)gVar.YesNo.Yes).Sum(r => Convert.ToDecimal(gFun.RemoveNumberGroupSeparator(r["total_amount_new"].ToString())));
                     // The total is the plain sum of both parts. No sign is applied here, so any
                     // sign comes from the stored amounts.
                     decimal totalAmount =totalPurchaseAmount+totalReturnAmount;
@@ -785,7 +785,7 @@ namespace seltalor.Purchase
 
                     if (gVar.SysPara.EnabledPurchaseTax)
                     {
-                        decTax =decimal.Parse(mDataTable.Rows[intCount]["tax_new"].ToString()); 
+                        decTax =decimal.Parse(gFun.RemoveNumberGroupSeparator(mDataTable.Rows[intCount]["tax_new"].ToString())); 
                     }
                 
                     if (blnHasMultiCurrency)
