@@ -727,6 +727,9 @@ namespace seltalor.Purchase
                         // The row is removed locally instead of reloading, so the user stays on
                         // the current page.
                         DeleteFromDataTable(strSupplierID);
+                        mDataTableAll = null;
+                        mintTotal--;
+                        this.txtTotalRecords.Text = mintTotal.ToString();
                         ShowCurPage(mintCurPage);
                         System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                     }
