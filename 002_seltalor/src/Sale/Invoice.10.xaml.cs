@@ -328,6 +328,7 @@ namespace seltalor.Sale {
 				} // using conn, tran
 			}
 			catch (Exception ex) {
+				blnFinalSuccess = false;
 				MessageBox.Show(ex.Message);
 			}
 			finally {
