@@ -315,14 +315,15 @@ namespace seltalor.Sale
                     // currency is loaded from the database.
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = await CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        var oLoadedCurrency = await CurrencyClass.LoadCurrencyOfCustomer(strCSID);
                         // If no currency is found, the method stops after the message. The code,
                         // symbol and row labels below then keep their old values.
-                        if (moCSCurreny == null)
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11685"));
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
 
                     // The primary currency always has rate 1. Other currencies with a zero rate
