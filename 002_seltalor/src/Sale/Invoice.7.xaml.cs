@@ -848,8 +848,8 @@ namespace seltalor.Sale
                 if (intPrintType == 1)
                 {
                     // With no usable printer, the printer button's click is raised so printer
-                    // setup opens. Because of the else-if, an add-and-print form is then not
-                    // cleared, although it has already been saved.
+                    // setup opens. An add-and-print form has already been saved, so it is
+                    // cleared in either case.
                     if (blnNotYetSetPrinter)
                     {
                         this.btnPrint.Dispatcher.Invoke(new Action(delegate
@@ -857,7 +857,7 @@ namespace seltalor.Sale
                             this.btnPrinter.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
                         }));
                     }
-                    else if (blnIsAddAndPrint)
+                    if (blnIsAddAndPrint)
                     {
                         ClearData(false);
                     }
