@@ -694,9 +694,9 @@ namespace seltalor.Sale
 
 
 
-                // Despite the variable name, the descending sort with limit 1 takes the latest
+                // The ascending sort with limit 1 takes the earliest
                 // linked receipt date for this document.
-                strMinDate = await MySqlUtil.GetSingleValueAsync("select  DATE_FORMAT(receipt.voucher_date, '%Y-%m-%d')  as voucher_date_new from receive_payement_vs_invoice  inner join receipt on receipt.receipt_id=receive_payement_vs_invoice.rpid  where receive_payement_vs_invoice.owner_id=@owner_id and receive_payement_vs_invoice.sbid=@sbid order by receipt.voucher_date desc  limit 0,1",
+                strMinDate = await MySqlUtil.GetSingleValueAsync("select  DATE_FORMAT(receipt.voucher_date, '%Y-%m-%d')  as voucher_date_new from receive_payement_vs_invoice  inner join receipt on receipt.receipt_id=receive_payement_vs_invoice.rpid  where receive_payement_vs_invoice.owner_id=@owner_id and receive_payement_vs_invoice.sbid=@sbid order by receipt.voucher_date asc  limit 0,1",
                     null, null,
                     new MySqlParameter("@owner_id", gVar.gstrOwnerID),
                     new MySqlParameter("@sbid", mstrSbid));
