@@ -698,6 +698,7 @@ namespace seltalor.Sale {
                     intResult = intResult2;
                 }
             } catch (Exception exp) {
+                intResult = -1;
                 MessageBox.Show(exp.Message);
             }
             return intResult;
