@@ -344,7 +344,7 @@ namespace seltalor.Sale
                 // The start of the range is the 1st of the month six months back. For example, on
                 // the 17th, AddDays(-16) lands on the 1st, as long as that earlier month has at
                 // least as many days as today's date.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-6);
 
                 sysFun.cboLoadPaging(
                     cboPageSize,
@@ -1277,6 +1277,18 @@ namespace seltalor.Sale
             }
             return blnHasRight;
         }
+        private async Task<bool> HasRightDeleteVoucher(string strSbid)
+        {
+            if (gVar.gUser.IsAdmin == 1) { return true; }
+            if (gVar.gUser.SbDelete != 1) { return false; }
+            if (gVar.gUser.EditOtherVoucher == 1) { return true; }
+            if (int.Parse(await MySqlUtil.GetSingleValueAsync("select created_by from sb where sbid=" + strSbid)) != gVar.gUser.UserID)
+            {
+                MessageBox.Show(gFun.ReadTextFromLanguage("30032"));
+                return false;
+            }
+            return true;
+        }
         private async void imgDelete_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             string strSbid;
@@ -1293,7 +1305,7 @@ namespace seltalor.Sale
 
                 // Rights are checked again against the database, because the delete icon's
                 // visibility comes from the page data filled at display time.
-                if (!await HasRightModifyVoucher(strSbid))
+                if (!await HasRightDeleteVoucher(strSbid))
                 {
                     return;
                 }
@@ -1924,6 +1936,7 @@ namespace seltalor.Sale
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
 
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
