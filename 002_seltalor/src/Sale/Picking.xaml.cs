@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -1052,7 +1053,7 @@ namespace seltalor.Sale
                                         {
                                             strSqlRP += ",";
                                         }
-                                        strSqlRP += "(" + gVar.gstrOwnerID + "," + strCustomerID + "," + strPayeeID + "," + gFun.SngQuote(voucherNO) + "," + gFun.SngQuote(strVoucherDate) + "," + gFun.SngQuote(strAccountPeriod) + "," + decTotalAmount + "," + strPaymentTypeID + "," + 3 + "," + strSBID + "," + gVar.gUser.UserID + ")";
+                                        strSqlRP += "(" + gVar.gstrOwnerID + "," + strCustomerID + "," + strPayeeID + "," + gFun.SngQuote(voucherNO) + "," + gFun.SngQuote(strVoucherDate) + "," + gFun.SngQuote(strAccountPeriod) + "," + decTotalAmount.ToString(CultureInfo.InvariantCulture) + "," + strPaymentTypeID + "," + 3 + "," + strSBID + "," + gVar.gUser.UserID + ")";
                                         // Receipts are inserted 500 rows per statement. Example:
                                         // 1,203 receipts means two full inserts here and 203 in
                                         // the final statement. A full batch that affects fewer
@@ -1106,11 +1107,11 @@ namespace seltalor.Sale
                                         }
                                         // due_added is the receipt amount with a minus sign in
                                         // front. Example: 600 gives -600.
-                                        string strDueAdded = "-" + rowRP["total_amount"].ToString();
+                                        string strDueAdded = "-" + ((decimal)rowRP["total_amount"]).ToString(CultureInfo.InvariantCulture);
                                         string strInvoiceNo = rowRP["invoice_no"].ToString();
                                         string strRemark = gFun.ReadTextFromLanguage("10897") + strInvoiceNo;
-                                        strSqlMoneyIO += "(" + rowRP["owner_id"].ToString() + "," + rowRP["customer_id"].ToString() + "," + 20 + "," + rowRP["receipt_id"].ToString() + "," + gFun.SngQuote(strVoucherDate) + ",0," + rowRP["total_amount"].ToString() + "," + rowRP["payment_mode_id"].ToString() + "," + strDueAdded + "," + gFun.SngQuote(strRemark) + "," + rowRP["created_by"].ToString() + ")";
-                                        strSqlVSInvoice += "(" + gVar.gstrOwnerID + "," + rowRP["receipt_id"].ToString() + "," + rowRP["from_doc_type"].ToString() + "," + rowRP["from_doc_id"].ToString() + "," + rowRP["total_amount"].ToString() + "," + gVar.gUser.UserID + ")";
+                                        strSqlMoneyIO += "(" + rowRP["owner_id"].ToString() + "," + rowRP["customer_id"].ToString() + "," + 20 + "," + rowRP["receipt_id"].ToString() + "," + gFun.SngQuote(strVoucherDate) + ",0," + ((decimal)rowRP["total_amount"]).ToString(CultureInfo.InvariantCulture) + "," + rowRP["payment_mode_id"].ToString() + "," + strDueAdded + "," + gFun.SngQuote(strRemark) + "," + rowRP["created_by"].ToString() + ")";
+                                        strSqlVSInvoice += "(" + gVar.gstrOwnerID + "," + rowRP["receipt_id"].ToString() + "," + rowRP["from_doc_type"].ToString() + "," + rowRP["from_doc_id"].ToString() + "," + ((decimal)rowRP["total_amount"]).ToString(CultureInfo.InvariantCulture) + "," + gVar.gUser.UserID + ")";
                                         // Both inserts flush together every 500 receipts and stay
                                         // in step. If either affects fewer rows, the run fails.
                                         if (intCount >= 500)
@@ -1156,6 +1157,7 @@ namespace seltalor.Sale
             }
             catch (Exception e)
             {
+                success = false;
                 MessageBox.Show(e.Message);
             }
             finally
@@ -1291,6 +1293,7 @@ namespace seltalor.Sale
             }
             catch (Exception e)
             {
+                success = false;
                 MessageBox.Show(e.Message);
             }
             finally
