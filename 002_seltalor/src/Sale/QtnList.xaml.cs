@@ -417,7 +417,7 @@ namespace seltalor.Sale
 				LoadSalesperson();
 				// First day of the month six months back. The offset 1 - Day moves to the 1st; for
 				// example, on the 15th it subtracts 14 days.
-				dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
+				dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-6);
 				// Page size comes from the user's saved setting, with 20 as the default.
 				sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(2, "PAGE_SIZE", "20"), 500);
 				cboStatus.ItemsSource = gVar.lstQtnStatus;
@@ -584,6 +584,7 @@ namespace seltalor.Sale
 				// Cleared first so that a repeated search does not add to the previous
 				// per-currency totals.
 				mlstSummaryByCurrency.Clear();
+				mblnHasMultiCurrencyInDS = false;
 				itemsSummaryByCurrency.ItemsSource = null;
 				itemsSummaryByCurrency.Visibility = Visibility.Collapsed;
                 var strKeywords = txtKeywords.Text.Trim().ToLower();
@@ -927,6 +928,29 @@ namespace seltalor.Sale
 			}
 		}
 
+		private async Task<bool> HasRightDeleteVoucher(string strId)
+		{
+			if (gVar.gUser.IsAdmin == 1)
+			{
+				return true;
+			}
+			if (gVar.gUser.SqDelete != 1)
+			{
+				return false;
+			}
+			if (gVar.gUser.EditOtherVoucher == 1)
+			{
+				return true;
+			}
+			var intCreatedUerID = int.Parse(await MySqlUtil.GetSingleValueAsync("select created_by from sq where sqid=@sqid", null, null, new MySqlParameter("@sqid", strId)));
+			if (intCreatedUerID != gVar.gUser.UserID)
+			{
+				MessageBox.Show(gFun.ReadTextFromLanguage("30032"));
+				return false;
+			}
+			return true;
+		}
+
 		private async void imgDelete_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			string strVoucherNo = null;
@@ -935,7 +959,7 @@ namespace seltalor.Sale
 			{
 				// Tag holds the row's sqid, bound in the icon template.
 				var strId = ((Image) sender).Tag.ToString();
-				if (await HasRightModifyVoucher(strId) == false)
+				if (await HasRightDeleteVoucher(strId) == false)
 				{
 					return;
                 }
