@@ -71,7 +71,8 @@ namespace seltalor.Sale
         private string mstrNewFlagSave;
         /// <summary>
         /// True from construction until the first Loaded event, and set again at the end of
-        /// InitAsync and LoadDataAsync. While it is true, UpdateTotal and several selection and
+        /// LoadDataAsync. InitAsync ends by clearing it once the control is already loaded,
+        /// since no further Loaded event will. While it is true, UpdateTotal and several selection and
         /// text handlers return early, so filling controls from the database does not recalculate,
         /// prompt or overwrite remembered settings.
         /// </summary>
@@ -103,6 +104,7 @@ namespace seltalor.Sale
                 else
                 {
                     mstrSoId = strId;
+                    mstrQtnId = null;
                 }
                 await LoadDataAsync();
             }
@@ -110,7 +112,7 @@ namespace seltalor.Sale
             { MessageBox.Show(ex.Message); }
             finally
             { Mouse.OverrideCursor = null; }
-            mbIsFirstTimeLoading = true;
+            mbIsFirstTimeLoading = !IsLoaded;
         }
 
         /// <summary>
@@ -2962,7 +2964,7 @@ namespace seltalor.Sale
                 }
             }
             catch (Exception ex)
-            { MessageBox.Show(ex.Message); }
+            { success = false; MessageBox.Show(ex.Message); }
             finally 
             {
                 if (blnSetCursorToBeNull)
@@ -3418,7 +3420,7 @@ namespace seltalor.Sale
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 btnPrint.IsEnabled = false;
-                btnPreview.IsEnabled = true;
+                btnPreview.IsEnabled = false;
                 if (intPrintType == 1) //Print
                 {
                     //Printer Test
@@ -3862,12 +3864,13 @@ namespace seltalor.Sale
                     // deleted, and the method stops before touching the rate or symbols.
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = await CurrencyClass.LoadCurrencyOfCustomer(strCSID);
-                        if (moCSCurreny == null)
+                        var oLoadedCurrency = await CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11685")); //客户资料的货币属系统中已被删除,请重新选择客户.若有疑问请联系销售人员!
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
                     if (moCSCurreny.CurrencyID == gVar.PrimaryCurrency.CurrencyID)
                     {
