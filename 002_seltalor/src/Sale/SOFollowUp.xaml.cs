@@ -365,7 +365,7 @@ namespace seltalor.Sale
                 this.mintPageSize = int.Parse(this.cboPageSize.SelectedValue.ToString());
                 // The start date is the first day of the month six months back. For example, on
                 // the 15th, AddMonths(-6) is followed by AddDays(-14).
-                this.dateFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
+                this.dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-6);
                 this.cboOrderStatus.ItemsSource = gVar.lstSalesOrderStatus;
                 this.cboOrderStatus.SelectedValue = ((int)EnumSalesOrderStatus.WIP).ToString();
 
@@ -617,7 +617,7 @@ namespace seltalor.Sale
                 }
                 else
                 {
-                    if (Util.gVar.gUser.SbEdit == 1)
+                    if (Util.gVar.gUser.SoEdit == 1)
                     {
 
                         if (Util.gVar.gUser.EditOtherVoucher == 1)
