@@ -265,12 +265,12 @@ namespace seltalor.Sale
                 // Each sale line is multiplied by its exchange rate before summing, so every total
                 // is already in the main currency and rows in different currencies can be added
                 // together.
-                String sql = @"SELECT distinct sales_id,employee.fullname, sum(sb.total_amount_after_discount*sb.ex_rate) as total_pri " +
+                String sql = @"SELECT distinct employee.row_id as sales_id,employee.fullname, sum(sb.total_amount_after_discount*sb.ex_rate) as total_pri " +
                     " FROM employee left join sb on employee.row_id=sb.sales_id " +
                     " where employee.owner_id=@owner_id" +
                     " and employee.is_salesperson=1 ";
 
-                // The date conditions go into the WHERE clause only when a date is picked. The
+                // The date conditions go into the join condition only when a date is picked. The
                 // matching parameters are added further down under the same null checks, so
                 // placeholders and parameters always pair up.
                 if (dateFrom.SelectedDate != null)
@@ -287,12 +287,12 @@ namespace seltalor.Sale
 
                 if (strSaleDateFilter.Length > 0)
                 {
-                    sql += strSaleDateFilter;
+                    sql = sql.Replace(" where employee.owner_id", strSaleDateFilter + " where employee.owner_id");
                 }
 
                 // Rows come back sorted by converted total, highest first, so the row number
                 // reflects rank.
-                sql += " group by sales_id order by total_pri desc";
+                sql += " group by employee.row_id order by total_pri desc";
 
                 using (MySqlConnection conn = await MySqlUtil.GetOpenConnectionAsync())
                 {
