@@ -96,7 +96,7 @@ namespace seltalor.Sale
                 // with a two-year window and no end date.
                 if (this.mstrCustomerID!=null  && this.mstrGoodsCode!=null)
                 {
-                    SetcboCustomerItemsSource();
+                    await SetcboCustomerItemsSource();
                     this.cboCustomer.SelectedValue = this.mstrCustomerID;
                     this.txtGoodsCode.Text = this.mstrGoodsCode;
                     this.txtKeywords.Text = null;
@@ -327,7 +327,7 @@ namespace seltalor.Sale
                 this.mintPageSize = int.Parse(this.cboPageSize.SelectedValue.ToString());               
                 // The default start is the first day of the month three months back. For example,
                 // on 17 May, AddMonths(-3) gives 17 Feb, and AddDays(1 - 17) gives 1 Feb.
-                this.dateFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                this.dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
 
                 sysFun.LoadSBVoucherType(this.cboDocType);
                 WarehouseUtil.cboLoadWarehouse(this.cboWarehouse, true,false);
@@ -1141,7 +1141,7 @@ namespace seltalor.Sale
 
         }
 
-        private async void SetcboCustomerItemsSource()
+        private async Task SetcboCustomerItemsSource()
         {
             try
             {
