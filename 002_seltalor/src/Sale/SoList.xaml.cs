@@ -489,7 +489,7 @@ namespace seltalor.Sale
                 await LoadSalesperson();
 
                 // List of the last six months
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-6);
 
                 // ComboBox Of Pagzing 
                 sysFun.cboLoadPaging(cboPageSize,
@@ -624,6 +624,7 @@ namespace seltalor.Sale
             {
                 // Clear
                 mlstSummaryByCurrency.Clear();
+                mblnHasMultiCurrencyInDS = false;
                 // SummaryByCurrency only appends to mlstSummaryByCurrency, so the list is cleared
                 // just above. The per-currency panel stays detached and hidden until a new summary
                 // is built.
@@ -961,6 +962,29 @@ namespace seltalor.Sale
             }
         }
 
+        private async Task<bool> HasRightDeleteVoucher(string soid)
+        {
+            if (gVar.gUser.IsAdmin == 1)
+            {
+                return true;
+            }
+            if (gVar.gUser.SoDelete != 1)
+            {
+                return false;
+            }
+            if (gVar.gUser.EditOtherVoucher == 1)
+            {
+                return true;
+            }
+            int intCreatedBy = int.Parse(await MySqlUtil.GetSingleValueAsync("select created_by from so where soid=@soid", null, null, new MySqlParameter("@soid", soid)));
+            if (intCreatedBy != gVar.gUser.UserID)
+            {
+                MessageBox.Show(gFun.ReadTextFromLanguage("30032"));
+                return false;
+            }
+            return true;
+        }
+
         private async void imgDelete_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             string strVoucherNo = null;
@@ -969,7 +993,7 @@ namespace seltalor.Sale
             {
                 string strSOID = (sender as Image).Tag.ToString();
               
-                if (await HasRightModifyVoucher(strSOID) == false)
+                if (await HasRightDeleteVoucher(strSOID) == false)
                 {
                     return;
                 }
