@@ -96,6 +96,10 @@ namespace seltalor.Sale
                 mstrCurQtnID = strId;
                 mblnIsFirstTimeLoading = true;
                 await LoadDataAsync();
+                if (IsLoaded)
+                {
+                    mblnIsFirstTimeLoading = false;
+                }
             }
             catch (Exception ex)
             {
@@ -1316,12 +1320,13 @@ namespace seltalor.Sale
 
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = await CurrencyClass.LoadCurrencyOfCustomer(strCSID);
-                        if (moCSCurreny == null)
+                        var oLoadedCurrency = await CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11685"));
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
                     // The primary currency always shows a rate of 1. A foreign currency with a
                     // rate of 0 is shown empty, so validation asks for a rate.
@@ -1886,6 +1891,7 @@ namespace seltalor.Sale
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -2385,6 +2391,7 @@ namespace seltalor.Sale
             }
             catch (Exception ex)
             {
+                success = false;
                 MessageBox.Show(ex.Message);
             }
             finally
@@ -2769,7 +2776,7 @@ namespace seltalor.Sale
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnPrint.IsEnabled = false;
-                btnPreview.IsEnabled = true;
+                btnPreview.IsEnabled = false;
 
                 // Only direct printing needs a configured printer that still exists. When either
                 // check fails, the finally block opens the printer settings.
