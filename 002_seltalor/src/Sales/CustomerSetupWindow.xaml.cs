@@ -1268,6 +1268,7 @@ namespace seltalor.Sales
 
                             if (blnCanGoOn)
                             {
+                                success = false;
                                 // Short-circuit order matters. The currency rate update runs only
                                 // when adding with multi-currency on. A result of 0 or more counts
                                 // as success.
