@@ -223,8 +223,8 @@ namespace seltalor.Settings
         }
 
         /// <summary>
-        /// Errors are shown here and reported as false, so a failed check lets the save continue
-        /// down the path for a missing primary.
+        /// Errors are passed on to the caller, so a failed check stops the save and rolls it back
+        /// instead of taking the path for a missing primary.
         /// </summary>
         private async Task<Boolean> ExistPrimaryCurrency(MySqlTransaction tran)
         {
@@ -234,9 +234,9 @@ namespace seltalor.Settings
             {
                 blnExist = await MySqlUtil.ExistsAsync("select row_id from currency where owner_id=" + gVar.gstrOwnerID + " and is_primary=1 ",tran); 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                MessageBox.Show(ex.Message);
+                throw;
             }
 
             return blnExist;
