@@ -87,10 +87,13 @@ namespace seltalor.Settings {
                     await LoadCustomers(false, gVar.NeedReloadCustomerComboBox);
 
                     // When this changes the selection, it raises cboCustomer_SelectionChanged,
-                    // which also reads the customer's price level.
+                    // which also reads the customer's price level and reloads the grid.
+                    object objOldSelectedValue = cboCustomer.SelectedValue;
                     cboCustomer.SelectedValue = mstrCustomerID;
 
-                    await RefreshDatagrid(mstrCustomerID);
+                    if (cboCustomer.SelectedValue == null || Equals(objOldSelectedValue, cboCustomer.SelectedValue)) {
+                        await RefreshDatagrid(mstrCustomerID);
+                    }
                 }
             }
             catch (Exception ex) {
@@ -1176,9 +1179,15 @@ namespace seltalor.Settings {
                                 await tran.CommitAsync();
                             } else {
                                 await tran.RollbackAsync();
+                                foreach (GoodsChoseClass insertRow in lstInsertRows) {
+                                    mcolGoodsChose.Remove(insertRow);
+                                }
                             }
                         } catch {
                             await tran.RollbackAsync();
+                            foreach (GoodsChoseClass insertRow in lstInsertRows) {
+                                mcolGoodsChose.Remove(insertRow);
+                            }
 
                             throw;
                         }
