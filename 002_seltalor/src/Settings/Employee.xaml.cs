@@ -150,6 +150,7 @@ namespace seltalor.Settings
                         {
                             // Any exception rolls back the whole pass and is rethrown, and the
                             // outer handler shows its message.
+                            success = false;
                             await tran.RollbackAsync();
                             throw;
                         }
