@@ -547,6 +547,7 @@ namespace seltalor.Settings
         {
             //常规
             chkViewCost.IsChecked = true;
+            chkViewProfit.IsChecked = true;
             chkEditVoucherCreatedByOthers.IsChecked = true;
             chkEditSalesPrices.IsChecked = true;
             chkAllowBelowMinPrice.IsChecked = true;
@@ -765,6 +766,7 @@ namespace seltalor.Settings
         private void btnUncheckAll_Click(object sender, RoutedEventArgs e) {
             //常规
             chkViewCost.IsChecked = false;
+            chkViewProfit.IsChecked = false;
             chkEditVoucherCreatedByOthers.IsChecked = false;
             chkEditSalesPrices.IsChecked = false;
             chkAllowBelowMinPrice.IsChecked = false;
@@ -1245,11 +1247,13 @@ namespace seltalor.Settings
             chkAddInternalStockIn.IsChecked = false;
             chkEditInternalStockIn.IsChecked = false;
             chkDeleteInternalStockIn.IsChecked = false;
+            chkPrintInternalStockIn.IsChecked = false;
 
             chkViewInternalStockOut.IsChecked = false;
             chkAddInternalStockOut.IsChecked = false;
             chkEditInternalStockOut.IsChecked = false;
             chkDeleteInternalStockOut.IsChecked = false;
+            chkPrintInternalStockOut.IsChecked = false;
 
             chkViewStockInOutDetails.IsChecked = false;
             chkExportStockInOutDetails.IsChecked = false;
@@ -1265,6 +1269,7 @@ namespace seltalor.Settings
             chkAddInventoryTrans.IsChecked = false;
             chkEditInventoryTrans.IsChecked = false;
             chkDeleteInventoryTrans.IsChecked = false;
+            chkPrintInventoryTrans.IsChecked = false;
 
             chkViewInventoryReport.IsChecked = false;
             chkExportInventoryReport.IsChecked = false;
