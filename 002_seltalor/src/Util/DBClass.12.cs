@@ -31,11 +31,12 @@ namespace seltalor.Util
                     //v1.2.3
                     if (sqlBatch.Length > 0) { sqlBatch += " ;"; }
                     // This statement has no existence check. Restating the same column definition
-                    // can be run again without error, so it is queued on every pass below 123 and
-                    // is always the first statement in the batch. The DEFAULT of -1 only covers
-                    // later inserts that leave the column out; it does not rewrite stored rows.
-                    // Rows already holding NULL conflict with the new NOT NULL, and MySQL either
-                    // rejects them or converts them depending on its SQL mode.
+                    // can be run again without error, so it is queued on every pass below 123 and,
+                    // after the UPDATE before it, is always the second statement in the batch. The
+                    // DEFAULT of -1 only covers later inserts that leave the column out; it does
+                    // not rewrite stored rows. The UPDATE sets rows already holding NULL to -1
+                    // first, so they no longer conflict with the new NOT NULL in any SQL mode.
+                    sqlBatch += "UPDATE sb SET delivery_status_id = '-1' WHERE delivery_status_id IS NULL ;";
                     sqlBatch += "ALTER TABLE sb CHANGE COLUMN delivery_status_id delivery_status_id INT NOT NULL DEFAULT '-1'";
 
                     // Every lookup runs before any ALTER is sent, so each one sees the schema as
