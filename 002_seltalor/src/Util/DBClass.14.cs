@@ -441,7 +441,7 @@ namespace seltalor.Util {
                         }
                         strSqlUpdate = strSqlUpdate + "update receipt set total_amount=" +
                             gFun.StandardSQLNumber(dtblMoneyIO.Rows[intI]["paid"].ToString()) +
-                            ",payment_mode_id=" + dtblMoneyIO.Rows[intI]["settlement_account_id"].ToString() +
+                            ",payment_mode_id=" + (dtblMoneyIO.Rows[intI]["settlement_account_id"].ToString().Length > 0 ? dtblMoneyIO.Rows[intI]["settlement_account_id"].ToString() : "-1") +
                             " where owner_id=" + dtblMoneyIO.Rows[intI]["owner_id"].ToString() +
                             " and receipt_id=" + dtblMoneyIO.Rows[intI]["voucher_id"].ToString();
 
