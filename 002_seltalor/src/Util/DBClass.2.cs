@@ -256,7 +256,8 @@ namespace seltalor.Util
                         sqlBatch += "ALTER TABLE max_employee_code MODIFY row_id int(11) NOT NULL AUTO_INCREMENT,AUTO_INCREMENT = 1;";
                     }
                     //18249 - 新建数据表 - employee（员工）
-                    if (!await MySqlUtil.ExistsAsync("show tables like 'employee'", tran))
+                    bool employeeTableExists = await MySqlUtil.ExistsAsync("show tables like 'employee'", tran);
+                    if (!employeeTableExists)
                     {
                         sqlBatch += "CREATE TABLE employee ( row_id int(11) NOT NULL, owner_id int(11) NOT NULL, code varchar(30) DEFAULT NULL, fullname varchar(50) NOT NULL, dept_id int(11) NOT NULL DEFAULT -1, mobile varchar(30) DEFAULT NULL, email varchar(100) DEFAULT NULL, remark varchar(100) DEFAULT NULL, on_job tinyint(3) NOT NULL DEFAULT 1, is_salesperson tinyint(3) UNSIGNED NOT NULL DEFAULT 1, is_buyer tinyint(3) UNSIGNED NOT NULL DEFAULT 1, is_payer tinyint(3) UNSIGNED NOT NULL DEFAULT 1, is_payee tinyint(3) UNSIGNED NOT NULL DEFAULT 1, related_user_id int(11) NOT NULL DEFAULT -1, created_datetime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP) ENGINE = InnoDB DEFAULT CHARSET = utf8;";
                         sqlBatch += "ALTER TABLE employee ADD PRIMARY KEY(row_id);";
@@ -271,7 +272,7 @@ namespace seltalor.Util
                     }
                     // Covers an employee table that already existed without this column. When the
                     // table is created above, the CREATE already includes it.
-                    if (!await MySqlUtil.ExistsAsync("show columns from employee like 'related_user_id'", tran))
+                    if (employeeTableExists && !await MySqlUtil.ExistsAsync("show columns from employee like 'related_user_id'", tran))
                     {
                         sqlBatch += "ALTER TABLE employee ADD related_user_id INT NOT NULL DEFAULT -1 AFTER is_payee;";
                     }
