@@ -440,6 +440,11 @@ namespace seltalor.Util
                     }
                     if (blnNeedUpdateTotalInventory)
                     {
+                        if (await MySqlUtil.ExecuteNonQueryAsync(sqlBatch, tran) < 0)
+                        {
+                            return false;
+                        }
+                        sqlBatch = "";
                         if (await UpdateTableStockCount(tran) == false)
                         {
                             return false;
@@ -452,6 +457,11 @@ namespace seltalor.Util
                         if (await MySqlUtil.ExistsAsync("show tables like 'delivery_type'", tran) == true)
                         {
                             sqlBatch = sqlBatch + "rename table delivery_type to delivery_way;";
+                            if (await MySqlUtil.ExecuteNonQueryAsync(sqlBatch, tran) < 0)
+                            {
+                                return false;
+                            }
+                            sqlBatch = "";
                         }
                     }
 
