@@ -835,7 +835,7 @@ namespace seltalor.Util
                             sqlBatch = sqlBatch +
                                 "update stock_io set taxed_price=unit_price*(1+tax_rate/100)," +
                                 "taxed_disc_price=price_after_discount*(1+tax_rate/100)," +
-                                "taxed_amount=amount*(1+tax_rate/100),tax=amount*(1+tax_rate/100) " +
+                                "taxed_amount=amount*(1+tax_rate/100),tax=amount*(tax_rate/100) " +
                                 "where owner_id in " +
                                 ids + ";";
 
@@ -846,14 +846,14 @@ namespace seltalor.Util
                             sqlBatch = sqlBatch +
                                 "update so_detail set taxed_price=unit_price*(1+tax_rate/100)," +
                                 "taxed_disc_price=price_after_discount*(1+tax_rate/100)," +
-                                "taxed_amount=amount*(1+tax_rate/100),tax=amount*(1+tax_rate/100) " +
+                                "taxed_amount=amount*(1+tax_rate/100),tax=amount*(tax_rate/100) " +
                                 "where owner_id in " +
                                 ids + ";";
 
                             sqlBatch = sqlBatch +
                                 "update sq_detail set taxed_price=unit_price*(1+tax_rate/100)," +
                                 "taxed_disc_price=price_after_discount*(1+tax_rate/100)," +
-                                "taxed_amount=amount*(1+tax_rate/100),tax=amount*(1+tax_rate/100) " +
+                                "taxed_amount=amount*(1+tax_rate/100),tax=amount*(tax_rate/100) " +
                                 "where owner_id in " +
                                 ids + ";";
 
