@@ -524,7 +524,8 @@ namespace seltalor.Util
                     }
                     //把没找到匹配相应的SO明细项（这些商品可能完全是非关联订单里的货品，只是混了关联订单的发货单写入的该商品的soid）soid设为-1
                     intResult = await MySqlUtil.ExecuteNonQueryAsync($"update stock_io set soid=-1 " +
-                        $" where is_updated_soid=0 and row_id_of_so_detail<0", tran);
+                        $" where voucher_type_id={Convert.ToInt32(gVar.VoucherType.Invoice)} " +
+                        $" and is_updated_soid=0 and row_id_of_so_detail<0", tran);
                     if (intResult < 0)
                     {
                         return -1;
