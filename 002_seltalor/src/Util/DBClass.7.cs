@@ -83,6 +83,7 @@ namespace seltalor.Util
                 // Errors are shown to the user rather than thrown. The caller sees only the
                 // returned code.
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -204,6 +205,7 @@ namespace seltalor.Util
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -305,6 +307,7 @@ namespace seltalor.Util
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -402,6 +405,7 @@ namespace seltalor.Util
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -489,6 +493,7 @@ namespace seltalor.Util
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -523,6 +528,7 @@ namespace seltalor.Util
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -596,6 +602,7 @@ namespace seltalor.Util
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -618,13 +625,13 @@ namespace seltalor.Util
                     +" set stock_io.row_id_of_so_detail=so_detail.row_id "
                     +" where stock_io.row_id_of_so_detail=-1 and stock_io.soid>=0 "
                     +" and stock_io.voucher_type_id =3";
-                }
 
-                intResult = await MySqlUtil.ExecuteNonQueryAsync(strSql, tran);
+                    intResult = await MySqlUtil.ExecuteNonQueryAsync(strSql, tran);
 
-                if (intResult < 0)
-                {
-                    return -1;
+                    if (intResult < 0)
+                    {
+                        return -1;
+                    }
                 }
 
                 intResult = 1;
@@ -738,6 +745,7 @@ namespace seltalor.Util
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
@@ -757,12 +765,14 @@ namespace seltalor.Util
                 // A null or empty version string leaves the result false.
                 if(strVersion !=null && strVersion.Length>0)
                 {
-                    // Only the part returned by SeparateStr is compared with 7. A non-numeric part
+                    // The major and minor parts are compared with 5.7. A non-numeric part
                     // leaves the result false.
-                    strVer=gFun.SeparateStr(strVersion,1,'.');
-                    if(gFun.IsInt(strVer))
+                    string[] arrVer = strVersion.Split('.');
+                    strVer = arrVer[0];
+                    if(arrVer.Length > 1 && gFun.IsInt(strVer) && gFun.IsInt(arrVer[1]))
                     {
-                        if (int.Parse(strVer) < 7)
+                        int intMajor = int.Parse(strVer);
+                        if (intMajor < 5 || (intMajor == 5 && int.Parse(arrVer[1]) < 7))
                         {
                             blnIsLessThan57 = true;
                         }
