@@ -84,7 +84,7 @@ namespace seltalor.Util
                             (38, -1, 'AFN', '؋', 'Afghan Afghani', 0),
                             (39, -1, 'DZD', 'د.ج', 'Algerian Dinar', 0),
                             (40, -1, 'ARS', '$', 'Argentine Peso', 0),
-                            (41, -1, 'AMD', 'ƒ', 'Aruban Florin', 0),
+                            (41, -1, 'AWG', 'ƒ', 'Aruban Florin', 0),
                             (42, -1, 'AZN', '₼', 'Azerbaijani Manat', 0),
                             (43, -1, 'BSD', '$', 'Bahamian Dollar', 0),
                             (44, -1, 'BHD', '.د.ب', 'Baharaini Dinar', 0),
