@@ -227,7 +227,7 @@ namespace seltalor.Util
 
                     if (!await MySqlUtil.ExistsAsync("show columns from goods like 'created_datetime'", tran))
                     {
-                        sqlBatch += "ALTER TABLE goods ADD created_datetime DATETIME NOT NULL;";
+                        sqlBatch += "ALTER TABLE goods ADD created_datetime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP;";
                     }
 
                     if (!await MySqlUtil.ExistsAsync("show tables like 'po_detail_merge'", tran))
