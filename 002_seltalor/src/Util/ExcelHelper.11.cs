@@ -175,7 +175,7 @@ namespace seltalor.Util
                             #endregion 找到合并的单元格
 
                             #region used range
-                            intRows = sheet.UsedRange.Rows.Count;
+                            intRows = sheet.UsedRange.Row - 1 + sheet.UsedRange.Rows.Count;
                             // This is the index of the last used column, not a count. A used range
                             // starting at column C (3) and spanning 5 columns gives 3 - 1 + 5 = 7.
                             // It is capped at 40 so the scanned block stays bounded.
