@@ -460,7 +460,7 @@ namespace seltalor.Util
 
                                             if (!string.IsNullOrWhiteSpace(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_2) + 1].ToString()))
                                             {
-                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strImageFirstNo)}.jpg";
+                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strCurImportingGoodsCode + "_2")}.jpg";
                                                 gFun.SaveToImage(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_2) + 1].ToString(),
                                                     strFileFullPath);
                                                 arrBytesGoodsImage2 = Excel_ClickToChangeImageBox.ImageFileToByte(strFileFullPath);
@@ -484,7 +484,7 @@ namespace seltalor.Util
 
                                             if (!string.IsNullOrWhiteSpace(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_3) + 1].ToString()))
                                             {
-                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strImageFirstNo)}.jpg";
+                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strCurImportingGoodsCode + "_3")}.jpg";
                                                 gFun.SaveToImage(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_3) + 1].ToString(),
                                                     strFileFullPath);
                                                 arrBytesGoodsImage3 = Excel_ClickToChangeImageBox.ImageFileToByte(strFileFullPath);
@@ -508,7 +508,7 @@ namespace seltalor.Util
 
                                             if (!string.IsNullOrWhiteSpace(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_4) + 1].ToString()))
                                             {
-                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strImageFirstNo)}.jpg";
+                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strCurImportingGoodsCode + "_4")}.jpg";
                                                 gFun.SaveToImage(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_4) + 1].ToString(),
                                                     strFileFullPath);
                                                 arrBytesGoodsImage4 = Excel_ClickToChangeImageBox.ImageFileToByte(strFileFullPath);
@@ -532,7 +532,7 @@ namespace seltalor.Util
 
                                             if (!string.IsNullOrWhiteSpace(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_5) + 1].ToString()))
                                             {
-                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strImageFirstNo)}.jpg";
+                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strCurImportingGoodsCode + "_5")}.jpg";
                                                 gFun.SaveToImage(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_5) + 1].ToString(),
                                                     strFileFullPath);
                                                 arrBytesGoodsImage5 = Excel_ClickToChangeImageBox.ImageFileToByte(strFileFullPath);
@@ -556,7 +556,7 @@ namespace seltalor.Util
 
                                             if (!string.IsNullOrWhiteSpace(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_6) + 1].ToString()))
                                             {
-                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strImageFirstNo)}.jpg";
+                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strCurImportingGoodsCode + "_6")}.jpg";
                                                 gFun.SaveToImage(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_6) + 1].ToString(),
                                                     strFileFullPath);
                                                 arrBytesGoodsImage6 = Excel_ClickToChangeImageBox.ImageFileToByte(strFileFullPath);
@@ -580,7 +580,7 @@ namespace seltalor.Util
 
                                             if (!string.IsNullOrWhiteSpace(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_7) + 1].ToString()))
                                             {
-                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strImageFirstNo)}.jpg";
+                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strCurImportingGoodsCode + "_7")}.jpg";
                                                 gFun.SaveToImage(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_7) + 1].ToString(),
                                                     strFileFullPath);
                                                 arrBytesGoodsImage7 = Excel_ClickToChangeImageBox.ImageFileToByte(strFileFullPath);
@@ -604,7 +604,7 @@ namespace seltalor.Util
 
                                             if (!string.IsNullOrWhiteSpace(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_8) + 1].ToString()))
                                             {
-                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strImageFirstNo)}.jpg";
+                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strCurImportingGoodsCode + "_8")}.jpg";
                                                 gFun.SaveToImage(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_8) + 1].ToString(),
                                                     strFileFullPath);
                                                 arrBytesGoodsImage8 = Excel_ClickToChangeImageBox.ImageFileToByte(strFileFullPath);
@@ -628,7 +628,7 @@ namespace seltalor.Util
 
                                             if (!string.IsNullOrWhiteSpace(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_9) + 1].ToString()))
                                             {
-                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strImageFirstNo)}.jpg";
+                                                strFileFullPath = $"{gVar.GoodsImageDirectory}{Global.ConvertImageCodeToFileName(strCurImportingGoodsCode + "_9")}.jpg";
                                                 gFun.SaveToImage(arrVals[x, Convert.ToInt32(Global.GoodsImportColIndex.GoodsPicture_9) + 1].ToString(),
                                                     strFileFullPath);
                                                 arrBytesGoodsImage9 = Excel_ClickToChangeImageBox.ImageFileToByte(strFileFullPath);
@@ -892,15 +892,15 @@ namespace seltalor.Util
                     }
                     // Rows that leave through continue above never reach this line. If every data
                     // row is skipped as a duplicate, the flag stays false and the method returns
-                    // null instead of an empty collection. The flag is set after each finished
-                    // row, so an exception on a later row still returns the rows collected before
-                    // it.
+                    // null instead of an empty collection. An exception on any row returns null
+                    // through the catch below.
                     bln1AllRows = true;
                 }
             }
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show(gVar.gclsLoginBLL.strLanguageCodeValue[141] + "\n" + ex.Message);//"Error import Goods. "
+                lstGoods = null;
             }
             finally
             {
