@@ -669,7 +669,7 @@ namespace seltalor.Util
 
                 intColumnCount += intCostColumnCount;
 
-                object[,] objData = new object[intRowCount, intColumnCount];
+                object[,] objData = new object[intRowCount, intColumnCount + (3 * colWarehouse.Count)];
 
 
                 ExcelTranslateClass.TranslateExportGoods(oSheet, false, intRowCount);
