@@ -340,6 +340,7 @@ namespace seltalor.Util
                     strSql = @"select MONTH(account_period) as month_of_statement,sum(total_amount) as total_paid from payment_bill" +
                     " where supplier_id=@cs_id" +
                     " and YEAR(account_period)=" + intYearOfStatement.ToString() +
+                    " and owner_id=@owner_id" +
                     " group by MONTH(account_period) ";
                 }
                 DataTable dtblMonthlyPaid = await MySqlUtil.GetDataTableAsync(strSql, null, null, GetCsOwnerParameters(strCSID));
