@@ -105,9 +105,9 @@ namespace seltalor.Util
 
                     #region Get Data Table Of Old Suppliers 2017-05-11
 
-                    // Existing suppliers are read once, before the transaction starts, and this
-                    // table is not refreshed as rows are saved. The duplicate check below only
-                    // compares against suppliers that were there before the import began.
+                    // Existing suppliers are read once, before the transaction starts, and each
+                    // saved row is added to this table, so the duplicate check below also catches
+                    // a code or name repeated in the file.
                     DataTable dtblOldSuppliers = await sysFun.GetDataTableOfAllCS(conn, 2);
 
                     #endregion
@@ -366,7 +366,7 @@ namespace seltalor.Util
                                             #region 供应商分类信息不存在，先插入该记录
 
                                             if (await MySqlUtil.ExecuteNonQueryAsync(
-                                                "INSERT INTO supplier_category(category_name, owner_id) VALUES (@category_name, @owner_id)", null, null,
+                                                "INSERT INTO supplier_category(category_name, owner_id) VALUES (@category_name, @owner_id)", tran, null,
                                                 new MySqlParameter[] { new MySqlParameter("@category_name", strCategory), new MySqlParameter("@owner_id", gVar.gstrOwnerID) }) <= 0)
                                                 goto FuncExit;
 
@@ -504,6 +504,7 @@ namespace seltalor.Util
 
                                     #endregion
 
+                                    dtblOldSuppliers.Rows.Add(strCode, strSupplierName);
                                     intSucceedRow++;
                                     #region update progress bar
 
