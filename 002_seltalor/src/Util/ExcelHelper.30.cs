@@ -70,11 +70,11 @@ namespace seltalor.Util
 
                 ColumnVisibleByColNumber(xlWorkSheet, 12, gVar.SysPara.EnableMCurrencySales);
 
-                ColumnVisibleByColNumber(xlWorkSheet, 21, gVar.SysPara.EnabledSbCustomFiled1);
-                ColumnVisibleByColNumber(xlWorkSheet, 22, gVar.SysPara.EnabledSbCustomFiled2);
-                ColumnVisibleByColNumber(xlWorkSheet, 23, gVar.SysPara.EnabledSbCustomFiled3);
-                ColumnVisibleByColNumber(xlWorkSheet, 24, gVar.SysPara.EnabledSbCustomFiled4);
-                ColumnVisibleByColNumber(xlWorkSheet, 25, gVar.SysPara.EnabledSbCustomFiled5);
+                ColumnVisibleByColNumber(xlWorkSheet, 21, gVar.SysPara.EnabledQtnCustomFileds && gVar.SysPara.EnabledQtnCustomFiled1);
+                ColumnVisibleByColNumber(xlWorkSheet, 22, gVar.SysPara.EnabledQtnCustomFileds && gVar.SysPara.EnabledQtnCustomFiled2);
+                ColumnVisibleByColNumber(xlWorkSheet, 23, gVar.SysPara.EnabledQtnCustomFileds && gVar.SysPara.EnabledQtnCustomFiled3);
+                ColumnVisibleByColNumber(xlWorkSheet, 24, gVar.SysPara.EnabledQtnCustomFileds && gVar.SysPara.EnabledQtnCustomFiled4);
+                ColumnVisibleByColNumber(xlWorkSheet, 25, gVar.SysPara.EnabledQtnCustomFileds && gVar.SysPara.EnabledQtnCustomFiled5);
 
                 int dataRows = dataTable.Rows.Count;
 
@@ -231,7 +231,7 @@ namespace seltalor.Util
                 {
                     if ( gVar.SysPara.EnabledSalesTaxedPrice)
                     {
-                        xCol = 13;
+                        xCol = 16;
                     } else if ( gVar.SysPara.EnabledSalesTax && !gVar.SysPara.EnabledSalesTaxedPrice) {
                         xCol = 15;
                     }
