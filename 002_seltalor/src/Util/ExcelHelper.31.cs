@@ -71,11 +71,11 @@ namespace seltalor.Util
                 ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE3_GOODS_IMPORT, gVar.SysPara.EnabledOtherFeesSales);
                 ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE4_GOODS_IMPORT, gVar.SysPara.EnabledAdjustment);
                 ColumnVisibleByColNumber(workSheet, 16, gVar.SysPara.EnableMCurrencySales);
-                ColumnVisibleByColNumber(workSheet, INDEX_WHOLESALE_PRICE_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled1);
-                ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE1_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled2);
-                ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE2_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled3);
-                ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE3_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled4);
-                ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE4_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled5);
+                ColumnVisibleByColNumber(workSheet, INDEX_WHOLESALE_PRICE_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled1);
+                ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE1_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled2);
+                ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE2_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled3);
+                ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE3_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled4);
+                ColumnVisibleByColNumber(workSheet, INDEX_CUSTOM_PRICE4_LU_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled5);
 
 
                 //Transfer the datatable to array
@@ -164,8 +164,8 @@ namespace seltalor.Util
                     strAmount = dataTable.Rows[i]["deposit_new"].ToString();
                     data[index, INDEX_CUSTOM_PRICE5_GOODS_IMPORT] = strCurrencySymbol + strAmount;
                     data[index, INDEX_LIMIT_PRICE_GOODS_IMPORT] = dataTable.Rows[i]["payment_method_note"].ToString();
-                    // Values need both the master switch and each field's own switch, while the
-                    // visibility calls above check only each field's own switch.
+                    // Values need both the master switch and each field's own switch, as the
+                    // visibility calls above do.
                     if (gVar.SysPara.EnabledSbCustomFileds)
                     {
                         if (gVar.SysPara.EnabledSbCustomFiled1)
@@ -237,7 +237,7 @@ namespace seltalor.Util
                 }
                 else if (gVar.SysPara.EnabledSalesTaxedPrice)
                 {
-                    index_total_amount = 17;
+                    index_total_amount = INDEX_CUSTOM_PRICE1_GOODS_IMPORT;
                 }
                 else if (gVar.SysPara.EnabledSalesTax && !gVar.SysPara.EnabledSalesTaxedPrice)
                 {
