@@ -64,11 +64,11 @@ namespace seltalor.Util
                 ColumnVisibleByColNumber(workSheet, 16, gVar.SysPara.EnabledPurchaseTax);
 
                 // custom field
-                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_WHOLESALE_PRICE_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFiled1);
-                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_CUSTOM_PRICE1_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFiled2);
-                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_CUSTOM_PRICE2_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFiled3);
-                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_CUSTOM_PRICE3_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFiled4);
-                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_CUSTOM_PRICE4_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFiled5);
+                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_WHOLESALE_PRICE_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFileds && gVar.SysPara.EnabledPoCustomFiled1);
+                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_CUSTOM_PRICE1_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFileds && gVar.SysPara.EnabledPoCustomFiled2);
+                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_CUSTOM_PRICE2_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFileds && gVar.SysPara.EnabledPoCustomFiled3);
+                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_CUSTOM_PRICE3_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFileds && gVar.SysPara.EnabledPoCustomFiled4);
+                ColumnVisibleByColNumber(workSheet, ExcelHelper.INDEX_CUSTOM_PRICE4_GOODS_IMPORT, gVar.SysPara.EnabledPoCustomFileds && gVar.SysPara.EnabledPoCustomFiled5);
 
                 //Set Value
                 int intItemCount = dataTable.Rows.Count;
@@ -122,10 +122,10 @@ namespace seltalor.Util
                     thisItem = dataTable.Rows[i]["deposit_new"].ToString();
                     objData[intIndexRow, 17] = strCurrencySymbol + thisItem;
 
-                    // Custom fields need both the master flag and their own flag. Column
-                    // visibility above checks only the per-field flag. With the +1 shift, the
-                    // column hidden for field N equals the array index used for field N + 1.
-                    if (gVar.SysPara.EnabledRiCustomFileds)
+                    // Custom fields need both the master flag and their own flag, as the column
+                    // visibility above does. With the +1 shift, the column hidden for field N
+                    // equals the array index used for field N + 1.
+                    if (gVar.SysPara.EnabledPoCustomFileds)
                     {
                         if (gVar.SysPara.EnabledPoCustomFiled1)
                         {
