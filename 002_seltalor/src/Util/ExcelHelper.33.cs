@@ -54,11 +54,11 @@ namespace seltalor.Util
                 ColumnVisibleByColNumber(excelAppWorkSheet, 11, gVar.SysPara.EnableMCurrencyPurchase);
 
                 /* belows are screen list setting items */
-                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_CUSTOM_PRICE2_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled1); // custom 1
-                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_CUSTOM_PRICE3_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled2); // custom 2
-                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_CUSTOM_PRICE4_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled3); // custom 3
-                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_CUSTOM_PRICE5_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled4); // custom 4
-                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_LIMIT_PRICE_GOODS_IMPORT, gVar.SysPara.EnabledSbCustomFiled5); // custom 5
+                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_CUSTOM_PRICE2_GOODS_IMPORT, gVar.SysPara.EnabledRiCustomFileds && gVar.SysPara.EnabledRiCustomFiled1); // custom 1
+                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_CUSTOM_PRICE3_GOODS_IMPORT, gVar.SysPara.EnabledRiCustomFileds && gVar.SysPara.EnabledRiCustomFiled2); // custom 2
+                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_CUSTOM_PRICE4_GOODS_IMPORT, gVar.SysPara.EnabledRiCustomFileds && gVar.SysPara.EnabledRiCustomFiled3); // custom 3
+                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_CUSTOM_PRICE5_GOODS_IMPORT, gVar.SysPara.EnabledRiCustomFileds && gVar.SysPara.EnabledRiCustomFiled4); // custom 4
+                ColumnVisibleByColNumber(excelAppWorkSheet, INDEX_LIMIT_PRICE_GOODS_IMPORT, gVar.SysPara.EnabledRiCustomFileds && gVar.SysPara.EnabledRiCustomFiled5); // custom 5
 
                 int enumRowCount = dataTable.Rows.Count;
                 enumColCount = INDEX_CUSTOM_PRICE2_LU_GOODS_IMPORT;
