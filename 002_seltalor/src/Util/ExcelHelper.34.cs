@@ -77,11 +77,11 @@ namespace seltalor.Util
                 ColumnVisibleByColNumber(xlWorkSheet, 19, gVar.SysPara.EnabledOtherFeesSales);
                 ColumnVisibleByColNumber(xlWorkSheet, 20, gVar.SysPara.EnabledAdjustment);
                 ColumnVisibleByColNumber(xlWorkSheet, 13, gVar.SysPara.EnableMCurrencySales);
-                ColumnVisibleByColNumber(xlWorkSheet, 24, gVar.SysPara.EnabledRiCustomFiled1);
-                ColumnVisibleByColNumber(xlWorkSheet, 25, gVar.SysPara.EnabledRiCustomFiled2);
-                ColumnVisibleByColNumber(xlWorkSheet, 26, gVar.SysPara.EnabledRiCustomFiled3);
-                ColumnVisibleByColNumber(xlWorkSheet, 27, gVar.SysPara.EnabledRiCustomFiled4);
-                ColumnVisibleByColNumber(xlWorkSheet, 28, gVar.SysPara.EnabledRiCustomFiled5);
+                ColumnVisibleByColNumber(xlWorkSheet, 24, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled1);
+                ColumnVisibleByColNumber(xlWorkSheet, 25, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled2);
+                ColumnVisibleByColNumber(xlWorkSheet, 26, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled3);
+                ColumnVisibleByColNumber(xlWorkSheet, 27, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled4);
+                ColumnVisibleByColNumber(xlWorkSheet, 28, gVar.SysPara.EnabledSbCustomFileds && gVar.SysPara.EnabledSbCustomFiled5);
                 ColumnVisibleByColNumber(xlWorkSheet, 29, gVar.SysPara.EnabledPicking);
                 ColumnVisibleByColNumber(xlWorkSheet, 30, gVar.SysPara.EnabledDeliveryDateOnInvoice);
                 ColumnVisibleByColNumber(xlWorkSheet, 31, blnShowSoNo);
