@@ -320,6 +320,12 @@ namespace seltalor.Util
                                                 return null;
                                             }
                                         }
+                                        else
+                                        {
+                                            goodsData = null;
+                                            MessageBox.Show(gFun.ReadTextFromLanguage("30070") + "\n" + gFun.ReadTextFromLanguage("30100") + itemGoodsExcel.GoodsCode);
+                                            return null;
+                                        }
                                     }
                                 }
 
