@@ -2,6 +2,7 @@ using System.Windows;
 using MySqlConnector;
 using System;
 using System.Data;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -39,6 +40,7 @@ namespace seltalor.Util
             string goods_id = null;
             string customer_id = null, customer_type_id = null, uom_id=null;
             string exclusive_price=null;
+            HashSet<string> pendingKeys = new HashSet<string>();
 
             CustomerSpecificPriceImportWindow importer = null;
 
@@ -203,6 +205,32 @@ namespace seltalor.Util
                                             break;
                                         }
 
+                                        string pendingKey = customer_type_id + "," + goods_id;
+                                        if (pendingKeys.Contains(pendingKey))
+                                        {
+                                            if (cusEPSql.Length > 0)
+                                            {
+                                                if (await MySqlUtil.ExecuteNonQueryAsync(cusEPSql, transaction) != count1)
+                                                {
+                                                    flag_stop = true;
+                                                    break;
+                                                }
+                                                count1 = 0;
+                                                cusEPSql = "";
+                                            }
+                                            if (cusEPBigSql.Length > 0)
+                                            {
+                                                if (await MySqlUtil.ExecuteNonQueryAsync(cusEPBigSql, transaction) != count2)
+                                                {
+                                                    flag_stop = true;
+                                                    break;
+                                                }
+                                                count2 = 0;
+                                                cusEPBigSql = "";
+                                            }
+                                            pendingKeys.Clear();
+                                        }
+
                                         //檢查此商品及客戶在系統中是否已有專屬價了
                                         string sql;
                                         // This runs inside the transaction, so it also sees rows
@@ -218,6 +246,7 @@ namespace seltalor.Util
                                             // small-unit columns. Otherwise it fills the big-unit
                                             // columns. Inserts of the two kinds go into separate
                                             // statements because their column lists differ.
+                                            pendingKeys.Add(pendingKey);
                                             if(IsfirstOrBigUnit)
                                             {
                                                 count1++;
