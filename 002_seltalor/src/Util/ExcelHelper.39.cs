@@ -130,7 +130,7 @@ namespace seltalor.Util
 
                 // The row count is taken after the goods rows are inserted, so the array covers
                 // the inserted rows.
-                int iRowsCount = oSheet.UsedRange.Rows.Count;
+                int iRowsCount = oSheet.UsedRange.Row - 1 + oSheet.UsedRange.Rows.Count;
                 Microsoft.Office.Interop.Excel.Range oRg;
 
                 oRg = (Microsoft.Office.Interop.Excel.Range)oSheet.Range[oSheet.Cells[1, 1], oSheet.Cells[iRowsCount, iColCount]];// 找要替换的数据区域
