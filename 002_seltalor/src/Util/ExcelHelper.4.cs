@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Threading.Tasks;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using seltalor.Sales;
 using MySqlConnector;
@@ -101,6 +102,8 @@ namespace seltalor.Util
                         // template header.
                         int i = 9;
                         intSucceedRow = 0;
+                        HashSet<string> setImportedCodes = new HashSet<string>();
+                        HashSet<string> setImportedNames = new HashSet<string>();
 
                         while (i <= intRowCount)
                         {
@@ -140,7 +143,7 @@ namespace seltalor.Util
                                 }
 
                                 //检测是否重复
-                                blnExistedCustomerCode = await sysFun.ExistCSCode(true, strCustomerCode);
+                                blnExistedCustomerCode = await sysFun.ExistCSCode(true, strCustomerCode) || setImportedCodes.Contains(strCustomerCode);
 
 
                                 //2 2 名称
@@ -160,7 +163,7 @@ namespace seltalor.Util
                                 }
 
                                 //重复的客户跳过
-                                if (await CSClass.ExistedCustomerName(strCustomerName) || blnExistedCustomerCode)
+                                if (await CSClass.ExistedCustomerName(strCustomerName) || setImportedNames.Contains(strCustomerName) || blnExistedCustomerCode)
                                 {
                                     i = i + 1;
                                     continue;
@@ -523,6 +526,8 @@ namespace seltalor.Util
 
 
                                 intSucceedRow++;
+                                setImportedCodes.Add(strCustomerCode);
+                                setImportedNames.Add(strCustomerName);
 
                                 //显示进度条
                                 if (oImportWindow != null)
