@@ -74,8 +74,8 @@ namespace seltalor.Util
                 {
                     endColumn = 40;
                 }
-                int endRow = workSheet.UsedRange.Rows.Count;
-                endRow = workSheet.UsedRange.Rows.Count;
+                int endRow = workSheet.UsedRange.Row - 1 + workSheet.UsedRange.Rows.Count;
+                endRow = workSheet.UsedRange.Row - 1 + workSheet.UsedRange.Rows.Count;
                 
                 // The block always starts at A1 and is read in one call. Interop returns a 1-based
                 // array, so both loops start at 1.
