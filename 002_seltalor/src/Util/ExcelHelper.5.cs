@@ -164,6 +164,7 @@ namespace seltalor.Util
                 templateColumnNames.Add("start_date");
                 templateColumnNames.Add("end_date");
                 templateColumnNames.Add("price_level");
+                templateColumnNames.Add("remark");
                 templateColumnNames.Add("udf1");
                 templateColumnNames.Add("udf2");
                 templateColumnNames.Add("udf3");
@@ -312,7 +313,7 @@ namespace seltalor.Util
                                             out decimal parsed)
                                             ? parsed < 0 ? "0" : parsed.ToString("F" + gVar.SysPara.SmallNumDecimalPlace, CultureInfo.InvariantCulture)
                                             : "0";
-                                        (string strGoodsID, bool blnIsSmallUnit) = await GetGoodsIDAndIsSmallUnit(tran, strGoodsCode, int.Parse(GetUnitID(dtblUnit, strUnitName)));
+                                        (string strGoodsID, bool blnIsSmallUnit) = await GetGoodsIDAndIsSmallUnit(tran, strGoodsCode, int.TryParse(GetUnitID(dtblUnit, strUnitName), out int intUnitID) ? intUnitID : -1);
                                         #region Check GoodsID
                                         if (string.IsNullOrEmpty(strGoodsID))
                                         {
