@@ -571,8 +571,8 @@ namespace seltalor.Util
                         {
                             if (colGoodsChose[intIndex].UsingSmallUnit)
                             {
-                                decimal intSmallUnitQty = decimal.Parse(colGoodsChose[intRow - intFromRow].QTY);
-                                decimal intConversionRate = colGoodsChose[intRow - intFromRow].UnitConversionRate;
+                                decimal intSmallUnitQty = decimal.Parse(colGoodsChose[intIndex].QTY);
+                                decimal intConversionRate = colGoodsChose[intIndex].UnitConversionRate;
                                 if (intConversionRate != 0)
                                 {
                                     // The quantity in small units is split into whole big units
@@ -591,23 +591,23 @@ namespace seltalor.Util
                                     {
                                         if (contains_big_unit)
                                         {
-                                            itemValueOfNormalQty += colGoodsChose[intRow - intFromRow].BigUnitName;
+                                            itemValueOfNormalQty += colGoodsChose[intIndex].BigUnitName;
                                         }
                                     }
                                     else
                                     {
-                                        itemValueOfNormalQty += colGoodsChose[intRow - intFromRow].BigUnitName;
-                                        itemValueOfNormalQty = itemValueOfNormalQty + " + " + gFun.MyRound(intSmallUnitQty % intConversionRate, gVar.SysPara.QtyDP).ToString() + colGoodsChose[intRow - intFromRow].SmallUnitName;
+                                        itemValueOfNormalQty += colGoodsChose[intIndex].BigUnitName;
+                                        itemValueOfNormalQty = itemValueOfNormalQty + " + " + gFun.MyRound(intSmallUnitQty % intConversionRate, gVar.SysPara.QtyDP).ToString() + colGoodsChose[intIndex].SmallUnitName;
                                     }
                                 }
                             }
                             else
                             {
                                 // A quantity already entered in big units is used as typed.
-                                itemValueOfNormalQty = colGoodsChose[intRow - intFromRow].QTY;
+                                itemValueOfNormalQty = colGoodsChose[intIndex].QTY;
                                 if (contains_big_unit)
                                 {
-                                    itemValueOfNormalQty += colGoodsChose[intRow - intFromRow].BigUnitName;
+                                    itemValueOfNormalQty += colGoodsChose[intIndex].BigUnitName;
                                 }
                             }
                         }
@@ -630,14 +630,14 @@ namespace seltalor.Util
                         {
                             if (colGoodsChose[intIndex].UsingSmallUnit)
                             {
-                                itemValueOfSmallUnitQty = colGoodsChose[intRow - intFromRow].QTY;
+                                itemValueOfSmallUnitQty = colGoodsChose[intIndex].QTY;
                             }
                             else
                             {
                                 // A quantity entered in big units is converted by multiplying. For
                                 // example, 3 at a rate of 12 gives 36, formatted to QtyDP places.
-                                decimal inputQty = decimal.Parse(colGoodsChose[intRow - intFromRow].QTY);
-                                decimal intConversionRate = colGoodsChose[intRow - intFromRow].UnitConversionRate;
+                                decimal inputQty = decimal.Parse(colGoodsChose[intIndex].QTY);
+                                decimal intConversionRate = colGoodsChose[intIndex].UnitConversionRate;
                                 decimal intSmallUnitQty = inputQty * intConversionRate;
                                 itemValueOfSmallUnitQty = gFun.Thousands(intSmallUnitQty, gVar.SysPara.QtyDP);
                             }
@@ -646,7 +646,7 @@ namespace seltalor.Util
                         {
                             // Without double units, the small-unit quantity is the entered
                             // quantity as typed.
-                            itemValueOfSmallUnitQty = colGoodsChose[intRow - intFromRow].QTY;
+                            itemValueOfSmallUnitQty = colGoodsChose[intIndex].QTY;
                         }
                         item_values = item_values.Replace(FIELD_QTY_SMALL_UNIT, itemValueOfSmallUnitQty);
                     }
