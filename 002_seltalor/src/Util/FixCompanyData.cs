@@ -99,12 +99,27 @@ namespace seltalor.Util
                 // since the primary key of the operation record table has owner_id, voucher_type_id, voucher_no and voucher_operation_type_id 
                 // so before this update, set SR max no and PR max no to obsolete maxno
                 int intMaxNo;
+                // Without a separator the year (and month and day) digits run straight into the
+                // serial, so they are skipped when the serial is read back.
+                int intDateDigits = 0;
+                if (!await sysFun.LoadVoucherNoStartLetterToDataTable(tran))
+                {
+                    return false;
+                }
+                if (gVar.dtblVoucherNoStartLetter.Rows.Count > 0)
+                {
+                    System.Data.DataRow row = gVar.dtblVoucherNoStartLetter.Rows[0];
+                    if (row["include_separator_sign"].ToString() != "1" || row["separator_sign"].ToString().Length == 0)
+                    {
+                        intDateDigits = (row["number_of_digits_for_the_year"].ToString() == "4" ? 4 : 2) + (row["include_month_and_day"].ToString() == "1" ? 4 : 0);
+                    }
+                }
                 //select max(voucher_no)
                 string strMaxVoucherNo = await MySqlUtil.GetSingleValueAsync("SELECT max(voucher_no) FROM sb where is_return=1 and owner_id=@owner_id", null, null, new MySqlParameter("@owner_id", strOwnerID));
                 if (strMaxVoucherNo != null && strMaxVoucherNo.Length > 0)
                 {
                     // get the number from the right of the voucher_no
-                    int intMaxSN = sysFun.ExtractNumberFromRight(strMaxVoucherNo);
+                    int intMaxSN = sysFun.ExtractNumberFromRight(strMaxVoucherNo, intDateDigits);
                     // Only the current calendar year's counter is checked. A missing counter
                     // counts as 0.
                     string strDBMaxNo = await MySqlUtil.GetSingleValueAsync("select max(max_no) from voucher_no where owner_id=@owner_id and voucher_type_id=" + ((int)gVar.VoucherType.Return).ToString() + " and year_of_voucher=" + System.DateTime.Now.Year.ToString(), null, null, new MySqlParameter("@owner_id", strOwnerID));
@@ -137,7 +152,7 @@ namespace seltalor.Util
                 strMaxVoucherNo = await MySqlUtil.GetSingleValueAsync("SELECT max(voucher_no) FROM pi where is_return=1 and owner_id=@owner_id", null, null, new MySqlParameter("@owner_id", strOwnerID));
                 if (strMaxVoucherNo != null && strMaxVoucherNo.Length > 0)
                 {
-                    int intMaxSN = sysFun.ExtractNumberFromRight(strMaxVoucherNo);
+                    int intMaxSN = sysFun.ExtractNumberFromRight(strMaxVoucherNo, intDateDigits);
                     string strDBMaxNo = await MySqlUtil.GetSingleValueAsync("select max(max_no) from voucher_no where owner_id=@owner_id and voucher_type_id=" + ((int)gVar.VoucherType.PurchaseReturn).ToString() + " and year_of_voucher=" + System.DateTime.Now.Year.ToString(), null, null, new MySqlParameter("@owner_id", strOwnerID));
                     if (strDBMaxNo != null && strDBMaxNo.Length > 0)
                     {
@@ -260,6 +275,7 @@ namespace seltalor.Util
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
 
             return intResult;
