@@ -527,7 +527,7 @@ namespace seltalor.Util
                     strKeyName = "KeyExpenseCategory";
                 }
 
-                ExpenseCollection colItems = System.Windows.Application.Current.Resources[strKeyName] as ExpenseCollection;
+                ICollection<IncomeExpenseClass> colItems = System.Windows.Application.Current.Resources[strKeyName] as ICollection<IncomeExpenseClass>;
                 colItems.Clear();
 
                 sql = "select * from " + strTable + " where owner_id =" + gVar.gstrOwnerID
@@ -799,6 +799,7 @@ namespace seltalor.Util
             }
             catch (System.Exception err)
             {
+                intResult = -1;
                 System.Windows.MessageBox.Show(err.Message);
             }
 
