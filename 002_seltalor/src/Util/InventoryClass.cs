@@ -839,7 +839,8 @@ namespace seltalor.Util
                                     int intGoodsID = int.Parse(dt.Rows[i]["goods_id"].ToString());
                                     for (int intG = 0; intG < mcolGoodsChose.Count; intG++)
                                     {
-                                        if (mcolGoodsChose[intG].GoodsID != null && int.Parse(mcolGoodsChose[intG].GoodsID) == intGoodsID)
+                                        if (mcolGoodsChose[intG].GoodsID != null && int.Parse(mcolGoodsChose[intG].GoodsID) == intGoodsID
+                                            && mcolGoodsChose[intG].WarehouseID != null && int.Parse(mcolGoodsChose[intG].WarehouseID) == int.Parse(strWarehouseID))
                                         {
                                             decimal dec = decimal.Parse(dt.Rows[i]["inventory_qty_su"].ToString());
                                             // The plain base quantity, without separators, is kept
@@ -864,10 +865,11 @@ namespace seltalor.Util
                             }
                             if (gVar.SysPara.EnabledBatchNo & strAllGoodsIDForBatchNo.Length > 0 && strAllBatchID.Length > 0)
                             {
-                                // Results are summed per goods across all listed batches. Two
-                                // lines of the same goods with different batches in this warehouse
-                                // therefore get the same combined figure.
-                                dt = await InventoryClass.GetInventoryQtyInBaseUnit(strWarehouseID, strAllGoodsIDForBatchNo, strAllBatchID, 
+                                // Each listed batch is read on its own, so a line gets only its
+                                // own batch's figure.
+                                foreach (string strBatchID in strAllBatchID.Split(',').Distinct())
+                                {
+                                dt = await InventoryClass.GetInventoryQtyInBaseUnit(strWarehouseID, strAllGoodsIDForBatchNo, strBatchID, 
                                     null,null,null,null,null,"1", tran,useConn);//获取所有商品的批次库存
                                 if (dt.Rows.Count > 0)
                                 {
@@ -877,7 +879,9 @@ namespace seltalor.Util
                                         int intGoodsID = int.Parse(dt.Rows[i]["goods_id"].ToString());
                                         for (int intG = 0; intG < mcolGoodsChose.Count; intG++)
                                         {
-                                            if (mcolGoodsChose[intG].GoodsID != null && int.Parse(mcolGoodsChose[intG].GoodsID) == intGoodsID)
+                                            if (mcolGoodsChose[intG].GoodsID != null && int.Parse(mcolGoodsChose[intG].GoodsID) == intGoodsID
+                                                && mcolGoodsChose[intG].WarehouseID != null && int.Parse(mcolGoodsChose[intG].WarehouseID) == int.Parse(strWarehouseID)
+                                                && mcolGoodsChose[intG].BatchID?.ToString() == strBatchID)
                                             {
                                                 decimal dec = decimal.Parse(dt.Rows[i]["inventory_qty_su"].ToString());
                                                 if (mcolGoodsChose[intG].UsingSmallUnit)
@@ -893,6 +897,7 @@ namespace seltalor.Util
                                             }
                                         }
                                     }
+                                }
                                 }
 
                             }
