@@ -1009,7 +1009,7 @@ namespace seltalor.Util
                             return;
                         }
 
-                        UpdatePrice(ref mcolGoodsChose, intI, false, true, false, false);
+                        UpdatePrice(ref mcolGoodsChose, intI, false, true, false, true);
                         UpdateAmount(ref mcolGoodsChose, intI, false, true);
 
                         break;
