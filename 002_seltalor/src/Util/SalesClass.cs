@@ -440,7 +440,7 @@ internal class SalesClass
                     oGoods.DiscPrice = oGoods.UnitPrice;
                     oGoods.Amount = gFun.Thousands(decimal.Parse(oGoods.DiscPrice) * decimal.Parse(oGoods.QTY), gVar.SysPara.AmountDP).ToString();
 
-                    decTax = decimal.Parse(oGoods.TaxedPrice) / (1 + decTaxRate) * decTaxRate;
+                    decTax = decimal.Parse(oGoods.TaxedPrice) * decimal.Parse(oGoods.QTY) / (1 + decTaxRate) * decTaxRate;
 
                 }
                 else
