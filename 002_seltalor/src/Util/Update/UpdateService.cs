@@ -56,6 +56,7 @@ namespace seltalor.Util.Update
             // ★ 窗口用 “窗口级变量”（不是方法里 using）
             UpdateWindow? updateWindow = null;
             bool isUpdateWindowOpened = false;
+            UpdateProgressWindow? progressWin = null;
 
             try
             {
@@ -112,7 +113,6 @@ namespace seltalor.Util.Update
                 _isProgramClosing = false;
 
                 // 3️⃣ 显示进度窗口
-                UpdateProgressWindow? progressWin = null;
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -190,9 +190,17 @@ namespace seltalor.Util.Update
             catch (OperationCanceledException)
             {
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 _isUpdating = false;
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    _cts?.Cancel();
+                    progressWin?.Close();
+                    if (isUpdateWindowOpened && updateWindow != null)
+                        updateWindow.Close();
+                    MessageBox.Show(ex.Message);
+                });
             }
             finally
             {
