@@ -188,7 +188,7 @@ namespace seltalor.Util
                 strSQL = "select address_id,address,is_default " + "" +
                     " from customer_supplier_addr " +
                     " where customer_supplier_id='" + MySqlHelper.EscapeString(strCustomerID ?? "") + "'" +
-                    " order by is_default asc,address asc ";
+                    " order by is_default desc,address asc ";
 
                 await sysFun.cboLoadFromDB(cbo, strSQL,true);
                 if ( strAddresID !=null &&  strAddresID.Length > 0)
