@@ -29,6 +29,16 @@ namespace seltalor.Tests
             Assert.NotEqual(EncryptClass.GetMd5("doc|1|2", 32), EncryptClass.GetMd5("doc|1|3", 32));
         }
 
+        // Return numbers: the serial is read back from the end of the highest voucher number, with
+        // its zeros, after the date digits that a number without a separator carries.
+        [Theory]
+        [InlineData("SR-0100", 0, 100)]
+        [InlineData("250010", 2, 10)]
+        public void VoucherSerial_ReadFromTheRight(string strVoucherNo, int intDateDigits, int intExpected)
+        {
+            Assert.Equal(intExpected, sysFun.ExtractNumberFromRight(strVoucherNo, intDateDigits));
+        }
+
         [Theory]
         [InlineData(1002000.45, "ONE MILLION TWO THOUSAND AND CENTS FORTY FIVE ONLY")]
         public void AmountInWords_English(double dblAmount, string strExpected)

@@ -307,21 +307,23 @@ namespace seltalor.Util
         }
 
         /// <summary>
-        /// Collects the trailing run of digits 1 to 9, so "AB123" gives 123. Input that ends in any
-        /// other character gives 0.
+        /// Collects the trailing run of digits, so "AB123" gives 123. Input that ends in any
+        /// other character gives 0. The first intSkipDigits digits of the run (the year, month and
+        /// day a number has before its serial) are dropped, so "SR250010" with 2 gives 10.
         /// </summary>
-        public static int ExtractNumberFromRight(string input)
+        public static int ExtractNumberFromRight(string input, int intSkipDigits = 0)
         {
             string res = string.Empty;
             for (int i = input.Length - 1; i >= 0; i--)
             {
                 char val = input[i];
-                if (!Char.IsDigit(val) || val == '0')
+                if (!Char.IsDigit(val))
                 {
                     break;
                 }
                 res = val + res;
             }
+            res = res.Length > intSkipDigits ? res.Substring(intSkipDigits) : string.Empty;
 
             if (!string.IsNullOrEmpty(res))
             {
