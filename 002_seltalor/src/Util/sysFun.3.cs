@@ -706,7 +706,7 @@ namespace seltalor.Util
                                 switch (intDocCategory)
                                 {
                                     case 1:
-                                        HandleSalesModule(msgId, oGoods, mcolGoodsChose, moCS, moCSCurreny, dr, strTaxRateForDocument, blnIsReturn, decQtyToAdd, blnIsFromPopup, intIndexGoodsSearch, intIsTaxInclusive);
+                                        await HandleSalesModule(msgId, oGoods, mcolGoodsChose, moCS, moCSCurreny, dr, strTaxRateForDocument, blnIsReturn, decQtyToAdd, blnIsFromPopup, intIndexGoodsSearch, intIsTaxInclusive);
                                         break;
                                     case 2:
                                         // Purchase returns are always negative whatever sign is
@@ -882,11 +882,11 @@ namespace seltalor.Util
         }
 
         /// <summary>
-        /// Being async void, this cannot be awaited. The caller's code after the call may run
-        /// before an awaited step here finishes, such as the personalized price lookup. Exceptions
+        /// The caller awaits this, so the caller's code after the call runs only after an awaited
+        /// step here finishes, such as the personalized price lookup. Exceptions
         /// are only shown in the message box here and never reach the caller.
         /// </summary>
-        private static async void HandleSalesModule(
+        private static async Task HandleSalesModule(
                 int msgId, GoodsChoseClass oGoods,
                 ObservableCollection<GoodsChoseClass> mcolGoodsChose,
                 CSClass moCS,
