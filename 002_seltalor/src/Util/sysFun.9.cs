@@ -477,6 +477,8 @@ namespace seltalor.Util
 
                 colItems.Add(new IDTextClass { id = (1).ToString(), text = gFun.ReadTextFromLanguage("10969") });
                 colItems.Add(new IDTextClass { id = (2).ToString(), text = gFun.ReadTextFromLanguage("11003") });
+
+                cbo.ItemsSource = colItems;
             }
             catch (Exception ex)
             {
@@ -529,18 +531,18 @@ namespace seltalor.Util
                         dateTo.SelectedDate = DateTime.Now;
                         break;
                     case 9://Last Month
-                        // On 15 March: AddMonths(-1) gives 15 February, AddDays(1 - 15) moves it
+                        // On 15 March: AddDays(1 - 15) gives 1 March, AddMonths(-1) moves it
                         // to 1 February. The end date is 1 March minus one day, i.e. the last day
                         // of February.
-                        dateFrom.SelectedDate = DateTime.Now.AddMonths(-1).AddDays(1 - DateTime.Now.Day);
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
                     case 10://Last 2 Months
-                        dateFrom.SelectedDate = DateTime.Now.AddMonths(-2).AddDays(1 - DateTime.Now.Day);
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-2);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
                     case 11://Last 3 Months
-                        dateFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
                     case 12://This Year
@@ -556,7 +558,7 @@ namespace seltalor.Util
                         if (strValue.Length > 0 && gFun.IsDate(strValue))
                             dateFrom.SelectedDate = gFun.StrToDate(strValue);
                         else
-                            dateFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                            dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
 
                         strValue = ReadIniByMsgIDAndUser(msgId, "END_DATE", "");
                         if (strValue.Length > 0 && gFun.IsDate(strValue))
@@ -603,13 +605,13 @@ namespace seltalor.Util
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day);
                         break;
                     case 9://Last Month
-                        dateFrom.SelectedDate = DateTime.Now.AddMonths(-1).AddDays(1 - DateTime.Now.Day);
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
                         break;
                     case 10://Last 2 Months
-                        dateFrom.SelectedDate = DateTime.Now.AddMonths(-2).AddDays(1 - DateTime.Now.Day);
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-2);
                         break;
                     case 11://Last 3 Months
-                        dateFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                         break;
                     // This overload uses id 24 for the year start, the id cboLoadDateRangeForList
                     // offers; 12 has no case here.
@@ -621,7 +623,7 @@ namespace seltalor.Util
                         if (strValue.Length > 0 && gFun.IsDate(strValue))
                             dateFrom.SelectedDate = gFun.StrToDate(strValue);
                         else
-                            dateFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                            dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                         break;
                 }
             }
@@ -674,15 +676,15 @@ namespace seltalor.Util
                         dateTo.SelectedDate = DateTime.Now;
                         break;
                     case 9://Last Month
-                        dateFrom.SelectedDate = DateTime.Now.AddMonths(-1).AddDays(1 - DateTime.Now.Day);
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
                     case 10://Last 2 Months
-                        dateFrom.SelectedDate = DateTime.Now.AddMonths(-2).AddDays(1 - DateTime.Now.Day);
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-2);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
                     case 11://Last 3 Months
-                        dateFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
                     case 12://This Year
@@ -694,7 +696,7 @@ namespace seltalor.Util
                         if (strValue.Length > 0 && gFun.IsDate(strValue))
                             dateFrom.SelectedDate = gFun.StrToDate(strValue);
                         else
-                            dateFrom.SelectedDate = DateTime.Now.AddMonths(-3).AddDays(1 - DateTime.Now.Day);
+                            dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
 
                         strValue = ReadIniByMsgIDAndUser(msgId, "END_DATE", "");
                         if (strValue.Length > 0 && gFun.IsDate(strValue))
