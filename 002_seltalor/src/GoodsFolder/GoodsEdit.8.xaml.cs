@@ -151,7 +151,7 @@ namespace seltalor.GoodsFolder
                             // A blank field is saved as 0. Otherwise the value is rounded to the
                             // configured decimal places: QtyDP for quantity, PriceDP for unit
                             // cost, AmountDP for amount.
-                            if (mlstSpecSource[intG].colInitial[intI].InitialQty == null)
+                            if (mlstSpecSource[intG].colInitial[intI].InitialQty == null || mlstSpecSource[intG].colInitial[intI].InitialQty.Length <= 0)
                             {
                                 strQty = "0";
                             }
@@ -160,7 +160,7 @@ namespace seltalor.GoodsFolder
                                 strQty = gFun.MyRound(decimal.Parse(mlstSpecSource[intG].colInitial[intI].InitialQty), gVar.SysPara.QtyDP).ToString();
                             }
 
-                            if (mlstSpecSource[intG].colInitial[intI].UnitCost == null)
+                            if (mlstSpecSource[intG].colInitial[intI].UnitCost == null || mlstSpecSource[intG].colInitial[intI].UnitCost.Length <= 0)
                             {
                                 strUnitCost = "0";
                             }
@@ -169,7 +169,7 @@ namespace seltalor.GoodsFolder
                                 strUnitCost = gFun.MyRound(decimal.Parse(mlstSpecSource[intG].colInitial[intI].UnitCost), gVar.SysPara.PriceDP).ToString();
                             }
 
-                            if (mlstSpecSource[intG].colInitial[intI].Amount == null)
+                            if (mlstSpecSource[intG].colInitial[intI].Amount == null || mlstSpecSource[intG].colInitial[intI].Amount.Length <= 0)
                             {
                                 strAmount = "0";
                             }
