@@ -635,7 +635,7 @@ namespace seltalor.Util
                         {
                             strSqlUpdate = strSqlUpdate + ";";
                         }
-                        strSqlUpdate = strSqlUpdate + "update payment_bill set total_amount=" + gFun.StandardSQLNumber(dtblMoneyIO.Rows[intI]["paid"].ToString()) + ",payment_mode_id=" + dtblMoneyIO.Rows[intI]["settlement_account_id"].ToString() + " where owner_id=" + dtblMoneyIO.Rows[intI]["owner_id"].ToString() + " and payment_id=" + dtblMoneyIO.Rows[intI]["voucher_id"].ToString();
+                        strSqlUpdate = strSqlUpdate + "update payment_bill set total_amount=" + gFun.StandardSQLNumber(dtblMoneyIO.Rows[intI]["paid"].ToString()) + ",payment_mode_id=" + (dtblMoneyIO.Rows[intI]["settlement_account_id"].ToString().Length > 0 ? dtblMoneyIO.Rows[intI]["settlement_account_id"].ToString() : "-1") + " where owner_id=" + dtblMoneyIO.Rows[intI]["owner_id"].ToString() + " and payment_id=" + dtblMoneyIO.Rows[intI]["voucher_id"].ToString();
                         if (intCountUpdate >= 500)
                         {
                             int intResult2 = await MySqlUtil.ExecuteNonQueryAsync(strSqlUpdate, tran);
