@@ -2005,7 +2005,7 @@ INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_
 INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (38,-1,'AFN','؋','Afghan Afghani',0);
 INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (39,-1,'DZD','د.ج','Algerian Dinar',0);
 INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (40,-1,'ARS','$','Argentine Peso',0);
-INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (41,-1,'AMD','ƒ','Aruban Florin',0);
+INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (41,-1,'AWG','ƒ','Aruban Florin',0);
 INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (42,-1,'AZN','₼','Azerbaijani Manat',0);
 INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (43,-1,'BSD','$','Bahamian Dollar',0);
 INSERT INTO `common_currency` (`row_id`, `owner_id`, `currency_code`, `currency_symbol`, `currency_name`, `format_id`) VALUES (44,-1,'BHD','.د.ب','Baharaini Dinar',0);
