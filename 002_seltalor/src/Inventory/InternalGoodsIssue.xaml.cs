@@ -1701,7 +1701,7 @@ namespace seltalor.Inventory
 
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnPrint.IsEnabled = false;
-                btnPreview.IsEnabled = true;
+                btnPreview.IsEnabled = false;
                 String strPrinter=null;
                 // Only real printing needs a configured printer that exists. On failure, the
                 // finally block opens printer settings.

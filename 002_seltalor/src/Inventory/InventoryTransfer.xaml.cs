@@ -2160,7 +2160,7 @@ namespace seltalor.Inventory
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnPrint.IsEnabled = false;
-                btnPreview.IsEnabled = true;
+                btnPreview.IsEnabled = false;
 
                 // Only direct printing needs a configured printer, read from the local settings
                 // under key 350. If the printer is missing or not installed, the finally block
