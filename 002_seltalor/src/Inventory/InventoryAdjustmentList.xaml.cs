@@ -872,6 +872,7 @@ namespace seltalor.Inventory
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
 
                 txtCurPageNo.Text = intCurPage + " / " + mintTotalPage;
 
