@@ -110,7 +110,7 @@ namespace seltalor.Finance
             {
                 // The default start is the 1st of the month six months back. For example, on day
                 // 15, AddDays(1 - 15) steps back 14 days to day 1.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-6);
 
                 string strSql =  "select category_id,category_name from expense_category where owner_id=" + gVar.gstrOwnerID + " order by category_name ";
                 await sysFun.cboLoadFromDB(cboExpenceCategory, strSql, true, false, 0);

@@ -97,7 +97,7 @@ namespace seltalor.Finance
                 // First day of the month six months back, e.g. on 15 March this gives
                 // AddMonths(-6) = 15 September of the prior year, then AddDays(1 - 15) = 1
                 // September.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - System.DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - System.DateTime.Now.Day).AddMonths(-6);
                 string strSQL = "";
                 strSQL = "select category_id,category_name from income_category where owner_id="
                             + gVar.gstrOwnerID

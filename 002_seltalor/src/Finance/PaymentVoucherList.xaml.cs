@@ -324,7 +324,7 @@ namespace seltalor.Finance
 
                 // Worked example: on 15 August, AddMonths(-6) gives 15 February, and AddDays(1 -
                 // 15) moves that back to 1 February.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-6);
 
                 // The saved page size falls back to "10" when none has been stored.
                 sysFun.cboLoadPaging(cboPageSize,
