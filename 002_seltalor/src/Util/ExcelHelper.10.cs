@@ -26,7 +26,7 @@ namespace seltalor.Util
                 oBook = oAppExcel.Workbooks.Open(strPath);
                 oSheet = oBook.Sheets[1];
 
-                int iRows = oSheet.UsedRange.Rows.Count;
+                int iRows = oSheet.UsedRange.Row - 1 + oSheet.UsedRange.Rows.Count;
                 // UsedRange may not start at column A, so this gives the last used column number.
                 // A range starting at C (3) with 5 columns gives 3 - 1 + 5 = 7.
                 int iCols = oSheet.UsedRange.Column - 1 + oSheet.UsedRange.Columns.Count;
