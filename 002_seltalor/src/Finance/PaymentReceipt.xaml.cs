@@ -728,12 +728,13 @@ namespace seltalor.Finance
 
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = await Util.CurrencyClass.LoadCurrencyOfCustomer(strCSID);
-                        if (moCSCurreny == null)
+                        var oLoadedCurrency = await Util.CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(Util.gFun.ReadTextFromLanguage("11685"));
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
 
                     if (moCSCurreny.CurrencyID == Util.gVar.PrimaryCurrency.CurrencyID)

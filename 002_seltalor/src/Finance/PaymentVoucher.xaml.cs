@@ -701,14 +701,15 @@ namespace seltalor.Finance
 
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = await Util.CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        var oLoadedCurrency = await Util.CurrencyClass.LoadCurrencyOfCustomer(strCSID);
                         // When no currency is found, the labels and row symbols keep their
                         // previous values.
-                        if (moCSCurreny == null)
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(Util.gFun.ReadTextFromLanguage("11685"));
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
 
                     // The primary currency always shows rate 1. A zero rate shows blank, and Save

@@ -676,13 +676,14 @@ namespace seltalor.Purchase
 
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = await CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        var oLoadedCurrency = await CurrencyClass.LoadCurrencyOfCustomer(strCSID);
                         // When loading fails, labels and line symbols are not updated.
-                        if (moCSCurreny == null)
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11685"));    //未成功读取供应商的使用货币，请退出重试
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
 
                     // The primary currency always shows a rate of 1. A foreign currency with rate
