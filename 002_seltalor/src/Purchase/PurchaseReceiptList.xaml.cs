@@ -1,8 +1,3 @@
-using seltalor.GoodsFolder;
-using seltalor.Util;
-using MySqlConnector;
-using NPOI.SS.UserModel;
-using NPOI.XSSF.UserModel;
 using System;
 using System.Data;
 using System.Linq;
@@ -10,102 +5,857 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-
+using seltalor.Util;
+using MySqlConnector;
+using System.Collections.ObjectModel;
+using System.Collections.Generic;
+using seltalor.Model;
 namespace seltalor.Purchase
 {
-    /// <summary>
-    /// Interaction logic for PurchaseReceiptList.xaml
-    /// </summary>
-    public partial class PurchaseReceipt : UserControl
+    public partial class PurchaseReceiptList : UserControl
     {
-        #region Load amount
+        private ObservableCollection<CSClass> mcolSuppliers=new ObservableCollection<CSClass> { };
+     
         /// <summary>
-        /// This loads the stored totals for one receipt into the summary boxes. Only the first
-        /// matching row is read, and the balance due is not set here.
+        /// These fields are static, so the data table, current page and page size are shared by
+        /// every instance of this control.
         /// </summary>
-        private async Task LoadAmount(string strPIID)
+        private static DataTable mDataTable;        
+        private static int mintCurPage =1;
+        private static int mintTotalPage=0;
+        private static int mintPageSize=10;
+        /// <summary>
+        /// These indexes are positions in grd.Columns as declared in the XAML: 0 is the action
+        /// column, 10 is Exchange Rate, and so on up to 20 for Custom Field 1. Adding, removing or
+        /// reordering a column there shifts every index here.
+        /// </summary>
+        private static int INDEX_EX_RATE = 10;
+        private static int INDEX_TAX = 12;      
+        private const int INDEX_AMOUNT = 13;
+        private const int INDEX_PAID = 14;
+        private const int INDEX_BALANCE_DUE = 15;
+        private const int INDEX_STATUS = 16;
+        private const int INDEX_FREIGHT_CURRENCY = 17;
+        private const int INDEX_FREIGHT_AMOUNT = 18;
+        private const int INDEX_FREIGHT_PAID = 19;
+        private const int INDEX_CUSTOM_FIELD1 = 20;
+        private string mstrPIID;
+        private KeyEventArgs mLastKeyEventSearch;
+        private List<PurchaseSummaryModel> mlstSummaryByCurrency = new List<PurchaseSummaryModel>();
+        private CurrencyClass moCurrency = new CurrencyClass();
+        private bool mblnHasMultiCurrencyInDS;
+
+        /// <summary>
+        /// Loaded fires again whenever the control re-enters the visual tree, such as on a tab
+        /// switch. The first time is skipped because InitAsync already loads the data.
+        /// </summary>
+        private bool mblnIsFirstTimeLoading = true;
+        public PurchaseReceiptList()
         {
-            string sql;
+            InitializeComponent();
+        }
+
+        public async Task InitAsync()
+        {
+            Mouse.OverrideCursor = Cursors.Wait;
+
+            try
+            { 
+                // Cleared before the first load. RefreshGrid clears it again after each reload.
+                gVar.NeedRefreshReceiveItemsQuery = false;
+
+                await InitCtrls();
+                await RefreshGrid();
+
+                // Runs after the data load, so these visibility settings are applied last.
+                Permission();
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
+        }
+
+        private async void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
             try
             {
-                sql = "select * from pi " +
-                        " where piid=@piid";
-                using (MySqlConnection conn = await MySqlUtil.GetOpenConnectionAsync())
+                // Later Loaded events reload only when another screen has set
+                // NeedRefreshReceiveItemsQuery.
+                if (!mblnIsFirstTimeLoading)
                 {
-                    using (MySqlCommand cmd = new MySqlCommand(sql, conn))
+                    if (gVar.NeedRefreshReceiveItemsQuery)
                     {
-                        cmd.CommandTimeout = 100;
-                        cmd.Parameters.AddWithValue("@piid", strPIID);
+                        await RefreshGrid();
+                    }
+                }
 
-                        using (MySqlDataReader dr = await cmd.ExecuteReaderAsync())
+   
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                // The flag is cleared in finally, so the first-load skip happens once even if the
+                // refresh throws.
+                if (mblnIsFirstTimeLoading) mblnIsFirstTimeLoading = false;
+
+                Mouse.OverrideCursor = null;
+            }
+        }
+
+        private async void mnuitemRefreshCS_Click(object sender, RoutedEventArgs e)
+        {
+            await LoadSuppliers(true, true);        
+        }
+
+        private async void cboSupplier_KeyUp(object sender, KeyEventArgs e)
+        {
+            bool blnClearMatch = false;
+
+            try
+            {
+                // Kept so that a later mouse-down can replay the search for text that was typed
+                // before the supplier list was loaded.
+                mLastKeyEventSearch = e;
+
+                // On Return, a selected supplier whose text matches exactly starts the search.
+                // Otherwise the typed text goes to the combo search.
+                if (e.Key == Key.Return)
+                {
+                    bool blnPerfectMatch = sysFun.cboCSTextMatch(sender, mcolSuppliers);
+
+                    if ((sender as System.Windows.Controls.ComboBox).SelectedValue == null || (!sysFun.cboCSTextMatch(sender, mcolSuppliers)))
+                    {
+                        blnClearMatch = true;
+                    }
+                    else
+                    {
+                        if (blnPerfectMatch)
                         {
-                            if (await dr.ReadAsync())
-                            {
-                                // A NULL column reads as an empty string and fails decimal.Parse.
-                                // The error is then shown, and any boxes not yet filled keep their
-                                // old text.
-                                txtTotalQty.Text = gFun.Thousands(decimal.Parse(dr["total_qty"].ToString()), gVar.SysPara.QtyDP);
-                                txtSubtotal.Text = gFun.Thousands(decimal.Parse(dr["subtotal"].ToString()), gVar.SysPara.AmountDP);
-                                txtTax.Text = gFun.Thousands(decimal.Parse(dr["tax"].ToString()), gVar.SysPara.AmountDP);
-                                txtTotalAmount.Text = gFun.Thousands(decimal.Parse(dr["total_amount"].ToString()), gVar.SysPara.AmountDP);
-                                txtThisPayment.Text = gFun.Thousands(decimal.Parse(dr["this_payment"].ToString()), gVar.SysPara.AmountDP);
-                                cboPaymentMode.SelectedValue = dr["settlement_account_id"].ToString();
-                                txtTotalShipping.Text = gFun.Thousands(decimal.Parse(dr["total_freight"].ToString()), gVar.SysPara.AmountDP);
-                                txtTotalPaidShipping.Text = gFun.Thousands(decimal.Parse(dr["paid_freight"].ToString()), gVar.SysPara.AmountDP).ToString();
-                            }
+                            btnSearch.RaiseEvent(new System.Windows.RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                            return;
                         }
                     }
                 }
-             }
+                else if ((sender as System.Windows.Controls.ComboBox).Text.Trim().Length <= 0)
+                {
+                    blnClearMatch = true;
+                }
+                else
+                {
+                    blnClearMatch = false;
+                }
+
+
+                if (blnClearMatch)
+                {
+                    // Suppliers are loaded lazily, on the first key that needs a search.
+                    if (mcolSuppliers.Count == 0)
+                    {
+                        await LoadSuppliers(true, gVar.NeedReloadCustomerComboBox);
+                    }
+
+                    if (mcolSuppliers.Count > 0)
+                    {
+                        sysFun.SearchCustomerSupplierOnComboBox(sender, e, mcolSuppliers);
+                    }
+
+
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The local list is refreshed from the global collection only when the load reports
+        /// success. Failures are shown and leave the list as it was.
+        /// </summary>
+        private async Task LoadSuppliers(bool blnShowWaitCursors, bool blnReloadData = false)
+        {
+            try 
+            {
+                if (blnShowWaitCursors)
+                {
+                    Mouse.OverrideCursor = Cursors.Wait;
+                }
+
+                if (await sysFun.LoadCSToCollectionFromDB(false, blnReloadData))
+                {
+                    sysFun.CopyCSFromGlobal(cboSupplier, ref mcolSuppliers, false, false, false,  true);
+
+                    // Forbid re-load of CS when use press search button.
+                    gVar.NeedRefreshSupplier_RIQuery = false;
+                }
+                             
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally 
+            {
+                if (blnShowWaitCursors)
+                {
+                    Mouse.OverrideCursor = null;
+                }
+            }
+        }
+
+        private async  void cboSupplier_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            try
+            {
+                // Reloads when either list is empty or when another screen has flagged supplier
+                // data as changed.
+                if (gVar.gcolSuppliers.Count == 0 || mcolSuppliers.Count == 0 || gVar.NeedRefreshSupplier_RIQuery || gVar.NeedReloadSupplier)
+                {
+                    await LoadSuppliers(true, gVar.NeedReloadSupplier);
+                }
+
+                // ItemsSource is bound only when unbound, or when empty with no typed text, so a
+                // list already filtered by typing is not replaced.
+                if (cboSupplier.ItemsSource == null || (cboSupplier.Items.Count == 0 && cboSupplier.Text.Trim().Length <= 0))
+                {
+                    cboSupplier.ItemsSource = mcolSuppliers;
+                }
+
+                // Replays the last non-Return key once, then forgets it, so each typed search runs
+                // at most once on click.
+                if (cboSupplier.SelectedValue == null && mLastKeyEventSearch != null && mLastKeyEventSearch.Key != Key.Return)
+                {
+                    sysFun.SearchCustomerSupplierOnComboBox(sender, mLastKeyEventSearch, mcolSuppliers);
+                    mLastKeyEventSearch = null;
+                }
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+         }
+
+
+        private void Permission()
+        {            
+            // Custom field columns start at INDEX_CUSTOM_FIELD1, and their visibility follows the
+            // ePI settings.
+            sysFun.SetCustomFiledVisibleOnGrid(MsgId.WarehouseReceipt, grd, INDEX_CUSTOM_FIELD1);            
+            
+            // Add New is shown to users with PiAdd or admin rights.
+            if (gVar.gUser.PiAdd == 1  || gVar.gUser.IsAdmin == 1)
+            {
+                btnAddNew.Visibility = Visibility.Visible;              
+            }
+            else
+            {
+                btnAddNew.Visibility = Visibility.Collapsed;
+            }
+
+            // Every cost-related column and summary is collapsed first, then shown again only for
+            // users who can view cost and when the matching feature setting is on.
+            grd.Columns[INDEX_EX_RATE].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_TAX].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_AMOUNT].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_PAID].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_BALANCE_DUE].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_STATUS].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_FREIGHT_CURRENCY].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_FREIGHT_AMOUNT].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_FREIGHT_PAID].Visibility = Visibility.Collapsed;
+            spTotalTax.Visibility = Visibility.Collapsed;
+            spTotalAmountSummary.Visibility = Visibility.Collapsed;
+            itemsSummaryByCurrency.Visibility = Visibility.Collapsed;
+            spTotalAmountSummary.Visibility = Visibility.Collapsed;
+
+            if (gVar.gUser.CanViewCost())
+            {
+                itemsSummaryByCurrency.Visibility = Visibility.Visible;
+                spTotalAmountSummary.Visibility = Visibility.Visible;                
+
+                if (gVar.SysPara.EnableMCurrencyPurchase)
+                {
+                     grd.Columns[INDEX_EX_RATE].Visibility = Visibility.Visible;                
+                }
+
+                if (gVar.SysPara.EnabledPurchaseTax)
+                {
+                    grd.Columns[INDEX_TAX].Visibility = Visibility.Visible;
+                    spTotalTax.Visibility = Visibility.Visible;
+                }
+
+                grd.Columns[INDEX_AMOUNT].Visibility = Visibility.Visible;
+                grd.Columns[INDEX_PAID].Visibility = Visibility.Visible;
+                grd.Columns[INDEX_BALANCE_DUE].Visibility = Visibility.Visible;
+                grd.Columns[INDEX_STATUS].Visibility = Visibility.Visible;
+
+                if (gVar.SysPara.EnabledShippingInPurchasing)
+                {
+                    grd.Columns[INDEX_FREIGHT_CURRENCY].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_FREIGHT_AMOUNT].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_FREIGHT_PAID].Visibility = Visibility.Visible;
+                }
+            }
+            // The Check button is always hidden here, so btnCheck_Click is unreachable from this
+            // screen as built.
+            btnCheck.Visibility = Visibility.Collapsed;
+        }
+
+        private async Task InitCtrls()
+        {
+
+            try
+            {
+                if (!gVar.NeedReloadSupplier)
+                {
+                    // Only asks the database when no reload is already pending, so a pending
+                    // reload is not cleared.
+                    gVar.NeedReloadSupplier = await sysFun.NeedReloadCS(false);
+                }
+
+                // For example, 15 Aug moves back 14 days to 1 Aug, then back 6 months to 1 Feb.
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-6);
+
+                // Page size is read here and written back at 1497 under the ePO id and the
+                // PAGE_SIZE key, with 20 as the default.
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(MsgId.PurchaseReceiptList, "PAGE_SIZE", "20"));
+                await EmployeeClass.cboLoadEmployee(cboPurchaser, -1, null, true, true, true, false, true, false, false);            
+
+                List<IDTextClass> lstComboItems = new List<IDTextClass>();
+
+                lstComboItems.Clear();
+                // The blank first entry has id null, which leaves SelectedValue null so no type
+                // filter is applied.
+                lstComboItems.Add(new IDTextClass { id = null, text = null });
+                // Ids 105 and 106 are tested at 731 and 1420 to mean is_return 0 and 1, so they
+                // must match there.
+                lstComboItems.Add(new IDTextClass { id = "105", text = gFun.ReadTextFromLanguage("20506") });
+                lstComboItems.Add(new IDTextClass { id = "106", text = gFun.ReadTextFromLanguage("20508") });
+                cboDocType.ItemsSource = lstComboItems;
+
+                sysFun.cboLoadPurchasePaymentStatus(cboPaymentStatus);
+
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+
+        public async Task RefreshGrid()
+        {
+            try
+            {
+                // Every reload starts from page 1, because filters may shrink the result below the
+                // previous page.
+                mintCurPage = 1;
+                await LoadDataFromDB();                           
+                ShowCurPage(mintCurPage);
+                gVar.NeedRefreshReceiveItemsQuery = false;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        private async Task LoadDataFromDB()
+        {
+            string sql;
+            string strSupplierIds;
+            string strWhere = "";
+            string strKeywords;
+            List<MySqlParameter> lstParams = new List<MySqlParameter>();
+            try
+            {
+                // The per-currency list is cleared and hidden before every query.
+                // SummaryByCurrency shows it again only for mixed-currency results.
+                mlstSummaryByCurrency.Clear();
+                itemsSummaryByCurrency.ItemsSource = null;
+                itemsSummaryByCurrency.Visibility = Visibility.Collapsed;
+
+
+                strKeywords = txtKeywords.Text.Trim().ToLower();
+
+                if (strKeywords.Length > 0)
+                {
+                    // Supplier ids matched by address are added as an extra OR term. An empty
+                    // result leaves that term out.
+                    strSupplierIds = await sysFun.GetSupplierIdsByAddr(strKeywords);
+                }
+                else
+                {
+                    strSupplierIds = "";
+                }          
+
+
+                // Numeric columns are returned as locale-formatted strings for display. The status
+                // text and colour are derived in SQL: ePs and ePad show green, ePa blue, and
+                // anything else black. status_color feeds the Foreground binding as a colour name.
+                sql = "select pi.*, buyer_table.fullname as buyer_name " + 
+                    ",DATE_FORMAT(pi.voucher_date,'%Y-%m-%d %H:%i:%s') as voucher_date_new " +
+                    ",DATE_FORMAT(pi.created_datetime,'%Y-%m-%d %H:%i:%s') as created_datetime_new " +
+                    ",DATE_FORMAT(pi.modified_datetime,'%Y-%m-%d %H:%i:%s') as modified_datetime_new" +
+                    ",customer_supplier.cs_name as supplier_name" +
+                    ",customer_supplier.cs_code" +
+                    ",po.voucher_no as po_no" +
+                    ", 0 as has_right_edit" +
+                    ",0 as has_right_delete" + 
+                    ", prepare_person.fullname as prepared_by_name" +
+                    ",modify_person.fullname as modified_by_name " + 
+                    ",(case when pi.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(gVar.VoucherType.PurchaseReturn)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(gVar.VoucherType.Purchase)) + " end ) as doc_type " + 
+                    ",FORMAT(pi.total_qty," + gVar.SysPara.QtyDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_qty_new " + 
+                    ", FORMAT(pi.subtotal," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as subtotal_new " +
+                    ", FORMAT(pi.tax," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as tax_new " +
+                    ", FORMAT(pi.total_amount," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_amount_new " +
+                    ", FORMAT(pi.amount_paid," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as amount_paid_new" +
+                    ", FORMAT(pi.total_amount-pi.amount_paid," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as balance_due_new" +
+
+                   ",(case when pi.status_id=" + ((int)gVar.SBStatus.SENT).ToString() + "  then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11311")) + " when pi.status_id=" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11310")) + " when pi.status_id=" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11309")) + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("11308")) + "  end) as status_new" +
+                   ",(case when pi.status_id=" + ((int)gVar.SBStatus.SENT).ToString() + "  then 'Green'  when pi.status_id=" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE).ToString() + " then  'Green'  when pi.status_id=" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL).ToString() + " then 'Blue'  else 'Black'  end) as status_color" + 
+
+                    ", FORMAT(pi.total_freight," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_freight_new " +
+                    ", FORMAT(pi.paid_freight," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as paid_freight_new " +
+                    ", FORMAT(pi.total," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_new" +
+                    ", pi.currency_id ";
+                                   
+                // Descriptions longer than 100 characters are cut to 100 and given "...". For
+                // example, 150 characters become 103.
+                sql = sql + ",if (char_length(pi.description)>" + 100.ToString() + ",Concat(SUBSTRING(pi.description, 1, " + 100.ToString() + "),'...'),pi.description) as desc_new ";
+
+                sql += ",payment_terms.note as payment_terms_note";
+
+                if (gVar.SysPara.EnableMCurrencyPurchase)
+                {
+                    sql += ",currency.currency_symbol as currency_symbol_new,currency.currency_code as currency_code_new";
+                    // The primary currency gets an empty rate text. Other currencies show text
+                    // such as "1 EUR = 1.08 USD", with ExchangeRateDP decimals.
+                    sql = sql + ",if(pi.currency_id=" + gVar.PrimaryCurrency.CurrencyID.ToString() + ",'',Concat('1 ',currency.currency_code,' = ', FORMAT(pi.ex_rate, " + gVar.SysPara.ExchangeRateDP.ToString() + ", " + gFun.GetMySQLLocale() + "),' '," + gFun.SngQuote(gVar.PrimaryCurrency.CurrencyCode) + ")) as ex_rate_new ";
+
+                    // STRCMP returns 0 when code and symbol are equal, so in that case only the
+                    // code and a trailing space are shown.
+                    sql = sql + ",if(STRCMP(currency.currency_code,currency.currency_symbol), Concat(currency.currency_code, ' ',currency.currency_symbol),Concat(currency.currency_code, ' ')) as currency_code_and_symbol ";
+
+
+
+                    if (gVar.SysPara.EnabledShippingInPurchasing)
+                    {
+                        sql += ",currency_shipping.currency_symbol as currency_symbol_shipping,currency_shipping.currency_code as currency_code_shipping";
+
+                        sql = sql + ",Concat('1 ',currency_shipping.currency_code,' = ', FORMAT(pi.ex_rate_shipping, " + gVar.SysPara.ExchangeRateDP.ToString() + ", " + gFun.GetMySQLLocale() + "),' '," + gFun.SngQuote(gVar.PrimaryCurrency.CurrencyCode) + ") as ex_rate_shipping";
+
+                        sql = sql + ",if(STRCMP(currency_shipping.currency_code,currency_shipping.currency_symbol), Concat(currency_shipping.currency_code, ' ',currency_shipping.currency_symbol),Concat(currency_shipping.currency_code, ' ')) as currency_code_and_symbol_shipping ";
+                    }
+                }
+                else
+                {
+                    // With multi-currency off, the same column names are filled with
+                    // primary-currency constants. The grid, the summaries and the export read one
+                    // set of names in either mode.
+                    sql = sql + ", " + gFun.SngQuote(gVar.PrimaryCurrency.CurrencySymbol) + " as currency_symbol_new ";
+                    sql += ",1 as ex_rate_new ";
+                    sql = sql + ", " + gFun.SngQuote(gVar.PrimaryCurrency.CurrencyCode) + " as currency_code_new ";
+
+                    if (gVar.PrimaryCurrency.CurrencyCode.Equals(gVar.PrimaryCurrency.CurrencySymbol))
+                    {
+                        sql = sql + "," + gFun.SngQuote(gVar.PrimaryCurrency.CurrencySymbol);
+                    }
+                    else
+                    {
+                        sql = sql + ",Concat(" + gFun.SngQuote(gVar.PrimaryCurrency.CurrencyCode) + ",+ ' '," + gFun.SngQuote(gVar.PrimaryCurrency.CurrencySymbol) + ")";
+                    }
+
+                    sql += " as currency_code_and_symbol ";
+
+                    if (gVar.SysPara.EnabledShippingInPurchasing)
+                    {
+                        sql = sql + ", " + gFun.SngQuote(gVar.PrimaryCurrency.CurrencySymbol) + " as currency_symbol_shipping ";
+                        sql += ",1 as ex_rate_shipping";
+                        sql = sql + "," + gFun.SngQuote(gVar.PrimaryCurrency.CurrencyCode) + " as currency_code_shipping ";
+
+                        if (gVar.PrimaryCurrency.CurrencyCode.Equals(gVar.PrimaryCurrency.CurrencySymbol))
+                        {
+                            sql = sql + "," + gFun.SngQuote(gVar.PrimaryCurrency.CurrencySymbol);
+                        }
+                        else
+                        {
+                            sql = sql + ",Concat(" + gFun.SngQuote(gVar.PrimaryCurrency.CurrencyCode) + ",+ ' '," + gFun.SngQuote(gVar.PrimaryCurrency.CurrencySymbol) + ")";
+                        }
+
+                        sql += " as currency_code_and_symbol_shipping ";
+                    }
+                }
+               
+                // Left joins keep a voucher listed even when its supplier, users, buyer, PO or
+                // payment terms row is missing. Those fields then come back null.
+                sql += " from pi " +
+                    " left join customer_supplier on customer_supplier.row_id=pi.supplier_id " +
+                    " left join user as prepare_person on prepare_person.user_id=pi.created_by " +
+                    " left join user as modify_person on modify_person.user_id=pi.modified_by " +
+                    " left join employee as buyer_table on buyer_table.row_id=pi.buyer_id " +
+                    " left join po on po.poid=pi.poid " + 
+                    " left join payment_terms on payment_terms.row_id=pi.payment_terms_id ";
+
+
+
+                // The currency joins are added under the same settings as the select columns that
+                // reference currency and currency_shipping. The two conditions must stay in step,
+                // or the query names an unknown table.
+                if (gVar.SysPara.EnableMCurrencyPurchase)
+                {                    
+                    sql += " left join currency on pi.currency_id=currency.row_id ";
+
+                    if (gVar.SysPara.EnabledShippingInPurchasing)
+                    {
+                        sql += " left join currency as currency_shipping on pi.currency_id_shipping=currency_shipping.row_id ";
+                    }
+                }
+
+                
+
+                sql += "  where pi.owner_id=" + gVar.gstrOwnerID + " and pi.is_valid=1  ";
+
+                // All keyword matches are OR-ed inside one parenthesised group, so together they
+                // still AND with the other filters. The closing bracket is added after the last OR
+                // term.
+                if (strKeywords.Length > 0)
+                {
+                    strWhere = " and (pi.voucher_no like " + gFun.SqlLike(strKeywords) + " or po.voucher_no like " + gFun.SqlLike(strKeywords) + " or pi.description like " + gFun.SqlLike(strKeywords) + " or customer_supplier.cs_name like " + gFun.SqlLike(strKeywords) + " or customer_supplier.cs_code like " + gFun.SqlLike(strKeywords);
+
+                    if (strSupplierIds.Length > 0)
+                    {
+                        strWhere = strWhere + " or pi.supplier_id in (" + strSupplierIds + ")";
+                    }
+
+                    if (gVar.SysPara.EnabledRiCustomFileds)
+                    {
+                        if (gVar.SysPara.EnabledRiCustomFiled1)
+                        {
+                            strWhere += " or pi.custom_field1 like " + gFun.SqlLike(strKeywords);
+                        }
+
+                        if (gVar.SysPara.EnabledRiCustomFiled2)
+                        {
+                            strWhere += " or pi.custom_field2 like " + gFun.SqlLike(strKeywords);
+                        }
+
+                        if (gVar.SysPara.EnabledRiCustomFiled3)
+                        {
+                            strWhere += " or pi.custom_field3 like " + gFun.SqlLike(strKeywords);
+                        }
+
+                        if (gVar.SysPara.EnabledRiCustomFiled4)
+                        {
+                            strWhere += " or pi.custom_field4 like " + gFun.SqlLike(strKeywords);
+                        }
+
+                        if (gVar.SysPara.EnabledRiCustomFiled5)
+                        {
+                            strWhere += " or pi.custom_field5 like " + gFun.SqlLike(strKeywords);
+                        }
+                    }
+
+                    strWhere += ")";     
+                }
+
+                // Goods sub-query
+                string strGoodsKeywds = txtGoodsKeywords.Text.Trim();
+                if (strGoodsKeywds.Length > 0)
+                {
+                    strWhere += sysFun.GetDocGoodsSearchCondition((int)gVar.VoucherType.Purchase, strGoodsKeywds);
+                }
+
+                // The supplier filter applies only when a value is selected and the box still has
+                // text. Clearing the text drops the filter even if SelectedValue remains set.
+                if (cboSupplier.SelectedValue != null && cboSupplier.Text.Trim().Length > 0)
+                {
+                    strWhere = strWhere + " and pi.supplier_id=@supplier_id";
+                    lstParams.Add(new MySqlParameter("@supplier_id", cboSupplier.SelectedValue.ToString()));
+                }
+            
+                if (dateVoucherFrom.SelectedDate.HasValue)
+                {
+                    strWhere = strWhere + " and pi.voucher_date>=" + gFun.SngQuote(gFun.FormatDateTime(dateVoucherFrom.SelectedDate.Value, false, false));
+                }
+
+                if (dateVoucherTo.SelectedDate.HasValue)
+                {
+                    strWhere = strWhere + " and pi.voucher_date<=" + gFun.SngQuote(gFun.FormatDateTime(dateVoucherTo.SelectedDate.Value, true, false));
+                }
+
+
+
+                if (cboDocType.SelectedValue != null)
+                {
+                    string strType = cboDocType.SelectedValue.ToString();
+                    if (int.Parse(strType) == 105)
+                    {
+                        strWhere += " and pi.is_return=0";
+                    }
+                    else if (int.Parse(strType) == 106)
+                    {
+                        strWhere += " and pi.is_return=1";
+                    }
+                }
+
+                if (cboPurchaser.SelectedValue != null)
+                {
+                    String strBuyer = cboPurchaser.SelectedValue.ToString();
+                    strWhere = strWhere + " and pi.buyer_id=@buyer_id";
+                    lstParams.Add(new MySqlParameter("@buyer_id", strBuyer));
+                }
+
+
+                if (cboPaymentStatus.SelectedValue != null)
+                {
+                    // The combined "paid" choice expands to both ePad and ePs. Any other status is
+                    // matched exactly through a parameter.
+                    if (int.Parse(cboPaymentStatus.SelectedValue.ToString()) == (int)gVar.SBStatus.HAD_BEEN_SETTLE)
+                    {
+                        strWhere = strWhere + " and pi.status_id in (" + ((int)gVar.SBStatus.HAD_BEEN_SETTLE).ToString() + "," + ((int)gVar.SBStatus.SENT).ToString() + ")";
+                    }
+                    else
+                    {
+                        strWhere = strWhere + " and pi.status_id=@status_id";
+                        lstParams.Add(new MySqlParameter("@status_id", cboPaymentStatus.SelectedValue.ToString()));
+                    }
+
+                }
+             
+
+
+
+                if (strWhere.Length > 0)
+                {
+                    sql += strWhere;
+                }
+
+                // piid breaks ties between vouchers on the same date, so the order, and thus
+                // paging, stays fixed between loads.
+                sql += " order by pi.voucher_date desc, pi.piid desc ";
+
+                // get data 
+                mDataTable =  await MySqlUtil.GetDataTableAsync(sql, null, null, lstParams.ToArray());
+
+
+                // ShowSummary must run first, because it sets mblnHasMultiCurrencyInDS.
+                // SummaryByCurrency tests that flag to decide whether to build the per-currency
+                // list.
+                ShowSummary();
+                SummaryByCurrency();                
+            }
+            catch (Exception uex)
+            {
+                MessageBox.Show(uex.Message);
+            }
+
+        }
+
+        #region internalCalcuation
+        private void SummaryByCurrency()
+        {
+            try
+            {
+                if (!gVar.gUser.CanViewCost())
+                {
+                    return;
+                }
+
+                // With a single currency in the result, the main summary row already covers the
+                // totals, so no per-currency list is built.
+                if (!mblnHasMultiCurrencyInDS)
+                {
+                    return;
+                }
+
+                mlstSummaryByCurrency.Clear();
+
+                // Rows are grouped by currency_id. Code and symbol are taken from the first row of
+                // each group.
+                foreach (var voucherGroup in mDataTable.Rows.Cast<DataRow>()
+                    .GroupBy(r => r["currency_id"]))
+                {
+                    string currencyID = voucherGroup.Key.ToString();
+                    string strCurrencyCode = voucherGroup.First()["currency_code_new"].ToString();
+                    string strCurrencySymbol = voucherGroup.First()["currency_symbol_new"].ToString();
+                    decimal totalPurchaseAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)gVar.YesNo.No).Sum(r => Convert.ToDecimal(gFun.RemoveNumberGroupSeparator(r["total_amount_new"].ToString())));
+                    decimal totalReturnAmount = voucherGroup.Where(r => Convert.ToInt32(r["is_return"]) == (int)gVar.YesNo.Yes).Sum(r => Convert.ToDecimal(gFun.RemoveNumberGroupSeparator(r["total_amount_new"].ToString())));
+                    // The total is the plain sum of both parts. No sign is applied here, so any
+                    // sign comes from the stored amounts.
+                    decimal totalAmount =totalPurchaseAmount+totalReturnAmount;
+
+                    mlstSummaryByCurrency.Add(new PurchaseSummaryModel
+                    {
+                        CurrencySymbol = strCurrencySymbol,
+                        CurrencyCode = strCurrencyCode,
+                        TotalPurchaseAmount = gFun.Thousands(totalPurchaseAmount, gVar.SysPara.AmountDP),
+                        TotalReturnAmount = gFun.Thousands(totalReturnAmount, gVar.SysPara.AmountDP),
+                        TotalAmount = gFun.Thousands(totalAmount, gVar.SysPara.AmountDP),
+                    });
+                }
+
+                itemsSummaryByCurrency.ItemsSource = mlstSummaryByCurrency;
+                itemsSummaryByCurrency.Visibility = Visibility.Visible;
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Builds the quantity, amount and tax totals over the whole result, not just the shown
+        /// page. Export reads these totals from the text blocks.
+        /// </summary>
+        private void ShowSummary()
+        {
+            int intCount;
+            decimal decQty;
+            decimal decAmount;
+            decimal decExRate;
+            decimal decTax = 0;
+            decimal decTotalPurchaseQty = 0;
+            decimal decTotalPurchaseAmount = 0;
+            decimal decTotalReturnQty = 0;
+            decimal decTotalReturnAmount = 0;
+            decimal decTotalQty;
+            decimal decTotalAmount;
+            decimal decTotalTax = 0;
+
+            string strCurSymbol;
+            string strCurCode;
+            bool blnHasMultiCurrency = false;
+
+            try
+            {
+                bool blnCanViewCost = gVar.gUser.CanViewCost();
+                // Without cost rights this returns before anything is set, so the quantity totals
+                // are not refreshed either.
+                if (!blnCanViewCost)
+                {
+                    return;
+                }
+
+                if (gVar.SysPara.EnableMCurrencyPurchase)
+                {
+                    CurrencyClass.GetUnifiedCurrencyFromDataSet(ref moCurrency, mDataTable);
+                    blnHasMultiCurrency = moCurrency.HasMultiCurrenciesInQuery;
+
+                    strCurSymbol = moCurrency.CurrencySymbol;
+                    strCurCode = moCurrency.CurrencyCode;
+                }
+                else
+                {
+                    moCurrency = gVar.PrimaryCurrency;
+                    strCurSymbol = gVar.PrimaryCurrency.CurrencySymbol;
+                    strCurCode = gVar.PrimaryCurrency.CurrencyCode;
+                    blnHasMultiCurrency = false;
+                }
+
+                mblnHasMultiCurrencyInDS = blnHasMultiCurrency;
+
+                txtCurrencySymbolSummary1.Text = strCurSymbol;
+                txtCurrencySymbolSummary2.Text = strCurSymbol;
+                txtCurrencySymbolSummary3.Text = strCurSymbol;
+                txtCurrencySymbolSummary6.Text = strCurSymbol;
+                txtCurrencyCodeTotal.Text =  strCurCode;
+           
+                for (intCount = 0; intCount<= mDataTable.Rows.Count - 1;intCount++) 
+                {
+                    int intType = int.Parse(mDataTable.Rows[intCount]["is_return"].ToString());
+                    // total_qty_new and total_amount_new come from MySQL FORMAT with a locale, so
+                    // they carry group separators (for example "1,234.50"). The separators are
+                    // stripped before decimal.Parse.
+                    decQty = decimal.Parse(gFun.RemoveNumberGroupSeparator(mDataTable.Rows[intCount]["total_qty_new"].ToString()));
+                    decAmount = decimal.Parse(gFun.RemoveNumberGroupSeparator(mDataTable.Rows[intCount]["total_amount_new"].ToString()));
+                    // ex_rate comes from pi.* without formatting, so it is parsed as it stands.
+                    decExRate = decimal.Parse(mDataTable.Rows[intCount]["ex_rate"].ToString());
+
+                    if (gVar.SysPara.EnabledPurchaseTax)
+                    {
+                        decTax =decimal.Parse(gFun.RemoveNumberGroupSeparator(mDataTable.Rows[intCount]["tax_new"].ToString())); 
+                    }
+                
+                    if (blnHasMultiCurrency)
+                    {
+                        // When the result mixes currencies, each voucher is converted to the
+                        // primary currency before summing. For example, 100.00 at rate 7.2 adds
+                        // 720.00. When all rows share one currency, sums stay in that currency and
+                        // use moCurrency's symbol.
+                        decAmount = decAmount * decExRate;
+
+                        if (gVar.SysPara.EnabledPurchaseTax)
+                        {
+                            decTax = decTax * decExRate;
+                        }
+                    }
+
+                    // is_return 1 counts as a return, and any other value counts as a purchase.
+                    if (intType == 1)
+                    {
+                        decTotalReturnQty += decQty;
+                        decTotalReturnAmount += decAmount;                       
+                    }
+                    else
+                    {
+                        decTotalPurchaseQty += decQty;
+                        decTotalPurchaseAmount += decAmount;                       
+                    }
+
+                    if (gVar.SysPara.EnabledPurchaseTax)
+                    {
+                        decTotalTax += decTax;
+                    }
+                }
+
+                txtTotalPurchaseQty.Text =gFun.Thousands(decTotalPurchaseQty, gVar.SysPara.QtyDP);
+                txtTotalReturnQty.Text = gFun.Thousands(decTotalReturnQty, gVar.SysPara.QtyDP);
+                decTotalQty = decTotalPurchaseQty + decTotalReturnQty;
+                txtTotalQty.Text = gFun.Thousands(decTotalQty, gVar.SysPara.QtyDP);
+
+                if (blnCanViewCost)
+                {
+                    txtTotalPurchaseAmount.Text = gFun.Thousands(decTotalPurchaseAmount, gVar.SysPara.AmountDP);
+                    txtTotalReturnAmount.Text = gFun.Thousands(decTotalReturnAmount, gVar.SysPara.AmountDP);
+                    decTotalAmount = decTotalPurchaseAmount + decTotalReturnAmount;
+                    txtTotalAmount.Text = gFun.Thousands(decTotalAmount, gVar.SysPara.AmountDP);
+
+                    if (gVar.SysPara.EnabledPurchaseTax)
+                    {
+                        txtTotalTax.Text = gFun.Thousands(decTotalTax, gVar.SysPara.AmountDP);
+                    }
+                }
+            }
+
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
             }
         }
         #endregion
-        private void SetVisibleBatchNo()
-        {
 
-            int intI;
-            bool blnBigPack = false;
-            
+        private void ClearCtrls()
+        {
             try
             {
-                // Batch columns start collapsed and become visible only when batch numbers are
-                // enabled and at least one goods row uses them. The expiration column also needs
-                // its own setting, and the inventory column needs Show inventory checked.
-                chkSynBatchNo.Visibility = Visibility.Collapsed;
-                grd.Columns[INDEX_BATCH_NO].Visibility = Visibility.Collapsed;
-                grd.Columns[INDEX_EXPIRATION_DATE].Visibility = Visibility.Collapsed;
-                grd.Columns[INDEX_BATCH_NO_INVENTORY].Visibility = Visibility.Collapsed;
-                if (gVar.SysPara.EnabledBatchNo)
-                {                    
-                    for (intI = 0; intI < mcolGoodsChose.Count; intI++)
-                    {
-                        if (mcolGoodsChose[intI].GoodsID != null)
-                        {
-                            if (mcolGoodsChose[intI].EnabledBatchNo)
-                            {
-                                blnBigPack = true;
-                                break;
-                            }
-                        }
-                    }
-                    if (blnBigPack)
-                    {
-                        chkSynBatchNo.Visibility = Visibility.Visible;
-                        grd.Columns[INDEX_BATCH_NO].Visibility = Visibility.Visible;
-                        if (gVar.SysPara.EnabledExpirationDate)
-                        {
-                            grd.Columns[INDEX_EXPIRATION_DATE].Visibility = Visibility.Visible;
-                        }
-                        if (chkShowInventory.IsChecked == true)
-                        {
-                            grd.Columns[INDEX_BATCH_NO_INVENTORY].Visibility = Visibility.Visible;
-                        }
-                    }
-                }
-                
+                txtKeywords.Text = "";
+                txtGoodsKeywords.Text = "";
+                dateVoucherFrom.SelectedDate = null;
+                dateVoucherTo.SelectedDate = null;
+
+
             }
             catch (Exception ex)
             {
@@ -113,401 +863,34 @@ namespace seltalor.Purchase
             }
         }
 
-        public int GetTotalSelectedGoods()
+        private void grd_LoadingRow(object sender, DataGridRowEventArgs e)
         {
-            return sysFun.GetTotalRows(mcolGoodsChose);
+            // Row numbers continue across pages. For example, on page 3 with page size 20, the
+            // first row shows 41.
+            e.Row.Header = e.Row.GetIndex() + 1 + (mintCurPage-1) * mintPageSize;
         }
 
-        public async Task<bool> AddToCart(string strGoodsID, bool blnCheckIfAlreadyAdded = true, decimal decQtyToAdd = 1, bool blnSpecifyUnit = false
-                                        , int intIsUsingSU = 1, bool blnIsFromPopup = false, int intSNPopup = -1
-                                        , bool blnShowMsgIfExist = true,GS1Class oGS1 = null)
+        private async void imgView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            bool success = false;
-            int intIndex = -1;
+            int intVoucherTypeID = -1;
             try
             {
-                if (blnCheckIfAlreadyAdded)
+                string strPIID = (sender as System.Windows.Controls.Image).Tag.ToString();
+  
+                // Purchases and returns share the pi table. is_return picks which document screen
+                // opens.
+                if (await MySqlUtil.ExistsAsync("select * from pi where piid=@piid and is_return=1 ", null, null, new MySqlParameter("@piid", strPIID)))
                 {
-                    for (int intI = 0; intI < mcolGoodsChose.Count; intI++)
-                    {
-                        if (mcolGoodsChose[intI].GoodsID != null)
-                        {
-                            if (mcolGoodsChose[intI].GoodsID.Equals(strGoodsID))
-                            {
-                                // When duplicates are allowed, confirming with Yes falls through
-                                // and adds the goods as a new row, and No adds nothing. When
-                                // duplicates are not allowed, the existing row's quantity is
-                                // increased instead, except from the popup, where the add is
-                                // refused.
-                                if (gVar.SysPara.AllowSameItemOnList)
-                                {
-                                    if (blnShowMsgIfExist)
-                                    {
-                                        if (MessageBox.Show(gFun.ReadTextFromLanguage("30212") + "\n" +
-                                                            gFun.ReadTextFromLanguage("30213") + mcolGoodsChose[intI].GoodsCode + "\n" +
-                                                            gFun.ReadTextFromLanguage("10072") + mcolGoodsChose[intI].GoodsName
-                                                            , gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.No)
-                                        {
-                                            return false;
-                                        }
-                                    }
-                                    break;
-                                }
-                                else
-                                {
-                                    if (blnIsFromPopup)
-                                    {
-                                        MessageBox.Show(gFun.ReadTextFromLanguage("11628"));
-                                        return false;
-                                    }
-                                    else
-                                    {
-                                        // An existing row with an empty quantity is left
-                                        // unchanged, yet the call still reports success.
-                                        if (mcolGoodsChose[intI].QTY != null)
-                                        {
-                                            if (mcolGoodsChose[intI].QTY.Length > 0)
-                                            {
-                                                decimal decQty;
-                                                decQty = Math.Abs(decimal.Parse(mcolGoodsChose[intI].QTY));
-                                                if (mblnIsReturn)
-                                                {
-                                                    // Return rows keep their quantity negative, so the
-                                                    // added amount is subtracted from the negated
-                                                    // magnitude. For example, an existing "-3" plus 2
-                                                    // gives -5, while a normal receipt turns 3 plus 2
-                                                    // into 5. The existing value passes through Math.Abs
-                                                    // in both cases.
-                                                    decQty = -decQty - Math.Abs(decQtyToAdd);
-                                                }
-                                                else
-                                                {
-                                                    decQty = decQty + decQtyToAdd;
-                                                }                                               
-                                                mcolGoodsChose[intI].QTY = decQty.ToString();
-
-                                                DispalyedPriceClass.HandleQtyChange(decQty, mcolGoodsChose[intI].SN, ref mcolGoodsChose, false, mintIsTaxInclusive, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT);
-                                            }
-                                                                                        
-                                        }
-                                        UpdateTotal();       
-                                        return true;
-                                    }
-                                    
-                                }
-                            }
-                        }
-                    }
-                }
-                // From the popup, the row matching intSNPopup is located and passed on. Otherwise
-                // -1 is passed.
-                if (blnIsFromPopup)
-                {
-                    if (intSNPopup >= 0)
-                    {
-                        intIndex = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, intSNPopup.ToString());
-                    }
-                }
-                (bool blnSuccess, int intSN) = await sysFun.AddItemToListFromDB((int)MsgId.WarehouseReceipt, mcolGoodsChose, strGoodsID, mintSN, moCS, moCSCurreny, grd, null, chkShowInventory.IsChecked==true,mblnIsReturn,blnIsFromPopup,intIndex,decQtyToAdd,blnSpecifyUnit,intIsUsingSU,oGS1,mintIsTaxInclusive);
-                success = blnSuccess;
-                // The returned SN becomes the next serial, so later rows get distinct SN values
-                // that event handlers match through Tag.
-                mintSN = intSN;
-                // Freight currency is written onto the last row in the list.
-                if (gVar.SysPara.EnabledShippingInPurchasing)
-                {
-                    mcolGoodsChose[mcolGoodsChose.Count - 1].CurrencySymbolShipping = moCurrencyFreight.CurrencySymbol;
-                    mcolGoodsChose[mcolGoodsChose.Count - 1].CurrencyCodeShipping = moCurrencyFreight.CurrencyCode;
-                }
-
-                UpdateTotal();
-                sysFun.UpdateAllRowNo(mcolGoodsChose);
-                
-                SetVisibleBatchNo();
-                // SelectGoods reads this flag after its dialog closes and refreshes the totals
-                // once.
-                mblnNeedToRefreshTotalQTY = true;
-                success = true;
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-            return success;
-        }
-
-        public async Task<bool> AddBatchNo(int intIndex, int intTotalChecked, DataTable dataTable)
-        {
-            bool success = false;
-            try
-            {
-                (bool blnSuccess, int intSN) = await sysFun.HandleSelectBatchNo(mcolGoodsChose, intIndex, dataTable, mintSN);
-
-                mintSN = intSN;
-                // With two or more batches checked, the row count, numbering and scroll position
-                // are refreshed here. A single batch gets none of these updates.
-                if (intTotalChecked >= 2)
-                {
-                    txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
-                    sysFun.UpdateAllRowNo(mcolGoodsChose);
-                    sysFun.DatagridScrollIntoRow(grd,mcolGoodsChose.Count-1);
-                }
-                
-                success = true;
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-            return success;
-        }
-        private async void btnSaveAndNew_Click(object sender, RoutedEventArgs e)
-        {
-            await Save(sender,e, true,true,true, false);
-        }
-
-        private void ClearData()
-        {
-            try
-            {
-                // This resets the form to a blank receipt. Every summary box is set to "0" rather
-                // than left empty, so later parsing of these boxes sees a number.
-                cboSupplier.SelectedIndex = -1;
-
-                mcolGoodsChose.Clear();
-                txtTotalRows.Text = "0";
-                txtTotalQty.Text = "0";
-                txtSubtotal.Text = "0";
-                txtTax.Text = "0";
-                txtTotalAmount.Text = "0";
-                txtThisPayment.Text = "0";
-                txtBalanceDue.Text = "0";
-                cboPaymentMode.SelectedIndex = -1;
-                txtTotalShipping.Text="0";
-                txtTotalPaidShipping.Text="0";
-                txtDesc.Text = "";
-                spPONo.Visibility = Visibility.Collapsed;
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-        }
-
-        private void UpdateTotal(bool blnNeedUpdateAmount = false)
-        {
-            int intI;
-            decimal decTotalQty = default(decimal), decTotalAmount = default(decimal), decTotalAmountFreight = default(decimal), decTotalPaidFreight = default(decimal), decSubtotal = default(decimal), decTotalTax = default(decimal);
-            try
-            {
-                for (intI = 0; intI < mcolGoodsChose.Count; intI++)
-                {
-                    // Rows without a GoodsID are empty placeholders and add nothing to any total.
-                    if (mcolGoodsChose[intI].GoodsID != null)
-                    {
-                        if ((mcolGoodsChose[intI].QTY != null) && (mcolGoodsChose[intI].QTY.Trim().Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intI].QTY)))
-                        {
-                            decTotalQty = decTotalQty + decimal.Parse(mcolGoodsChose[intI].QTY);
-                        }
-                        // Amount checks run only on explicit request and never during the first
-                        // load, so the totals pass on its own leaves the row values unchanged.
-                        if (!mblnIsFirstTimeLoading & blnNeedUpdateAmount)
-                        {
-                            DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, intI,(int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT,mintIsTaxInclusive);
-                            DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, intI,(int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mintIsTaxInclusive);
-                            DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, intI,(int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, mintIsTaxInclusive);
-                        }
-                        if (mintIsTaxInclusive == 1)
-                        {
-                            if ((mcolGoodsChose[intI].TaxedAmount != null) && (mcolGoodsChose[intI].TaxedAmount.Length > 0))
-                            {
-                                decTotalAmount = decTotalAmount + decimal.Parse(mcolGoodsChose[intI].TaxedAmount);
-                            }
-                        }                        
-                        else
-                        {
-                            if ((mcolGoodsChose[intI].Amount != null) && (mcolGoodsChose[intI].Amount.Length > 0))
-                            {
-                                decSubtotal=decSubtotal+decimal.Parse(mcolGoodsChose[intI].Amount);
-                            }                            
-                        }
-                        // Row tax counts only when purchase tax is enabled and the text is
-                        // numeric. Otherwise it is treated as zero in both pricing modes.
-                        if (gVar.SysPara.EnabledPurchaseTax && (mcolGoodsChose[intI].Tax != null) && (mcolGoodsChose[intI].Tax.Length > 0) && gFun.IsDecimal(mcolGoodsChose[intI].Tax))
-                        {
-                            decTotalTax = decTotalTax + decimal.Parse(mcolGoodsChose[intI].Tax);
-                        }
-                        if (gVar.SysPara.EnabledShippingInPurchasing)
-                        {
-                            if ((mcolGoodsChose[intI].AmountFreight != null) && (mcolGoodsChose[intI].AmountFreight.Trim().Length > 0))
-                            {
-                                decTotalAmountFreight = decTotalAmountFreight + decimal.Parse(mcolGoodsChose[intI].AmountFreight);
-                            }
-                            if ((mcolGoodsChose[intI].PaidFreight != null) && (mcolGoodsChose[intI].PaidFreight.Trim().Length > 0))
-                            {
-                                decTotalPaidFreight = decTotalPaidFreight + decimal.Parse(mcolGoodsChose[intI].PaidFreight);
-                            }
-                        }
-                    }
-                }
-                // Only one of the two sums is built in the loop, and the other is derived from it.
-                // With tax-inclusive pricing, taxed amounts of 113 and tax of 13 give a subtotal
-                // of 100. With exclusive pricing, amounts of 100 plus tax of 13 give a total of
-                // 113.
-                if (mintIsTaxInclusive == 1)
-                {
-                    decSubtotal = decTotalAmount - decTotalTax;
+                    intVoucherTypeID = (int)MsgId.PurchaseReturn;
                 }
                 else
                 {
-                    decTotalAmount =  decSubtotal+decTotalTax;
+                    intVoucherTypeID = (int)MsgId.WarehouseReceipt;
                 }
-                
-                txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
-                txtTotalQty.Text = gFun.Thousands(decTotalQty, gVar.SysPara.QtyDP);
-                txtTax.Text = gFun.Thousands(decTotalTax, gVar.SysPara.AmountDP);
 
-                txtSubtotal.Text = gFun.Thousands(decSubtotal, gVar.SysPara.AmountDP);
-                txtTotalAmount.Text = gFun.Thousands(decTotalAmount, gVar.SysPara.AmountDP);
-                if ((mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER) && (mdecOrderDeposit > 0))
-                {
-                    // The deduction is capped at the receipt total. For example, a deposit balance
-                    // of 500 against a total of 300 shows 300.
-                    if (decTotalAmount >= mdecDepositBalance)
-                    {
-                        txtDepositDeduction.Text = gFun.Thousands(mdecDepositBalance, gVar.SysPara.AmountDP);
-                    }
-                    else
-                    {
-                        txtDepositDeduction.Text = gFun.Thousands(decTotalAmount, gVar.SysPara.AmountDP);
-                    }
-                }             
-                // This call must stay after txtTotalAmount and txtDepositDeduction are written,
-                // because ShowPaid reads both back from the text boxes to work out the balance.
-                ShowPaid(mintOpType);
-
-                SetVisiblePaymentBtns(mintOpType);                
-                if (gVar.SysPara.EnabledShippingInPurchasing)
-                {
-                    txtTotalShipping.Text = gFun.Thousands(decTotalAmountFreight, gVar.SysPara.AmountDP);
-                    txtTotalPaidShipping.Text = gFun.Thousands(decTotalPaidFreight, gVar.SysPara.AmountDP).ToString();                    
-                }
-                
-                // decTotalPaidFreight is summed only when shipping in purchasing is enabled, so
-                // the freight payment box stays collapsed when that setting is off.
-                if (decTotalPaidFreight!=decimal.Zero)
-                {                    
-                    cboPaymentModeShipping.Visibility = Visibility.Visible;
-                }
-                else
-                {
-                    cboPaymentModeShipping.Visibility = Visibility.Collapsed;
-                }
-                
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, intVoucherTypeID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strPIID);
             }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-        }
 
-
-        private async void cboWarehouseGrd_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            string strWarehouseID, strSN;
-            int intI;
-            bool blnChange = false;
-
-            try
-            {
-                // Four guards make this handler act only on a user change to a selected item
-                // outside first load and unit switching. The combo's Tag carries the row SN, and a
-                // missing Tag ends it.
-                if (!mblnFocuscboWarehouse)
-                {
-                    return;
-                }
-                if (mblnIsFirstTimeLoading)
-                {
-                    return;
-                }
-
-                if ((sender as ComboBox).SelectedItem == null)
-                {
-                    return;
-                }
-                if (mblnIsSwitchingUnit)
-                {                    
-                    return;
-                }
-
-                strWarehouseID = ((WarehouseModel)((sender as ComboBox).SelectedItem)).WarehouseID;
-
-                if ((sender as ComboBox).Tag != null)
-                {
-                    strSN = (sender as ComboBox).Tag.ToString();
-                }
-                else
-                {
-                    return;
-                }
-                if (chkSynWarehouse.IsChecked == true)
-                {
-                    for (intI = 0; intI < mcolGoodsChose.Count; intI++)
-                    {
-
-                        if (mcolGoodsChose[intI].GoodsID != null)
-                        {
-                            if (mcolGoodsChose[intI].IsEnabled)
-                            {
-                                // With sync on, the chosen warehouse is copied to every other
-                                // enabled goods row. The row that raised the event is skipped.
-                                if (!mcolGoodsChose[intI].SN.Equals(strSN))
-                                {
-                                    if (strWarehouseID != mcolGoodsChose[intI].WarehouseID)
-                                    {
-                                        if (!blnChange)
-                                        {
-                                            blnChange = true;
-                                        }
-                                        mcolGoodsChose[intI].WarehouseID = strWarehouseID;
-                                    }
-                                }
-                            }
-                        }
-                    }
-
-                    // The background work starts only when at least one row actually changed and
-                    // none is already running.
-                    if (!mblnIsThreadRunning)
-                    {
-                        if (blnChange)
-                        {
-                            BeginThreadDelegate();
-                        }
-                    }
-                }
-                else
-                {
-                    // Without sync, only the changed row's inventory is reread, and only when
-                    // inventory is shown and no background work is running.
-                    if ((chkShowInventory.IsChecked == true) && (!mblnIsThreadRunning))
-                    {
-                        for (intI = 0; intI < mcolGoodsChose.Count; intI++)
-                        {
-
-                            if (mcolGoodsChose[intI].GoodsID != null)
-                            {
-                                if (mcolGoodsChose[intI].SN.Equals(strSN))
-                                {
-                                    await InventoryClass.ReadInventoryForChoseGoods(mcolGoodsChose[intI],true);
-                                    return;
-                                }
-                            }
-                        }
-                    }
-                }
-            }
 
             catch (Exception ex)
             {
@@ -515,545 +898,730 @@ namespace seltalor.Purchase
             }
 
         }
- 
 
-        private bool IsValidExRate()
+        /// <summary>
+        /// The grid is disabled while the type lookup runs, so repeated clicks cannot open the same
+        /// voucher twice.
+        /// </summary>
+        private async void ShowPI(object sender, MouseButtonEventArgs e, string strPIID, bool blnIsEdit)
         {
-            bool blnIsValid = false;
-            try
-            {
-                if (gVar.SysPara.EnableMCurrencyPurchase)
-                {
-                    // Checks run only when multi-currency purchasing is enabled. An empty rate or
-                    // a rate of zero is rejected with a message. Non-numeric text throws in
-                    // decimal.Parse and also returns false.
-                    if (txtExRate.Text.Trim().Length <= 0)
-                    {                        
-                        MessageBox.Show(gFun.ReadTextFromLanguage("11382"));
-                        HandleModfiyExRate(false);                        
-                        return false;
-                    }
-                    if (decimal.Parse(txtExRate.Text.Trim()) == 0)
-                    {
-                        MessageBox.Show(gFun.ReadTextFromLanguage("11383"));
-                        return false;
-                    }
-                }
-                blnIsValid = true;
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-            return blnIsValid;
-        }
+            int intVoucherTypeID = -1;
 
-        private bool IsValidCSAndExRate()
-        {
-            try
-            {
-                // A supplier must be chosen before goods are picked, because pricing and currency
-                // depend on it.
-                if (cboSupplier.SelectedValue == null)
-                {
-                    MessageBox.Show(gFun.ReadTextFromLanguage("30039"));
-                    cboSupplier.Focus();
-                    return false;
-                }
-                if (!IsValidExRate())
-                {
-                    return false;
-                }
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-            return true;
-        }
-
-
-        private async void SelectGoods(string strKeywords = null)
-        {
-            string strOldWarehouseID = null;
-
-            try
-            {
-
-                if (!IsValidCSAndExRate())
-                {
-                    return;
-                }
-                // The last row's warehouse and the current row count are passed to the selection
-                // window as defaults.
-                if (mcolGoodsChose.Count > 0)
-                {
-                    strOldWarehouseID = mcolGoodsChose[mcolGoodsChose.Count - 1].WarehouseID;
-                }
-
-                int intRowID = 0;
-                if (txtTotalRows.Text.Length > 0)
-                {
-                    intRowID = int.Parse(txtTotalRows.Text);
-                }
-                SelectGoodsWindow oWindow = new SelectGoodsWindow();
-                oWindow.Owner = MainWindow.GetWindow(this);
-
-                await oWindow.InitAsync(this, (int)(MsgId.WarehouseReceipt), intRowID, strKeywords, strOldWarehouseID,null,null,0);
-
-                // ShowDialog blocks until the window closes, so any AddToCart calls made from it
-                // have finished before the flag is checked.
-                oWindow.ShowDialog();                
-                if (mblnNeedToRefreshTotalQTY)
-                {
-                    UpdateTotal();
-                    mblnNeedToRefreshTotalQTY = false;
-                }    
-               
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-        }
-        private void btnSelectGoods_Click(object sender, RoutedEventArgs e)
-        {
-            SelectGoods(txtKeywords.Text.Trim());           
-        }
-
-
-        private async void HandlecboSupplierSelectionChange(bool blnNeedUpdatePriceWhenChangeCS)
-        {
-            try
-            {
-                mstrSupplierID = cboSupplier.SelectedValue.ToString();
-                // Recording the current ID here lets the next selection change detect whether the
-                // supplier really changed.
-                mstrOldSupplierID = mstrSupplierID;
-
-
-                moCS = (CSClass)(cboSupplier.SelectedItem);
-
-                cboPaymentTerms.SelectedValue = moCS.payment_terms_id;
-                
-            
-                // The currency must be loaded before prices are read, because the price read uses
-                // moCSCurreny. Prices are reread only when the user agreed, the document is
-                // editable and the exchange rate is non-zero.
-                await HandleCurrency(mstrSupplierID, true);
-                // An empty placeholder row is added so the grid always has a row to type into.
-                if (mcolGoodsChose.Count == 0)
-                {
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 2, txtTotalRows, 1, mblnIsReturn);
-                }
-                if ((blnNeedUpdatePriceWhenChangeCS) && (mcolGoodsChose.Count>0))
-                {
-                    if (CanAddEdit(mintOpType))
-                    {
-                        if (moCSCurreny.ExRate != decimal.Zero)
-                        {
-                            await PurchaseClass.ReadAllPurchasePriceFromDB(mcolGoodsChose, moCS,moCSCurreny, mintIsTaxInclusive);
-                        }
-                    }
-                }
-                SetVisiblePaymentBtns(mintOpType);                
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-        }
-
-        private void cboSupplier_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            bool blnNeedUpdatePriceWhenChangeCS = false;
-            try
-            {
-                if (!mblnFocusCS)
-                {
-                    return;
-                }
-                if (mblnFocusCS)
-                {
-                    // Prompting happens only when the supplier really changes from the one last
-                    // recorded and the document is still editable.
-                    if ((mstrOldSupplierID != null) && (!mstrOldSupplierID.Equals(cboSupplier.SelectedValue)))
-                    {
-                        if (mcolGoodsChose.Count > 0)
-                        {
-                            if (CanAddEdit(mintOpType))
-                            {
-                                // The price prompt is skipped when the only row is the empty
-                                // placeholder, since there is nothing to reprice.
-                                if (mcolGoodsChose.Count != 1 || mcolGoodsChose[mcolGoodsChose.Count - 1].GoodsID != null)
-                                {
-                                    if (MessageBox.Show(gFun.ReadTextFromLanguage("11387"), gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                                    {
-                                        blnNeedUpdatePriceWhenChangeCS = true;
-                                    }
-                                }
-                            }
-                        }
-                    }
-                }                
-                // Clearing the supplier also resets the supplier currency and drops a lone empty
-                // placeholder row, so a list with no supplier starts empty.
-                if (cboSupplier.SelectedValue == null)
-                {
-                    mstrSupplierID = null;
-                    mstrOldSupplierID = mstrSupplierID;
-                    moCS = null;
-                    moCSCurreny.CurrencyID = -1;
-                    moCSCurreny.CurrencyCode = "";
-                    moCSCurreny.CurrencySymbol = "";
-                    spCurrency.Visibility = Visibility.Collapsed;
-                    if (mcolGoodsChose.Count == 1)
-                    {
-                        if (mcolGoodsChose[0].GoodsID == null)
-                        {
-                            mcolGoodsChose.Clear();
-                        }
-                    }
-                    return;
-                }
-                // This async void call is not awaited, so this handler returns before the currency
-                // and prices are loaded.
-                HandlecboSupplierSelectionChange(blnNeedUpdatePriceWhenChangeCS);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-        }
-
-
-        private void txtQty_TextChanged(object sender, TextChangedEventArgs e)
-        {
-
-            try
-            {
-                if (!mblnFocusQty)
-                {
-                    return;
-                }
-
-                TextBox txtBox = (sender as TextBox);
-
-                string strNewValue = txtBox.Text.Trim().ToString();
-
-                if (strNewValue.Length <= 0)
-                {
-                    return;
-                }
-
-                // An empty box, a lone minus sign typed ahead of a negative number, and
-                // non-numeric text are all ignored until the entry parses.
-                if (strNewValue.Equals("-"))
-                {
-                    return;
-                }
-
-                if (!gFun.IsDecimal(strNewValue))
-                {                    
-                    return;
-                }
-                string strSN = txtBox.Tag.ToString();
-                decimal decQty = gFun.MyRound(decimal.Parse(strNewValue), gVar.SysPara.QtyDP);
-                
-                DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true,false, mintIsTaxInclusive, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-        }
-
-
-        
-
-        private void UpdateAmountFreight(string strSN, decimal decAmountShiping)
-        {
-            try
-            {
-                for (int intI = 0; intI < mcolGoodsChose.Count; intI++)
-                {
-                    if (mcolGoodsChose[intI].GoodsID != null)
-                    {
-                        if (mcolGoodsChose[intI].SN.Equals(strSN))
-                        {
-                            if (mcolGoodsChose[intI].QTY != null && mcolGoodsChose[intI].QTY.Trim().Length > 0)
-                            {
-                                // Unit freight is the row freight divided by the absolute
-                                // quantity. For example, 30 over a quantity of -4 gives 7.5,
-                                // rounded to PriceDP. A zero quantity returns before the totals
-                                // are refreshed.
-                                decimal decNO = Math.Abs(decimal.Parse(mcolGoodsChose[intI].QTY));
-                                if (decNO == 0)
-                                {
-                                    return;
-                                }
-                                mcolGoodsChose[intI].UnitPriceFreight = gFun.Thousands(decAmountShiping / decNO, gVar.SysPara.PriceDP);
-                                break;
-                            }
-                        }
-                    }
-                }
-                UpdateTotal();
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
-        }
-
-
-       
-
-        private async void imgSwitchUnit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            int intI = 0;
-            
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
-                // While this flag is set, the grid warehouse handler ignores selection changes
-                // raised as the row is rebuilt. The finally block clears it and the wait cursor
-                // even when the price or inventory read fails.
-                mblnIsSwitchingUnit = true;
-                string strSN = (sender as Image).Tag.ToString();
+                grd.IsEnabled = false;
 
-     
-
-                for (intI = 0; intI < mcolGoodsChose.Count; intI++)
+                if (await MySqlUtil.ExistsAsync("select * from pi where piid=@piid and is_return=1 ", null, null, new MySqlParameter("@piid", strPIID)))
                 {
-                    if (mcolGoodsChose[intI].GoodsID != null)
-                    {
-                        if (mcolGoodsChose[intI].SN.Equals(strSN))
-                        {
-                            string strUnitID = mcolGoodsChose[intI].UnitID;
-
-                            string strSmallUnitID = mcolGoodsChose[intI].SmallUnitID;
-                            string strSmallUnitName = mcolGoodsChose[intI].SmallUnitName;
-
-                            string strBigUnitID = mcolGoodsChose[intI].BigUnitID;
-                            string strBigUnitName = mcolGoodsChose[intI].BigUnitName;
-
-                            // Only the small unit toggles to the big unit. Any other unit ID,
-                            // including the big unit, switches back to the small unit.
-                            if (strUnitID.Equals(strSmallUnitID))
-                            {
-                                mcolGoodsChose[intI].UnitID = strBigUnitID;
-                                mcolGoodsChose[intI].UnitName = strBigUnitName;
-                                mcolGoodsChose[intI].UsingSmallUnit = false;
-                            }
-                            else
-                            {
-                                mcolGoodsChose[intI].UnitID = strSmallUnitID;
-                                mcolGoodsChose[intI].UnitName = strSmallUnitName;
-
-                                mcolGoodsChose[intI].UsingSmallUnit = true;
-                            }
-                            
-                            // The price is reread for the newly chosen unit before the totals are
-                            // recalculated, so the totals use the new unit's price.
-                            await PurchaseClass.ReadPurchasePriceFromDB(mcolGoodsChose[intI], moCS,moCSCurreny, mintIsTaxInclusive);
-
-                            if (chkShowInventory.IsChecked == true) 
-							{
-                                await InventoryClass.ReadInventoryForChoseGoods(mcolGoodsChose[intI], true);
-                            }
-                            UpdateTotal();
-                            break;
-                        }
-                    }
+                    intVoucherTypeID = (int)MsgId.PurchaseReturn;
                 }
+                else
+                {
+                    intVoucherTypeID = (int)MsgId.WarehouseReceipt;
+                }
+
+                MainWindow mb = (MainWindow)Window.GetWindow(this);
+                if (blnIsEdit)
+                {
+                    mb.OpenTab(sender, e, intVoucherTypeID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT, strPIID);
+                }
+                else
+                {
+                    mb.OpenTab(sender, e, intVoucherTypeID, (int)gVar.ENUM_OP_TYPE.OP_TYPE_VIEW_ONLY, strPIID);
+                }
+
+
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
             }
-            finally { 
-                mblnIsSwitchingUnit = false;
+            finally 
+            {
+                grd.IsEnabled = true;
+                Mouse.OverrideCursor = null;
+            }
+          
+        }
+
+        private void imgEdit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                string strPIID = (sender as System.Windows.Controls.Image).Tag.ToString();
+                // ShowPI is async void and catches its own errors. This try only covers reading
+                // the Tag.
+                ShowPI(sender, e, strPIID, true);
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+
+        }
+
+        /// <summary>
+        /// Removes only the first row with this piid. Nothing changes if none matches.
+        /// </summary>
+        private void RemoveData(string strPIID)
+        {
+            int intRow = 0;
+            try
+            {
+                for (intRow = 0; intRow < mDataTable.Rows.Count; intRow++)
+                {
+                    if (mDataTable.Rows[intRow]["piid"].ToString().Equals(strPIID))
+                    {
+                        mDataTable.Rows.RemoveAt(intRow);
+                        break;
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private async void imgDelete_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            int intVoucherTypeID = (int)gVar.VoucherType.Purchase;
+            string strVoucherNo = null;
+            string strPOID = null;
+            string strVoucherDate = null;
+            string sql;
+
+            try 
+            {
+
+                string strPIID = (sender as System.Windows.Controls.Image).Tag.ToString();
+                // The voucher is read before asking for confirmation. If no row is found, the
+                // number, date and PO stay null and the type stays ePI.
+                sql = "select voucher_no,poid,is_return,DATE_FORMAT(voucher_date, '%Y-%m-%d %H:%i:%s') as voucher_date_new  from pi where piid=@piid";
+
+
+                using (var conn = await MySqlUtil.GetOpenConnectionAsync())
+                using (var cmd = new MySqlCommand(sql, conn))
+                {
+                    cmd.CommandTimeout = 100;
+                    cmd.Parameters.AddWithValue("@piid", strPIID);
+                    using (var dr =await cmd.ExecuteReaderAsync())
+                    {
+                        if (await dr.ReadAsync())
+                        {
+                            // In case deleted data is return
+                            if (int.Parse(dr["is_return"].ToString()) == 1)
+                            {
+                                intVoucherTypeID = (int)gVar.VoucherType.PurchaseReturn;
+                            }
+                            else
+                            {
+                                intVoucherTypeID = (int)gVar.VoucherType.Purchase;
+                            }
+
+                            strVoucherDate = dr["voucher_date_new"].ToString();
+                            strVoucherNo = dr["voucher_no"].ToString();
+                            if (dr["poid"] != System.DBNull.Value)
+                                strPOID = dr["poid"].ToString();
+                        }
+                    }
+                }
+
+
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30219") + "\n" + gFun.ReadTextFromLanguage("10405") + strVoucherNo, gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                {
+                    if (await DeleteClass.DeletePI(strPIID, strVoucherDate, intVoucherTypeID, strPOID))
+                    {
+                        gVar.NeedRefreshGoods_Goods = true;
+                        // A poid of -1 or null means no linked PO, so the PO list is flagged only
+                        // when one exists.
+                        if (strPOID != null && int.Parse(strPOID) != -1)
+                        {
+                            gVar.NeedRefreshPOQuery = true;
+                        }
+
+     
+                        RemoveData(strPIID);
+                        await RefreshGrid();
+                        // Flags other screens whose figures depend on this voucher, so they reload
+                        // when next shown.
+                        gVar.NeedRefreshData_SupplierDue = true;
+                        gVar.NeedRefreshStatement_SupplierStatement = true;
+                        gVar.NeedRefreshRunningAccount = true;
+                        gVar.NeedRefreshGoods_Goods = true;
+                        gVar.NeedRefresh_InventoryReport = true;
+                        gVar.NeedRefresh_InventoryDetail = true;
+                        gVar.NeedRefresh_BatchNoList = true;
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
+
+                    }
+                }
+
+            }
+            catch (Exception ex) 
+            {
+                MessageBox.Show(ex.Message);
+            }
+
+        }
+
+        private void btnFirstPage_Click(object sender, RoutedEventArgs e)
+        {
+            mintCurPage = 1;
+            ShowCurPage(mintCurPage);
+        }
+
+        private void btnLastPage_Click(object sender, RoutedEventArgs e)
+        {
+            // mintTotalPage is at least 1 after any ShowCurPage, so this never selects page 0 once
+            // data is loaded.
+            mintCurPage = mintTotalPage;
+            ShowCurPage(mintCurPage);
+        }
+
+        private void btnPrevPage_Click(object sender, RoutedEventArgs e)
+        {
+            if (mintCurPage > 1)
+            {
+                mintCurPage = mintCurPage - 1;
+                ShowCurPage(mintCurPage);
+            }
+            else
+            {
+                if (mintCurPage < 1)
+                {
+                    mintCurPage = 1;
+                }
+            }
+        }
+
+        private void btnNextPage_Click(object sender, RoutedEventArgs e)
+        {
+            // Holds the last page instead of moving past it.
+            if (mintCurPage >= mintTotalPage)
+            {
+                mintCurPage = mintTotalPage;
+                return;
+            }
+            mintCurPage = mintCurPage + 1;
+            ShowCurPage(mintCurPage);
+        }
+
+
+        private async void btnSearch_Click(object sender, RoutedEventArgs e)
+        {
+
+            try
+            {
+                Mouse.OverrideCursor = Cursors.Wait;
+                await RefreshGrid();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
                 Mouse.OverrideCursor = null;
             }
         }
 
-        private void imgRemove_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void imgShip_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            try
-            {
-                // The single empty placeholder row cannot be removed.
-                if (mcolGoodsChose.Count == 1)
-                {
-                    if (mcolGoodsChose[0].GoodsID == null)
-                    {
-                        MessageBox.Show(gFun.ReadTextFromLanguage("11618"));
-                        return;
-                    }
-                }
-                int intI;
-                string strSN = (sender as Image).Tag.ToString();
+            
+        }
 
-                for (intI = 0; intI < mcolGoodsChose.Count; intI++)
-                {
-                    if (mcolGoodsChose[intI].SN.Equals(strSN))
-                    {
-                        // update
-                        if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_EDIT)
-                        {
-                            if (mcolGoodsChose[intI].GoodsID != null)
-                            {
-                                mcolGoodsRemove.Add(mcolGoodsChose[intI]);
-                            }
-                        }
-                        mcolGoodsChose.RemoveAt(intI);
-                        // Removing the last row puts a placeholder back, so the list is never left
-                        // empty.
-                        if (mcolGoodsChose.Count == 0)
-                        {
-                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 2, txtTotalRows, 1, mblnIsReturn);
-                        }
-                        
-                        sysFun.UpdateAllRowNo(mcolGoodsChose);
-                        
-                        UpdateTotal();
-                        // Batch columns are re-evaluated because the removed row may have been the
-                        // only one using batch numbers.
-                        SetVisibleBatchNo();
-                        break;
-                    }
-                }
-
-                
-            }
-            catch (Exception ex)
+        private void txtKeywords_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Return)
             {
-                MessageBox.Show(ex.Message);
+                btnSearch.RaiseEvent(new System.Windows.RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
             }
         }
 
-        private async Task<string> GetPIIDAfterAdd(MySqlTransaction tran = null)
+        private void btnClear_Click(object sender, RoutedEventArgs e)
         {
-            string strPIID = null;
+            ClearCtrls();
+        }
+
+        private void btnAddNew_Click(object sender, RoutedEventArgs e)
+        {
             try
             {
-                // The receipt just added is taken as the highest piid created by the current user
-                // under the current owner. The optional transaction is passed through so the
-                // lookup can run alongside the insert.
-                strPIID = await MySqlUtil.GetSingleValueAsync("select max(piid) as max_id from pi " +
-                                                                " where owner_id=@owner_id" +
-                                                                 " and created_by=@created_by", tran, null,
-                                                                 new MySqlParameter("@owner_id", gVar.gstrOwnerID),
-                                                                 new MySqlParameter("@created_by", gVar.gUser.UserID.ToString()));
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MsgId.WarehouseReceipt, (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
             }
-            return strPIID;
+
         }
 
         /// <summary>
-        /// This method is async void and UpdateTotal calls it without awaiting. When a branch
-        /// reloads deposit or paid amounts from the database, the paid and balance boxes are filled
-        /// after UpdateTotal has already returned.
+        /// Admins always have the right. Otherwise PiEdit is required, and without EditOtherVoucher
+        /// only the creator may edit. Any error returns false.
         /// </summary>
-        private async void ShowPaid(int intOpType,bool blnRefreshDeposit=false, bool blnRefreshPaid = false)
+        private async Task<bool> HasRightModifyVoucher(string strId, Boolean blnShowMsg = true)
         {
-            string strTotalAmount, strThisPayment="";
-            decimal decTotalPaid;
-            decimal decDepositPayment=0;
+            bool blnHasRight = false;
 
             try
             {
-                strTotalAmount = txtTotalAmount.Text;
-                if (strTotalAmount.Length <= 0)
+                if (gVar.gUser.IsAdmin == 1)
                 {
-                    strTotalAmount = "0";
-                }
-                // decimal.Parse with default styles accepts group separators, so the
-                // thousands-formatted total written by UpdateTotal parses back. An empty box
-                // counts as zero.
-                decimal decTotalAmount = decimal.Parse(strTotalAmount);                
-
-                if (mintOpType == (int)gVar.ENUM_OP_TYPE.OP_TYPE_ADD)
-                {
-                    strThisPayment = txtThisPayment.Text;
-                    if (strThisPayment.Length <= 0)
-                    {
-                        strThisPayment = "0";
-                    }
-                    decimal decPaymentNew = decimal.Parse(strThisPayment);
-                    decTotalPaid = decPaymentNew;
-                }
-                else if (mintOpType==(int)gVar.ENUM_OP_TYPE.OP_TYPE_FROM_ORDER)
-                {
-                    strThisPayment = txtThisPayment.Text;
-                    if (strThisPayment.Length <= 0)
-                    {
-                        strThisPayment = "0";
-                    }
-                    decimal decPaymentNew = decimal.Parse(strThisPayment);
-                    if (blnRefreshDeposit)
-                    {
-                        await LoadDepositFromDB(mstrPOID);
-                    } 
-                    
-                    if (txtDepositDeduction.Text.Trim().Length > 0)
-                    {
-                        decDepositPayment = decimal.Parse(txtDepositDeduction.Text.Trim());
-                    }
-                    else
-                    {
-                        decDepositPayment = 0;                                                
-                    }
-                    // In this mode the amount paid is the payment typed now plus whatever deposit
-                    // is being deducted.
-                    decTotalPaid = decPaymentNew + decDepositPayment;
+                    blnHasRight = true;
                 }
                 else
                 {
-                    if (blnRefreshDeposit)
+                    if (gVar.gUser.PiEdit == 1)
                     {
-                        await LoadDepositFromDB(mstrPOID);
-                    }
-
-                    if (blnRefreshPaid)
-                    {
-                        await LoadTotalPaidFromDB(mstrPIID);
-                        await GetTotalPaidExceptDepositDeduction(mstrPIID);
-
-                    }
-                    if (IsValidPOID())
-                    {
-                        if (txtDepositDeduction.Text.Trim().Length > 0)
+                        if (gVar.gUser.EditOtherVoucher == 1)
                         {
-                            decDepositPayment = decimal.Parse(txtDepositDeduction.Text.Trim());
+                            blnHasRight = true;
                         }
                         else
                         {
-                            decDepositPayment = 0;
+                            int userID = gVar.gUser.UserID;
+                            // A missing created_by makes int.Parse throw, which is caught and
+                            // yields false.
+                            int targetPersonID = int.Parse(await MySqlUtil.GetSingleValueAsync("select created_by from pi where piid=@piid", null, null, new MySqlParameter("@piid", strId)));
+
+                            if (userID != targetPersonID)
+                            {
+                                if (blnShowMsg)  MessageBox.Show(gFun.ReadTextFromLanguage("30032"));
+                                blnHasRight = false;
+                            }
+                            else
+                            {
+                                blnHasRight = true;
+                            }
                         }
-                        // When the receipt is linked to an order, the deposit deduction is added
-                        // to the payments that exclude it, so the deduction is not counted twice.
-                        // Without a link, the loaded total paid is used as it stands.
-                        decTotalPaid = mdecTotalPaidExceptDepositDeduction + decDepositPayment;
-                    }
-                    else
-                    {
-                        decTotalPaid = mdecTotalPaid;
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
 
-                txtTotalPaid.Text = gFun.Thousands(decTotalPaid,gVar.SysPara.AmountDP);
-                // Balance due is the total minus everything counted as paid. For example, a total
-                // of 1,000 with 200 paid now and a 300 deposit deduction leaves 500.
-                txtBalanceDue.Text = gFun.Thousands(decTotalAmount - decTotalPaid, gVar.SysPara.AmountDP);
+            return blnHasRight;
+        }
+
+        private async void grd_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            bool blnCanEdit = false;
+            try
+            {
+                // Set by grd_SelectionChanged, and null when nothing is selected.
+                if (mstrPIID == null)
+                {
+                    return;
+                }
+
+                // No message is shown on denial. The voucher then opens in view mode instead of
+                // edit mode.
+                blnCanEdit = await HasRightModifyVoucher(mstrPIID, false);
+                ShowPI(sender, e, mstrPIID, blnCanEdit);                
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
             }
         }
+
+        private void grd_MouseLeave(object sender, MouseEventArgs e)
+        {
+           gVar.SmallTooltip.IsOpen = false;
+        }
+
+        private void grd_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                gVar.SmallTooltip.IsOpen = false;
+                if (grd.SelectedItem != null)
+                {
+                    DataRowView dr = (DataRowView)grd.SelectedItem;
+                    mstrPIID = dr.Row["piid"].ToString();
+                }
+                else
+                {
+                    mstrPIID = null;
+                }
+
+            }
+            catch(Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+
+        }
+
+        private void mnuitemCopyCell_Click(object sender, RoutedEventArgs e)
+        {
+            sysFun.CopyGridCell(e, grd);
+        }
+
+        private void btnExport_Click(object sender, RoutedEventArgs e)
+        {
+            string strDateFrom = null;
+            string strDateTo = null;
+
+            try
+            {
+                // Export needs a loaded result with at least one row.
+                if (mDataTable == null || mDataTable.Rows.Count <= 0)
+                {
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30022"));
+
+                    return;
+                }
+
+                if (dateVoucherFrom.SelectedDate.HasValue)
+                {
+                    strDateFrom = gFun.FormatDate(dateVoucherFrom.SelectedDate.Value);
+                }
+
+                if (dateVoucherTo.SelectedDate.HasValue)
+                {
+                    strDateTo = gFun.FormatDate(dateVoucherTo.SelectedDate.Value);
+                }
+
+                btnExport.IsEnabled = false;
+                Mouse.OverrideCursor = Cursors.Wait;
+
+
+               // Exports the whole result in mDataTable, not the visible page, together with the
+               // totals text shown on screen.
+               ExcelHelper.ExportRiList(this, mDataTable, moCurrency, strDateFrom, strDateTo
+                    , txtTotalQty.Text
+                    , txtTotalPurchaseQty.Text
+                    , txtTotalReturnQty.Text
+                    , txtTotalTax.Text
+                    , txtTotalAmount.Text
+                    , mblnHasMultiCurrencyInDS
+                    , mlstSummaryByCurrency);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message); 
+            }
+            finally
+            {
+                btnExport.IsEnabled = true;
+                Mouse.OverrideCursor = null;
+            }
+        }
+
+        private void cboSupplier_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            if (!(sender as ComboBox).IsDropDownOpen)
+            {
+                (sender as ComboBox).IsDropDownOpen = true;
+            }
+        }
+
+        private async void btnCheck_Click(object sender, RoutedEventArgs e)
+        {
+            string strUnmatch = "";
+            string strWhere;
+
+
+            try
+            {
+
+                string sql  = "select distinct piid,voucher_no,total_amount_after_discount as total from pi";              
+                // This condition is reused for the stock_io query below, so owner_id and
+                // voucher_date must exist under these names in both tables.
+                strWhere = " where owner_id=" + gVar.gstrOwnerID;
+
+                if (dateVoucherFrom.SelectedDate.HasValue)
+                {
+                    strWhere = strWhere + " and voucher_date>=" + gFun.SngQuote(gFun.FormatDateTime(dateVoucherFrom.SelectedDate.Value, false, false));
+                }
+
+                if (dateVoucherTo.SelectedDate.HasValue)
+                {
+                    strWhere = strWhere + " and voucher_date<=" + gFun.SngQuote(gFun.FormatDateTime(dateVoucherTo.SelectedDate.Value, true, false));
+                }
+
+                sql += strWhere;
+
+                // The type filter is added only to the pi query. It follows strWhere, so the
+                // stock_io query does not get it.
+                if (cboDocType.SelectedValue != null)
+                {
+                    string strType = cboDocType.SelectedValue.ToString();
+                    if (int.Parse(strType) == 105)
+                    {
+                        sql += " and pi.is_return=0";
+                    }
+                    else if (int.Parse(strType) == 106)
+                    {
+                        sql += " and pi.is_return=1";
+                    }
+
+                }
+
+                DataTable dtPI = await MySqlUtil.GetDataTableAsync(sql);
+
+
+                // Line amounts are converted with each line's rate and summed per voucher, for
+                // comparison with the pi total.
+                sql = "select distinct voucher_id as piid,sum(taxed_amount* ex_rate) as total" +
+                    " from stock_io " + strWhere  + " and voucher_type_id in (" + ((int)gVar.VoucherType.Purchase).ToString() + "," + ((int)gVar.VoucherType.PurchaseReturn).ToString() + ") group by voucher_id " +
+                    "  order by voucher_id";
+
+                DataTable dtStockIO = await MySqlUtil.GetDataTableAsync(sql);
+
+
+
+                // Totals are compared exactly. A voucher with no stock_io rows is skipped, not
+                // reported.
+                for (int intPI = 0; intPI < dtPI.Rows.Count; intPI++)
+                {
+                    int intCurPIID = int.Parse(dtPI.Rows[intPI]["piid"].ToString());
+                    decimal decTotal = decimal.Parse(dtPI.Rows[intPI]["total"].ToString());
+                    for (int intIO = 0; intIO < dtStockIO.Rows.Count; intIO++)
+                    {
+                        if (intCurPIID == int.Parse(dtStockIO.Rows[intIO]["piid"].ToString()))
+                        {
+                            if (decTotal != decimal.Parse(dtStockIO.Rows[intIO]["total"].ToString()))
+                            {
+                                if (strUnmatch.Length > 0)
+                                {
+                                    strUnmatch += ",";
+                                }
+                                strUnmatch += dtPI.Rows[intPI]["voucher_no"].ToString().ToString();
+                            }
+                            // voucher_id is unique after GROUP BY, so the first match ends the
+                            // inner search.
+                            break;
+                        }
+                    }
+                }
+
+
+                if (strUnmatch.Length > 0)
+                {
+                    MessageBox.Show("The following trancation number is not accurate:" + strUnmatch + "\nplease go to edit page,click Save button again to fix it");
+                }
+                else
+                {
+                    MessageBox.Show("All it's accurate");
+                }
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+
+
+
+
+
+        #region pageing
+        private void cboPageSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+
+            // Changes made before the first load are ignored. The combo is filled in InitCtrls
+            // before any data exists.
+            if (mDataTable == null)
+            {
+                return;
+            }
+
+            mintCurPage = 1;
+            if (cboPageSize.SelectedValue != null)
+            {
+                sysFun.WriteIniByMsgIDAndUser(MsgId.PurchaseReceiptList, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+            }
+            ShowCurPage(mintCurPage);
+        }
+        /// <summary>
+        /// Shows one page of mDataTable. For example, 45 rows at size 20 give 3 pages, and page 3
+        /// holds rows 40 to 44.
+        /// </summary>
+        private void ShowCurPage(int intCurPage)
+        {
+
+            try
+            {
+
+                int intStart;
+                int intEnd;
+                int intPageSize;
+
+                if (cboPageSize.SelectedValue == null)
+                {
+                    // 10 is used when no page size is selected.
+                    intPageSize = 10;
+                }
+                else
+                {
+                    intPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
+                }
+
+                // grd_LoadingRow numbers rows from mintPageSize, so it must be set before
+                // ItemsSource is replaced below.
+                mintPageSize = intPageSize;
+
+                int intTotalRows = mDataTable.Rows.Count;
+                txtTotalRecords.Text = Convert.ToString(intTotalRows);
+
+                mintTotalPage = intTotalRows / intPageSize;
+                if ((intTotalRows % intPageSize) > 0)
+                {
+                    mintTotalPage = mintTotalPage + 1;
+                }
+
+                // With zero rows there is still one page. intEnd becomes -1, so the copy loop does
+                // not run.
+                if (mintTotalPage <= 0)
+                {
+                    mintTotalPage = 1;
+                }
+
+                if (intCurPage < 1)
+                {
+                    intCurPage = 1;
+                }
+                else if (intCurPage > mintTotalPage)
+                {
+                    intCurPage = mintTotalPage;
+                }
+
+                txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
+
+                if (mintTotalPage <= 1)
+                {
+                    btnFirstPage.Visibility = Visibility.Hidden;
+                    btnNextPage.Visibility = Visibility.Hidden;
+                    btnPrevPage.Visibility = Visibility.Hidden;
+                    btnLastPage.Visibility = Visibility.Hidden;
+                }
+                else if (intCurPage == 1)
+                {
+                    btnFirstPage.Visibility = Visibility.Hidden;
+                    btnPrevPage.Visibility = Visibility.Hidden;
+                    btnNextPage.Visibility = Visibility.Visible;
+                    btnLastPage.Visibility = Visibility.Visible;
+                }
+                else if ((intCurPage > 1) && (intCurPage < mintTotalPage))
+                {
+                    btnFirstPage.Visibility = Visibility.Visible;
+                    btnPrevPage.Visibility = Visibility.Visible;
+                    btnNextPage.Visibility = Visibility.Visible;
+                    btnLastPage.Visibility = Visibility.Visible;
+                }
+                else
+                {
+                    btnFirstPage.Visibility = Visibility.Visible;
+                    btnPrevPage.Visibility = Visibility.Visible;
+                    btnNextPage.Visibility = Visibility.Hidden;
+                    btnLastPage.Visibility = Visibility.Hidden;
+                }
+
+                int i;
+                DataTable dtTemp = new DataTable();
+                // Clone copies only the schema, and ImportRow copies the rows. The per-row edits
+                // below change only this page copy, so mDataTable keeps the raw SQL date strings
+                // and the 0 permission placeholders that Export and later pages read.
+                dtTemp = mDataTable.Clone();
+
+                intStart = intPageSize * (intCurPage - 1);
+                if (intStart < 0)
+                {
+                    intStart = 0;
+                }
+
+                intEnd = intStart + intPageSize - 1;
+                if (intEnd > intTotalRows - 1)
+                {
+                    intEnd = intTotalRows - 1;
+                }
+
+                for (i = intStart; i <= intEnd; i++)
+                {
+                    dtTemp.ImportRow(mDataTable.Rows[i]);
+                }
+
+                // Edit and delete flags per row. An admin gets both. The creator gets each one
+                // only with PiEdit or PiDelete. Anyone else also needs EditOtherVoucher. A value
+                // of 0 collapses the matching icon through the DataTriggers in the XAML.
+                for (i = 0; i < dtTemp.Rows.Count; i++)
+                {
+                    int blnHasRightEdit = 0;
+                    int blnHasRightDelete = 0;
+
+                    // created_by must hold an integer on every row, or int.Parse throws and the
+                    // page is not shown.
+                    int intCreatedPerson = int.Parse(dtTemp.Rows[i]["created_by"].ToString());
+
+                  
+                    if (gVar.gUser.IsAdmin == 1)
+                    {
+                        blnHasRightEdit = 1;
+                        blnHasRightDelete = 1;
+
+                    }
+                    else
+                    {
+                        if (intCreatedPerson == gVar.gUser.UserID)
+                        {
+                            if (gVar.gUser.PiEdit == 1)
+                            {
+                                blnHasRightEdit = 1;
+                            }
+
+                            if (gVar.gUser.PiDelete == 1)
+                            {
+                                blnHasRightDelete = 1;
+                            }
+                        }
+                        else
+                        {
+                            if (gVar.gUser.EditOtherVoucher == 1)
+                            {
+                                if (gVar.gUser.PiEdit == 1)
+                                {
+                                    blnHasRightEdit = 1;
+                                }
+
+                                if (gVar.gUser.PiDelete == 1)
+                                {
+                                    blnHasRightDelete = 1;
+                                }
+                            }
+                        }
+                    }
+                    // These columns exist only because the query selects constant placeholders
+                    // under these names. Dropping them from the SQL makes this assignment throw.
+                    dtTemp.Rows[i]["has_right_edit"] = blnHasRightEdit;
+                    dtTemp.Rows[i]["has_right_delete"] = blnHasRightDelete;
+                    dtTemp.Rows[i]["voucher_date_new"] = gFun.FoarmatDateWithSysFormat(dtTemp.Rows[i]["voucher_date_new"].ToString());
+                    dtTemp.Rows[i]["created_datetime_new"] = gFun.FoarmatDateTimeWithSysFormat(dtTemp.Rows[i]["created_datetime_new"].ToString());
+                    dtTemp.Rows[i]["modified_datetime_new"] = gFun.FoarmatDateTimeWithSysFormat(dtTemp.Rows[i]["modified_datetime_new"].ToString());
+
+
+                }
+
+                grd.ItemsSource = dtTemp.DefaultView;
+                dtTemp.Dispose();
+
+            }
+
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        #endregion
     }
 }

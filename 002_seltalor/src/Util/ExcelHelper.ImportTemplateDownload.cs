@@ -169,7 +169,7 @@ namespace seltalor.Util
             return strResult;
         }
 
-#if OUT_OF_BUILD // bodies written for another schema (tables grp/category/supplier, gVar.ConstStr); the templates use PrepareValidationForSales/Purchase in ExcelHelper.40.cs
+#if OUT_OF_BUILD // bodies written for another schema (tables grp/category/supplier, gVar.ConstStr); the templates use PrepareValidationForSales/Purchase in ExcelHelper.PaymentPrintAndImportValidation.cs
         //handle customer template
         private static async void HandleCustomerTemplate(Worksheet oSheet, bool blnIsExport = false)
         {

@@ -124,7 +124,7 @@ namespace seltalor.Util
             return (tempCheckResult, blnIsSmallUnit);
         }
 
-#if OUT_OF_BUILD // body written for another schema (ExcelReader, tables customer/goods_unit/cs_specific_price); the import is ImportCustomerSpecificPriceFromExcelAsync in ExcelHelper.37.cs
+#if OUT_OF_BUILD // body written for another schema (ExcelReader, tables customer/goods_unit/cs_specific_price); the import is ImportCustomerSpecificPriceFromExcelAsync in ExcelHelper.CustomerSpecificPriceImport.cs
         /// <summary>
         /// Imports sheet 0 in a single transaction. Returns false on a template error, a bad row or
         /// an exception, and true on success or when there was nothing to apply.
@@ -977,7 +977,7 @@ namespace seltalor.Util
             }
         }
 
-#if OUT_OF_BUILD // body written for another library (PRPH_NPOI, bllMsg, FileOpr); the picking list is PrintPicking in ExcelHelper.38.cs
+#if OUT_OF_BUILD // body written for another library (PRPH_NPOI, bllMsg, FileOpr); the picking list is PrintPicking in ExcelHelper.PickingPrint.cs
         public async static Task<bool> PrintPicking(Picking oUC, int intPrintType, DataTable dataTable, string strDateFrom, string strDateTo,
             string strRoute, string strLicensePlateNo,string strTotalChecked, string strTotalQty, string strTotalAmount, string strSaveFilePath = null)
         {

@@ -578,7 +578,7 @@ namespace seltalor.Util
             }
         }
 
-#if OUT_OF_BUILD // written for another product (gVar.gSettings, ExcelConstants.HEADER_*, sys_para columns that do not exist); the goods export is ExportGoodsImportFileByCollumn in ExcelHelper.42.cs
+#if OUT_OF_BUILD // written for another product (gVar.gSettings, ExcelConstants.HEADER_*, sys_para columns that do not exist); the goods export is ExportGoodsImportFileByCollumn in ExcelHelper.GoodsExport.cs
         /// <summary>
         /// Copies the goods template to a user-chosen path and fills one row per goods from row 9.
         /// Cost columns are hidden from users without rights. Per-warehouse column blocks and

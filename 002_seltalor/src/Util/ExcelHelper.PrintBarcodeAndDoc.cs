@@ -583,7 +583,7 @@ namespace seltalor.Util
         public static async Task<bool> PrintDoc(int msgId, ObservableCollection<GoodsChoseClass> colGoodsChose, string strDocID, int intPrintType, CurrencyClass moCSCurreny, string strDocNo = null, string strCodeToFind = "[goods_name]", ObservableCollection<StatementItemClass> colStatementItems = null, StatementClass oStatementInfo = null, CurrencyClass moCurrencyFreight = null)
         {
             return await ExcelPreOrPrintAsync(msgId, intPrintType, strDocNo, strCodeToFind, colStatementItems, oStatementInfo, colGoodsChose, moCSCurreny, strDocID, moCurrencyFreight);
-#if OUT_OF_BUILD // fills the fields through handleDocFields, which exists nowhere; ExcelPreOrPrintAsync (ExcelHelper.39.cs) does the whole job
+#if OUT_OF_BUILD // fills the fields through handleDocFields, which exists nowhere; ExcelPreOrPrintAsync (ExcelHelper.DocPrint.cs) does the whole job
             // Fills the first sheet of a template copy with the document fields and prints one
             // copy. Excel is always closed in the finally block whatever the print type, and any
             // exception is shown and returns false.

@@ -235,7 +235,7 @@ namespace seltalor.Util
             }
             return lstInventoryAdjustment;
         }
-#if OUT_OF_BUILD // body written for another schema (Global.*, GoodsImageBLL, marker "V2.1"); the goods import is ReadGoodsDataFromExcelAsync in ExcelHelper.36.cs
+#if OUT_OF_BUILD // body written for another schema (Global.*, GoodsImageBLL, marker "V2.1"); the goods import is ReadGoodsDataFromExcelAsync in ExcelHelper.GoodsImport.cs
         /// <summary>
         /// Reads goods rows from the first sheet of a "V2.1" template into GoodsExcel objects,
         /// checking each row, optionally importing pictures, and reporting progress. Returns null
