@@ -461,7 +461,7 @@ namespace seltalor.GoodsFolder
                 {
                     cmd.Parameters.AddWithValue("@group_id", strGroupID);
                     cmd.Parameters.AddWithValue("@spec_id", strSpecID);
-                    cmd.CommandTimeout = PRICE_TAG_LIMIT_PRICE;
+                    cmd.CommandTimeout = 100;
                     using (MySqlDataReader dr = await cmd.ExecuteReaderAsync())
                     {
                         while (await dr.ReadAsync())

@@ -100,7 +100,7 @@ namespace seltalor.GoodsFolder
                         // the reader before the next variant's query runs on the same connection,
                         // which can hold only one open reader at a time.
                         cmd.Parameters.AddWithValue("@goods_id", strGoodsIDTmp);
-                        cmd.CommandTimeout = PRICE_TAG_LIMIT_PRICE;
+                        cmd.CommandTimeout = 100;
                         using MySqlDataReader dr = await cmd.ExecuteReaderAsync();
 
                         while (await dr.ReadAsync())

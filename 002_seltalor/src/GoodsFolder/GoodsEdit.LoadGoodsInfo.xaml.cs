@@ -365,7 +365,7 @@ namespace seltalor.GoodsFolder
                 using (var conn = await MySqlUtil.GetOpenConnectionAsync())
                 using (MySqlCommand cmd = new MySqlCommand(sql, conn))
                 {
-                    cmd.CommandTimeout = PRICE_TAG_LIMIT_PRICE;
+                    cmd.CommandTimeout = 100;
                     cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                     using (var dr = await cmd.ExecuteReaderAsync())
                     {

@@ -84,7 +84,7 @@ namespace seltalor.GoodsFolder
 
                 using (var cmd = new MySqlCommand(strSql, conn))
                 {
-                cmd.CommandTimeout = PRICE_TAG_LIMIT_PRICE;
+                cmd.CommandTimeout = 100;
                 cmd.Parameters.AddWithValue("@group_id", strGroupID);
                 // Only goods of the group that belong to the current owner are loaded.
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
@@ -495,7 +495,7 @@ namespace seltalor.GoodsFolder
                                        @" order by has_spec_id_1,has_spec_id_2,has_spec_id_3 ";
                 using (var cmd2 = new MySqlCommand(strSql, conn))
                 {
-                    cmd2.CommandTimeout = PRICE_TAG_LIMIT_PRICE;
+                    cmd2.CommandTimeout = 100;
                     cmd2.Parameters.AddWithValue("@group_id", strGroupID);
 
                     using var dr = await cmd2.ExecuteReaderAsync();
@@ -566,7 +566,7 @@ namespace seltalor.GoodsFolder
 
                         using (var cmd2 = new MySqlCommand(strSql,conn))
                         {
-                            cmd2.CommandTimeout = PRICE_TAG_LIMIT_PRICE;
+                            cmd2.CommandTimeout = 100;
                             cmd2.Parameters.AddWithValue("@group_id", strGroupID);
                             cmd2.Parameters.AddWithValue("@spec_type_id", strCurSpecTypeOrID);
 

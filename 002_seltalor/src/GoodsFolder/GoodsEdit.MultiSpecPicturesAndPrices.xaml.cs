@@ -310,7 +310,7 @@ namespace seltalor.GoodsFolder
                 {
                     using (MySqlCommand cmd = new MySqlCommand(sql, conn))
                     {
-                        cmd.CommandTimeout = PRICE_TAG_LIMIT_PRICE;
+                        cmd.CommandTimeout = 100;
                         cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                         cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                         using (MySqlDataReader dr = await cmd.ExecuteReaderAsync())
