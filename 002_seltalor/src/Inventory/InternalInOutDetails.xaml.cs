@@ -172,7 +172,7 @@ namespace seltalor.Inventory
                 WarehouseUtil.cboLoadWarehouse(cboWarehouse, true, false, 0);
 
                 // Saved sort preference under message id 358; the default 1 lists newest first.
-                sysFun.LoadSort(cboSort, int.Parse(sysFun.ReadIniByMsgIDAndUser(358, "SORT", (1).ToString())));
+                sysFun.LoadSort(cboSort, int.Parse(sysFun.ReadIniByMsgIDAndUser(358, "SORT", sysConst.DescSort.ToString())));
 
 
                 await EmployeeClass.cboLoadEmployee(this.cboHandledBy, -1, null,

@@ -3428,7 +3428,7 @@ namespace seltalor.Sale
                     // Printing needs a printer saved under active_printer for this document type
                     // and present on this machine. Otherwise the printer settings window is opened
                     // from finally.
-                    strPrinterIDForPrint = gVar.giniLocal.ReadString("active_printer", (3).ToString(), "");
+                    strPrinterIDForPrint = gVar.giniLocal.ReadString("active_printer", MsgId.SalesOrder.ToString(), "");
                     if (strPrinterIDForPrint.Length <= 0)
                     {
                         blnNeedSetupPrinter = true;

@@ -2206,7 +2206,7 @@ namespace seltalor.Sale
             String strDesc;
             String strTaxRate = "0";
             String strVoucherNo = "";
-            string strStatusID = (0).ToString();
+            string strStatusID = QtnStatus.Opening.ToString();
             String strCustomerID;
             bool success = false;
             String strExRate;
@@ -2302,7 +2302,7 @@ namespace seltalor.Sale
                             // aborts the save.
                             if (mintOpType == 1)
                             {
-                                strStatusID = (0).ToString();
+                                strStatusID = QtnStatus.Opening.ToString();
                                 strVoucherNo = await sysFun.GetNewDocNo(tran, gVar.gstrOwnerID, gVar.gUser.UserID,
                                 (DateTime)dateVoucher.SelectedDate, 5);
                                 if (strVoucherNo == null) return false;
@@ -2322,7 +2322,7 @@ namespace seltalor.Sale
                                 }
                                 else
                                 {
-                                    strStatusID = (1).ToString();
+                                    strStatusID = QtnStatus.Closed.ToString();
                                 }
                             }
 
@@ -2782,7 +2782,7 @@ namespace seltalor.Sale
                 // check fails, the finally block opens the printer settings.
                 if (intPrintType == 1)
                 {
-                    string strActivePrinter = gVar.giniLocal.ReadString("active_printer", (1).ToString(), "");
+                    string strActivePrinter = gVar.giniLocal.ReadString("active_printer", MsgId.Quotation.ToString(), "");
                     if (strActivePrinter.Length <= 0)
                     {
                         blnNeedSetupPrinter = true;

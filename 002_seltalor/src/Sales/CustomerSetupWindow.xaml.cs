@@ -828,7 +828,7 @@ namespace seltalor.Sales
             try
             {
                 string sql = "select row_id from customer_supplier "
-                                   + " where cs_name=@cs_name and type=" + 1 + " and owner_id=@owner_id";
+                                   + " where cs_name=@cs_name and type=" + gVar.CustomerSupplierType.CCUSTOMER + " and owner_id=@owner_id";
 
                 if (intOpType == 2)
                 {
@@ -1217,7 +1217,7 @@ namespace seltalor.Sales
                                 // same transaction. This depends on the name being unique for the
                                 // owner, which ExsitedCustomerName checked before saving.
                                 strCustomerID = await MySqlUtil.GetSingleValueAsync
-                                                ("select row_id from customer_supplier where owner_id=@owner_id and type=" + 1 + " and cs_name=@cs_name", tran, null,
+                                                ("select row_id from customer_supplier where owner_id=@owner_id and type=" + gVar.CustomerSupplierType.CCUSTOMER + " and cs_name=@cs_name", tran, null,
                                                  new MySqlParameter("@owner_id", gVar.gstrOwnerID),
                                                  new MySqlParameter("@cs_name", strCustomerName));
                                 if (strCustomerID.Length <= 0)

@@ -728,7 +728,7 @@ namespace seltalor.Util
 
                     strSQL = "insert into customer_supplier(owner_id,cs_name,status_id,type,category_id,price_level_id,price_level_for_not_set,discount_rate_percentage," +
                    "description,initial_due,invoice_tax_no,created_by,cs_code,payment_terms_id,delivery_way_id,currency_id,initial_ex_rate)value(" +
-                           "@owner_id,@cs_name,1," + 1 + "," +
+                           "@owner_id,@cs_name,1," + gVar.CustomerSupplierType.CCUSTOMER + "," +
                            "@category_id,@price_level_id,@price_level_for_not_set" +
                            ",@discount_rate_percentage," +
                            "@description," +
@@ -802,7 +802,7 @@ namespace seltalor.Util
 
             try
             {
-                strResult = "(" + 3 + "," + 4 + "," + 23 + "," + 20 + ")";                
+                strResult = "(" + gVar.VoucherType.Invoice + "," + gVar.VoucherType.Return + "," + gVar.VoucherType.SODeposit + "," + gVar.VoucherType.Receipt + ")";                
 
             }
             catch (Exception ex)

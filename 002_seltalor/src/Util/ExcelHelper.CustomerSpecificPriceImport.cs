@@ -87,7 +87,7 @@ namespace seltalor.Util
                         // Both lookup tables are loaded once, before the row loop, so each row's
                         // customer and unit are resolved in memory.
                         DataTable dtCust = await MySqlUtil.GetDataTableAsync("select row_id as customer_id,cs_name as customer_name from customer_supplier " +
-                                " where type=" + 1 + " and price_level_id=" + 3 +
+                                " where type=" + gVar.CustomerSupplierType.CCUSTOMER + " and price_level_id=" + gVar.enumPriceLevel.PRICE_SPECIAL +
                                 " and owner_id=" + gVar.gstrOwnerID, null, mysql_connection);
 
                         DataTable dtUnitName = await MySqlUtil.GetDataTableAsync("select unit_id,unit_name from unit " +

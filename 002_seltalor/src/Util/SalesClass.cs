@@ -46,7 +46,7 @@ internal class SalesClass
                 // line whose movements were all removed would keep its old shipped quantity.
                 strSqlBatch = "update so_detail set shipped_qty=0 where soid in (" + strSOIDIn + ") and owner_id=@owner_id";
                 strSqlBatch += ";";
-                strSqlBatch = strSqlBatch + "update so set total_shiped_qty=0,status_id=" + 0 + " where soid in (" + strSOIDIn + ") and owner_id=@owner_id";
+                strSqlBatch = strSqlBatch + "update so set total_shiped_qty=0,status_id=" + EnumSalesOrderStatus.OPEN + " where soid in (" + strSOIDIn + ") and owner_id=@owner_id";
 
                 // ExecuteBatchAsync returns the affected row count. Only a negative count counts
                 // as failure, so a batch that matches no rows still continues.
@@ -66,7 +66,7 @@ internal class SalesClass
                 // that.
                 var strSql = "SELECT soid,goods_id,unit_id,row_id_of_so_detail,sum(-qty) as total_shipped " +
                          " FROM stock_io " +
-                         " where soid in (" + strSelectSOIDIn + ") and voucher_type_id in " + " (" + 3 + "," + 4 + ")" +
+                         " where soid in (" + strSelectSOIDIn + ") and voucher_type_id in " + " (" + gVar.VoucherType.Invoice + "," + gVar.VoucherType.Return + ")" +
                          " group by soid,goods_id,unit_id,row_id_of_so_detail " +
                          " order by soid,goods_id,row_id_of_so_detail ";
 

@@ -344,7 +344,7 @@ namespace seltalor.Util
                 colItems.Clear();
 
                 if(intStartFrom <= 1)
-                    colItems.Add(new IDTextClass { id = (1).ToString(), text = gFun.ReadTextFromLanguage("20021") });
+                    colItems.Add(new IDTextClass { id = gVar.DateRangeCompareType.TODAY.ToString(), text = gFun.ReadTextFromLanguage("20021") });
                 if (intStartFrom <= 2)
                     colItems.Add(new IDTextClass { id = (2).ToString(), text = gFun.ReadTextFromLanguage("20022") });
                 if (intStartFrom <= 3)
@@ -368,7 +368,7 @@ namespace seltalor.Util
                 if (intStartFrom <= 12)
                     colItems.Add(new IDTextClass { id = (12).ToString(), text = gFun.ReadTextFromLanguage("20032") });
                 if (intStartFrom <= 20)
-                    colItems.Add(new IDTextClass { id = (20).ToString(), text = gFun.ReadTextFromLanguage("20033") });
+                    colItems.Add(new IDTextClass { id = gVar.DateRangeCompareType.CUSTOM.ToString(), text = gFun.ReadTextFromLanguage("20033") });
 
                 cbo.ItemsSource = colItems;
             }
@@ -422,15 +422,15 @@ namespace seltalor.Util
                 // single-entry branch.
                 if (gVar.gLicense != null && gVar.gLicense.CanUsePickup == 1 && gVar.SysPara.EnabledPicking)
                 {
-                    colItems.Add(new IDTextClass { id = (0).ToString(), text = gFun.ReadTextFromLanguage("10968") });
-                    colItems.Add(new IDTextClass { id = (1).ToString(), text = gFun.ReadTextFromLanguage("10969") });
+                    colItems.Add(new IDTextClass { id = gVar.SBStatus.DRAFT.ToString(), text = gFun.ReadTextFromLanguage("10968") });
+                    colItems.Add(new IDTextClass { id = gVar.SBStatus.SAVED.ToString(), text = gFun.ReadTextFromLanguage("10969") });
                 }
                 else
-                    colItems.Add(new IDTextClass { id = (0).ToString(), text = gFun.ReadTextFromLanguage("11271") });
+                    colItems.Add(new IDTextClass { id = gVar.SBStatus.DRAFT.ToString(), text = gFun.ReadTextFromLanguage("11271") });
 
-                colItems.Add(new IDTextClass { id = (3).ToString(), text = gFun.ReadTextFromLanguage("11272") });
-                colItems.Add(new IDTextClass { id = (2).ToString(), text = gFun.ReadTextFromLanguage("11273") });
-                colItems.Add(new IDTextClass { id = (4).ToString(), text = gFun.ReadTextFromLanguage("11274") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL.ToString(), text = gFun.ReadTextFromLanguage("11272") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.HAD_BEEN_SETTLE.ToString(), text = gFun.ReadTextFromLanguage("11273") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.SENT.ToString(), text = gFun.ReadTextFromLanguage("11274") });
 
                 cbo.ItemsSource = colItems;
                 cbo.SelectedIndex = 0;
@@ -452,10 +452,10 @@ namespace seltalor.Util
             {
                 colItems.Clear();
                 colItems.Add(new IDTextClass { id = null, text = "" });
-                colItems.Add(new IDTextClass { id = (0).ToString(), text = gFun.ReadTextFromLanguage("11308") });
-                colItems.Add(new IDTextClass { id = (3).ToString(), text = gFun.ReadTextFromLanguage("11309") });
-                colItems.Add(new IDTextClass { id = (2).ToString(), text = gFun.ReadTextFromLanguage("11310") });
-                colItems.Add(new IDTextClass { id = (4).ToString(), text = gFun.ReadTextFromLanguage("11311") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.DRAFT.ToString(), text = gFun.ReadTextFromLanguage("11308") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.HAD_BEEN_SETTLE_PARTIAL.ToString(), text = gFun.ReadTextFromLanguage("11309") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.HAD_BEEN_SETTLE.ToString(), text = gFun.ReadTextFromLanguage("11310") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.SENT.ToString(), text = gFun.ReadTextFromLanguage("11311") });
 
                 cbo.ItemsSource = colItems;
                 cbo.SelectedIndex = 0;
@@ -473,10 +473,10 @@ namespace seltalor.Util
             {
                 colItems.Clear();
                 colItems.Add(new IDTextClass { id = null, text = "" });
-                colItems.Add(new IDTextClass { id = (0).ToString(), text = gFun.ReadTextFromLanguage("10968") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.DRAFT.ToString(), text = gFun.ReadTextFromLanguage("10968") });
 
-                colItems.Add(new IDTextClass { id = (1).ToString(), text = gFun.ReadTextFromLanguage("10969") });
-                colItems.Add(new IDTextClass { id = (2).ToString(), text = gFun.ReadTextFromLanguage("11003") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.SAVED.ToString(), text = gFun.ReadTextFromLanguage("10969") });
+                colItems.Add(new IDTextClass { id = gVar.SBStatus.HAD_BEEN_SETTLE.ToString(), text = gFun.ReadTextFromLanguage("11003") });
 
                 cbo.ItemsSource = colItems;
             }

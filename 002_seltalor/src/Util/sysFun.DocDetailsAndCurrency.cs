@@ -66,7 +66,7 @@ namespace seltalor.Util
                         strPk = "voucher_id";
                         // The numbers are concatenated as literals; no caller input reaches this
                         // part of the SQL.
-                        strWhereSQLForAll = " and stock_io.voucher_type_id in (" + 3 + "," + 4 + ")";
+                        strWhereSQLForAll = " and stock_io.voucher_type_id in (" + gVar.VoucherType.Invoice + "," + gVar.VoucherType.Return + ")";
                         break;
 
                     case 101:
@@ -84,7 +84,7 @@ namespace seltalor.Util
                     case 105:
                         strTable = "stock_io";
                         strPk = "voucher_id";
-                        strWhereSQLForAll = " and stock_io.voucher_type_id in (" + 12 + "," + 13 + ")";
+                        strWhereSQLForAll = " and stock_io.voucher_type_id in (" + gVar.VoucherType.Purchase + "," + gVar.VoucherType.PurchaseReturn + ")";
                         break;
 
                     //其它入库单
