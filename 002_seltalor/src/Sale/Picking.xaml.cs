@@ -496,11 +496,11 @@ namespace seltalor.Sale
                     switch (mintStatusID)
                     {
                         case 0:
-                            strDelMsg = strDelMsg + " and sb.status_id=" + 0;
+                            strDelMsg = strDelMsg + " and sb.status_id=" + gVar.SBStatus.DRAFT;
                             break;
 
                         case 1:
-                            strDelMsg = strDelMsg + " and sb.status_id=" + 1;
+                            strDelMsg = strDelMsg + " and sb.status_id=" + gVar.SBStatus.SAVED;
                             break;
 
                         case 2:

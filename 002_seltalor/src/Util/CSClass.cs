@@ -631,7 +631,7 @@ namespace seltalor.Util
             try
             {
                 blnExistedData = await MySqlUtil.ExistsAsync("select cs_name from customer_supplier where row_id=@customer_id" +
-                   " and price_level_id=" + 3, tran, null, new MySqlParameter("@customer_id", strCustomerID));
+                   " and price_level_id=" + gVar.enumPriceLevel.PRICE_SPECIAL, tran, null, new MySqlParameter("@customer_id", strCustomerID));
 
             }
             catch (Exception ex)
@@ -678,7 +678,7 @@ namespace seltalor.Util
             {
                 strId = await MySqlUtil.GetSingleValueAsync("select row_id " + " from customer_supplier " +
                         " where cs_name=@cs_name" + " and owner_id=@owner_id" +
-                        " and type=" + 1, tran, null,
+                        " and type=" + gVar.CustomerSupplierType.CCUSTOMER, tran, null,
                         new MySqlParameter("@cs_name", strCustomerName),
                         new MySqlParameter("@owner_id", gVar.gstrOwnerID));
 

@@ -87,18 +87,18 @@ namespace seltalor.Util
                         strWhereSQLForAll = " and stock_io.voucher_type_id in (" + gVar.VoucherType.Purchase + "," + gVar.VoucherType.PurchaseReturn + ")";
                         break;
 
-                    //其它入库单
+                    //其它出库单
                     case 356:
                         strTable = "stock_io";
                         strPk = "voucher_id";
-                        strWhereSQLForAll = " and stock_io.voucher_type_id=" + 15;
+                        strWhereSQLForAll = " and stock_io.voucher_type_id=" + gVar.VoucherType.StockOutInternal;
                         break;
 
-                    //其它出库
+                    //其它入库
                     case 354:
                         strTable = "stock_io";
                         strPk = "voucher_id";
-                        strWhereSQLForAll = " and stock_io.voucher_type_id=" + 14;
+                        strWhereSQLForAll = " and stock_io.voucher_type_id=" + gVar.VoucherType.StockInInternal;
                         break;
 
                     // An unsupported msgId returns with both lists already cleared.
