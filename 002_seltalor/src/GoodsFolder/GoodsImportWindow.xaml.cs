@@ -1901,7 +1901,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         if (await MySqlUtil.ExecuteNonQueryAsync("update goods set initial_qty=0,initial_unit_cost=0,initial_amount=0 where goods_id in ("
-                            + strAllGoodsIDsToDelete + ") and owner_id=" + gVar.gstrOwnerID, tran) < 0)
+                            + strAllGoodsIDsToDelete + ") and owner_id=@owner_id", tran, null, new MySqlParameter("@owner_id", gVar.gstrOwnerID)) < 0)
                         {
                             return false;
                         }
