@@ -1264,6 +1264,7 @@ namespace seltalor.Finance
             }
             catch (Exception ex)
             {
+                intResult = -1;
                 MessageBox.Show(ex.Message);
             }
             return (intResult, strRpid);
@@ -1294,6 +1295,7 @@ namespace seltalor.Finance
             }
             catch (Exception ex)
             {
+                intResult = -1;
                 MessageBox.Show(ex.Message);
             }
             return intResult;
@@ -1468,6 +1470,7 @@ namespace seltalor.Finance
             }
             catch (Exception ex)
             {
+                intResult = -1;
                 MessageBox.Show(ex.Message);
             }
             return intResult;

@@ -1153,6 +1153,7 @@ namespace seltalor.Finance
             }
             catch (Exception ex)
             {
+                intResult = -1;
                 MessageBox.Show(ex.Message);
             }
             return (intResult, strPaymentID);
@@ -1193,6 +1194,7 @@ namespace seltalor.Finance
             }
             catch (Exception ex)
             {
+                intResult = -1;
                 MessageBox.Show(ex.Message);
             }
             return intResult;
@@ -1347,6 +1349,7 @@ namespace seltalor.Finance
             }
             catch (Exception ex)
             {
+                intResult = -1;
                 MessageBox.Show(ex.Message);
             }
             return intResult;
