@@ -103,14 +103,14 @@ namespace seltalor.GoodsFolder
                         return;
                     }
 
+                    // Taken after the spec count check, so a type with no checked specs returns
+                    // before any backup is made.
+                    BackupInitialDataMultiSpec();
+
                     if (mintOpType == 1)
                     {
                         mlstSpecSource.Clear();
                     }
-
-                    // Taken after the spec count check, so a type with no checked specs returns
-                    // before any backup is made.
-                    BackupInitialDataMultiSpec();
 
                     for (intI = 0; intI < mlstSpec.Count; intI++)
                     {

@@ -926,7 +926,9 @@ namespace seltalor.GoodsFolder
                         if (!await sysFun.GoodsIsUsed(strGoodsID, false))
                         {
                             //未使用过那么可以删除掉此商品
-                            await DeleteClass.DeleteGoods(strGoodsID);
+                            // Deleted in the save's transaction, so a rollback undoes it too. The
+                            // goods_group row stays, as the remaining variants still use the group.
+                            await MySqlUtil.ExecuteNonQueryAsync("delete from goods_initial where goods_id=@goodsId;delete from goods_inventory_alert where goods_id=@goodsId;delete from goods_batch_no where goods_id=@goodsId;delete from goods_pic where goods_id=@goodsId;delete from goods_detail where goods_id=@goodsId;delete from goods where goods_id=@goodsId;", tran, null, new MySqlParameter("@goodsId", strGoodsID));
                         }
                     }
 

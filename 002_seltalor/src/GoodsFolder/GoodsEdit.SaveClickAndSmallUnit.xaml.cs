@@ -710,6 +710,7 @@ namespace seltalor.GoodsFolder
                         }
                         catch
                         {
+                            success = false;
                             await tran.RollbackAsync();
                             throw;
                         }

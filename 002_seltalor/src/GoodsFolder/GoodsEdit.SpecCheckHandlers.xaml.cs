@@ -144,9 +144,9 @@ namespace seltalor.GoodsFolder
                                 imgAddSpec1.Tag = chkSpecType.Tag + "-" + chkSpecType.Content.ToString();
                                 await LoadSpecFromDB(wpCheckBoxGroup1, chkSpecType.Tag.ToString(), chkSpecType.Content.ToString());
 
-                                grdMSpec.Columns[1].Visibility = Visibility.Visible;
                                 grdMSpec.Columns[1].Header = txtSpecTitle1.Text;
                             }
+                            grdMSpec.Columns[1].Visibility = Visibility.Visible;
 
                             intGridColNo = 1;
                         }
@@ -163,9 +163,9 @@ namespace seltalor.GoodsFolder
                                 imgAddSpec2.Tag = chkSpecType.Tag + "-" + chkSpecType.Content.ToString();
                                 await LoadSpecFromDB(wpCheckBoxGroup2, chkSpecType.Tag.ToString(), chkSpecType.Content.ToString());
 
-                                grdMSpec.Columns[2].Visibility = Visibility.Visible;
                                 grdMSpec.Columns[2].Header = txtSpecTitle2.Text;
                             }
+                            grdMSpec.Columns[2].Visibility = Visibility.Visible;
 
                             intGridColNo = 2;
                         }
@@ -182,9 +182,9 @@ namespace seltalor.GoodsFolder
                                 imgAddSpec3.Tag = chkSpecType.Tag + "-" + chkSpecType.Content.ToString();
                                 await LoadSpecFromDB(wpCheckBoxGroup3, chkSpecType.Tag.ToString(), chkSpecType.Content.ToString());
 
-                                grdMSpec.Columns[3].Visibility = Visibility.Visible;
                                 grdMSpec.Columns[3].Header = txtSpecTitle3.Text;
                             }
+                            grdMSpec.Columns[3].Visibility = Visibility.Visible;
 
                             intGridColNo = 3;
                         }
