@@ -79,7 +79,7 @@ namespace seltalor.Inventory
 
         /// <summary>
         /// While true, the Checked, warehouse and name-search handlers ignore changes made by
-        /// loading. Set by InitAsync and cleared on Loaded.
+        /// loading. Set by InitAsync and cleared on Loaded, or at its end once the control is shown.
         /// </summary>
         bool mblnIsFirstTimeLoading = true;
         /// <summary>
@@ -132,6 +132,8 @@ namespace seltalor.Inventory
                 // Set before loading so the handlers fired by filling the controls do nothing.
                 mblnIsFirstTimeLoading = true;
                 await LoadDataAsync();
+                // Loaded does not fire again when ChangeFromAddToEdit reloads the shown control.
+                if (IsLoaded) mblnIsFirstTimeLoading = false;
             }
             catch (Exception ex)
             {

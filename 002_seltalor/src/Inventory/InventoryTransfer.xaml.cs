@@ -1849,13 +1849,14 @@ namespace seltalor.Inventory
                                 // change.
                                 string strU = "@u" + intCountUpdate.ToString() + "_";
                                 strSqlUpdate = strSqlUpdate + "update stock_io set "
-                                    + "voucher_date=" + strU + "voucher_date,unit_id =" + strU + "unit_id,qty=" + strU + "qty"
+                                    + "voucher_date=" + strU + "voucher_date,warehouse_id=" + strU + "warehouse_id,unit_id =" + strU + "unit_id,qty=" + strU + "qty"
                                     + ",qty_small_unit=" + strU + "qty_small_unit,is_small_unit=" + strU + "is_small_unit"
                                     + ",remark=" + strU + "remark"
                                     + ",batch_id=" + strU + "batch_id"
                                     + ",sort_id=" + strU + "sort_id"
                                     + " where row_id =" + strU + "row_id and owner_id=" + strU + "owner_id";
                                 lstUpdateParams.Add(new MySqlParameter(strU + "voucher_date", strVoucherDate));
+                                lstUpdateParams.Add(new MySqlParameter(strU + "warehouse_id", strWarehouseID));
                                 lstUpdateParams.Add(new MySqlParameter(strU + "unit_id", mcolGoodsChose[intI].UnitID));
                                 lstUpdateParams.Add(new MySqlParameter(strU + "qty", strQtyAbs));
                                 lstUpdateParams.Add(new MySqlParameter(strU + "qty_small_unit", strQty));
