@@ -717,9 +717,9 @@ namespace seltalor.Finance
                 {
                     if (chkShowGoodsDetail.IsChecked == true)
                     {
-                        // Inside this loop, only columns before INDEX_UDF1 are turned on. The UDF
+                        // Inside this loop, only columns before INDEX_UDF1 and Remark are turned on. The UDF
                         // columns are set one by one below, according to the system settings.
-                        if(i< INDEX_UDF1 || i>INDEX_GOODS_END)
+                        if(i< INDEX_UDF1 || i>=INDEX_GOODS_END)
                         {
                             grd.Columns[i].Visibility = Visibility.Visible;
                         }
