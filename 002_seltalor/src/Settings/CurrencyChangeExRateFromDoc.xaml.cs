@@ -152,7 +152,7 @@ namespace seltalor.Settings
                     {
                         // Repricing runs before the default rate is saved. If it returns false the
                         // window stays open and moCSCurrency keeps its old rate.
-                        if (SalesClass.UpdateAllPricesByExRate(mcolGoodsChose, moCS, decNewExRate, mintIsTaxInclusive) == false)
+                        if (await SalesClass.UpdateAllPricesByExRate(mcolGoodsChose, moCS, decNewExRate, mintIsTaxInclusive) == false)
                             return;
                     }
                 }

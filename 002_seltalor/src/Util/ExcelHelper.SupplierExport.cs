@@ -901,7 +901,7 @@ namespace seltalor.Util
 
                     intEnabledInventoryAlertOfCurGoods = Convert.ToInt32(dataTable.Rows[i]["enabled_inventory_alert"]);
                     intTrackInventory = Convert.ToInt32(dataTable.Rows[i]["track_inventory"]);
-                    GetInitialDataForGoodsExport(objData, intIndex, colWarehouse, dataTable.Rows[i]["initial_combination"].ToString(),
+                    await GetInitialDataForGoodsExport(objData, intIndex, colWarehouse, dataTable.Rows[i]["initial_combination"].ToString(),
                         dataTable.Rows[i]["goods_id"].ToString(), intEnabledInventoryAlertOfCurGoods, intTrackInventory);
 
                     // Supplier and cost fields start after the 41 fixed columns and the warehouse

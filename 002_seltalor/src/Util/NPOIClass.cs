@@ -231,7 +231,7 @@ namespace seltalor.Util
 
 
                 //根据系统中现有的仓库名称创建“期初库存数据”表格列
-                CreateInitialDataCollumn(sheet, intStartRowIndexOfData - 1, blnEnableDoubleUnits);
+                await CreateInitialDataCollumn(sheet, intStartRowIndexOfData - 1, blnEnableDoubleUnits);
 
 
 
@@ -942,7 +942,7 @@ namespace seltalor.Util
         /// </summary>
         /// <param name="intRowIndexOfTitle">"商品名称","单位"，"结存数量"等标签的行索引。如果有辅助单位，则标签名加上"主计量单位"文样</param>
         /// <param name="blnDoubleUnits"></param>
-        private static async void CreateInitialDataCollumn(ISheet sheet, int intRowIndexOfTitle, bool blnDoubleUnits)
+        private static async Task CreateInitialDataCollumn(ISheet sheet, int intRowIndexOfTitle, bool blnDoubleUnits)
         {
             string sql;
             try

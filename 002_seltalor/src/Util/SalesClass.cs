@@ -344,7 +344,7 @@ internal class SalesClass
         /// <summary>
         /// Lines without goods are skipped. Returns false only when an exception reaches this loop.
         /// </summary>
-        public static bool UpdateAllPricesByExRate(ObservableCollection<GoodsChoseClass> mcolGoodsChose, CSClass oCS, decimal decNewExRate, int intIsTaxInclusive)
+        public static async Task<bool> UpdateAllPricesByExRate(ObservableCollection<GoodsChoseClass> mcolGoodsChose, CSClass oCS, decimal decNewExRate, int intIsTaxInclusive)
         {
             var bln = false;
 
@@ -354,7 +354,7 @@ internal class SalesClass
                 {
                     if (mcolGoodsChose[lngI].GoodsID != null)
                     {
-                        UpdateCurGoodsPricesByExRate(mcolGoodsChose[lngI], oCS, decNewExRate, intIsTaxInclusive);
+                        await UpdateCurGoodsPricesByExRate(mcolGoodsChose[lngI], oCS, decNewExRate, intIsTaxInclusive);
                     }
                 }
 
@@ -373,7 +373,7 @@ internal class SalesClass
         /// current unit. The cached price is used when its ready flag is set; otherwise the price
         /// is read from the database. Lines without goods are left untouched.
         /// </summary>
-        public static async void UpdateCurGoodsPricesByExRate(GoodsChoseClass oGoods, CSClass oCS, decimal decExRate, int intIsTaxInclusive)
+        public static async Task UpdateCurGoodsPricesByExRate(GoodsChoseClass oGoods, CSClass oCS, decimal decExRate, int intIsTaxInclusive)
         {
             decimal decTax = 0;
             try
@@ -542,7 +542,7 @@ internal class SalesClass
                     oGoods.IsReadySalesPriceLUPriCurrency = true;
                 }
 
-                SalesClass.UpdateCurGoodsPricesByExRate(oGoods, moCS, moCSCurreny.ExRate, intIsTaxInclusive);
+                await SalesClass.UpdateCurGoodsPricesByExRate(oGoods, moCS, moCSCurreny.ExRate, intIsTaxInclusive);
 
                 CurrencyClass.SetCurrencyToGoodsObject(1, oGoods, moCSCurreny);
 

@@ -1004,7 +1004,7 @@ namespace seltalor.Util
                     oGoods.SalesPriceLUPriCurrency = decCalculatedPrice;
                 }
 
-                SalesClass.UpdateCurGoodsPricesByExRate(oGoods, moCS, moCSCurreny.ExRate, intIsTaxInclusive);
+                await SalesClass.UpdateCurGoodsPricesByExRate(oGoods, moCS, moCSCurreny.ExRate, intIsTaxInclusive);
             }
             catch (Exception ex)
             {
