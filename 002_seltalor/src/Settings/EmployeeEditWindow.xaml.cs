@@ -316,12 +316,13 @@ namespace seltalor.Settings
                 if (MessageBox.Show(gFun.ReadTextFromLanguage("30278"), gFun.ReadTextFromLanguage("30279"), MessageBoxButton.YesNo)
                     == MessageBoxResult.Yes)
                 {
+                    var strNewPsw = UserSettings.GenerateResetPassword();
                     if (await MySqlUtil.ExecuteNonQueryAsync("update user set psw=@psw"
                         + " where user_id=@user_id", null, null,
-                        new MySqlParameter("@psw", "123456"),
+                        new MySqlParameter("@psw", strNewPsw),
                         new MySqlParameter("@user_id", mstrID)) >= 0)
                     {
-                        MessageBox.Show(gFun.ReadTextFromLanguage("30280").Replace("?", "123456"));  // reset password completed. default password is 123456.
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30280").Replace("?", strNewPsw));  // reset password completed; shows the new password.
                     }
                 }
             }

@@ -513,7 +513,7 @@ namespace seltalor.Settings
             }
         }
 
-        private static string GenerateResetPassword()
+        internal static string GenerateResetPassword()
         {
             const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnpqrstuvwxyz23456789";
             var sb = new StringBuilder(8);
