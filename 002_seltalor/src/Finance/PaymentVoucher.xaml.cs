@@ -59,6 +59,11 @@ namespace seltalor.Finance
         //supplier
         private bool mblnFocusCS = false;
         /// <summary>
+        /// Supplier whose documents the grid holds in edit mode. Declining the reload prompt
+        /// selects it again.
+        /// </summary>
+        private string mstrCSIDOfRows;
+        /// <summary>
         /// Last key released in the supplier combo. A mouse press replays it to filter the list
         /// again when nothing is selected.
         /// </summary>
@@ -613,7 +618,8 @@ namespace seltalor.Finance
                 // the id finds no item.
                 await LoadCS(false, Util.gVar.NeedReloadSupplier);
                 cboSupplier.SelectedValue = strCSID;
-                CheckIfNeedReloadCS(strCSID);
+                await CheckIfNeedReloadCS(strCSID);
+                mstrCSIDOfRows = strCSID;
             }
             catch (Exception ex)
             {
@@ -669,10 +675,19 @@ namespace seltalor.Finance
                     return;
                 }
 
-                // In edit mode with rows present the user must confirm. Declining returns here
-                // without reloading the grid.
-                if (!CheckBeforeReLoadReceiveItemsForEdit(-1)) return;
+                // In edit mode with rows present the user must confirm. Declining selects the
+                // previous supplier again, with the flag off so this handler skips it, and
+                // returns without reloading the grid.
+                if (!CheckBeforeReLoadReceiveItemsForEdit(-1))
+                {
+                    mblnFocusCS = false;
+                    cboSupplier.ItemsSource = mcolSuppliers;
+                    cboSupplier.SelectedValue = mstrCSIDOfRows;
+                    mblnFocusCS = true;
+                    return;
+                }
                 string strCSID = cboSupplier.SelectedValue.ToString();
+                mstrCSIDOfRows = strCSID;
                 await HandleCurrency(strCSID, true);
                 await GetAccountsPayable(strCSID);
                 await GetPaymentTerms(strCSID);
@@ -966,10 +981,10 @@ namespace seltalor.Finance
 
         /// <summary>
         /// Reloads suppliers with the refresh flag set when the saved supplier id found no item,
-        /// then selects it again. As an async void method it returns to LoadPayment at its first
-        /// await, and the reselection finishes later.
+        /// then selects it again. LoadPayment awaits it, so the supplier is selected before
+        /// InitAsync reads it.
         /// </summary>
-        private async void CheckIfNeedReloadCS(string strCSID)
+        private async Task CheckIfNeedReloadCS(string strCSID)
         {
             try
             {
@@ -1751,6 +1766,7 @@ namespace seltalor.Finance
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnPrint.IsEnabled = false;
                 btnPreview.IsEnabled = false;
+                btnExport.IsEnabled = false;
 
                 // Printing needs a stored printer that still exists. Otherwise the finally block
                 // opens printer settings after the cursor is reset.
@@ -1838,6 +1854,7 @@ namespace seltalor.Finance
             {
                 btnPrint.IsEnabled = true;
                 btnPreview.IsEnabled = true;
+                btnExport.IsEnabled = true;
                 Mouse.OverrideCursor = null;
 
                 if (blnNeedSetupPrinter)
