@@ -21,6 +21,8 @@ namespace seltalor.Finance
 
 
         private ObservableCollection<Util.CSClass> mcolCustomers = new ObservableCollection<Util.CSClass>();
+        // Customer whose invoices the grid lists.
+        private string mstrCSIDOfRows;
 
         //Index
         private const int INDEX_DATE = 2;
@@ -682,6 +684,7 @@ namespace seltalor.Finance
 
                 cboCustomer.SelectedValue = strCustomerID;
                 await CheckIfNeedReloadCS(strCustomerID);
+                mstrCSIDOfRows = strCustomerID;
             }
             catch (Exception ex)
             {
@@ -794,17 +797,32 @@ namespace seltalor.Finance
             string strCustomerID;
             try
             {
+                // An opened receipt loads its own invoices in InitAsync.
+                if (mblnIsFirstTimeLoading && mintOpType != 1)
+                {
+                    return;
+                }
+
                 if (cboCustomer.SelectedValue == null)
                 {
                     return;
                 }
 
-                if (!CheckBeforeReloadInvoicesForEdit(-1))
+                if (mintOpType == 2 && cboCustomer.SelectedValue.ToString() == mstrCSIDOfRows)
                 {
                     return;
                 }
 
+                // Declining selects the customer of the listed invoices again.
+                if (!CheckBeforeReloadInvoicesForEdit(-1))
+                {
+                    cboCustomer.ItemsSource = mcolCustomers;
+                    cboCustomer.SelectedValue = mstrCSIDOfRows;
+                    return;
+                }
+
                 strCustomerID = cboCustomer.SelectedValue.ToString();
+                mstrCSIDOfRows = strCustomerID;
                 HandleCurrency(strCustomerID, true);
                 CustomerDebt(strCustomerID);
                 await GetPaymentTerms(strCustomerID);
@@ -1832,6 +1850,7 @@ namespace seltalor.Finance
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnPrint.IsEnabled = false;
                 btnPreview.IsEnabled = false;
+                btnExport.IsEnabled = false;
 
                 if (intPrintType == 1)
                 {
@@ -1918,6 +1937,7 @@ namespace seltalor.Finance
             {
                 btnPrint.IsEnabled = true;
                 btnPreview.IsEnabled = true;
+                btnExport.IsEnabled = true;
                 Mouse.OverrideCursor = null;
 
                 if (blnNeedSetupPrinter)
