@@ -868,7 +868,8 @@ namespace seltalor.Inventory
                         //cost
                         if (mblnNeedShowCost)
                         {
-                            decUnitCost = gFun.MyRound(decimal.Parse(mDataTable.Rows[intRow]["unit_cost"].ToString()), gVar.SysPara.UnitCostDP);
+                            // A goods with no cost record keeps an empty unit_cost, which counts as 0.
+                            decUnitCost = mDataTable.Rows[intRow]["unit_cost"].ToString().Length > 0 ? gFun.MyRound(decimal.Parse(mDataTable.Rows[intRow]["unit_cost"].ToString()), gVar.SysPara.UnitCostDP) : 0;
                             // Cost amount uses only on-hand stock, never quantity on order. For
                             // example, 12.5 × 3.333 = 41.6625, which is 41.66 at 2 amount
                             // decimals. The value is stored as formatted text, while the total

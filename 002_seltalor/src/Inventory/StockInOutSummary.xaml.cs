@@ -568,7 +568,7 @@ namespace seltalor.Inventory
 
                 // These placeholder columns are strings because the cells later hold formatted
                 // text. CalData parses every quantity and cost cell back with decimal.Parse, so
-                // each must hold a number by then.
+                // each must hold a number by then; only an empty unit cost counts as 0.
                 sql += ",''  as  begin_qty";
                 // An empty unit cost marks "no cost found yet"; UpdateUnitCostBeginOrEnd looks for
                 // exactly that.
@@ -977,7 +977,7 @@ namespace seltalor.Inventory
                     dblTotalBeginingQTY += dblTemp;
                     if (gVar.gUser.CanViewCost())
                     {
-                        dblUcost = gFun.MyRound(decimal.Parse(mDataTable.Rows[intRow]["begin_ucost"].ToString()), gVar.SysPara.UnitCostDP);
+                        dblUcost = mDataTable.Rows[intRow]["begin_ucost"].ToString().Length > 0 ? gFun.MyRound(decimal.Parse(mDataTable.Rows[intRow]["begin_ucost"].ToString()), gVar.SysPara.UnitCostDP) : 0;
                         // For example, quantity 3 at unit cost 12.345 gives 37.035 before rounding
                         // to AmountDP.
                         dblCost = gFun.MyRound(dblTemp * dblUcost, gVar.SysPara.AmountDP);
@@ -1085,7 +1085,7 @@ namespace seltalor.Inventory
                     dblTotalBalanceQTY += dblTemp;
                     if (gVar.gUser.CanViewCost())
                     {
-                        dblUcost = gFun.MyRound(decimal.Parse(mDataTable.Rows[intRow]["balance_ucost"].ToString()), gVar.SysPara.UnitCostDP);
+                        dblUcost = mDataTable.Rows[intRow]["balance_ucost"].ToString().Length > 0 ? gFun.MyRound(decimal.Parse(mDataTable.Rows[intRow]["balance_ucost"].ToString()), gVar.SysPara.UnitCostDP) : 0;
                         dblCost = gFun.MyRound(dblTemp * dblUcost, gVar.SysPara.AmountDP);
                         mDataTable.Rows[intRow]["balance_cost"] = gFun.Thousands(dblCost, gVar.SysPara.AmountDP);
                         dblTotalBalanceCost += dblCost;

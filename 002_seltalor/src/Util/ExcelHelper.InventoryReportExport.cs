@@ -226,7 +226,7 @@ internal partial class ExcelHelper
 
                 if (blnNeedShowCost)
                 {
-                    objval[intDTRow, 9] = gVar.PrimaryCurrency.CurrencySymbol + gFun.Thousands(decimal.Parse(dataTable.Rows[i]["unit_cost"].ToString()), gVar.SysPara.UnitCostDP);
+                    objval[intDTRow, 9] = gVar.PrimaryCurrency.CurrencySymbol + gFun.Thousands(dataTable.Rows[i]["unit_cost"].ToString().Length > 0 ? decimal.Parse(dataTable.Rows[i]["unit_cost"].ToString()) : 0, gVar.SysPara.UnitCostDP);
 
                     objval[intDTRow, 10] = gVar.PrimaryCurrency.CurrencySymbol + gFun.Thousands(decimal.Parse(dataTable.Rows[i]["cost_amount"].ToString()), gVar.SysPara.UnitCostDP);
                 }
