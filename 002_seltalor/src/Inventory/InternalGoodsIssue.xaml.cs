@@ -1083,12 +1083,12 @@ namespace seltalor.Inventory
                             mcolGoodsChose[i].UsingSmallUnit = true;
                         }
 
-                        UpdateTotalQty();
                         if ((bool)chkShowCost.IsChecked)
                         {
                             mcolGoodsChose[i].UnitPrice = GetUnitCost(mcolGoodsChose[i]);
                             mcolGoodsChose[i].Amount = gFun.Thousands(decimal.Parse(mcolGoodsChose[i].UnitPrice) * decimal.Parse(mcolGoodsChose[i].QTY), gVar.SysPara.AmountDP);
                         }
+                        UpdateTotalQty();
                         if ((bool)chkShowInventory.IsChecked)
                         {
                             mcolGoodsChose[i].Inventory = await InventoryClass.ReadInventory(strGoodsID, mcolGoodsChose[i].WarehouseID, mcolGoodsChose[i].UsingSmallUnit, strBatchID: mcolGoodsChose[i].BatchID);
