@@ -388,7 +388,7 @@ namespace seltalor.GoodsFolder
                 // goods_id_and_code has the form "id|code" and is split on '|' by the add icon and
                 // Enter handlers. The inventory columns are created as empty CHAR(50) strings so
                 // that UpdateInventory can write display text into them later.
-                string sql = "select goods.goods_id,goods_code,barcode,goods_category.category_name,goods_name,model,spec,goods.remark,'1' as qty,goods.is_valid,enabled_double_units,enabled_batch_no,goods.track_inventory,CONCAT_WS('|', goods.goods_id, goods.goods_code) as goods_id_and_code,goods_pic.small_pic,unit_s.unit_id as unit_id_su,unit_s.unit_name as unit_name_su";
+                string sql = "select distinct goods.goods_id,goods_code,barcode,goods_category.category_name,goods_name,model,spec,goods.remark,'1' as qty,goods.is_valid,enabled_double_units,enabled_batch_no,goods.track_inventory,CONCAT_WS('|', goods.goods_id, goods.goods_code) as goods_id_and_code,goods_pic.small_pic,unit_s.unit_id as unit_id_su,unit_s.unit_name as unit_name_su";
                 if (gVar.SysPara.EnabledBrand)
                 {
                     sql += " ,brand.brand_name ";
