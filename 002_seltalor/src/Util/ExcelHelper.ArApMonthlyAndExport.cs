@@ -26,10 +26,10 @@ namespace seltalor.Util
         /// <summary>
         /// Fills oStatmentInfo.arrayMonthlyDue with 12 cells, one per month of the year of
         /// DateFrom. Each cell is that month's invoiced total minus its receipts (customer) or
-        /// payments (supplier), or "-" when the month shows no business. Being async void, callers
-        /// cannot await it, and errors surface only as a message box.
+        /// payments (supplier), or "-" when the month shows no business. Callers await the returned
+        /// task before reading the array, and errors surface only as a message box.
         /// </summary>
-        public static async void GetMonthlyArAp(Excel.Worksheet oSheet, int msgId, StatementClass oStatmentInfo)
+        public static async System.Threading.Tasks.Task GetMonthlyArAp(Excel.Worksheet oSheet, int msgId, StatementClass oStatmentInfo)
         {
             try
             {

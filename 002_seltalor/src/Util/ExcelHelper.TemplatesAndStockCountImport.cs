@@ -781,6 +781,7 @@ namespace seltalor.Util
                             Qty = Convert.ToDecimal(strActualQty),
                             InventoryLowerLimit = Convert.ToDecimal(strInventoryLowerLimit),
                             InventoryUperLimit = Convert.ToDecimal(strInventoryUperLimit),
+                            GoodsImages = strGoodsImages,
                         };
 
                         // gVar.intFindPriceMethod decides which price column is required. 1 fills
