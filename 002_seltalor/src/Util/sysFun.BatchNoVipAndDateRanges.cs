@@ -379,8 +379,8 @@ namespace seltalor.Util
         }
 
         /// <summary>
-        /// Ids must match the switch cases in GetDateRangeByTypeForList; 24 is the id the
-        /// one-picker overload answers to for the year start.
+        /// Ids must match the switch cases in GetDateRangeByTypeForList; 21 to 24 are the ids the
+        /// one-picker overload answers to for the week, month, quarter and year start.
         /// </summary>
         public static void cboLoadDateRangeForList(System.Windows.Controls.ComboBox cbo)
         {
@@ -613,8 +613,17 @@ namespace seltalor.Util
                     case 11://Last 3 Months
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                         break;
-                    // This overload uses id 24 for the year start, the id cboLoadDateRangeForList
+                    // This overload answers to the ids 21 to 24 that cboLoadDateRangeForList
                     // offers; 12 has no case here.
+                    case 21://This Week
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(-(int)DateTime.Now.DayOfWeek);
+                        break;
+                    case 22://This Month
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day);
+                        break;
+                    case 23://This Quarter
+                        dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-((DateTime.Now.Month - 1) % 3));
+                        break;
                     case 24://This Year
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.DayOfYear);
                         break;
