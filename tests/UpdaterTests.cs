@@ -20,7 +20,9 @@ namespace seltalor.Tests
 
         public void Dispose()
         {
-            Directory.Delete(mRoot, true);
+            // The restarted app.exe may still be writing its log into the app folder.
+            for (int i = 0; Directory.Exists(mRoot); i++)
+                try { Directory.Delete(mRoot, true); } catch (IOException) when (i < 20) { Thread.Sleep(250); }
         }
 
         private static void RunUpdater(params string[] args)
